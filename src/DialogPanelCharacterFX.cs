@@ -1,0 +1,125 @@
+using System;
+using System.Collections.Generic;
+using Sirenix.OdinInspector;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class DialogPanelCharacterFX : MonoBehaviour
+{
+    [SerializeField] string m_FXEmojiKey;
+    public string FXEmojiKey
+    {
+        get
+        {
+            return m_FXEmojiKey;
+        }
+        set
+        {
+            // Every effect is turned off before the new one is shown, so at most one is ever
+            // active.
+            ResetFXEmoji();
+            m_FXEmojiKey = value;
+            if (string.IsNullOrEmpty(m_FXEmojiKey))
+                return;
+            var emoji = FXEmojiList.Find(x => x.FXEmojiKey == m_FXEmojiKey);
+            if (emoji == null)
+                return;
+            // The flip is applied before activating so the effect appears with the right
+            // orientation.
+            ReflectionDisabling();
+            emoji.FX.SetActive(true);
+        }
+    }
+
+    /// <summary>
+    /// Only these effects contain text that must stay readable when the character is mirrored.
+    /// </summary>
+    List<string> m_TextEmojies = new List<string>()
+    {
+        "woof", "meow"
+    };
+
+    [FoldoutGroup("FXEmojies")]
+    [SerializeField]
+    bool autoFillFXEmojiKeys = true;
+
+    [FoldoutGroup("FXEmojies")]
+    public List<FXEmoji> FXEmojiList = new List<FXEmoji>();
+    [Serializable]
+    public class FXEmoji
+    {
+        public string FXEmojiKey;
+        public GameObject FX;
+    }
+    void OnValidate()
+    {
+        if (autoFillFXEmojiKeys == true)
+            FillByReaction();
+        FXEmojiKey = m_FXEmojiKey;
+    }
+
+
+    [ButtonAttribute]
+    void FillByReaction()
+    {
+        foreach (FXEmoji fxEmoji in FXEmojiList)
+        {
+            // Takes the part after the first 'X' in the object name; a name without 'X' throws,
+            // and FX is read before the null check below it.
+            string splitedSpriteName = fxEmoji.FX.name.Split('X')[1];
+            List<string> names = new List<string>{
+                "Woof",
+                "Meow",
+                "Love",
+            };
+            // Woof, Meow and Love get lower-case keys, any other effect is keyed by its full
+            // object name.
+            if(names.Contains(splitedSpriteName))
+                fxEmoji.FXEmojiKey = splitedSpriteName.ToLower();
+            else if (fxEmoji.FX != null)
+                fxEmoji.FXEmojiKey = fxEmoji.FX.name;
+            else
+                fxEmoji.FXEmojiKey = string.Empty;
+        }
+    }
+    public void HideFXEmoji()
+    {
+        var emoji = FXEmojiList.Find(x => x.FXEmojiKey == m_FXEmojiKey);
+        if (emoji == null)
+            return;
+        // Plays the disappear animation instead of deactivating, so the effect can animate out.
+        emoji.FX.GetComponent<Animator>().SetTrigger("Disappear");
+    }
+    public void ResetFXEmoji()
+    {
+        foreach (FXEmoji fxEmoji in FXEmojiList)
+        {
+            fxEmoji.FX.SetActive(false);
+        }
+    }
+    public void ReflectionDisabling()
+    {
+        DialogPanelChar dialogPanelChar = transform.GetComponentInParent<DialogPanelChar>();
+        if (dialogPanelChar == null)
+            return;
+        
+        if (m_TextEmojies.Contains(FXEmojiKey) == false)
+            return;
+
+        var emoji = FXEmojiList.Find(x => x.FXEmojiKey == m_FXEmojiKey);
+        if (emoji == null)
+            return;
+        // The outer scale follows the character's side and the first child gets the opposite flip,
+        // which cancels out the mirroring on the text.
+        if (dialogPanelChar.IsLeft == false)
+        {
+            emoji.FX.GetComponent<RectTransform>().localScale = new Vector2(-1, 1);
+            emoji.FX.transform.GetChild(0).GetComponent<RectTransform>().localScale = new Vector2(1, 1);
+        }
+        else
+        {
+            emoji.FX.GetComponent<RectTransform>().localScale = new Vector2(1, 1);
+            emoji.FX.transform.GetChild(0).GetComponent<RectTransform>().localScale = new Vector2(-1, 1);
+        }
+    }
+}

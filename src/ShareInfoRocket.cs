@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+public class ShareInfoRocket
+{
+	/// <summary>
+	/// Rockets in flight, shared between rockets.
+	/// </summary>
+	public List<BoardRocket> Active = new List<BoardRocket>();
+}

@@ -1,0 +1,33 @@
+using System.Collections;
+using UnityEngine;
+
+public class ShufflePanel : BasePanel {
+  public Animator Animator {
+    get { return m_Animator != null ? m_Animator : m_Animator = GetComponent<Animator>(); }
+  }
+
+  Animator m_Animator;
+
+  /// <summary>
+  /// Requires this panel, then returns the coroutine so callers can wait until the play animation
+  /// has finished.
+  /// </summary>
+  public YieldInstruction Show() {
+    App.UI.Get<ShufflePanel>().Require(this);
+    gameObject.SetActive(true);
+    return StartCoroutine(ShowCoroutine());
+  }
+
+  IEnumerator ShowCoroutine() {
+    Animator.Play("Play");
+    var state = Animator.GetCurrentAnimatorStateInfo(0);
+    Debug.Log(state.length);
+    // The length is read right after Play; the wait lasts as long as whatever state the animator
+    // reports then.
+    yield return new WaitForSeconds(Animator.GetCurrentAnimatorStateInfo(0).length);
+
+    // Passing 0 after the animation releases what was required at the start of Show.
+    App.UI.Get<ShufflePanel>().Require(this, 0);
+  }
+
+}
