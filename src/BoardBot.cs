@@ -133,7 +133,7 @@ public class BoardBot
       
       // Tiles count toward a goal only when their counter equals the goal's; other object types
       // count on type alone.
-      if( object_.Type != BoardObjectType.Tile || target.counter == object_.Counter )
+      if( object_.Type != BoardObjectType.Chip || target.counter == object_.Counter )
       {
         priority += config.targetMatchReward;
       }
@@ -199,7 +199,7 @@ public class BoardBot
         }
 
         bool hasRune = c.Any(x => x.Type == BoardObjectType.Rune);
-        bool hasRuneGenerator = c.Any(x => x.Type == BoardObjectType.Generator && x.Cast<BoardGenerator>().Picker.Weights.Any(y => y.type == BoardObjectType.Rune));
+        bool hasRuneGenerator = c.Any(x => x.Type == BoardObjectType.Generator && ((BoardGenerator)x).Picker.Weights.Any(y => y.type == BoardObjectType.Rune));
         // A rune in the cell itself only scores if a match breaks it, and ends the search either
         // way.
         if(hasRune && c == cell)

@@ -59,8 +59,8 @@ public abstract class BoardObstacle : BoardObject
         // happens if this is still that cell's solid.
         var cell = Cell;
         yield return OnDie();
-        if (cell.Solid == this)
-            cell.Remove<BoardObstacle>();
+        if (cell.Contains(this))
+            Remove();
     }
 
     protected abstract IEnumerator OnDie();

@@ -668,7 +668,7 @@ public class Cell : IComparable<Cell>, IList<BoardObject>
 	private bool IsMatchable(bool pending, BoardObjectType solidType, BoardObjectState solidState)
 	{
 		if (!this.InActiveArea) return false;
-		if (solidType != BoardObjectType.Rune) return false;
+		if (solidType != BoardObjectType.Chip) return false;
 		if (solidState != BoardObjectState.Idle)
 		{
 			// Pending checks also accept runes that are still falling.

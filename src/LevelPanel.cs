@@ -333,7 +333,7 @@ public class LevelPanel : BasePanel
             float delayMatch3 = 0.1f;
             float delayMatch4 = 0.07f;
 
-            if (touchArgs.type == TouchArgs.SourceType.Swap && touchArgs.match != null)
+            if (touchArgs.type == TouchType.Match && touchArgs.match != null)
             {
                 var isMatch3 = touchArgs.match.Count == 3;
                 float delay = isMatch3 ? delayMatch3 : delayMatch4;

@@ -63,8 +63,8 @@ namespace Modules.Board.Scripts
         public override bool Touchable(TouchArgs args)
         {
             return args.type != TouchType.SplashChipDie
-                   || args.type != TouchType.SplashChipMatch
-                   || args.type != TouchType.Match;
+                   && args.type != TouchType.SplashChipMatch
+                   && args.type != TouchType.Match;
         }
 
         public override void Touch(TouchArgs args)

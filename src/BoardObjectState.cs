@@ -1,0 +1,7 @@
+public enum BoardObjectState
+{
+	Idle,
+	Fall,
+	Swap,
+	Die,
+}
