@@ -58,10 +58,9 @@ namespace UnityEngine
 		// Runs Awake/OnEnable (or OnDisable) down the active part of the hierarchy.
 		internal void Propagate(bool active)
 		{
-			if (!m_ActiveSelf) return;
 			foreach (var c in m_Components.ToArray())
 				if (c.gameObject == this && !c.m_Destroyed) { if (active) c.Activate(); else c.Deactivate(); }
-			foreach (var ch in transform.m_Children.ToArray()) ch.gameObject.Propagate(active);
+			foreach (var ch in transform.m_Children.ToArray()) if (ch.gameObject.m_ActiveSelf) ch.gameObject.Propagate(active);
 		}
 
 		// After Instantiate or a scene build: wake the new hierarchy if it is active.
@@ -186,9 +185,10 @@ namespace UnityEngine
 			if (m_Destroyed) return;
 			if (activeInHierarchy) Propagate(false);
 			foreach (var ch in transform.m_Children.ToArray()) ch.gameObject.DestroyNow();
-			foreach (var c in m_Components.ToArray()) c.DestroyNow();
+			foreach (var c in m_Components.ToArray()) if (!(c is Transform)) c.DestroyNow();
 			transform.m_Parent?.m_Children.Remove(transform);
 			transform.m_Parent = null;
+			transform.m_Destroyed = true;
 			m_Destroyed = true;
 			Engine.Unregister(this);
 		}

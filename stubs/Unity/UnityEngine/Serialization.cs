@@ -23,7 +23,7 @@ namespace UnityEngine
 				if (s_Fields.TryGetValue(type, out var r)) return r;
 				var list = new List<FieldInfo>();
 				for (var t = type; !IsBase(t); t = t.BaseType)
-					list.InsertRange(0, t.GetFields(Inst).Where(f => !f.IsInitOnly && !f.IsNotSerialized && !f.IsLiteral
+					list.InsertRange(0, t.GetFields(Inst).Where(f => !f.IsInitOnly && (f.Attributes & FieldAttributes.NotSerialized) == 0 && !f.IsLiteral
 						&& (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && IsSerializable(f.FieldType)));
 				return s_Fields[type] = list.ToArray();
 			}
