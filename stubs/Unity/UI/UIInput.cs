@@ -1,0 +1,190 @@
+// Stand-in for uGUI's input module and graphic raycasting: the device stand-in's taps, presses,
+// releases and moves reach the pointer handlers of the topmost UI object under the pointer.
+using System;
+using System.Collections.Generic;
+using UnityEngine.EventSystems;
+using UnityEngine.StandIn;
+
+namespace UnityEngine.UI
+{
+	internal static class UIInput
+	{
+		static bool s_WasDown;
+		static Vector2 s_LastPos = new Vector2(float.NaN, float.NaN);
+		static GameObject s_Pressed, s_Hovered;
+		static PointerEventData s_Data;
+
+		public static void Ensure()
+		{
+			if (Device.TapHandler == null) Device.TapHandler = Tap;
+			Engine.FrameStarted -= Tick;
+			Engine.FrameStarted += Tick;
+		}
+
+		// The topmost active raycast-target graphic under the screen point whose raycaster is on.
+		public static GameObject Raycast(Vector2 screen)
+		{
+			Graphic best = null;
+			List<int> bestKey = null;
+			int bestOrder = int.MinValue;
+			foreach (Graphic g in Object.FindObjectsOfType<Graphic>())
+			{
+				if (!g.raycastTarget || !g.isActiveAndEnabled || g.rectTransform == null) continue;
+				Canvas canvas = g.canvas;
+				if (canvas == null || !RaycasterOn(g.transform) || !BlocksRaycasts(g.transform)) continue;
+				if (!RectTransformUtility.RectangleContainsScreenPoint(g.rectTransform, screen, canvas.ScreenCamera)) continue;
+				int order = canvas.rootCanvas.sortingOrder;
+				List<int> key = Key(g.transform);
+				if (best == null || order > bestOrder || order == bestOrder && Compare(key, bestKey) > 0)
+				{
+					best = g; bestKey = key; bestOrder = order;
+				}
+			}
+			return best != null ? best.gameObject : null;
+		}
+
+		static bool RaycasterOn(Transform t)
+		{
+			for (; t != null; t = t.parent)
+			{
+				if (t.GetComponent<Canvas>() == null) continue;
+				GraphicRaycaster r = t.GetComponent<GraphicRaycaster>();
+				if (r != null) return r.enabled;
+			}
+			return false;
+		}
+
+		static bool BlocksRaycasts(Transform t)
+		{
+			for (; t != null; t = t.parent)
+			{
+				bool stop = false;
+				foreach (CanvasGroup g in t.GetComponents<CanvasGroup>())
+				{
+					if (!g.enabled) continue;
+					if (!g.blocksRaycasts) return false;
+					if (g.ignoreParentGroups) stop = true;
+				}
+				if (stop) return true;
+			}
+			return true;
+		}
+
+		// Drawing order: sibling indices from the root down; later draws on top.
+		static List<int> Key(Transform t)
+		{
+			var key = new List<int>();
+			for (; t != null; t = t.parent) key.Insert(0, t.GetSiblingIndex());
+			return key;
+		}
+
+		static int Compare(List<int> a, List<int> b)
+		{
+			for (int i = 0; i < a.Count && i < b.Count; i++) if (a[i] != b[i]) return a[i].CompareTo(b[i]);
+			return a.Count.CompareTo(b.Count);
+		}
+
+		static List<T> Handlers<T>(GameObject go) where T : class
+		{
+			var list = new List<T>();
+			foreach (Component c in go.GetComponents<Component>())
+			{
+				T h = c as T;
+				Behaviour b = c as Behaviour;
+				if (h != null && (b == null || b.isActiveAndEnabled)) list.Add(h);
+			}
+			return list;
+		}
+
+		// The first object from go upwards that handles T.
+		static GameObject FindHandler<T>(GameObject go) where T : class
+		{
+			for (Transform t = go != null ? go.transform : null; t != null; t = t.parent)
+				if (Handlers<T>(t.gameObject).Count > 0) return t.gameObject;
+			return null;
+		}
+
+		static GameObject Execute<T>(GameObject go, Action<T> call) where T : class
+		{
+			GameObject target = FindHandler<T>(go);
+			if (target != null) foreach (T h in Handlers<T>(target)) call(h);
+			return target;
+		}
+
+		static PointerEventData Data(Vector2 pos)
+		{
+			var d = new PointerEventData(EventSystem.current) { position = pos, pressPosition = pos, clickCount = 1, eligibleForClick = true, clickTime = Time.unscaledTime };
+			return d;
+		}
+
+		static Vector2 ScreenCenter(GameObject go)
+		{
+			RectTransform rt = go.transform as RectTransform;
+			Canvas canvas = go.GetComponentInParent<Canvas>();
+			if (rt == null) return Device.PointerPosition;
+			return RectTransformUtility.WorldToScreenPoint(canvas != null ? canvas.ScreenCamera : null, rt.TransformPoint(rt.rect.center));
+		}
+
+		// Device.Tap(go): press, release and click on go (or the first of its parents that handles each).
+		public static bool Tap(GameObject go)
+		{
+			if (go == null || !go.activeInHierarchy) return false;
+			PointerEventData d = Data(ScreenCenter(go));
+			d.rawPointerPress = go;
+			GameObject down = Execute<IPointerDownHandler>(go, h => h.OnPointerDown(d));
+			GameObject click = FindHandler<IPointerClickHandler>(go);
+			d.pointerPress = down != null ? down : click;
+			GameObject up = d.pointerPress != null ? Execute<IPointerUpHandler>(d.pointerPress, h => h.OnPointerUp(d)) : null;
+			if (click != null && go.activeInHierarchy) Execute<IPointerClickHandler>(click, h => h.OnPointerClick(d));
+			return down != null || up != null || click != null;
+		}
+
+		static void Tick()
+		{
+			Vector2 pos = Device.PointerPosition;
+			bool down = Device.PointerDown;
+			if (pos == s_LastPos && down == s_WasDown) return;
+			GameObject hit = Raycast(pos);
+			if (s_Data != null) { s_Data.delta = pos - s_Data.position; s_Data.position = pos; }
+			Hover(hit, pos);
+			if (down && !s_WasDown)
+			{
+				s_Data = Data(pos);
+				s_Data.rawPointerPress = hit;
+				GameObject pressed = Execute<IPointerDownHandler>(hit, h => h.OnPointerDown(s_Data));
+				s_Pressed = s_Data.pointerPress = pressed != null ? pressed : FindHandler<IPointerClickHandler>(hit);
+			}
+			else if (!down && s_WasDown && s_Data != null)
+			{
+				PointerEventData d = s_Data;
+				if (s_Pressed != null) Execute<IPointerUpHandler>(s_Pressed, h => h.OnPointerUp(d));
+				GameObject click = FindHandler<IPointerClickHandler>(hit);
+				if (click != null && click == s_Pressed) Execute<IPointerClickHandler>(click, h => h.OnPointerClick(d));
+				s_Pressed = null;
+				s_Data = null;
+			}
+			s_LastPos = pos;
+			s_WasDown = down;
+		}
+
+		// Exit for the objects the pointer left, enter for the ones it came over (with their parents).
+		static void Hover(GameObject hit, Vector2 pos)
+		{
+			if (hit == s_Hovered) return;
+			var oldChain = Chain(s_Hovered);
+			var newChain = Chain(hit);
+			PointerEventData d = s_Data ?? Data(pos);
+			d.pointerEnter = hit;
+			foreach (GameObject g in oldChain) if (g != null && !newChain.Contains(g)) foreach (IPointerExitHandler h in Handlers<IPointerExitHandler>(g)) h.OnPointerExit(d);
+			foreach (GameObject g in newChain) if (!oldChain.Contains(g)) foreach (IPointerEnterHandler h in Handlers<IPointerEnterHandler>(g)) h.OnPointerEnter(d);
+			s_Hovered = hit;
+		}
+
+		static List<GameObject> Chain(GameObject go)
+		{
+			var list = new List<GameObject>();
+			for (Transform t = go != null ? go.transform : null; t != null; t = t.parent) list.Add(t.gameObject);
+			return list;
+		}
+	}
+}
