@@ -1,0 +1,135 @@
+// Stand-in for UnityEngine.Animator: keeps its parameters and the last played or triggered state per
+// layer; the state's time advances each frame (and on Update), so waits on normalizedTime end.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+	public class Animator : Behaviour
+	{
+		class Layer { public string State; public float Time; }
+
+		public float speed = 1f;
+		public bool keepAnimatorControllerStateOnDisable;
+		public bool applyRootMotion;
+		public Avatar avatar = new Avatar();
+		RuntimeAnimatorController m_Controller;
+		Animator m_Self;
+		Dictionary<string, object> m_Params;
+		Dictionary<int, Layer> m_Layers;
+
+		public RuntimeAnimatorController runtimeAnimatorController
+		{
+			get { return m_Controller != null ? m_Controller : m_Controller = new RuntimeAnimatorController(); }
+			set { m_Controller = value; }
+		}
+
+		// Runtime state belongs to this instance only (a copied component starts afresh, as in Unity).
+		void Init()
+		{
+			if (ReferenceEquals(m_Self, this)) return;
+			m_Self = this;
+			m_Params = new Dictionary<string, object>();
+			m_Layers = new Dictionary<int, Layer>();
+			FrameHook.Add(this, () => { if (isActiveAndEnabled) Update(Time.deltaTime); });
+		}
+
+		Layer GetLayer(int layer)
+		{
+			Init();
+			Layer l;
+			if (!m_Layers.TryGetValue(layer, out l))
+			{
+				var first = runtimeAnimatorController.animationClips.FirstOrDefault(c => c != null);
+				m_Layers[layer] = l = new Layer { State = first != null ? first.name : "" };
+			}
+			return l;
+		}
+
+		AnimationClip Clip(string state)
+		{
+			return runtimeAnimatorController.animationClips.FirstOrDefault(c => c != null && c.name == state);
+		}
+
+		float Length(string state)
+		{
+			var c = Clip(state);
+			return c != null && c.length > 0f ? c.length : 1f;
+		}
+
+		public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
+		{
+			var l = GetLayer(Math.Max(layer, 0));
+			if (float.IsNegativeInfinity(normalizedTime) && l.State == stateName) return;
+			l.State = stateName;
+			l.Time = float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime * Length(stateName);
+		}
+
+		public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
+		{
+			var c = runtimeAnimatorController.animationClips.FirstOrDefault(x => x != null && StringToHash(x.name) == stateNameHash);
+			Play(c != null ? c.name : GetLayer(Math.Max(layer, 0)).State, layer, float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime);
+		}
+
+		public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity)
+		{
+			Play(stateName, layer, normalizedTimeOffset);
+		}
+
+		/// <summary>With no state machine here, a trigger enters the state named like it (a clip of the
+		/// controller whose name matches ignoring case, else the trigger's own name).</summary>
+		public void SetTrigger(string name)
+		{
+			Init();
+			m_Params[name] = true;
+			var c = runtimeAnimatorController.animationClips.FirstOrDefault(x => x != null && string.Equals(x.name, name, StringComparison.OrdinalIgnoreCase));
+			Play(c != null ? c.name : name, 0, 0f);
+		}
+
+		public void ResetTrigger(string name) { Init(); m_Params[name] = false; }
+		public void SetBool(string name, bool value) { Init(); m_Params[name] = value; }
+		public void SetInteger(string name, int value) { Init(); m_Params[name] = value; }
+		public void SetFloat(string name, float value) { Init(); m_Params[name] = value; }
+		public bool GetBool(string name) { return Get(name) is bool b && b; }
+		public int GetInteger(string name) { return Get(name) is int i ? i : 0; }
+		public float GetFloat(string name) { return Get(name) is float f ? f : 0f; }
+		object Get(string name) { Init(); object v; return m_Params.TryGetValue(name, out v) ? v : null; }
+
+		public bool HasState(int layerIndex, int stateID)
+		{
+			return runtimeAnimatorController.animationClips.Any(c => c != null && StringToHash(c.name) == stateID);
+		}
+
+		/// <summary>Advances every layer's state time by deltaTime times speed.</summary>
+		public void Update(float deltaTime)
+		{
+			Init();
+			foreach (var l in m_Layers.Values) l.Time += deltaTime * speed;
+		}
+
+		public void Rebind() { Init(); m_Layers.Clear(); }
+
+		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+		{
+			var l = GetLayer(layerIndex);
+			var c = Clip(l.State);
+			float length = Length(l.State);
+			return new AnimatorStateInfo(l.State, length, l.Time / length, c != null && c.isLooping, speed);
+		}
+
+		public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex)
+		{
+			var l = GetLayer(layerIndex);
+			var c = Clip(l.State);
+			if (c == null) { c = new AnimationClip(); c.name = l.State; }
+			return new[] { new AnimatorClipInfo(c, 1f) };
+		}
+
+		public void MatchTarget(Vector3 matchPosition, Quaternion matchRotation, AvatarTarget targetBodyPart, MatchTargetWeightMask weightMask, float startNormalizedTime, float targetNormalizedTime = 1f)
+		{
+		}
+
+		public static int StringToHash(string name) { return name == null ? 0 : name.GetHashCode(); }
+	}
+}

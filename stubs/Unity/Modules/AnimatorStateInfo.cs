@@ -1,0 +1,34 @@
+// Stand-in for UnityEngine.AnimatorStateInfo and AnimatorClipInfo: a snapshot of an Animator layer.
+namespace UnityEngine
+{
+	public struct AnimatorStateInfo
+	{
+		readonly string m_Name;
+		public readonly float length;
+		public readonly float normalizedTime;
+		public readonly bool loop;
+		public readonly float speed;
+
+		internal AnimatorStateInfo(string name, float length, float normalizedTime, bool loop, float speed)
+		{
+			m_Name = name ?? ""; this.length = length; this.normalizedTime = normalizedTime; this.loop = loop; this.speed = speed;
+		}
+
+		public int shortNameHash { get { return Animator.StringToHash(m_Name); } }
+
+		/// <summary>True for the state's name, also given as "Layer.State".</summary>
+		public bool IsName(string name)
+		{
+			return name == m_Name || (name != null && name.EndsWith("." + m_Name));
+		}
+	}
+
+	public struct AnimatorClipInfo
+	{
+		readonly AnimationClip m_Clip;
+		readonly float m_Weight;
+		internal AnimatorClipInfo(AnimationClip clip, float weight) { m_Clip = clip; m_Weight = weight; }
+		public AnimationClip clip { get { return m_Clip; } }
+		public float weight { get { return m_Weight; } }
+	}
+}

@@ -1,0 +1,42 @@
+// Stand-in for UnityEngine.AudioSource and AudioListener: silent; a played clip counts as playing for
+// its length (unless looping), then stops.
+namespace UnityEngine
+{
+	public class AudioSource : Behaviour
+	{
+		public AudioClip clip;
+		public float volume = 1f, pitch = 1f;
+		public bool loop, mute, playOnAwake = true;
+		float m_Time;
+		bool m_Playing;
+
+		public float time { get { return m_Time; } set { m_Time = value; } }
+		public bool isPlaying { get { return m_Playing; } }
+
+		public void Play()
+		{
+			if (clip == null) return;
+			m_Playing = true;
+			FrameHook.Add(this, Tick);
+		}
+
+		public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { }
+		public void Stop() { m_Playing = false; m_Time = 0f; }
+		public void Pause() { m_Playing = false; }
+		public void UnPause() { if (clip != null) m_Playing = true; }
+
+		void Tick()
+		{
+			if (!m_Playing || !isActiveAndEnabled) return;
+			m_Time += Time.deltaTime * Mathf.Abs(pitch);
+			float length = clip != null && clip.length > 0f ? clip.length : 1f;
+			if (m_Time < length) return;
+			if (loop) m_Time %= length;
+			else Stop();
+		}
+	}
+
+	public class AudioListener : Behaviour
+	{
+	}
+}
