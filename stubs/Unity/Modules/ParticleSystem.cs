@@ -13,7 +13,6 @@ namespace UnityEngine
 		{
 			public ParticleSystemCurveMode mode;
 			public float constantMin, constantMax, curveMultiplier;
-			public AnimationCurve curve;
 			public MinMaxCurve(float constant) : this() { constantMin = constantMax = constant; }
 			public MinMaxCurve(float min, float max) : this() { mode = ParticleSystemCurveMode.TwoConstants; constantMin = min; constantMax = max; }
 			public float constant { get { return constantMax; } set { constantMin = constantMax = value; } }

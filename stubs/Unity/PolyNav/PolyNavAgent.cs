@@ -1,6 +1,0 @@
-// Stand-in for PolyNav's PolyNavAgent (2D polygon navigation): only the component type is used.
-using UnityEngine;
-
-public class PolyNavAgent : MonoBehaviour
-{
-}
