@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.Purchasing.MiniJson;
+using UnityEngine.Purchasing;
 
 public class AppsFlyerTrackerAdapter : ITrackerAdapter {
 	private string APP_DEV_KEY = "YOUR_APPSFLYER_DEV_KEY";
@@ -44,7 +44,7 @@ public class AppsFlyerTrackerAdapter : ITrackerAdapter {
 		// "af_complenet_puzzle_12".
 		App.OnLevelWin += () => this.Track( "af_complenet_puzzle_" + App.User.Progress );
 		App.OnBuyTurnsPushed += () => this.Track( "af_buy_turns_tap" );
-		App.OnLifeSended += () => this.Track( "af_sent_lives" );
+		App.OnLifesSent += () => this.Track( "af_sent_lives" );
 		App.OnPopupOpened += popup => {
 			if ( popup && popup.GetComponent<BankPopup>() != null ) {
 				this.Track( "af_tap_bank" );

@@ -111,7 +111,7 @@ public class BotManager : MonoBehaviour
 		if (config.runId == null)
 			config.runId = new System.Random().Next().ToString();
 		App.Log(this, "starting run {0}, {1} levels", config.runId, config.levels.Count);
-		App.OnBotRunStarted(config.runId);
+		App.OnBotRunStarted.Invoke(config.runId);
 
 		App.OnMapOpened += RunAgainOrFinish;
 		App.OnPopupOpened += OnPopupOpened;
@@ -263,7 +263,7 @@ public class BotManager : MonoBehaviour
 			App.OnMapOpened -= RunAgainOrFinish;
 			App.OnLevelBoardChanged -= OnLevelBoardChanged;
 			App.OnPopupOpened -= OnPopupOpened;
-			App.OnBotRunFinished();
+			App.OnBotRunFinished.Invoke();
 		}
 	}
 

@@ -61,7 +61,7 @@ public class BuildPanel : BasePanel
 		{
 			this.m_CurrentStatable.PlayGlowAnimation(false);
 		}
-		App.OnDecorRestoreBegin(statable.DecorID);
+		App.OnDecorRestoreBegin.Invoke(statable.DecorID);
 		this.Sequence.Clear();
 		this.m_PrevStateIndex = statable.CurrentStateIndex;
 		this.m_CurrentStatable = statable;

@@ -65,7 +65,7 @@ public class CutsceneManager : MonoBehaviour
         App.UI.Get<DailyPanel>().Require(this, -1);
         App.MapManager.CameraTouchControl.StopAllCoroutines();//Отключим инерцию
         App.MapManager.CameraTouchControl.ResetZoomToDefault();//Сбросим до дефолтного
-        App.OnCutsceneBegin();
+        App.OnCutsceneBegin.Invoke();
         while (timelineQueue.Count > 0)
         {
             TimelinePlayableController timeline = timelineQueue.Dequeue();
@@ -112,7 +112,7 @@ public class CutsceneManager : MonoBehaviour
         App.UI.ResetAll(this);
         IsTimelinePlaying = false;
         App.Log(this, "PlayTimelineCoroutine#Complete");
-        App.OnCutsceneComplete();
+        App.OnCutsceneComplete.Invoke();
     }
     private Queue<ICutscenePlayback> queue = new Queue<ICutscenePlayback>();
     /// <summary>
@@ -167,7 +167,7 @@ public class CutsceneManager : MonoBehaviour
     {
         App.Log(this, "PlayCoroutine#start");
         IsTimelinePlaying = true;
-        App.OnCutsceneBegin();
+        App.OnCutsceneBegin.Invoke();
         // Each step is awaited in turn, so steps play strictly one after another.
         yield return new Matte(true).Play(); //Show Matte
         while (queue.Count > 0)
@@ -180,7 +180,7 @@ public class CutsceneManager : MonoBehaviour
         yield return new WaitForSeconds(0.5f);
 
         IsTimelinePlaying = false;
-        App.OnCutsceneComplete(); //Allow scripts to run
+        App.OnCutsceneComplete.Invoke(); //Allow scripts to run
         App.Log(this, "PlayCoroutine#finish");
 
     }

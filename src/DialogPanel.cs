@@ -3,7 +3,7 @@ using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
-using Mouse.DialogBehaviour;
+using static Mouse.DialogBehaviour;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.UI;

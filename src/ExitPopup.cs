@@ -53,13 +53,13 @@ public class ExitPopup: BasePopup
             Target1.gameObject.SetActive(true);
             Target1.Refresh(target1.Target);
             // A count of zero or less shows the goal as done.
-            Target1.SetStatus(target1.Count > 0 ? BoardTargetView.Status.progress : BoardTargetView.Status.done);
+            Target1.SetStatus(target1.Count > 0 ? BoardTargetView.Status.None : BoardTargetView.Status.Good);
         }
         if (target2.gameObject.activeInHierarchy)
         {
             Target2.gameObject.SetActive(true);
             Target2.Refresh(target2.Target);
-            Target2.SetStatus(target2.Count > 0 ? BoardTargetView.Status.progress : BoardTargetView.Status.done);
+            Target2.SetStatus(target2.Count > 0 ? BoardTargetView.Status.None : BoardTargetView.Status.Good);
         }
     }
 

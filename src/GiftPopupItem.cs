@@ -127,7 +127,7 @@ public class GiftPopupItem : MonoBehaviour
 		
 		int desiredResolutionPerCurve = 100;
 		Vector3[] path = new Vector3[4] {origin, controlPoint, controlPoint_2, destination};
-		Vector3[] bezierCurve = BezierCurveUtil.GetBezierCurve(path, desiredResolutionPerCurve);
+		Vector3[] bezierCurve = BezierCurveUtil.GetBezierCurve(path, desiredResolutionPerCurve, false);
 		// 100 curve points are resampled down to 20 for the tween path.
 		Vector3[] curvePointsArray = BezierCurveUtil.ResampleBezierCurve(bezierCurve, desiredResolutionPerCurve / 5);
 		

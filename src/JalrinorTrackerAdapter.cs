@@ -572,7 +572,7 @@ public class JalrinorTrackerAdapter : JalrinorTrackerAdapterBase, ITrackerAdapte
 		var source = popup;
 		// Sources not listed below leave the location empty.
 		string locationName = "";
-		if (source.Source == LifePopup.SourceEnum.ExitPopup) {
+		if (source.Source == LifePopup.SourceEnum.LivePanel) {
 			locationName = R.live;
 		}
 		if (source.Source == LifePopup.SourceEnum.PlayPanel) {
@@ -596,7 +596,7 @@ public class JalrinorTrackerAdapter : JalrinorTrackerAdapterBase, ITrackerAdapte
 		}
 		var source = popup;
 		string locationName = "";
-		if (source.Source == LifePopup.SourceEnum.ExitPopup) {
+		if (source.Source == LifePopup.SourceEnum.LivePanel) {
 			locationName = R.live;
 		}
 		if (source.Source == LifePopup.SourceEnum.PlayPanel) {

@@ -548,7 +548,7 @@ public class LevelManager : MonoBehaviour
 		try
 		{
 			this.MatchCombo++;
-			Management.Audio.Play(GetMatchComboAudio(), volume: 0.05f, withPitch: true);
+			Management.Audio.Play(GetMatchComboAudio(), 0.05f);
 			App.OnLevelMatch.Invoke(match);
 		}
 		finally

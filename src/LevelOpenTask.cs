@@ -27,7 +27,7 @@ public class LevelOpenTask : ITask {
 		if ( App.User.NumLifesUnlim == 0 )
 			--App.User.NumLifes;
 
-		App.OnLevelBegin();
+		App.OnLevelBegin.Invoke();
 
 		return App.Do( new SaveTask() );
 	}

@@ -113,7 +113,7 @@ public class LevelPanelBooster : MonoBehaviour
 
       if (isReadyToFly)
       {
-        App.OnLevelHammerSelected();
+        App.OnLevelHammerSelected.Invoke();
       }
     }
   }

@@ -188,14 +188,14 @@ public class LosePopup : BasePopup
 		{
 			m_TargetsViewList[0].gameObject.SetActive(true);
 			m_TargetsViewList[0].Refresh(targets[0]);
-			m_TargetsViewList[0].SetStatus(targets[0].amount > 0 ? BoardTargetView.Status.Complete : BoardTargetView.Status.Failed);
+			m_TargetsViewList[0].SetStatus(targets[0].amount > 0 ? BoardTargetView.Status.Good : BoardTargetView.Status.Bad);
 		}
 
 		if (targets.Count > 1)
 		{
 			m_TargetsViewList[1].gameObject.SetActive(true);
 			m_TargetsViewList[1].Refresh(targets[1]);
-			m_TargetsViewList[1].SetStatus(targets[1].amount > 0 ? BoardTargetView.Status.Complete : BoardTargetView.Status.Failed);
+			m_TargetsViewList[1].SetStatus(targets[1].amount > 0 ? BoardTargetView.Status.Good : BoardTargetView.Status.Bad);
 		}
 	}
 
@@ -206,7 +206,7 @@ public class LosePopup : BasePopup
 
 	IEnumerator OnPlayButtonCoroutine()
 	{
-		App.OnBuyTurnsPushed();
+		App.OnBuyTurnsPushed.Invoke();
 		// Buttons stay disabled until the purchase task finishes, whether it succeeds or fails.
 		interactable = false;
 

@@ -54,7 +54,7 @@ public class MailboxManager : MonoBehaviour {
 			List<UserMail> mails = null;
 			// Fetched mails are removed on the server before being kept locally; an empty list
 			// ends the chain without a remove call.
-			yield return App.ServerManager.PostMailGet().Then(list => {
+			yield return App.ServerManager.PostMailGet().Then((List<UserMail> list) => {
 				if (list.Count == 0)
 					return null;
 

@@ -37,7 +37,7 @@ public class MapManager : MonoBehaviour {
 			// Assumes a PlayerController exists in the loaded map.
 			FocusTo(FindObjectOfType<PlayerController>().transform.position, 0f);
 			App.UI.Get<LoadPanel>().Close(0f).Then(() => {
-				App.OnMapOpened();
+				App.OnMapOpened.Invoke();
 			})
 			.Catch(_ => {
 				App.LogWarning(this, "couldn't open map");
@@ -61,7 +61,7 @@ public class MapManager : MonoBehaviour {
 		App.UI.Get<CoinPanel>().Require(this, 1, false);
 		App.UI.Get<QuestsPanel>().Require(this, 1, false);
 
-		App.OnMapOpening();
+		App.OnMapOpening.Invoke();
 
 		// With NoMap the scene is never loaded, so OnMapOpened fires as soon as the load panel
 		// closes.
@@ -70,7 +70,7 @@ public class MapManager : MonoBehaviour {
 		}
 
 		App.UI.Get<LoadPanel>().Close(0f).Then(() => {
-			App.OnMapOpened();
+			App.OnMapOpened.Invoke();
 		}).Catch(_ => {
 			App.LogWarning(this, "couldn't open map");
 		});

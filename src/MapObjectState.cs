@@ -375,7 +375,7 @@ public class MapObjectState : MonoBehaviour
 
     TrackEntry state = spineFX.SkeletonAnimation.AnimationState.GetCurrent(0);
 
-    spineFX.JumpToTime(spineFX.SkeletonAnimation, 0, 0f);
+    spineFX.JumpToTime(spineFX.SkeletonAnimation, 0, 0f, false, false);
 
     yield return new WaitForSeconds(state.AnimationEnd * (1f + (1f - spineFX.SkeletonAnimation.timeScale)) * 0.99f);
 

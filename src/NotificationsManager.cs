@@ -26,7 +26,7 @@ public class NotificationsManager : MonoBehaviour {
 		// The last opened notification overwrites the stored referral, even with null.
 		if (!string.IsNullOrEmpty(referral)) {
 			App.Log(this, "Referral: " + referral);
-			App.OnReferralObtained();
+			App.OnReferralObtained.Invoke();
 		}
 	}
 

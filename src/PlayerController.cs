@@ -53,7 +53,7 @@ public class PlayerController : Character {
     
     void PointAction() {
         var action = m_PrevPoint.GetComponent<MPAction>();
-        if (action != null && action.Action == MPAction.ActionType.Say) { Say(
+        if (action != null && action.Action == MPAction.ActionType.Speech) { Say(
             App.Translate(action.Argument), 2f
             ); }
     }

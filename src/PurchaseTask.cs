@@ -30,9 +30,9 @@ public class PurchaseTask : AppTask {
 							App.OfferManager.Refresh();
 						}
 
-						App.OnPurchaseReal( this.Product, p );
+						App.OnPurchaseReal.Invoke( this.Product, p );
 					}, e => {
-						App.OnPurchaseFailed( this.Product, e.Message );
+						App.OnPurchaseFailed.Invoke( this.Product, e.Message );
 						// Rethrows so the purchase promise stays rejected and the lock panel's
 						// error handler runs.
 						throw e;
@@ -69,7 +69,7 @@ public class PurchaseTask : AppTask {
 				App.User.GetItem( item.ID ).Amount += item.Amount;
 
 			App.Do( new SaveTask() );
-			App.OnPurchase( this.Product );
+			App.OnPurchase.Invoke( this.Product );
 
 			this.Promise.Fulfill();
 		}

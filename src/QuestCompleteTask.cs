@@ -35,11 +35,11 @@ public class QuestCompleteTask : ITask {
 				App.User.GetItem( item.ID ).Amount += item.Amount;
 			}
 
-			App.OnQuestChange( this.quest );
+			App.OnQuestChange.Invoke( this.quest );
 
 			// Only hidden quests whose Prev is this quest get started.
 			IEnumerable<UserQuest> nextQuests = App.User.Quests
-					.Where( q => ( q.State == UserQuest.QuestState.Hide ) && ( q.Prev == this.quest.ID ) );
+					.Where( q => ( q.State == UserQuest.QuestState.Unstarted ) && ( q.Prev == this.quest.ID ) );
 
 			App.Log( this, nextQuests.Count().ToString() );
 
@@ -48,7 +48,7 @@ public class QuestCompleteTask : ITask {
 			foreach ( var nextQuest in nextQuests ) {
 				App.Log( this, nextQuest.ID );
 				nextQuest.State = UserQuest.QuestState.Started;
-				App.OnQuestChange( nextQuest );
+				App.OnQuestChange.Invoke( nextQuest );
 			}
 
 			return App.Do( new SaveTask() );

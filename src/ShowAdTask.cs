@@ -12,9 +12,9 @@ public class ShowAdTask : AppTask {
 
 	public override IEnumerator Run() {
 		Promise<AdResult> promise = App.AdManager.ShowAd( this.Placement );
-		App.OnAdStart( this.Placement );
+		App.OnAdStart.Invoke( this.Placement );
 		// OnAdResult is attached to this task's promise, so it fires only for a rewarded result.
-		this.Promise.Then( App.OnAdResult, null );
+		this.Promise.Then<AdResult>( App.OnAdResult.Invoke, null );
 
 		AdResult result = null;
 		System.Exception error = null;

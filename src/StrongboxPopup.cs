@@ -150,7 +150,7 @@ public class StrongboxPopup : BasePopup
             // animation must use the cat and money text that were on screen.
             bool wasFilled = Filled;
             App.StrongboxManager.BuyStrongbox()
-                .Then(amount => StartCoroutine(BuyAnimationCoroutine(wasFilled, amount)))
+                .Then((int amount) => StartCoroutine(BuyAnimationCoroutine(wasFilled, amount)))
                 .Catch(_ =>
                 {
                     bool interact = true;

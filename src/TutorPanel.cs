@@ -184,7 +184,7 @@ public class TutorPanel : BasePanel
 
     private IEnumerator WaitForUserInput(TriggerActionTutor.Info info)
     {
-        App.OnTutorStepBegin(info.Name);
+        App.OnTutorStepBegin.Invoke(info.Name);
 
         // Input is unlocked while waiting; a step with a Locker move locks it again afterwards.
         App.UI.IsLocked = false;
@@ -195,7 +195,7 @@ public class TutorPanel : BasePanel
         if (info == stepInfo)
             Require(this, 0);
 
-        App.OnTutorStepEnd(info.Name);
+        App.OnTutorStepEnd.Invoke(info.Name);
     }
 
     private bool IsPossible(TriggerActionTutor.Info info)

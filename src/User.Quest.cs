@@ -1,5 +1,5 @@
 using System.Linq;
-using Database;
+using static Database;
 
 /// <summary>
 /// Calss represents quest objectives for the user

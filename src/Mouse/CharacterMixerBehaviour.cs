@@ -131,7 +131,7 @@ namespace Mouse
             foreach (var item in m_Input.AnimatorActionClip) {
                 if (!item.Triggered)
                 {
-                    if (item.Type == CharacterBehaviour.AnimatorParametrsType.Bool)
+                    if (item.Type == CharacterBehaviour.AnimatorParametrsType.Boolean)
                         m_TrackBinding.AnimatorCharacter.SetBool(item.Label, bool.Parse(item.Value));
                     else if (item.Type == CharacterBehaviour.AnimatorParametrsType.Trigger && !item.Triggered)
                         m_TrackBinding.AnimatorCharacter.SetTrigger(item.Label);

@@ -166,7 +166,7 @@ public class TrackerTests : TestBase {
 		ClearUser();
 		yield return App.OpenMap();
 		// Fired by hand because opening the map in this test does not raise the event on its own.
-		App.OnMapOpened();
+		App.OnMapOpened.Invoke();
 
 		App.TriggerManager.SetSectionActive("Story", !App.Config.NoStory);
 

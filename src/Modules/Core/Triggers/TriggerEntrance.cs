@@ -20,8 +20,8 @@ namespace Modules.Core.Triggers {
             // Assigns rather than adds, replacing any existing coin count.
             App.User.NumCoins = 1000;
             App.User.Quests[0].State = UserQuest.QuestState.Started;
-            App.OnQuestChange(App.User.Quests[0]);
-            App.OnPresent(UserPresent.Initial1000);
+            App.OnQuestChange.Invoke(App.User.Quests[0]);
+            App.OnPresent.Invoke(UserPresent.Initial1000);
         }
     }
 }
