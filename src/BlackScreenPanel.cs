@@ -46,7 +46,7 @@ public class BlackScreenPanel : BasePanel
     {
         // Registered with App.UI before the tween starts; FadeOut makes the matching call with 0
         // once it ends.
-        App.UI.Get<BlackScreenPanel>().Require(this);
+        App.UI.Get<BlackScreenPanel>().Require(this, 1);
         // Always starts from fully transparent; yield the result in a coroutine to wait for the
         // fade.
         return (DOVirtual.Float(0, 1, time, v => { Value = v; }).WaitForCompletion());

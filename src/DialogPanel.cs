@@ -422,6 +422,9 @@ public class DialogPanel : BasePanel
         }
     }
 
+    // A click on the panel moves to the next phrase once the current one has come in.
+    private void Update() { if (isMouseAvailiable && Input.GetMouseButtonDown(0)) NextPhrase(); }
+
     private void NextPhrase(Action OnComplete = null)
     {
         this.isMouseAvailiable = false;

@@ -13,7 +13,7 @@ public class ShufflePanel : BasePanel {
   /// has finished.
   /// </summary>
   public YieldInstruction Show() {
-    App.UI.Get<ShufflePanel>().Require(this);
+    App.UI.Get<ShufflePanel>().Require(this, 1);
     gameObject.SetActive(true);
     return StartCoroutine(ShowCoroutine());
   }

@@ -1,0 +1,365 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Корень UI: находит панели и попапы под root (также выключенные), ведёт очередь попапов и
+/// запросы панелей.
+/// </summary>
+public class UIBase : MonoBehaviour
+{
+	/// <summary>
+	/// The canvas holding every panel and popup; its GraphicRaycaster is what IsLocked toggles.
+	/// </summary>
+	public Transform root;
+
+	/// <summary>
+	/// Open popups, queue[0] the topmost, queue[1] the one under it. A popup leaves the queue once
+	/// its hide transition has ended.
+	/// </summary>
+	public List<UIPopup> queue = new List<UIPopup>();
+
+	/// <summary>
+	/// Raised when a popup starts and when it ends a show or hide transition.
+	/// </summary>
+	public event Action<UIPopup> PopupChanged;
+
+	private readonly Dictionary<Type, UIElement> m_Found = new Dictionary<Type, UIElement>();
+	private static UIBase s_Instance;
+
+	internal static UIBase Instance
+	{
+		get { return s_Instance != null ? s_Instance : s_Instance = FindObjectOfType<UIBase>(); }
+	}
+
+	/// <summary>
+	/// True between PausePanelUpdates and ResumePanelUpdates; counters then keep what they show.
+	/// </summary>
+	public bool IsPanelUpdatesPaused { get; private set; }
+
+	/// <summary>
+	/// The panel or popup of type T under root, active or not, also by a base type
+	/// (Get&lt;MoneyPanel&gt; finds CoinPanel). The one nearest to root wins, then an exact type.
+	/// </summary>
+	public T Get<T>() where T : UIElement
+	{
+		UIElement found;
+		if (m_Found.TryGetValue(typeof(T), out found) && found != null)
+		{
+			return (T)found;
+		}
+		T best = null;
+		int bestDepth = int.MaxValue;
+		foreach (T element in root.GetComponentsInChildren<T>(true))
+		{
+			int depth = 0;
+			for (Transform t = element.transform; t != root && t != null; t = t.parent)
+			{
+				depth++;
+			}
+			if (depth < bestDepth || (depth == bestDepth && element.GetType() == typeof(T) && best.GetType() != typeof(T)))
+			{
+				best = element;
+				bestDepth = depth;
+			}
+		}
+		if (best != null)
+		{
+			m_Found[typeof(T)] = best;
+		}
+		return best;
+	}
+
+	public UIPopup GetTopmostPopup()
+	{
+		return queue.Count > 0 ? queue[0] : null;
+	}
+
+	/// <summary>
+	/// Drops every Require that owner made, on every panel under root.
+	/// </summary>
+	public void ResetAll(object owner)
+	{
+		foreach (UIPanel panel in root.GetComponentsInChildren<UIPanel>(true))
+		{
+			panel.Drop(owner);
+		}
+	}
+
+	public void PausePanelUpdates()
+	{
+		IsPanelUpdatesPaused = true;
+		Get<LifePanel>().Paused = true;
+	}
+
+	public void ResumePanelUpdates()
+	{
+		IsPanelUpdatesPaused = false;
+		Get<LifePanel>().Paused = false;
+		Get<ScorePanel>().Sync();
+	}
+
+	internal void OnElementChanged(UIElement element)
+	{
+		var popup = element as UIPopup;
+		bool hidden = !element.IsShow && !element.IsTransit;
+		if (popup == null)
+		{
+			// A panel that has finished hiding gives up what it required of other panels.
+			if (hidden)
+			{
+				ResetAll(element);
+			}
+			return;
+		}
+		if (hidden)
+		{
+			queue.Remove(popup);
+			popup.Shade(false);
+			UpdateShades();
+			popup.Hidden();
+		}
+		if (PopupChanged != null)
+		{
+			PopupChanged(popup);
+		}
+	}
+
+	internal void Push(UIPopup popup)
+	{
+		queue.Remove(popup);
+		queue.Insert(0, popup);
+		// Drawn above every other element under root.
+		popup.transform.SetAsLastSibling();
+		UpdateShades();
+	}
+
+	private void UpdateShades()
+	{
+		// Every popup under the topmost one is told it is shaded.
+		for (int i = 0; i < queue.Count; i++)
+		{
+			queue[i].Shade(i > 0);
+		}
+	}
+
+	/// <summary>
+	/// Base of every panel and popup: a transition runs Show or Hide to its end, or until the
+	/// opposite state is asked for, on the UI object so that hiding can switch this object off.
+	/// </summary>
+	public abstract class UIElement : MonoBehaviour
+	{
+		private bool? m_Target;
+		private bool m_Reached;
+		private bool m_Transit;
+
+		/// <summary>
+		/// True while the asked state is shown; before any request it is whether the object is on.
+		/// </summary>
+		public bool IsShow
+		{
+			get { return m_Target ?? gameObject.activeSelf; }
+		}
+
+		public bool IsTransit
+		{
+			get { return m_Transit; }
+		}
+
+		/// <summary>
+		/// Set by the last request: the transition should skip its animation.
+		/// </summary>
+		protected bool Immediately { get; private set; }
+
+		protected virtual IEnumerator Show()
+		{
+			yield break;
+		}
+
+		protected virtual IEnumerator Hide()
+		{
+			yield break;
+		}
+
+		public bool Contains(Transform target)
+		{
+			return target != null && target.IsChildOf(transform);
+		}
+
+		protected void SetShow(bool show, bool immediately)
+		{
+			if (m_Target == null)
+			{
+				m_Reached = gameObject.activeSelf;
+			}
+			m_Target = show;
+			Immediately = immediately;
+			if (m_Transit || show == m_Reached)
+			{
+				return;
+			}
+			m_Transit = true;
+			if (show)
+			{
+				gameObject.SetActive(true);
+			}
+			MonoBehaviour host = Instance != null ? (MonoBehaviour)Instance : this;
+			host.StartCoroutine(Transit());
+		}
+
+		private IEnumerator Transit()
+		{
+			while (m_Target.Value != m_Reached)
+			{
+				bool show = m_Target.Value;
+				if (show)
+				{
+					gameObject.SetActive(true);
+				}
+				Changed();
+				// Nested enumerators are stepped here, so a request for the other state cuts the
+				// running one short and an exception ends only this transition.
+				var stack = new Stack<IEnumerator>();
+				stack.Push(show ? Show() : Hide());
+				while (stack.Count > 0 && m_Target.Value == show)
+				{
+					IEnumerator top = stack.Peek();
+					bool next;
+					try
+					{
+						next = top.MoveNext();
+					}
+					catch (Exception e)
+					{
+						Debug.LogException(e);
+						break;
+					}
+					if (!next)
+					{
+						stack.Pop();
+					}
+					else if (top.Current is IEnumerator)
+					{
+						stack.Push((IEnumerator)top.Current);
+					}
+					else
+					{
+						yield return top.Current;
+					}
+				}
+				m_Reached = show;
+				if (!show && m_Target.Value == false)
+				{
+					gameObject.SetActive(false);
+				}
+			}
+			m_Transit = false;
+			Changed();
+		}
+
+		private void Changed()
+		{
+			if (Instance != null)
+			{
+				Instance.OnElementChanged(this);
+			}
+		}
+	}
+
+	/// <summary>
+	/// A popup is yieldable: `yield return popup.Open()` waits until it has closed again.
+	/// </summary>
+	public abstract class UIPopup : UIElement, IEnumerator
+	{
+		/// <summary>
+		/// Puts the popup on top of the queue and shows it. No caller relies on invokeCallback:
+		/// App.OnPopupOpened and OnPopupClosed are raised for every popup either way.
+		/// </summary>
+		public UIPopup Open(bool invokeCallback = true)
+		{
+			if (Instance != null)
+			{
+				Instance.Push(this);
+			}
+			SetShow(true, false);
+			return this;
+		}
+
+		public void Close()
+		{
+			SetShow(false, false);
+		}
+
+		/// <summary>
+		/// Told true while another popup lies over this one, false when it is on top again.
+		/// </summary>
+		public virtual void Shade(bool value)
+		{
+		}
+
+		internal virtual void Hidden()
+		{
+		}
+
+		object IEnumerator.Current
+		{
+			get { return null; }
+		}
+
+		bool IEnumerator.MoveNext()
+		{
+			return IsShow || IsTransit;
+		}
+
+		void IEnumerator.Reset()
+		{
+		}
+	}
+
+	/// <summary>
+	/// A panel is shown by what its owners require of it: the request with the largest magnitude
+	/// wins, among equal ones the latest; a positive winner shows, a negative one hides, none
+	/// leaves the panel as the scene had it. Value 0 withdraws the owner's request.
+	/// </summary>
+	public abstract class UIPanel : UIElement
+	{
+		private readonly List<KeyValuePair<object, int>> m_Requests = new List<KeyValuePair<object, int>>();
+		private bool? m_Default;
+
+		protected void Request(object owner, int value, bool immediately)
+		{
+			if (m_Default == null)
+			{
+				m_Default = IsShow;
+			}
+			m_Requests.RemoveAll(x => x.Key == owner);
+			if (value != 0)
+			{
+				m_Requests.Add(new KeyValuePair<object, int>(owner, value));
+			}
+			Apply(immediately);
+		}
+
+		internal void Drop(object owner)
+		{
+			if (m_Requests.RemoveAll(x => x.Key == owner) > 0)
+			{
+				Apply(false);
+			}
+		}
+
+		private void Apply(bool immediately)
+		{
+			int winner = 0;
+			foreach (var request in m_Requests)
+			{
+				if (Math.Abs(request.Value) >= Math.Abs(winner))
+				{
+					winner = request.Value;
+				}
+			}
+			SetShow(winner == 0 ? m_Default.Value : winner > 0, immediately);
+		}
+	}
+}
