@@ -40,7 +40,8 @@ public class UIBase : MonoBehaviour
 
 	/// <summary>
 	/// The panel or popup of type T under root, active or not, also by a base type
-	/// (Get&lt;MoneyPanel&gt; finds CoinPanel). The one nearest to root wins, then an exact type.
+	/// (Get&lt;MoneyPanel&gt; finds CoinPanel). Of several, the one nearest to root wins, then an
+	/// active one, then one of exactly T.
 	/// </summary>
 	public T Get<T>() where T : UIElement
 	{
@@ -49,22 +50,25 @@ public class UIBase : MonoBehaviour
 		{
 			return (T)found;
 		}
+		T[] all = root.GetComponentsInChildren<T>(true);
 		T best = null;
-		int bestDepth = int.MaxValue;
-		foreach (T element in root.GetComponentsInChildren<T>(true))
+		int bestRank = int.MaxValue;
+		foreach (T element in all)
 		{
-			int depth = 0;
+			int rank = 0;
 			for (Transform t = element.transform; t != root && t != null; t = t.parent)
 			{
-				depth++;
+				rank += 4;
 			}
-			if (depth < bestDepth || (depth == bestDepth && element.GetType() == typeof(T) && best.GetType() != typeof(T)))
+			rank += (element.gameObject.activeInHierarchy ? 0 : 2) + (element.GetType() == typeof(T) ? 0 : 1);
+			if (rank < bestRank)
 			{
 				best = element;
-				bestDepth = depth;
+				bestRank = rank;
 			}
 		}
-		if (best != null)
+		// Only a sole match is kept: with several, which one wins can change with what is shown.
+		if (all.Length == 1)
 		{
 			m_Found[typeof(T)] = best;
 		}
@@ -150,16 +154,17 @@ public class UIBase : MonoBehaviour
 	/// </summary>
 	public abstract class UIElement : MonoBehaviour
 	{
-		private bool? m_Target;
+		private bool m_Target;
 		private bool m_Reached;
 		private bool m_Transit;
 
 		/// <summary>
-		/// True while the asked state is shown; before any request it is whether the object is on.
+		/// The state asked for while a transition runs, else whether the object is on (it may also
+		/// be switched directly, as timelines do).
 		/// </summary>
 		public bool IsShow
 		{
-			get { return m_Target ?? gameObject.activeSelf; }
+			get { return m_Transit ? m_Target : gameObject.activeSelf; }
 		}
 
 		public bool IsTransit
@@ -189,13 +194,14 @@ public class UIBase : MonoBehaviour
 
 		protected void SetShow(bool show, bool immediately)
 		{
-			if (m_Target == null)
-			{
-				m_Reached = gameObject.activeSelf;
-			}
 			m_Target = show;
 			Immediately = immediately;
-			if (m_Transit || show == m_Reached)
+			if (m_Transit)
+			{
+				return;
+			}
+			m_Reached = gameObject.activeSelf;
+			if (show == m_Reached)
 			{
 				return;
 			}
@@ -210,9 +216,9 @@ public class UIBase : MonoBehaviour
 
 		private IEnumerator Transit()
 		{
-			while (m_Target.Value != m_Reached)
+			while (m_Target != m_Reached)
 			{
-				bool show = m_Target.Value;
+				bool show = m_Target;
 				if (show)
 				{
 					gameObject.SetActive(true);
@@ -222,7 +228,7 @@ public class UIBase : MonoBehaviour
 				// running one short and an exception ends only this transition.
 				var stack = new Stack<IEnumerator>();
 				stack.Push(show ? Show() : Hide());
-				while (stack.Count > 0 && m_Target.Value == show)
+				while (stack.Count > 0 && m_Target == show)
 				{
 					IEnumerator top = stack.Peek();
 					bool next;
@@ -249,7 +255,7 @@ public class UIBase : MonoBehaviour
 					}
 				}
 				m_Reached = show;
-				if (!show && m_Target.Value == false)
+				if (!show && !m_Target)
 				{
 					gameObject.SetActive(false);
 				}
