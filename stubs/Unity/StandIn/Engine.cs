@@ -60,7 +60,7 @@ namespace UnityEngine.StandIn
 				{
 					s_Operations.Remove(op);
 					op.m_Activate?.Invoke();
-					op.Finish();
+					op.SetDone();
 				}
 			Safe(FrameStarted);
 			RunStarts();

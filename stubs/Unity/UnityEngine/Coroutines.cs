@@ -91,7 +91,7 @@ namespace UnityEngine
 		internal AsyncOperation() { }
 		internal AsyncOperation(Action activate) { m_Activate = activate; progress = 0.9f; Engine.s_Operations.Add(this); }
 		// Completes the operation: done, progress 1, completed raised.
-		internal void Finish()
+		internal void SetDone()
 		{
 			if (isDone) return;
 			isDone = true; progress = 1;
