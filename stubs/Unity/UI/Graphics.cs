@@ -1,5 +1,6 @@
 // Stand-in for uGUI's drawing side (UnityEngine.UI.Graphic, MaskableGraphic, Image, UIBehaviour)
 // and for UnityEngine.Canvas, CanvasGroup, RenderMode: they keep their values; nothing is drawn.
+using DG.Tweening;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.EventSystems
@@ -71,9 +72,9 @@ namespace UnityEngine.UI
 		// Fades color's alpha over time (the stand-in has no separate CanvasRenderer alpha).
 		public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
 		{
-			DG.Tweening.DOTween.Kill(this);
+			DOTween.Kill(this);
 			if (duration <= 0f) { Color c = color; c.a = alpha; color = c; return; }
-			DG.Tweening.ShortcutExtensions.DOFade(this, alpha, duration).SetUpdate(ignoreTimeScale);
+			this.DOFade(alpha, duration).SetUpdate(ignoreTimeScale);
 		}
 	}
 

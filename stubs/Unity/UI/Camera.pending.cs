@@ -1,0 +1,10 @@
+// Pending: the smallest part of UnityEngine.Camera that the UI stand-in needs, until the Modules
+// stand-in (helper "modules") lands its Camera; delete this file then.
+namespace UnityEngine
+{
+	public class Camera : Behaviour
+	{
+		public Vector3 WorldToScreenPoint(Vector3 position) { return position; }
+		public Vector3 ScreenToWorldPoint(Vector3 position) { return position; }
+	}
+}
