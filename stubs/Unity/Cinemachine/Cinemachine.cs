@@ -41,7 +41,7 @@ namespace Cinemachine
 	public class CinemachineVirtualCamera : CinemachineVirtualCameraBase
 	{
 		public LensSettings m_Lens = LensSettings.Default;
-		public Transform m_Follow, m_LookAt;
+		Transform m_Follow, m_LookAt;
 		public override Transform Follow { get { return m_Follow; } set { m_Follow = value; } }
 		public override Transform LookAt { get { return m_LookAt; } set { m_LookAt = value; } }
 		public T GetCinemachineComponent<T>() where T : CinemachineComponentBase { return GetComponentInChildren<T>(true); }

@@ -48,8 +48,9 @@ namespace UnityEngine
 			public MinMaxCurve rateOverTime { get { return m_PS.m_RateOverTime; } set { m_PS.m_RateOverTime = value; } }
 		}
 
-		float m_Duration = 1f, m_SimulationSpeed = 1f;
-		bool m_Loop, m_EmissionEnabled = true, m_Playing;
+		[SerializeField] float m_Duration = 1f, m_SimulationSpeed = 1f;
+		[SerializeField] bool m_Loop, m_EmissionEnabled = true;
+		bool m_Playing;
 		MinMaxGradient m_StartColor = new MinMaxGradient(Color.white);
 		MinMaxCurve m_StartSize = 1f, m_StartRotation, m_StartLifetime = 1f, m_RateOverTime = 10f;
 		float m_Time;

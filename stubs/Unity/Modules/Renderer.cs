@@ -4,8 +4,8 @@ namespace UnityEngine
 {
 	public class Renderer : Component
 	{
-		bool m_Enabled = true;
-		Material[] m_Materials = new Material[1];
+		[SerializeField] bool m_Enabled = true;
+		[SerializeField] Material[] m_Materials = new Material[1];
 		public int sortingOrder;
 		public string sortingLayerName = "Default";
 		public int sortingLayerID;

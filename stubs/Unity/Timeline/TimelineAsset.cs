@@ -21,6 +21,7 @@ namespace UnityEngine.Timeline
 	{
 		void AddFromName<T>(GameObject obj, string name) where T : Component;
 		void AddFromName(GameObject obj, string name);
+		void AddFromComponent(GameObject obj, Component component);
 	}
 
 	public interface IPropertyPreview
