@@ -369,14 +369,19 @@ public class Board : MonoBehaviour
 			if (b)
 				b.Cell = from;
 		}
-		var ta = a ? a.TweenSwap(from, to, true) : null;
-		var tb = b ? b.TweenSwap(to, from, false) : null;
-		yield return ta ?? tb;
+		Func<bool> swapping = () => a && a.State == BoardObjectState.Swap || b && b.State == BoardObjectState.Swap;
+		if (a)
+			a.TweenSwap(from, to, true);
+		if (b)
+			b.TweenSwap(to, from, false);
+		yield return new WaitWhile(swapping);
 		if (!success)
 		{
-			ta = a ? a.TweenSwap(to, from, true) : null;
-			tb = b ? b.TweenSwap(from, to, false) : null;
-			yield return ta ?? tb;
+			if (a)
+				a.TweenSwap(to, from, true);
+			if (b)
+				b.TweenSwap(from, to, false);
+			yield return new WaitWhile(swapping);
 			if (OnSwipeFail != null)
 				OnSwipeFail();
 		}
