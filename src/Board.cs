@@ -45,7 +45,8 @@ public class Board : MonoBehaviour
 	public Rect[] Areas { get; private set; } = new Rect[0];
 	public int CurrentAreaIndex { get; private set; }
 	public bool IsAreaChanged { get; private set; }
-	public Rect Area => Areas.Length > 0 ? Areas[CurrentAreaIndex] : new Rect();
+	// While loading, the whole grid counts, so random chips are rolled free of matches everywhere.
+	public Rect Area => IsLoading ? new Rect(0, 0, grid.GetLength(0), grid.GetLength(1)) : Areas.Length > 0 ? Areas[CurrentAreaIndex] : new Rect();
 	public bool IsLoading { get; private set; }
 	public bool IsActive { get; set; }
 	public bool IsInteractable { get; set; }
@@ -607,6 +608,9 @@ public class Board : MonoBehaviour
 	public List<MissileLine> DoMissiles(Cell cell, TouchType type, HashSet<Cell> splash)
 	{
 		var lines = new List<MissileLine>();
+		// Every way is laid out before anything is touched, so a dying chip's splash cannot take a
+		// cell the missile still has to hit.
+		var hits = new List<KeyValuePair<Cell, Cell>>();
 		var wide = type == TouchType.Missile3x3 ? 1 : 0;
 		foreach (var side in Sides)
 		{
@@ -618,7 +622,7 @@ public class Board : MonoBehaviour
 				if (start == null)
 					continue;
 				if (splash.Add(start))
-					start.Touch(TouchType.Missile, start, null, splash);
+					hits.Add(new KeyValuePair<Cell, Cell>(start, start));
 				var line = new MissileLine { Direction = new Vector2(side[0], side[1]) };
 				for (var c = GetCell(start.X + side[0], start.Y + side[1]); ; c = GetCell(c.X + side[0], c.Y + side[1]))
 				{
@@ -629,7 +633,7 @@ public class Board : MonoBehaviour
 					}
 					line.Path.Add(c);
 					if (splash.Add(c))
-						c.Touch(TouchType.Missile, start, null, splash);
+						hits.Add(new KeyValuePair<Cell, Cell>(c, start));
 					if (c.IsBreakMissile)
 						break;
 				}
@@ -637,6 +641,8 @@ public class Board : MonoBehaviour
 					lines.Add(line);
 			}
 		}
+		foreach (var hit in hits)
+			hit.Key.Touch(TouchType.Missile, hit.Value, null, splash);
 		return lines;
 	}
 
