@@ -45,7 +45,7 @@ namespace UnityEngine.StandIn
 		internal static IEnumerable<GameObject> Roots() => AllObjects().Where(g => g.transform.m_Parent == null);
 		internal static IEnumerable<Object> Find(Type type, bool includeInactive) =>
 			AllObjects().Where(g => includeInactive || g.activeInHierarchy)
-				.SelectMany(g => g.Comps(type).Where(c => includeInactive || !(c is Behaviour b) || b.enabled).Cast<Object>()
+				.SelectMany(g => g.Comps(type).Cast<Object>()
 				.Concat(type.IsInstanceOfType(g) ? new Object[] { g } : new Object[0]));
 
 		static float Dt => 1f / 60;
@@ -108,6 +108,7 @@ namespace UnityEngine.StandIn
 			Resources.s_Cache.Clear();
 			PlayerPrefs.s_Data = null;
 			Time.ResetClock();
+			Device.ResetState();
 			QuitRequested = false;
 		}
 
@@ -262,7 +263,8 @@ namespace UnityEngine.StandIn
 			var added = new List<Component>();
 			foreach (var g in root.Tree(true).ToArray())
 				foreach (var c in g.m_Components.ToArray()) Placeholders.Fill(c, new HashSet<Type>(), added);
-			foreach (var c in added) if (c && !c.m_Awoken && c.gameObject.activeInHierarchy && Building == null) c.Activate();
+			if (Building != null) Built.AddRange(added);
+			else foreach (var c in added) if (c && !c.m_Awoken && c.gameObject.activeInHierarchy) c.Activate();
 		}
 	}
 }

@@ -64,7 +64,11 @@ namespace UnityEngine
 		}
 
 		// After Instantiate or a scene build: wake the new hierarchy if it is active.
-		internal void Materialize() { if (activeInHierarchy) Propagate(true); }
+		internal void Materialize()
+		{
+			if (Engine.Building != null) Engine.Built.AddRange(Tree(true).SelectMany(g => g.m_Components));
+			else if (activeInHierarchy) Propagate(true);
+		}
 
 		internal void SetScene(SceneData s)
 		{
