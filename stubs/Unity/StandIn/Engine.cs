@@ -37,6 +37,7 @@ namespace UnityEngine.StandIn
 		// Scene build in progress: components added now are woken when the builder ends.
 		internal static SceneData Building;
 		internal static List<Component> Built = new List<Component>();
+		internal static void Defer(IEnumerable<Component> cs) { foreach (var c in cs) { c.m_Deferred = true; Built.Add(c); } }
 
 		internal static void Register(GameObject go) { go.m_Scene = Building ?? SceneManager.Active; s_Objects.Add(go); }
 		internal static void Unregister(GameObject go) => s_Objects.Remove(go);
@@ -254,6 +255,7 @@ namespace UnityEngine.StandIn
 			finally { Building = outer; }
 			var added = Built; Built = outerBuilt;
 			foreach (var c in added.ToArray()) if (c) Placeholders.Fill(c, new HashSet<Type>(), added);
+			foreach (var c in added) c.m_Deferred = false;
 			foreach (var c in added) if (c && !c.m_Awoken && c.gameObject.activeInHierarchy) c.Activate();
 		}
 
@@ -263,7 +265,7 @@ namespace UnityEngine.StandIn
 			var added = new List<Component>();
 			foreach (var g in root.Tree(true).ToArray())
 				foreach (var c in g.m_Components.ToArray()) Placeholders.Fill(c, new HashSet<Type>(), added);
-			if (Building != null) Built.AddRange(added);
+			if (Building != null) Defer(added);
 			else foreach (var c in added) if (c && !c.m_Awoken && c.gameObject.activeInHierarchy) c.Activate();
 		}
 	}

@@ -8,7 +8,7 @@ namespace UnityEngine
 	public class Component : Object
 	{
 		internal GameObject m_GameObject;
-		internal bool m_Awoken;
+		internal bool m_Awoken, m_Deferred;
 		public GameObject gameObject => m_GameObject;
 		public Transform transform => m_GameObject?.transform;
 		public string tag { get => m_GameObject.tag; set => m_GameObject.tag = value; }
@@ -32,7 +32,7 @@ namespace UnityEngine
 		public void SendMessage(string methodName, object value = null) => m_GameObject.SendMessage(methodName, value);
 
 		// Lifecycle hooks the engine drives; MonoBehaviour turns them into messages.
-		internal virtual void Activate() => m_Awoken = true;
+		internal virtual void Activate() { if (!m_Deferred) m_Awoken = true; }
 		internal virtual void Deactivate() { }
 		internal override void DestroyNow()
 		{
@@ -63,6 +63,7 @@ namespace UnityEngine
 		public bool isActiveAndEnabled => m_Live;
 		internal override void Activate()
 		{
+			if (m_Deferred) return;
 			if (!m_Awoken) { m_Awoken = true; OnAwake(); if (m_Destroyed || !m_GameObject.activeInHierarchy) return; }
 			if (m_Enabled && !m_Live) Enable();
 		}

@@ -66,7 +66,7 @@ namespace UnityEngine
 		// After Instantiate or a scene build: wake the new hierarchy if it is active.
 		internal void Materialize()
 		{
-			if (Engine.Building != null) Engine.Built.AddRange(Tree(true).SelectMany(g => g.m_Components));
+			if (Engine.Building != null) Engine.Defer(Tree(true).SelectMany(g => g.m_Components));
 			else if (activeInHierarchy) Propagate(true);
 		}
 
@@ -81,7 +81,7 @@ namespace UnityEngine
 		{
 			var added = new List<Component>();
 			var c = Add(type, added);
-			if (Engine.Building != null) Engine.Built.AddRange(added);
+			if (Engine.Building != null) Engine.Defer(added);
 			else if (activeInHierarchy) foreach (var x in added) if (x && !x.m_Awoken) x.Activate();
 			return c;
 		}
@@ -125,7 +125,11 @@ namespace UnityEngine
 		}
 
 		public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
-		public Component GetComponent(Type type) => m_Components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.m_Destroyed);
+		public Component GetComponent(Type type)
+		{
+			foreach (var c in m_Components) if (type.IsInstanceOfType(c) && !c.m_Destroyed) return c;
+			return null;
+		}
 		public Component GetComponent(string type) => m_Components.FirstOrDefault(c => c.GetType().Name == type && !c.m_Destroyed);
 		public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
 		public T[] GetComponents<T>() => Comps(typeof(T)).Cast<T>().ToArray();

@@ -41,7 +41,7 @@ namespace UnityEngine
 			get
 			{
 				float sx = 2 * (w * x - y * z);
-				float ex = (float)Math.Asin(Math.Clamp(sx, -1, 1)) * Mathf.Rad2Deg, ey, ez = 0;
+				float ex = Math.Abs(sx) >= 0.99999f ? 90f * Math.Sign(sx) : (float)Math.Asin(sx) * Mathf.Rad2Deg, ey, ez = 0;
 				if (Math.Abs(sx) >= 0.99999f) ey = (float)Math.Atan2(2 * (w * y - x * z), 1 - 2 * (y * y + z * z)) * Mathf.Rad2Deg;
 				else
 				{
