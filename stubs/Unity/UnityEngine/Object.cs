@@ -97,6 +97,7 @@ namespace UnityEngine
 				if (!(c is Transform))
 				{
 					var n = go.CreateComponent(c.GetType());
+					if (c is Behaviour b) ((Behaviour)n).m_Enabled = b.m_Enabled;
 					map[c] = n; pairs.Add((c, n));
 				}
 			foreach (var ch in src.transform.m_Children.ToArray())

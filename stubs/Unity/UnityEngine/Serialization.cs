@@ -37,11 +37,14 @@ namespace UnityEngine
 			{
 				if (s_All.TryGetValue(type, out var r)) return r;
 				var list = new List<FieldInfo>();
-				for (var t = type; !IsBase(t) && t != typeof(Transform); t = t.BaseType) list.AddRange(t.GetFields(Inst).Where(f => !f.IsLiteral && !f.IsInitOnly));
+				// Runtime listeners (delegates) are not copied, as in Unity.
+				for (var t = type; !IsBase(t) && t != typeof(Transform); t = t.BaseType)
+					list.AddRange(t.GetFields(Inst).Where(f => !f.IsLiteral && !f.IsInitOnly && !IsDelegate(f.FieldType) && !IsDelegate(ElementType(f.FieldType))));
 				return s_All[type] = list.ToArray();
 			}
 		}
 
+		static bool IsDelegate(Type t) => t != null && typeof(Delegate).IsAssignableFrom(t);
 		public static Type ElementType(Type t) => t.IsArray ? t.GetElementType() : t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) ? t.GetGenericArguments()[0] : null;
 
 		public static bool IsSerializable(Type t)
@@ -84,6 +87,12 @@ namespace UnityEngine
 				var l = (IList)Activator.CreateInstance(t);
 				foreach (var x in (IList)v) l.Add(Clone(x, map, depth + 1));
 				return l;
+			}
+			if (v is IDictionary d && t.GetConstructor(Type.EmptyTypes) != null)
+			{
+				var nd = (IDictionary)Activator.CreateInstance(t);
+				foreach (DictionaryEntry e in d) nd[e.Key] = Clone(e.Value, map, depth + 1);
+				return nd;
 			}
 			if (!IsPlainSerializable(t)) return v;
 			var n = New(t);
