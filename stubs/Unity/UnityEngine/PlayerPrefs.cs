@@ -8,6 +8,7 @@ namespace UnityEngine
 	public static class PlayerPrefs
 	{
 		internal static Dictionary<string, object> s_Data;
+		static PlayerPrefs() => System.AppDomain.CurrentDomain.ProcessExit += (_, __) => { try { Save(); } catch (IOException) { } };
 		static string FilePath => Path.Combine(Application.persistentDataPath, "PlayerPrefs.json");
 
 		static Dictionary<string, object> Data
