@@ -14,12 +14,10 @@ namespace UnityEngine
 	{
 		public delegate void LogCallback(string condition, string stackTrace, LogType type);
 		public static event LogCallback logMessageReceived;
-		public static event LogCallback logMessageReceivedThreaded;
 		public static event Action quitting;
 		internal static void Raise(string msg, string stack, LogType type)
 		{
 			logMessageReceived?.Invoke(msg, stack, type);
-			logMessageReceivedThreaded?.Invoke(msg, stack, type);
 		}
 
 		static string s_Persistent;
@@ -31,17 +29,14 @@ namespace UnityEngine
 		}
 		public static string temporaryCachePath { get { var p = Path.Combine(persistentDataPath, "cache"); Directory.CreateDirectory(p); return p; } }
 		public static string dataPath { get; set; } = AppContext.BaseDirectory;
-		public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
 		public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
 		public static bool isEditor => false;
 		public static bool isPlaying => true;
 		public static bool isBatchMode { get; set; }
-		public static bool isMobilePlatform => platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer;
 		public static string version { get; set; } = "1.0.0";
 		public static string identifier { get; set; } = "com.standin.game";
 		public static string productName { get; set; } = "Game";
 		public static string companyName { get; set; } = "StandIn";
-		public static string unityVersion => "2019.4.0f1";
 		public static int targetFrameRate { get; set; } = -1;
 		public static bool runInBackground { get; set; }
 		public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.BelowNormal;

@@ -46,7 +46,6 @@ namespace UnityEngine
 		public Texture2D(int width, int height) { this.width = width; this.height = height; }
 		public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
 		internal Texture2D() { }
-		public static Texture2D whiteTexture => new Texture2D(4, 4);
 		public bool isReadable => false;
 		public Color GetPixel(int x, int y) => Color.clear;
 		public bool LoadImage(byte[] data) => data != null && data.Length > 0;

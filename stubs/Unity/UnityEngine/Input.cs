@@ -20,12 +20,10 @@ namespace UnityEngine
 	public static class Input
 	{
 		public static Vector3 mousePosition => Device.PointerPosition;
-		public static bool mousePresent => true;
 		public static bool touchSupported => true;
 		public static bool multiTouchEnabled { get; set; } = true;
 		public static bool simulateMouseWithTouches { get; set; } = true;
 		public static DeviceOrientation deviceOrientation => Device.Orientation;
-		public static Vector2 mouseScrollDelta => new Vector2(0, GetAxis("Mouse ScrollWheel"));
 
 		public static bool GetMouseButton(int button) => button == 0 && (Device.PointerDown || Device.s_DownFrame == Time.frameCount);
 		public static bool GetMouseButtonDown(int button) => button == 0 && Device.s_DownFrame == Time.frameCount;

@@ -12,7 +12,6 @@ namespace UnityEngine
 		public Vector2 anchorMin { get => m_AnchorMin; set => m_AnchorMin = value; }
 		public Vector2 anchorMax { get => m_AnchorMax; set => m_AnchorMax = value; }
 		public Vector2 anchoredPosition { get => m_Anchored; set => m_Anchored = value; }
-		public Vector3 anchoredPosition3D { get => new Vector3(m_Anchored.x, m_Anchored.y, m_LocalPosition.z); set { m_Anchored = value; m_LocalPosition.z = value.z; } }
 		public Vector2 sizeDelta { get => m_SizeDelta; set => m_SizeDelta = value; }
 		public Vector2 pivot { get => m_Pivot; set => m_Pivot = value; }
 

@@ -22,7 +22,6 @@ namespace UnityEngine.SceneManagement
 		public bool isLoaded => m_Data != null && m_Data.loaded;
 		public bool IsValid() => m_Data != null;
 		public string path => m_Data == null ? "" : "Assets/Scenes/" + m_Data.name + ".unity";
-		public int rootCount => GetRootGameObjects().Length;
 		public GameObject[] GetRootGameObjects() { var d = m_Data; return Engine.Roots().Where(g => g.m_Scene == d).ToArray(); }
 		public static bool operator ==(Scene a, Scene b) => a.m_Data == b.m_Data;
 		public static bool operator !=(Scene a, Scene b) => a.m_Data != b.m_Data;
@@ -40,7 +39,6 @@ namespace UnityEngine.SceneManagement
 		static SceneData NewInitial() => new SceneData { name = "", buildIndex = -1, loaded = true };
 
 		public static event Action<Scene, LoadSceneMode> sceneLoaded;
-		public static event Action<Scene> sceneUnloaded;
 
 		internal static void Register(string name, Action builder)
 		{
@@ -49,7 +47,6 @@ namespace UnityEngine.SceneManagement
 		}
 
 		public static int sceneCountInBuildSettings => s_Builders.Count;
-		public static int sceneCount => s_Loaded.Count;
 		public static Scene GetActiveScene() => new Scene(Active);
 		public static bool SetActiveScene(Scene scene) { var d = s_Loaded.FirstOrDefault(s => new Scene(s) == scene); if (d == null) return false; Active = d; return true; }
 		public static Scene GetSceneByName(string name) => new Scene(s_Loaded.FirstOrDefault(s => s.name == name));
@@ -92,7 +89,6 @@ namespace UnityEngine.SceneManagement
 			d.loaded = false;
 			s_Loaded.Remove(d);
 			if (Active == d) Active = s_Loaded.FirstOrDefault() ?? NewInitial();
-			sceneUnloaded?.Invoke(new Scene(d));
 		}
 
 		static void Load(string name, LoadSceneMode mode)

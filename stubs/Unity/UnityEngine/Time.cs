@@ -12,8 +12,6 @@ namespace UnityEngine
 		public static float timeSinceLevelLoad => time - s_LevelLoad;
 		public static float timeScale { get; set; } = 1;
 		public static float fixedDeltaTime { get; set; } = 0.02f;
-		public static float fixedTime => time;
-		public static float smoothDeltaTime => deltaTime;
 		public static float maximumDeltaTime { get; set; } = 0.3333333f;
 		public static int frameCount { get; private set; }
 
