@@ -167,20 +167,18 @@ namespace UnityEngine
 				if (includeInactive || t.m_GameObject.activeInHierarchy) yield return t.m_GameObject;
 		}
 
+		// A path "A/B" names an object and its ancestors; a leading '/' anchors it at a root.
 		public static GameObject Find(string name)
 		{
-			if (name.Contains('/'))
+			var parts = name.Split('/');
+			foreach (var g in Engine.AllObjects())
 			{
-				var parts = name.TrimStart('/');
-				int s = parts.IndexOf('/');
-				foreach (var r in Engine.Roots().Where(g => g.activeInHierarchy && g.name == parts.Substring(0, s)))
-				{
-					var t = r.transform.Find(parts.Substring(s + 1));
-					if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
-				}
-				return null;
+				if (!g.activeInHierarchy || g.name != parts[parts.Length - 1]) continue;
+				var t = g.transform; int i = parts.Length - 2;
+				for (; i >= 0 && parts[i].Length > 0; i--) { t = t.m_Parent; if (t == null || t.name != parts[i]) break; }
+				if (i < 0 || parts[i].Length == 0 && i == 0 && t.m_Parent == null) return g;
 			}
-			return Engine.AllObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
+			return null;
 		}
 		public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
 		public static GameObject FindGameObjectWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();

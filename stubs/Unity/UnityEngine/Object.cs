@@ -78,11 +78,12 @@ namespace UnityEngine
 			foreach (var (a, b) in pairs) Serial.CopyFields(a, b, map);
 			var t = go.transform;
 			if (pos.HasValue) { t.SetParent(parent, false); t.position = pos.Value; t.rotation = rot; }
-			else if (parent != null)
+			else if (parent == null || worldStays)
 			{
-				if (worldStays) { var p = srcGo.transform.position; var r = srcGo.transform.rotation; t.SetParent(parent, false); t.position = p; t.rotation = r; }
-				else t.SetParent(parent, false);
+				var st = srcGo.transform;
+				if (st.m_Parent != null || parent != null) { t.SetParent(parent, false); t.position = st.position; t.rotation = st.rotation; }
 			}
+			else t.SetParent(parent, false);
 			go.Materialize();
 			return original is GameObject ? go : map[original];
 		}
