@@ -59,8 +59,11 @@ namespace UnityEngine
 		internal void Propagate(bool active)
 		{
 			foreach (var c in m_Components.ToArray())
+			{
+				if (active && !activeInHierarchy) return;  // an Awake/OnEnable turned it off again
 				if (c.gameObject == this && !c.m_Destroyed) { if (active) c.Activate(); else c.Deactivate(); }
-			foreach (var ch in transform.m_Children.ToArray()) if (ch.gameObject.m_ActiveSelf) ch.gameObject.Propagate(active);
+			}
+			foreach (var ch in transform.m_Children.ToArray()) if (ch.gameObject.m_ActiveSelf && ch.transform.m_Parent == transform) ch.gameObject.Propagate(active);
 		}
 
 		// After Instantiate or a scene build: wake the new hierarchy if it is active.
