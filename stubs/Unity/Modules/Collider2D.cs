@@ -9,6 +9,8 @@ namespace UnityEngine
 		public bool isTrigger;
 		public Vector2 offset;
 
+		protected Collider2D() { Physics2DEvents.Hook(); }
+
 		public Rigidbody2D attachedRigidbody { get { return GetComponentInParent<Rigidbody2D>(); } }
 
 		protected Vector2 Scale { get { var s = transform.lossyScale; return new Vector2(s.x, s.y); } }
