@@ -276,7 +276,7 @@ public class ServerManager : MonoBehaviour {
 	{
 		var result = new Promise();
 		
-		var request = UnityWebRequest.Head("https://google.com/");
+		var request = UnityWebRequest.Head(App.Config.AuthQuery);
 		request.timeout = 3;
 		request.SendWebRequest().completed += _ => 
 		{
