@@ -36,6 +36,7 @@ public class QuestCompleteTask : ITask {
 			}
 
 			App.OnQuestChange( this.quest );
+			App.CutsceneManager.Play( App.Data.Quests.Find( q => q.ID == this.quest.ID ).CutsceneEnd );
 
 			// Only hidden quests whose Prev is this quest get started.
 			IEnumerable<UserQuest> nextQuests = App.User.Quests
