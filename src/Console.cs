@@ -98,7 +98,7 @@ public class Console : MonoBehaviour
 	/// </summary>
 	private void Awake()
 	{
-		var logger = DeveloperMenu.Logger.Instance;
+		_ = DeveloperMenu.Logger.Instance;
 	}
 
 	protected void Draw()

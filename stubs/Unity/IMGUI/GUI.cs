@@ -25,11 +25,13 @@ namespace UnityEngine
 		/// <summary>Stand-in: what the last frame's OnGUI calls drew, in order.</summary>
 		public static IReadOnlyList<Control> Drawn => s_Last;
 
-		/// <summary>Stand-in: the next button or toggle drawn with this label (a texture's name) is pressed.</summary>
-		public static void PressNext(string label) => s_PressLabel = label;
+		/// <summary>Stand-in: the next button or toggle drawn with this label (a texture's name) is pressed; with an
+		/// index, the index-th one (from 0) drawn with it in one OnGUI pass.</summary>
+		public static void PressNext(string label, int index = 0) { s_PressLabel = label; s_PressIndex = index; }
 
 		static List<Control> s_Last = new List<Control>(), s_Current = new List<Control>();
 		static string s_PressLabel;
+		static int s_PressIndex, s_Seen;
 		static Vector2? s_PressPoint;
 		static readonly Dictionary<Type, MethodInfo> s_OnGUI = new Dictionary<Type, MethodInfo>();
 
@@ -39,6 +41,7 @@ namespace UnityEngine
 		static void Pass()
 		{
 			s_Current = new List<Control>();
+			s_Seen = 0;
 			s_PressPoint = Input.GetMouseButtonDown(0) ? new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y) : (Vector2?)null;
 			foreach (var mb in Object.FindObjectsOfType<MonoBehaviour>())
 			{
@@ -64,7 +67,7 @@ namespace UnityEngine
 		internal static bool Hit(string kind, string text, Rect rect)
 		{
 			Draw(kind, text, rect);
-			if (s_PressLabel != null && s_PressLabel == text) { s_PressLabel = null; return true; }
+			if (s_PressLabel != null && s_PressLabel == text && s_Seen++ == s_PressIndex) { s_PressLabel = null; return true; }
 			if (s_PressPoint.HasValue && rect.Contains(s_PressPoint.Value)) { s_PressPoint = null; return true; }
 			return false;
 		}
