@@ -66,7 +66,7 @@ public class TriggerManager : MonoBehaviour
 	public Trigger GetTrigger(string id)
 	{
 		Trigger trigger;
-		return triggers.TryGetValue(id, out trigger) ? trigger : null;
+		return id != null && triggers.TryGetValue(id, out trigger) ? trigger : null;
 	}
 
 	/// <summary>
