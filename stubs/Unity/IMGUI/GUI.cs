@@ -35,8 +35,10 @@ namespace UnityEngine
 		static Vector2? s_PressPoint;
 		static readonly Dictionary<Type, MethodInfo> s_OnGUI = new Dictionary<Type, MethodInfo>();
 
+#pragma warning disable CA2255 // the stand-in hooks itself into the frame loop when the assembly loads
 		[ModuleInitializer]
 		internal static void Install() => Engine.FrameEnded += Pass;
+#pragma warning restore CA2255
 
 		static void Pass()
 		{
