@@ -116,7 +116,7 @@ public class DailyBonusManager : MonoBehaviour
             }
             App.Do(new SaveTask());
             
-            App.OnDayReward(DayReward);
+            App.OnDayReward.Invoke(DayReward);
         }
     }
 }

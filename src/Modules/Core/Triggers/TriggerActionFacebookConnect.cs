@@ -40,7 +40,7 @@ namespace Modules.Core.Triggers {
         public void Invoke(Trigger trigger, ITriggerEvent triggerEvent)
         {
             App.Do(new GiftItemsTask(App.Data.Setting.FacebookConnectReward.Items.ToList(), App.Translate("int_gift_fb_connect")));
-            App.OnFacebookConnectReward(App.Data.Setting.FacebookConnectReward.Items.ToList());
+            App.OnFacebookConnectReward.Invoke(App.Data.Setting.FacebookConnectReward.Items.ToList());
             // Cleared after granting so one first connection yields one reward.
             isRewardRequired = false;
         }
