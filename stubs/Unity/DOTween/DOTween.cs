@@ -23,16 +23,31 @@ namespace DG.Tweening
 		public static float timeScale = 1f;
 		static readonly List<Tween> running = new List<Tween>();
 
+		static int lastFrame;
+
 		internal static void Add(Tween t)
 		{
+			CheckReset();
 			running.Add(t);
 			Engine.FrameStarted -= Tick;
 			Engine.FrameStarted += Tick;
 		}
 		internal static void Remove(Tween t) { running.Remove(t); }
 
+		// Engine.Reset set the clock back: the tweens of the old run are dropped without callbacks.
+		static void CheckReset()
+		{
+			if (Time.frameCount < lastFrame)
+			{
+				foreach (Tween t in running) t.active = false;
+				running.Clear();
+			}
+			lastFrame = Time.frameCount;
+		}
+
 		static void Tick()
 		{
+			CheckReset();
 			foreach (Tween t in running.ToArray())
 			{
 				if (!t.active) continue;

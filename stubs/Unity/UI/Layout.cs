@@ -19,6 +19,7 @@ namespace UnityEngine
 
 namespace UnityEngine.UI
 {
+	[RequireComponent(typeof(RectTransform))]
 	public abstract class LayoutGroup : UIBehaviour
 	{
 		[SerializeField] protected RectOffset m_Padding = new RectOffset();

@@ -128,6 +128,7 @@ namespace UnityEngine.UI
 		}
 	}
 
+	[RequireComponent(typeof(RectTransform))]
 	public class ScrollRect : UIBehaviour
 	{
 		[Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }

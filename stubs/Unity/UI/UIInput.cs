@@ -9,7 +9,7 @@ namespace UnityEngine.UI
 {
 	internal static class UIInput
 	{
-		static bool s_WasDown;
+		static int s_Frame;
 		static Vector2 s_LastPos = new Vector2(float.NaN, float.NaN);
 		static GameObject s_Pressed, s_Hovered;
 		static PointerEventData s_Data;
@@ -139,22 +139,27 @@ namespace UnityEngine.UI
 			return down != null || up != null || click != null;
 		}
 
+		// Presses and releases the device reported for this frame (both, when they came together).
 		static void Tick()
 		{
+			int frame = Time.frameCount;
+			if (frame < s_Frame) { s_Pressed = s_Hovered = null; s_Data = null; s_LastPos = new Vector2(float.NaN, float.NaN); }
+			s_Frame = frame;
 			Vector2 pos = Device.PointerPosition;
-			bool down = Device.PointerDown;
-			if (pos == s_LastPos && down == s_WasDown) return;
+			bool pressed = Device.s_DownFrame == frame, released = Device.s_UpFrame == frame;
+			if (!pressed && !released && pos == s_LastPos) return;
+			s_LastPos = pos;
 			GameObject hit = Raycast(pos);
 			if (s_Data != null) { s_Data.delta = pos - s_Data.position; s_Data.position = pos; }
 			Hover(hit, pos);
-			if (down && !s_WasDown)
+			if (pressed)
 			{
 				s_Data = Data(pos);
 				s_Data.rawPointerPress = hit;
-				GameObject pressed = Execute<IPointerDownHandler>(hit, h => h.OnPointerDown(s_Data));
-				s_Pressed = s_Data.pointerPress = pressed != null ? pressed : FindHandler<IPointerClickHandler>(hit);
+				GameObject down = Execute<IPointerDownHandler>(hit, h => h.OnPointerDown(s_Data));
+				s_Pressed = s_Data.pointerPress = down != null ? down : FindHandler<IPointerClickHandler>(hit);
 			}
-			else if (!down && s_WasDown && s_Data != null)
+			if (released && s_Data != null)
 			{
 				PointerEventData d = s_Data;
 				if (s_Pressed != null) Execute<IPointerUpHandler>(s_Pressed, h => h.OnPointerUp(d));
@@ -163,8 +168,6 @@ namespace UnityEngine.UI
 				s_Pressed = null;
 				s_Data = null;
 			}
-			s_LastPos = pos;
-			s_WasDown = down;
 		}
 
 		// Exit for the objects the pointer left, enter for the ones it came over (with their parents).
