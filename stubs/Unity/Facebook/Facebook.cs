@@ -1,6 +1,6 @@
 // Stand-in for the Facebook SDK for Unity (Facebook.Unity, Facebook.MiniJSON): Init succeeds, a
-// login logs the stand-in user in (StandInFacebook.UserId, token "standin-fb:" + id), the graph
-// call "me/friends" answers StandInFacebook.Friends (none unless the Player or a test lists some),
+// login logs the stand-in user in (FB.UserId, token "standin-fb:" + id, which the server stand-in
+// reads), the graph call "me/friends" answers FB.Friends (none unless the Player or a test lists some),
 // and app events and purchases are only logged. Answers come on a later frame.
 using System;
 using System.Collections.Generic;
@@ -56,22 +56,16 @@ namespace Facebook.Unity
 		}
 	}
 
-	/// <summary>What the stand-in sign-in answers; the Player's options or a test's own calls set it.</summary>
-	public static class StandInFacebook
-	{
-		/// <summary>The stand-in user's Facebook id.</summary>
-		public static string UserId = "100000000000001";
-		/// <summary>The stand-in user's friends, id → name; "me/friends" answers these.</summary>
-		public static readonly Dictionary<string, string> Friends = new Dictionary<string, string>();
-		/// <summary>The token a login hands out for a user id (the server stand-in reads the id back from it).</summary>
-		public static string TokenFor(string userId) { return "standin-fb:" + userId; }
-	}
-
 	public static class FB
 	{
 		public static bool IsInitialized { get; private set; }
 		public static bool IsLoggedIn { get { return AccessToken.CurrentAccessToken != null; } }
 		public static string GraphApiVersion { get { return "v3.1"; } }
+
+		/// <summary>Stand-in only: the signed-in user's id; null means "fb-" + the device id.</summary>
+		public static string UserId;
+		/// <summary>Stand-in only: the friends "me/friends" answers, each "id" or "id:name"; set by the Player's option or a test.</summary>
+		public static readonly List<string> Friends = new List<string>();
 
 		public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)
 		{
@@ -88,8 +82,8 @@ namespace Facebook.Unity
 		{
 			SdkLater.Next(() =>
 			{
-				var id = StandInFacebook.UserId;
-				AccessToken.CurrentAccessToken = new AccessToken(StandInFacebook.TokenFor(id), id, permissions ?? new string[0]);
+				var id = UserId ?? "fb-" + SystemInfo.deviceUniqueIdentifier;
+				AccessToken.CurrentAccessToken = new AccessToken("standin-fb:" + id, id, permissions ?? new string[0]);
 				var raw = Json.Serialize(new Dictionary<string, object> { { "user_id", id }, { "access_token", AccessToken.CurrentAccessToken.TokenString } });
 				if (callback != null) callback(new StandInResult { RawResult = raw, AccessToken = AccessToken.CurrentAccessToken });
 			});
@@ -106,7 +100,7 @@ namespace Facebook.Unity
 					r.Error = "not logged in";
 				else if (query.TrimStart('/').StartsWith("me/friends"))
 					r.RawResult = Json.Serialize(new Dictionary<string, object> {
-						{ "data", StandInFacebook.Friends.Select(x => (object)new Dictionary<string, object> { { "id", x.Key }, { "name", x.Value } }).ToList() } });
+						{ "data", Friends.Select(x => x.Split(new[] { ':' }, 2)).Select(x => (object)new Dictionary<string, object> { { "id", x[0] }, { "name", x.Length > 1 ? x[1] : "Friend " + x[0] } }).ToList() } });
 				else
 					r.Error = "the stand-in answers only me/friends";
 				if (r.Error != null) r.RawResult = Json.Serialize(new Dictionary<string, object> { { "error", r.Error } });
