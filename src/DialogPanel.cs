@@ -3,7 +3,7 @@ using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
-using Mouse.DialogBehaviour;
+using static Mouse.DialogBehaviour;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.UI;
@@ -421,6 +421,9 @@ public class DialogPanel : BasePanel
             }
         }
     }
+
+    // A click on the panel moves to the next phrase once the current one has come in.
+    private void Update() { if (isMouseAvailiable && Input.GetMouseButtonDown(0)) NextPhrase(); }
 
     private void NextPhrase(Action OnComplete = null)
     {
