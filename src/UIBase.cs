@@ -157,6 +157,7 @@ public class UIBase : MonoBehaviour
 		private bool m_Target;
 		private bool m_Reached;
 		private bool m_Transit;
+		private bool m_Running;
 
 		/// <summary>
 		/// The state asked for while a transition runs, else whether the object is on (it may also
@@ -210,12 +211,12 @@ public class UIBase : MonoBehaviour
 			{
 				gameObject.SetActive(true);
 			}
-			MonoBehaviour host = Instance != null ? (MonoBehaviour)Instance : this;
-			host.StartCoroutine(Transit());
+			(Instance != null ? (MonoBehaviour)Instance : this).StartCoroutine(Transit());
 		}
 
 		private IEnumerator Transit()
 		{
+			MonoBehaviour host = Instance != null ? (MonoBehaviour)Instance : this;
 			while (m_Target != m_Reached)
 			{
 				bool show = m_Target;
@@ -224,35 +225,17 @@ public class UIBase : MonoBehaviour
 					gameObject.SetActive(true);
 				}
 				Changed();
-				// Nested enumerators are stepped here, so a request for the other state cuts the
-				// running one short and an exception ends only this transition.
-				var stack = new Stack<IEnumerator>();
-				stack.Push(show ? Show() : Hide());
-				while (stack.Count > 0 && m_Target == show)
+				// Show or Hide runs on its own, so a request for the other state stops it at once.
+				m_Running = true;
+				Coroutine run = host.StartCoroutine(Run(show ? Show() : Hide()));
+				while (m_Running && m_Target == show)
 				{
-					IEnumerator top = stack.Peek();
-					bool next;
-					try
-					{
-						next = top.MoveNext();
-					}
-					catch (Exception e)
-					{
-						Debug.LogException(e);
-						break;
-					}
-					if (!next)
-					{
-						stack.Pop();
-					}
-					else if (top.Current is IEnumerator)
-					{
-						stack.Push((IEnumerator)top.Current);
-					}
-					else
-					{
-						yield return top.Current;
-					}
+					yield return null;
+				}
+				if (m_Running)
+				{
+					host.StopCoroutine(run);
+					m_Running = false;
 				}
 				m_Reached = show;
 				if (!show && !m_Target)
@@ -262,6 +245,42 @@ public class UIBase : MonoBehaviour
 			}
 			m_Transit = false;
 			Changed();
+		}
+
+		/// <summary>
+		/// Steps nested enumerators itself, so an exception ends only this Show or Hide.
+		/// </summary>
+		private IEnumerator Run(IEnumerator routine)
+		{
+			var stack = new Stack<IEnumerator>();
+			stack.Push(routine);
+			while (stack.Count > 0)
+			{
+				IEnumerator top = stack.Peek();
+				bool next;
+				try
+				{
+					next = top.MoveNext();
+				}
+				catch (Exception e)
+				{
+					Debug.LogException(e);
+					break;
+				}
+				if (!next)
+				{
+					stack.Pop();
+				}
+				else if (top.Current is IEnumerator)
+				{
+					stack.Push((IEnumerator)top.Current);
+				}
+				else
+				{
+					yield return top.Current;
+				}
+			}
+			m_Running = false;
 		}
 
 		private void Changed()
