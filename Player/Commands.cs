@@ -12,7 +12,7 @@ using UnityEngine.UI;
 public static class Commands
 {
 	/// <summary>Runs one command line and the frames after it; false ends the input.</summary>
-	public static bool Run(string line, TextWriter output)
+	public static bool Run(string line, System.IO.TextWriter output)
 	{
 		if (line.Length == 0 || line.StartsWith("#"))
 			return true;
@@ -64,7 +64,7 @@ public static class Commands
 	}
 
 	/// <summary>Prints each shown panel and popup with its visible texts and buttons, and each active sprite.</summary>
-	public static void Screen(TextWriter output)
+	public static void Screen(System.IO.TextWriter output)
 	{
 		output.WriteLine("== screen at {0:0.00} s", Time.time);
 		foreach (var element in UnityEngine.Object.FindObjectsOfType<UIBase.UIElement>().Where(e => e.IsShow).OrderBy(e => e.transform.GetSiblingIndex()))

@@ -24,7 +24,7 @@ public static class Program
 				case "--friends": Facebook.Unity.FB.Friends.AddRange(args[++i].Split(',')); break;
 				case "--scene": scene = args[++i]; break;
 				case "--no-input": noInput = true; break;
-				default: Console.Error.WriteLine("unknown option " + args[i]); return 2;
+				default: System.Console.Error.WriteLine("unknown option " + args[i]); return 2;
 			}
 		}
 		Scenes.Setup();
@@ -36,15 +36,15 @@ public static class Program
 			App.OnStart += () => started = true;
 			bool ok = Engine.RunUntil(() => started, 120f);
 			Engine.Run(60);
-			Commands.Screen(Console.Out);
+			Commands.Screen(System.Console.Out);
 			return ok ? 0 : 1;
 		}
 
 		Engine.Run(2);
 		string line;
-		while ((line = Console.In.ReadLine()) != null)
+		while ((line = System.Console.In.ReadLine()) != null)
 		{
-			if (!Commands.Run(line.Trim(), Console.Out))
+			if (!Commands.Run(line.Trim(), System.Console.Out))
 				break;
 		}
 		return 0;

@@ -20,7 +20,7 @@ namespace UnityEngine.TestTools
 	[AttributeUsage(AttributeTargets.Method)]
 	public class UnityTestAttribute : NUnitAttribute, ISimpleTestBuilder, IImplyFixture, IWrapTestMethod
 	{
-		public TestMethod BuildFrom(IMethodInfo method, Test suite) =>
+		public TestMethod BuildFrom(IMethodInfo method, NUnit.Framework.Internal.Test suite) =>
 			// An expected result makes NUnit accept the IEnumerator return; the wrapper below never compares it.
 			new NUnitTestCaseBuilder().BuildTestMethod(method, suite, new TestCaseParameters { ExpectedResult = null });
 
