@@ -11,8 +11,6 @@ namespace UnityEngine
 		class Layer { public string State; public float Time; }
 
 		public float speed = 1f;
-		public bool keepAnimatorControllerStateOnDisable;
-		public bool applyRootMotion;
 		public Avatar avatar = new Avatar();
 		RuntimeAnimatorController m_Controller;
 		Animator m_Self;
@@ -72,11 +70,6 @@ namespace UnityEngine
 			Play(c != null ? c.name : GetLayer(Math.Max(layer, 0)).State, layer, float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime);
 		}
 
-		public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity)
-		{
-			Play(stateName, layer, normalizedTimeOffset);
-		}
-
 		/// <summary>With no state machine here, a trigger enters the state named like it (a clip of the
 		/// controller whose name matches ignoring case, else the trigger's own name).</summary>
 		public void SetTrigger(string name)
@@ -87,19 +80,9 @@ namespace UnityEngine
 			Play(c != null ? c.name : name, 0, 0f);
 		}
 
-		public void ResetTrigger(string name) { Init(); m_Params[name] = false; }
 		public void SetBool(string name, bool value) { Init(); m_Params[name] = value; }
 		public void SetInteger(string name, int value) { Init(); m_Params[name] = value; }
 		public void SetFloat(string name, float value) { Init(); m_Params[name] = value; }
-		public bool GetBool(string name) { return Get(name) is bool b && b; }
-		public int GetInteger(string name) { return Get(name) is int i ? i : 0; }
-		public float GetFloat(string name) { return Get(name) is float f ? f : 0f; }
-		object Get(string name) { Init(); object v; return m_Params.TryGetValue(name, out v) ? v : null; }
-
-		public bool HasState(int layerIndex, int stateID)
-		{
-			return runtimeAnimatorController.animationClips.Any(c => c != null && StringToHash(c.name) == stateID);
-		}
 
 		/// <summary>Advances every layer's state time by deltaTime times speed.</summary>
 		public void Update(float deltaTime)
@@ -107,8 +90,6 @@ namespace UnityEngine
 			Init();
 			foreach (var l in m_Layers.Values) l.Time += deltaTime * speed;
 		}
-
-		public void Rebind() { Init(); m_Layers.Clear(); }
 
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
 		{
@@ -123,13 +104,13 @@ namespace UnityEngine
 			var l = GetLayer(layerIndex);
 			var c = Clip(l.State);
 			if (c == null) { c = new AnimationClip(); c.name = l.State; }
-			return new[] { new AnimatorClipInfo(c, 1f) };
+			return new[] { new AnimatorClipInfo(c) };
 		}
 
 		public void MatchTarget(Vector3 matchPosition, Quaternion matchRotation, AvatarTarget targetBodyPart, MatchTargetWeightMask weightMask, float startNormalizedTime, float targetNormalizedTime = 1f)
 		{
 		}
 
-		public static int StringToHash(string name) { return name == null ? 0 : name.GetHashCode(); }
+		static int StringToHash(string name) { return name == null ? 0 : name.GetHashCode(); }
 	}
 }

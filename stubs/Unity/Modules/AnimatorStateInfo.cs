@@ -14,8 +14,6 @@ namespace UnityEngine
 			m_Name = name ?? ""; this.length = length; this.normalizedTime = normalizedTime; this.loop = loop; this.speed = speed;
 		}
 
-		public int shortNameHash { get { return Animator.StringToHash(m_Name); } }
-
 		/// <summary>True for the state's name, also given as "Layer.State".</summary>
 		public bool IsName(string name)
 		{
@@ -26,9 +24,7 @@ namespace UnityEngine
 	public struct AnimatorClipInfo
 	{
 		readonly AnimationClip m_Clip;
-		readonly float m_Weight;
-		internal AnimatorClipInfo(AnimationClip clip, float weight) { m_Clip = clip; m_Weight = weight; }
+		internal AnimatorClipInfo(AnimationClip clip) { m_Clip = clip; }
 		public AnimationClip clip { get { return m_Clip; } }
-		public float weight { get { return m_Weight; } }
 	}
 }

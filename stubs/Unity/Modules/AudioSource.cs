@@ -1,12 +1,11 @@
-// Stand-in for UnityEngine.AudioSource and AudioListener: silent; a played clip counts as playing for
-// its length (unless looping), then stops.
+// Stand-in for UnityEngine.AudioSource: silent; a played clip counts as playing for
+// its length, then stops.
 namespace UnityEngine
 {
 	public class AudioSource : Behaviour
 	{
 		public AudioClip clip;
-		public float volume = 1f, pitch = 1f;
-		public bool loop, mute, playOnAwake = true;
+		public float volume = 1f;
 		float m_Time;
 		bool m_Playing;
 
@@ -22,21 +21,13 @@ namespace UnityEngine
 
 		public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { }
 		public void Stop() { m_Playing = false; m_Time = 0f; }
-		public void Pause() { m_Playing = false; }
-		public void UnPause() { if (clip != null) m_Playing = true; }
 
 		void Tick()
 		{
 			if (!m_Playing || !isActiveAndEnabled) return;
-			m_Time += Time.deltaTime * Mathf.Abs(pitch);
+			m_Time += Time.deltaTime;
 			float length = clip != null && clip.length > 0f ? clip.length : 1f;
-			if (m_Time < length) return;
-			if (loop) m_Time %= length;
-			else Stop();
+			if (m_Time >= length) Stop();
 		}
-	}
-
-	public class AudioListener : Behaviour
-	{
 	}
 }

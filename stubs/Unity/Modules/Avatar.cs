@@ -4,7 +4,6 @@ namespace UnityEngine
 	public class Avatar : Object
 	{
 		public bool isValid { get { return true; } }
-		public bool isHuman { get { return false; } }
 	}
 
 	public enum AvatarTarget { Root, Body, LeftFoot, RightFoot, LeftHand, RightHand }
@@ -21,8 +20,6 @@ namespace UnityEngine
 
 	public abstract class StateMachineBehaviour : ScriptableObject
 	{
-		public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
 		public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-		public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
 	}
 }

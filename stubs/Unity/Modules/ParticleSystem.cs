@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.ParticleSystem (with MainModule, EmissionModule, MinMaxCurve,
-// MinMaxGradient) and ParticleSystemRenderer: no particles are drawn; a played system is alive for
+// MinMaxGradient): no particles are drawn; a played system is alive for
 // its duration (1 s unless set), then stops by itself, so waits on IsAlive end.
 using System;
 
@@ -7,23 +7,17 @@ namespace UnityEngine
 {
 	public class ParticleSystem : Component
 	{
-		public enum ParticleSystemCurveMode { Constant, Curve, TwoCurves, TwoConstants }
-
 		public struct MinMaxCurve
 		{
-			public ParticleSystemCurveMode mode;
-			public float constantMin, constantMax, curveMultiplier;
-			public MinMaxCurve(float constant) : this() { constantMin = constantMax = constant; }
-			public MinMaxCurve(float min, float max) : this() { mode = ParticleSystemCurveMode.TwoConstants; constantMin = min; constantMax = max; }
-			public float constant { get { return constantMax; } set { constantMin = constantMax = value; } }
+			public float constant;
+			public MinMaxCurve(float constant) { this.constant = constant; }
 			public static implicit operator MinMaxCurve(float constant) { return new MinMaxCurve(constant); }
 		}
 
 		public struct MinMaxGradient
 		{
-			public Color colorMin, colorMax;
-			public MinMaxGradient(Color color) : this() { colorMin = colorMax = color; }
-			public Color color { get { return colorMax; } set { colorMin = colorMax = value; } }
+			public Color color;
+			public MinMaxGradient(Color color) { this.color = color; }
 			public static implicit operator MinMaxGradient(Color color) { return new MinMaxGradient(color); }
 		}
 
@@ -33,11 +27,8 @@ namespace UnityEngine
 			internal MainModule(ParticleSystem ps) { m_PS = ps; }
 			public float duration { get { return m_PS.m_Duration; } set { m_PS.m_Duration = value; } }
 			public bool loop { get { return m_PS.m_Loop; } set { m_PS.m_Loop = value; } }
-			public float simulationSpeed { get { return m_PS.m_SimulationSpeed; } set { m_PS.m_SimulationSpeed = value; } }
 			public MinMaxGradient startColor { get { return m_PS.m_StartColor; } set { m_PS.m_StartColor = value; } }
-			public MinMaxCurve startSize { get { return m_PS.m_StartSize; } set { m_PS.m_StartSize = value; } }
 			public MinMaxCurve startRotation { get { return m_PS.m_StartRotation; } set { m_PS.m_StartRotation = value; } }
-			public MinMaxCurve startLifetime { get { return m_PS.m_StartLifetime; } set { m_PS.m_StartLifetime = value; } }
 		}
 
 		public struct EmissionModule
@@ -48,19 +39,16 @@ namespace UnityEngine
 			public MinMaxCurve rateOverTime { get { return m_PS.m_RateOverTime; } set { m_PS.m_RateOverTime = value; } }
 		}
 
-		[SerializeField] float m_Duration = 1f, m_SimulationSpeed = 1f;
+		[SerializeField] float m_Duration = 1f;
 		[SerializeField] bool m_Loop, m_EmissionEnabled = true;
 		bool m_Playing;
 		MinMaxGradient m_StartColor = new MinMaxGradient(Color.white);
-		MinMaxCurve m_StartSize = 1f, m_StartRotation, m_StartLifetime = 1f, m_RateOverTime = 10f;
+		MinMaxCurve m_StartRotation, m_RateOverTime = 10f;
 		float m_Time;
 
 		public MainModule main { get { return new MainModule(this); } }
 		public EmissionModule emission { get { return new EmissionModule(this); } }
 		public bool isPlaying { get { return m_Playing; } }
-		public bool isStopped { get { return !m_Playing; } }
-		public float time { get { return m_Time; } set { m_Time = value; } }
-		public int particleCount { get { return m_Playing && m_EmissionEnabled ? 1 : 0; } }
 
 		void Each(bool withChildren, Action<ParticleSystem> a)
 		{
@@ -100,12 +88,8 @@ namespace UnityEngine
 		void Tick()
 		{
 			if (!m_Playing || !gameObject.activeInHierarchy) return;
-			m_Time += Time.deltaTime * m_SimulationSpeed;
+			m_Time += Time.deltaTime;
 			if (m_Time >= m_Duration) m_Playing = false;
 		}
-	}
-
-	public class ParticleSystemRenderer : Renderer
-	{
 	}
 }

@@ -6,24 +6,18 @@ namespace UnityEngine
 {
 	public class Rigidbody2D : Component
 	{
-		public bool isKinematic, simulated = true;
-		public Vector2 velocity;
-		public float gravityScale = 1f, angularVelocity;
+		public bool isKinematic;
 	}
 
 	public struct RaycastHit2D
 	{
 		public Collider2D collider { get; internal set; }
-		public Vector2 point { get; internal set; }
-		public float distance { get; internal set; }
 		public Transform transform { get { return collider != null ? collider.transform : null; } }
-		public Rigidbody2D rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
-		public static implicit operator bool(RaycastHit2D hit) { return hit.collider != null; }
 	}
 
 	public static class Physics2D
 	{
-		public const int DefaultRaycastLayers = -5;
+		internal const int DefaultRaycastLayers = -5;
 
 		static IEnumerable<Collider2D> Colliders(int layerMask)
 		{
@@ -31,17 +25,10 @@ namespace UnityEngine
 				if (c.isActiveAndEnabled && (layerMask & (1 << c.gameObject.layer)) != 0) yield return c;
 		}
 
-		public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers)
+		internal static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers)
 		{
 			foreach (var c in Colliders(layerMask)) if (c.OverlapPoint(point)) return c;
 			return null;
-		}
-
-		public static Collider2D[] OverlapPointAll(Vector2 point, int layerMask = DefaultRaycastLayers)
-		{
-			var list = new List<Collider2D>();
-			foreach (var c in Colliders(layerMask)) if (c.OverlapPoint(point)) list.Add(c);
-			return list.ToArray();
 		}
 
 		/// <summary>The nearest collider whose bounds the ray enters within distance (a zero direction
@@ -56,7 +43,7 @@ namespace UnityEngine
 				float t;
 				if (d == Vector2.zero) { if (!c.OverlapPoint(origin)) continue; t = 0f; }
 				else if (!Enter(c.bounds, origin, d, out t) || t > distance) continue;
-				if (t < bestT) { bestT = t; best = new RaycastHit2D { collider = c, distance = t, point = origin + d * t }; }
+				if (t < bestT) { bestT = t; best = new RaycastHit2D { collider = c }; }
 			}
 			return best;
 		}

@@ -10,8 +10,6 @@ namespace UnityEngine
 	public interface IExposedPropertyTable
 	{
 		Object GetReferenceValue(string id, out bool idValid);
-		void SetReferenceValue(string id, Object value);
-		void ClearReferenceValue(string id);
 	}
 
 	/// <summary>A reference to a scene object resolved by name through the graph's resolver
@@ -63,7 +61,6 @@ namespace UnityEngine.Playables
 	{
 		internal PlayableNode Node;
 		internal Playable(PlayableNode node) { Node = node; }
-		public static Playable Null { get { return new Playable(); } }
 		public PlayableHandle GetHandle() { return new PlayableHandle { Node = Node }; }
 
 		public static Playable Create(PlayableGraph graph, int inputCount = 0)
@@ -75,7 +72,6 @@ namespace UnityEngine.Playables
 	public struct ScriptPlayable<T> : IPlayable where T : class, IPlayableBehaviour, new()
 	{
 		internal PlayableNode Node;
-		public static ScriptPlayable<T> Null { get { return new ScriptPlayable<T>(); } }
 		public PlayableHandle GetHandle() { return new PlayableHandle { Node = Node }; }
 
 		public static ScriptPlayable<T> Create(PlayableGraph graph, int inputCount = 0)
@@ -113,19 +109,15 @@ namespace UnityEngine.Playables
 
 	public struct PlayableGraph
 	{
-		internal class Data { public IExposedPropertyTable Resolver; public readonly List<PlayableNode> Nodes = new List<PlayableNode>(); public readonly List<PlayableNode> Roots = new List<PlayableNode>(); }
+		internal class Data { public IExposedPropertyTable Resolver; public readonly List<PlayableNode> Nodes = new List<PlayableNode>(); }
 		internal Data D;
 
-		public static PlayableGraph Create() { return new PlayableGraph { D = new Data() }; }
 		internal static PlayableGraph Create(IExposedPropertyTable resolver) { return new PlayableGraph { D = new Data { Resolver = resolver } }; }
 
 		public IExposedPropertyTable GetResolver() { return D == null ? null : D.Resolver; }
-		public void SetResolver(IExposedPropertyTable resolver) { if (D != null) D.Resolver = resolver; }
-		public bool IsValid() { return D != null; }
-		public int GetRootPlayableCount() { return D == null ? 0 : D.Roots.Count; }
-		public Playable GetRootPlayable(int index) { return new Playable(D.Roots[index]); }
+		internal bool IsValid() { return D != null; }
 
-		public void Destroy()
+		internal void Destroy()
 		{
 			if (D == null) return;
 			foreach (var n in D.Nodes.ToArray())
@@ -135,7 +127,6 @@ namespace UnityEngine.Playables
 				if (n.Behaviour != null) n.Behaviour.OnPlayableDestroy(new Playable(n));
 			}
 			D.Nodes.Clear();
-			D.Roots.Clear();
 		}
 
 		internal PlayableNode NewNode(IPlayableBehaviour behaviour, int inputCount)
@@ -148,47 +139,22 @@ namespace UnityEngine.Playables
 		}
 	}
 
-	public enum FrameEvaluationType { Evaluate, Playback }
-
+	/// <summary>Nothing of it is read by src; deltaTime and weight are given.</summary>
 	public struct FrameData
 	{
-		public ulong frameId { get; internal set; }
 		public float deltaTime { get; internal set; }
 		public float weight { get; internal set; }
-		public float effectiveWeight { get; internal set; }
-		public float effectiveSpeed { get; internal set; }
-		public FrameEvaluationType evaluationType { get; internal set; }
-		public bool seekOccurred { get; internal set; }
 	}
 
 	public static class PlayableExtensions
 	{
 		static PlayableNode N<U>(U p) where U : struct, IPlayable { return p.GetHandle().Node; }
 
-		public static bool IsValid<U>(this U playable) where U : struct, IPlayable { var n = N(playable); return n != null && n.Valid; }
 		public static PlayableGraph GetGraph<U>(this U playable) where U : struct, IPlayable { var n = N(playable); return n == null ? new PlayableGraph() : n.Graph; }
 		public static int GetInputCount<U>(this U playable) where U : struct, IPlayable { var n = N(playable); return n == null ? 0 : n.Inputs.Count; }
 		public static Playable GetInput<U>(this U playable, int index) where U : struct, IPlayable { return new Playable(N(playable).Inputs[index]); }
 		public static float GetInputWeight<U>(this U playable, int index) where U : struct, IPlayable { return N(playable).Weights[index]; }
-		public static void SetInputWeight<U>(this U playable, int index, float weight) where U : struct, IPlayable { N(playable).Weights[index] = weight; }
 		public static double GetTime<U>(this U playable) where U : struct, IPlayable { return N(playable).Time; }
-		public static void SetTime<U>(this U playable, double time) where U : struct, IPlayable { N(playable).Time = time; }
 		public static double GetDuration<U>(this U playable) where U : struct, IPlayable { return N(playable).Duration; }
-		public static void SetDuration<U>(this U playable, double duration) where U : struct, IPlayable { N(playable).Duration = duration; }
-
-		public static void SetInputCount<U>(this U playable, int count) where U : struct, IPlayable
-		{
-			var n = N(playable);
-			while (n.Inputs.Count < count) { n.Inputs.Add(null); n.Weights.Add(0f); }
-			while (n.Inputs.Count > count) { n.Inputs.RemoveAt(n.Inputs.Count - 1); n.Weights.RemoveAt(n.Weights.Count - 1); }
-		}
-
-		public static void ConnectInput<U, V>(this U playable, int inputIndex, V source, int sourceOutputIndex, float weight = 0f) where U : struct, IPlayable where V : struct, IPlayable
-		{
-			var n = N(playable);
-			if (n.Inputs.Count <= inputIndex) playable.SetInputCount(inputIndex + 1);
-			n.Inputs[inputIndex] = N(source);
-			n.Weights[inputIndex] = weight;
-		}
 	}
 }

@@ -1,24 +1,21 @@
-// Stand-in for UnityEngine.Playables.PlayableDirector and DirectorWrapMode. Play builds the graph
-// of a TimelineAsset (a mixer per track from CreateTrackMixer, the clips' playables as its inputs);
-// each frame time advances by Time.deltaTime and every track's mixer gets ProcessFrame with its
-// bound object and clip weights 1 inside a clip, 0 outside. At the duration it stops (time back
-// to 0, stopped raised); with no timeline asset that is the frame after the next.
+// Stand-in for UnityEngine.Playables.PlayableDirector. Play builds the graph of a TimelineAsset (a
+// mixer per track from CreateTrackMixer, the clips' playables as its inputs); each frame time
+// advances by Time.deltaTime and every track's mixer gets ProcessFrame with its bound object and
+// clip weights 1 inside a clip, 0 outside. Past the duration it stops (time back to 0, stopped
+// raised); with no timeline asset that is the second frame after Play.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Timeline;
 
 namespace UnityEngine.Playables
 {
-	public enum DirectorWrapMode { Hold, Loop, None }
-
 	public class PlayableDirector : Behaviour, IExposedPropertyTable
 	{
 		class Track { public TrackAsset Asset; public PlayableNode Mixer; public List<TimelineClip> Clips; }
 
 		public PlayableAsset playableAsset;
-		public DirectorWrapMode extrapolationMode = DirectorWrapMode.None;
 		public double time;
-		public event Action<PlayableDirector> played, paused, stopped;
+		public event Action<PlayableDirector> played, stopped;
 
 		PlayState m_State = PlayState.Paused;
 		bool m_Started;
@@ -26,22 +23,18 @@ namespace UnityEngine.Playables
 		List<Track> m_Tracks;
 		Dictionary<Object, Object> m_Bindings;
 		Dictionary<string, Object> m_References;
-		ulong m_Frame;
 
 		public PlayState state { get { return m_State; } }
 		public double duration { get { return playableAsset != null ? playableAsset.duration : 0; } }
-		public PlayableGraph playableGraph { get { return m_Graph; } }
 
 		Dictionary<Object, Object> Bindings { get { return m_Bindings ?? (m_Bindings = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance)); } }
 		Dictionary<string, Object> References { get { return m_References ?? (m_References = new Dictionary<string, Object>()); } }
 
 		public void SetGenericBinding(Object key, Object value) { if (!ReferenceEquals(key, null)) Bindings[key] = value; }
 		public Object GetGenericBinding(Object key) { Object v; return !ReferenceEquals(key, null) && Bindings.TryGetValue(key, out v) ? v : null; }
+		/// <summary>What ExposedReference.Resolve gives for exposedName id.</summary>
 		public void SetReferenceValue(string id, Object value) { References[id] = value; }
-		public void ClearReferenceValue(string id) { References.Remove(id); }
 		public Object GetReferenceValue(string id, out bool idValid) { Object v; idValid = References.TryGetValue(id, out v); return v; }
-
-		public void Play(PlayableAsset asset) { playableAsset = asset; Play(); }
 
 		public void Play()
 		{
@@ -52,25 +45,17 @@ namespace UnityEngine.Playables
 			if (played != null) played(this);
 		}
 
-		public void Resume() { if (m_State != PlayState.Playing) Play(); }
-
-		public void Pause()
-		{
-			if (m_State != PlayState.Playing) return;
-			m_State = PlayState.Paused;
-			if (paused != null) paused(this);
-		}
+		public void Pause() { m_State = PlayState.Paused; }
 
 		public void Stop()
 		{
-			bool had = m_Graph.IsValid() || m_State == PlayState.Playing;
-			if (m_Graph.IsValid())
+			bool had = m_Graph.IsValid();
+			if (had)
 			{
-				var info = Frame(0f);
 				foreach (var t in m_Tracks)
 				{
-					for (int i = 0; i < t.Mixer.Inputs.Count; i++) Pause(t.Mixer.Inputs[i], info);
-					Pause(t.Mixer, info);
+					foreach (var n in t.Mixer.Inputs) Pause(n);
+					Pause(t.Mixer);
 					if (t.Mixer.Behaviour != null) t.Mixer.Behaviour.OnGraphStop(new Playable(t.Mixer));
 				}
 				m_Graph.Destroy();
@@ -81,13 +66,6 @@ namespace UnityEngine.Playables
 			m_Started = false;
 			time = 0;
 			if (had && stopped != null) stopped(this);
-		}
-
-		/// <summary>Evaluates the graph once at the current time (building it if needed).</summary>
-		public void Evaluate()
-		{
-			if (!m_Graph.IsValid()) Build();
-			Process(0f);
 		}
 
 		void Build()
@@ -109,7 +87,6 @@ namespace UnityEngine.Playables
 					while (mixer.Inputs.Count <= i) { mixer.Inputs.Add(null); mixer.Weights.Add(0f); }
 					mixer.Inputs[i] = p;
 				}
-				m_Graph.D.Roots.Add(mixer);
 				m_Tracks.Add(new Track { Asset = track, Mixer = mixer, Clips = clips });
 				if (mixer.Behaviour != null) mixer.Behaviour.OnGraphStart(new Playable(mixer));
 			}
@@ -118,29 +95,13 @@ namespace UnityEngine.Playables
 		void Tick()
 		{
 			if (m_State != PlayState.Playing || !isActiveAndEnabled) return;
-			if (m_Started && time >= duration)
-			{
-				if (extrapolationMode == DirectorWrapMode.Loop && duration > 0) time %= duration;
-				else if (extrapolationMode == DirectorWrapMode.None) { Stop(); return; }
-				else { Process(0f); return; }
-			}
+			if (m_Started && time >= duration) { Stop(); return; }
 			m_Started = true;
 			time += Time.deltaTime;
-			Process(Time.deltaTime);
-		}
-
-		FrameData Frame(float dt)
-		{
-			return new FrameData { frameId = ++m_Frame, deltaTime = dt, weight = 1f, effectiveWeight = 1f, effectiveSpeed = 1f, evaluationType = dt > 0f ? FrameEvaluationType.Playback : FrameEvaluationType.Evaluate };
-		}
-
-		void Process(float dt)
-		{
 			if (m_Tracks == null) return;
-			var info = Frame(dt);
+			var info = new FrameData { deltaTime = Time.deltaTime, weight = 1f };
 			foreach (var t in m_Tracks.ToArray())
 			{
-				if (t.Asset.muted) continue;
 				object binding = GetGenericBinding(t.Asset);
 				t.Mixer.Time = time;
 				Play(t.Mixer, info);
@@ -152,7 +113,7 @@ namespace UnityEngine.Playables
 					var n = t.Mixer.Inputs[i];
 					if (n == null) continue;
 					n.Time = time - c.start;
-					if (inside) Play(n, info); else Pause(n, info);
+					if (inside) Play(n, info); else Pause(n);
 				}
 				if (t.Mixer.Behaviour != null) t.Mixer.Behaviour.PrepareFrame(new Playable(t.Mixer), info);
 				foreach (var n in t.Mixer.Inputs)
@@ -169,11 +130,11 @@ namespace UnityEngine.Playables
 			if (n.Behaviour != null) n.Behaviour.OnBehaviourPlay(new Playable(n), info);
 		}
 
-		static void Pause(PlayableNode n, FrameData info)
+		static void Pause(PlayableNode n)
 		{
 			if (n == null || !n.Active) return;
 			n.Active = false;
-			if (n.Behaviour != null) n.Behaviour.OnBehaviourPause(new Playable(n), info);
+			if (n.Behaviour != null) n.Behaviour.OnBehaviourPause(new Playable(n), new FrameData());
 		}
 	}
 }

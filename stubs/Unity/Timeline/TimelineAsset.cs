@@ -10,7 +10,7 @@ using UnityEngine.Playables;
 namespace UnityEngine.Timeline
 {
 	[Flags]
-	public enum ClipCaps { None = 0, Looping = 1, Extrapolation = 2, ClipIn = 4, SpeedMultiplier = 8, Blending = 16, All = 31 }
+	public enum ClipCaps { None = 0, Blending = 16 }
 
 	public interface ITimelineClipAsset
 	{
@@ -20,7 +20,6 @@ namespace UnityEngine.Timeline
 	public interface IPropertyCollector
 	{
 		void AddFromName<T>(GameObject obj, string name) where T : Component;
-		void AddFromName(GameObject obj, string name);
 		void AddFromComponent(GameObject obj, Component component);
 	}
 
@@ -32,15 +31,13 @@ namespace UnityEngine.Timeline
 	[AttributeUsage(AttributeTargets.Class)]
 	public class TrackColorAttribute : Attribute
 	{
-		public Color color { get; private set; }
-		public TrackColorAttribute(float r, float g, float b) { color = new Color(r, g, b); }
+		public TrackColorAttribute(float r, float g, float b) { }
 	}
 
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 	public class TrackClipTypeAttribute : Attribute
 	{
-		public readonly Type inspectedType;
-		public TrackClipTypeAttribute(Type clipClass) { inspectedType = clipClass; }
+		public TrackClipTypeAttribute(Type clipClass) { }
 	}
 
 	[AttributeUsage(AttributeTargets.Class)]
@@ -53,26 +50,22 @@ namespace UnityEngine.Timeline
 	[Serializable]
 	public class TimelineClip
 	{
-		public double start, duration = 1, clipIn, easeInDuration, easeOutDuration, timeScale = 1;
+		public double start, duration = 1, easeInDuration, easeOutDuration;
 		public string displayName;
 		public Object asset;
-		public TrackAsset parentTrack { get; internal set; }
 		public double end { get { return start + duration; } }
 	}
 
 	public abstract class TrackAsset : PlayableAsset, IPropertyPreview
 	{
-		internal readonly List<TimelineClip> m_Clips = new List<TimelineClip>();
-		public bool muted;
-		public TrackAsset parent { get; internal set; }
-		public TimelineAsset timelineAsset { get; internal set; }
+		readonly List<TimelineClip> m_Clips = new List<TimelineClip>();
 
 		public IEnumerable<TimelineClip> GetClips() { return m_Clips; }
 
 		public TimelineClip CreateClip<T>() where T : ScriptableObject, IPlayableAsset
 		{
 			var asset = ScriptableObject.CreateInstance<T>();
-			var clip = new TimelineClip { asset = asset, displayName = typeof(T).Name, parentTrack = this, start = m_Clips.Count == 0 ? 0 : m_Clips.Max(c => c.end) };
+			var clip = new TimelineClip { asset = asset, displayName = typeof(T).Name, start = duration };
 			m_Clips.Add(clip);
 			return clip;
 		}
@@ -82,7 +75,7 @@ namespace UnityEngine.Timeline
 			return Playable.Create(graph, inputCount);
 		}
 
-		public override Playable CreatePlayable(PlayableGraph graph, GameObject owner) { return Playable.Null; }
+		public override Playable CreatePlayable(PlayableGraph graph, GameObject owner) { return new Playable(); }
 
 		public virtual void GatherProperties(PlayableDirector director, IPropertyCollector driver) { }
 
@@ -102,24 +95,18 @@ namespace UnityEngine.Timeline
 	{
 		readonly List<TrackAsset> m_Tracks = new List<TrackAsset>();
 
-		public T CreateTrack<T>(string name) where T : TrackAsset { return CreateTrack<T>(null, name); }
-
-		public T CreateTrack<T>(TrackAsset parent, string name) where T : TrackAsset
+		public T CreateTrack<T>(string name) where T : TrackAsset
 		{
 			var t = ScriptableObject.CreateInstance<T>();
 			t.name = name ?? typeof(T).Name;
-			t.parent = parent;
-			t.timelineAsset = this;
 			m_Tracks.Add(t);
 			return t;
 		}
 
 		public IEnumerable<TrackAsset> GetOutputTracks() { return m_Tracks; }
-		public IEnumerable<TrackAsset> GetRootTracks() { return m_Tracks.Where(t => t.parent == null); }
-		public int outputTrackCount { get { return m_Tracks.Count; } }
 
 		public override double duration { get { return m_Tracks.Count == 0 ? 0 : m_Tracks.Max(t => t.duration); } }
 		public override IEnumerable<PlayableBinding> outputs { get { return m_Tracks.SelectMany(t => t.outputs); } }
-		public override Playable CreatePlayable(PlayableGraph graph, GameObject owner) { return Playable.Null; }
+		public override Playable CreatePlayable(PlayableGraph graph, GameObject owner) { return new Playable(); }
 	}
 }
