@@ -12,7 +12,7 @@ namespace UnityEngine
 
 		public float speed = 1f;
 		public Avatar avatar = new Avatar();
-		RuntimeAnimatorController m_Controller;
+		[SerializeField] RuntimeAnimatorController m_Controller;
 		Animator m_Self;
 		Dictionary<string, object> m_Params;
 		Dictionary<int, Layer> m_Layers;
