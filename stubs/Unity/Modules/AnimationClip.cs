@@ -10,6 +10,7 @@ namespace UnityEngine
 	{
 		public float length = 1f;
 		public bool isLooping;
+		public float frameRate = 60f;
 	}
 
 	public class RuntimeAnimatorController : Object
