@@ -20,7 +20,8 @@ using System.Web;
 
 class User
 {
-	public string Id, Token, Device, FbId, State;
+	public string Id, Device, FbId, State;
+	public readonly List<string> Tokens = new List<string>();
 	public int StatId, PayCount, LastPay;
 	public double TotalAmount;
 }
@@ -103,7 +104,7 @@ static class Program
 		}
 		if (path == "auth") { Auth(ctx, vars); return; }
 
-		var user = users.FirstOrDefault(x => vars["token"] != null && x.Token == vars["token"]);
+		var user = users.FirstOrDefault(x => x.Tokens.Contains(vars["token"] ?? ""));
 		if (user == null) { Send(ctx, 200, Error(NoToken, "NoToken")); return; }
 		switch (path)
 		{
@@ -151,16 +152,17 @@ static class Program
 	static void Auth(HttpListenerContext ctx, NameValueCollection vars)
 	{
 		var token = vars["token"];
-		var user = users.FirstOrDefault(x => x.Token == token);
+		var user = users.FirstOrDefault(x => x.Tokens.Contains(token ?? ""));
 		if (user == null && !string.IsNullOrEmpty(token)) { Send(ctx, 200, Error(NoToken, "NoToken")); return; }
 		if (user == null)
 		{
-			user = new User { Id = (++lastId).ToString(), StatId = 1000 + lastId, Token = Guid.NewGuid().ToString("N"), Device = vars["id"] };
+			user = new User { Id = (++lastId).ToString(), StatId = 1000 + lastId, Device = vars["id"] };
+			user.Tokens.Add(token = Guid.NewGuid().ToString("N"));
 			users.Add(user);
 		}
 		Send(ctx, 200, new JsonObject
 		{
-			["ok"] = true, ["timestamp"] = Now, ["id"] = user.Id, ["token"] = user.Token, ["srv"] = root, ["static_url"] = root + "static/",
+			["ok"] = true, ["timestamp"] = Now, ["id"] = user.Id, ["token"] = token, ["srv"] = root, ["static_url"] = root + "static/",
 			["stat_id"] = user.StatId, ["stat_url"] = root + "stats/add", ["send_stats"] = true, ["force_update"] = false,
 			["state"] = Parse(user.State) ?? new JsonObject(), ["last_pay"] = user.LastPay, ["pay_count"] = user.PayCount, ["total_amount"] = user.TotalAmount,
 			["build"] = "stand-in", ["files"] = new JsonObject { ["map"] = "", ["db"] = "" }, ["files2"] = new JsonObject { ["map"] = "", ["db"] = "" },
@@ -169,7 +171,8 @@ static class Program
 
 	/// <summary>
 	/// Links the Facebook id (read from the sign-in stand-in's token "standin-fb:ID") to the user. If
-	/// another user already has it, this token now logs in that user, whose progress is answered.
+	/// another user already has it, this user's tokens now log in that user (the Facebook account), whose
+	/// progress is answered.
 	/// </summary>
 	static void Connect(HttpListenerContext ctx, User user, string fbToken)
 	{
@@ -179,7 +182,11 @@ static class Program
 		var owner = users.FirstOrDefault(x => x.FbId == fbId);
 		var newbie = owner == null;
 		if (owner == null) (owner = user).FbId = fbId;
-		else if (owner != user) owner.Token = user.Token;
+		else if (owner != user)
+		{
+			owner.Tokens.AddRange(user.Tokens);
+			user.Tokens.Clear();
+		}
 		Send(ctx, 200, Ok("data", new JsonObject
 		{
 			["user_progress"] = Parse(owner.State) ?? new JsonObject(), ["newbie"] = newbie, ["stat_id"] = owner.StatId,
