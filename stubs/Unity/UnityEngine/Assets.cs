@@ -10,6 +10,7 @@ namespace UnityEngine
 		public static ScriptableObject CreateInstance(Type type)
 		{
 			var so = (ScriptableObject)Activator.CreateInstance(type, true);
+			Serial.Defaults(so, 0);
 			so.name = "";
 			try { MonoBehaviour.FindMethod(type, "Awake")?.Invoke(so, null); MonoBehaviour.FindMethod(type, "OnEnable")?.Invoke(so, null); }
 			catch (System.Reflection.TargetInvocationException e) { Debug.LogException(e.InnerException); }

@@ -106,6 +106,7 @@ namespace UnityEngine
 		{
 			if (type == typeof(RectTransform)) return ReplaceTransform();
 			var c = (Component)Activator.CreateInstance(type, true);
+			Serial.Defaults(c, 0);
 			c.m_GameObject = this;
 			m_Components.Add(c);
 			if (c is MonoBehaviour mb) Engine.Register(mb);

@@ -43,6 +43,7 @@ namespace UnityEngine
 				if (file == null || type.IsAbstract) return null;
 				var so = ScriptableObject.CreateInstance(type);
 				JsonUtility.FromJsonOverwrite(File.ReadAllText(file), so);
+				Serial.Defaults(so, 0);
 				so.name = name;
 				return so;
 			}

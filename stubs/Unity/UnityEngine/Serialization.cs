@@ -63,6 +63,28 @@ namespace UnityEngine
 		public static void CopyFields(object src, object dst, Dictionary<Object, Object> map)
 		{
 			foreach (var f in CopyList(src.GetType())) f.SetValue(dst, Clone(f.GetValue(src), map, 0));
+			Defaults(dst, 0);
+		}
+
+		/// <summary>What Unity's serializer leaves in a new or loaded object: serialized strings, arrays, lists and
+		/// [Serializable] class fields are never null (Object references stay null).</summary>
+		public static void Defaults(object obj, int depth)
+		{
+			if (depth > 7) return;
+			foreach (var f in Fields(obj.GetType()))
+			{
+				var t = f.FieldType;
+				if (t.IsValueType || typeof(Object).IsAssignableFrom(t)) continue;
+				var v = f.GetValue(obj);
+				var e = ElementType(t);
+				if (v == null) f.SetValue(obj, v = t == typeof(string) ? "" : t.IsArray ? Array.CreateInstance(e, 0) : e != null ? Activator.CreateInstance(t) : New(t));
+				if (e == null) { if (!(v is string)) Defaults(v, depth + 1); }
+				else if (IsPlainSerializable(e))
+				{
+					var l = (IList)v;
+					for (int i = 0; i < l.Count; i++) { var x = l[i] ?? New(e); Defaults(x, depth + 1); l[i] = x; }
+				}
+			}
 		}
 
 		public static object Clone(object v, Dictionary<Object, Object> map, int depth)
@@ -110,6 +132,7 @@ namespace UnityEngine
 		public static void Fill(Component c, HashSet<Type> path, List<Component> added)
 		{
 			if (!path.Add(c.GetType()) || path.Count > 8) return;
+			Serial.Defaults(c, 0);
 			foreach (var f in Serial.Fields(c.GetType()))
 			{
 				var ft = f.FieldType;
