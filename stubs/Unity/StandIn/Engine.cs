@@ -32,7 +32,7 @@ namespace UnityEngine.StandIn
 		internal static readonly List<AsyncOperation> s_Operations = new List<AsyncOperation>();
 		static readonly List<(Object obj, float at)> s_Destroy = new List<(Object, float)>();
 		static readonly List<Invocation> s_Invokes = new List<Invocation>();
-		class Invocation { public MonoBehaviour owner; public string name; public float at, repeat; }
+		class Invocation { public MonoBehaviour owner; public string name; public float at; }
 
 		// Scene build in progress: components added now are woken when the builder ends.
 		internal static SceneData Building;
@@ -71,7 +71,7 @@ namespace UnityEngine.StandIn
 			foreach (var inv in s_Invokes.ToArray())
 				if (inv.at <= Time.time && s_Invokes.Contains(inv))
 				{
-					if (inv.repeat > 0) inv.at += inv.repeat; else s_Invokes.Remove(inv);
+					s_Invokes.Remove(inv);
 					if (inv.owner) CallByName(inv.owner, inv.name);
 				}
 			foreach (var c in s_Coroutines.ToArray()) if (!c.m_Done && Ready(c)) Advance(c);
@@ -212,10 +212,9 @@ namespace UnityEngine.StandIn
 		}
 
 		// ---- Invoke ----
-		internal static void Invoke(MonoBehaviour owner, string name, float time, float repeat) =>
-			s_Invokes.Add(new Invocation { owner = owner, name = name, at = Time.time + time, repeat = repeat });
+		internal static void Invoke(MonoBehaviour owner, string name, float time) =>
+			s_Invokes.Add(new Invocation { owner = owner, name = name, at = Time.time + time });
 		internal static void Cancel(MonoBehaviour owner, string name) => s_Invokes.RemoveAll(i => i.owner == (object)owner && (name == null || i.name == name));
-		internal static bool IsInvoking(MonoBehaviour owner, string name) => s_Invokes.Any(i => i.owner == (object)owner && (name == null || i.name == name));
 		static void CallByName(MonoBehaviour mb, string name)
 		{
 			var m = MonoBehaviour.FindMethod(mb.GetType(), name);

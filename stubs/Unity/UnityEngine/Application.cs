@@ -34,11 +34,7 @@ namespace UnityEngine
 		public static bool isPlaying => true;
 		public static bool isBatchMode { get; set; }
 		public static string version { get; set; } = "1.0.0";
-		public static string identifier { get; set; } = "com.standin.game";
-		public static string productName { get; set; } = "Game";
-		public static string companyName { get; set; } = "StandIn";
 		public static int targetFrameRate { get; set; } = -1;
-		public static bool runInBackground { get; set; }
 		public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.BelowNormal;
 		public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 		public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;

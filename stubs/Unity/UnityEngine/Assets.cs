@@ -29,29 +29,19 @@ namespace UnityEngine
 		public override string ToString() => text;
 	}
 
-	public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-	public enum FilterMode { Point, Bilinear, Trilinear }
-	public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
-	public enum SpriteMeshType { FullRect, Tight }
 
 	public class Texture : Object
 	{
 		public virtual int width { get; set; } = 2;
 		public virtual int height { get; set; } = 2;
-		public FilterMode filterMode { get; set; }
-		public TextureWrapMode wrapMode { get; set; }
 	}
 
 	public class Texture2D : Texture
 	{
 		public Texture2D(int width, int height) { this.width = width; this.height = height; }
-		public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
 		internal Texture2D() { }
 		public bool isReadable => false;
 		public Color GetPixel(int x, int y) => Color.clear;
-		public bool LoadImage(byte[] data) => data != null && data.Length > 0;
-		public void Apply() { }
-		public byte[] EncodeToPNG() => new byte[0];
 	}
 
 	public class Sprite : Object
@@ -75,7 +65,6 @@ namespace UnityEngine
 	{
 		public Shader shader { get; set; }
 		public Color color { get; set; } = Color.white;
-		public Texture mainTexture { get; set; }
 		public Material() { }
 		public Material(Shader shader) { this.shader = shader; name = shader?.name ?? ""; }
 		public Material(Material source) { shader = source.shader; color = source.color; name = source.name; }

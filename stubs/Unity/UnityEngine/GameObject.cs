@@ -15,7 +15,6 @@ namespace UnityEngine
 		internal SceneData m_Scene;
 		public int layer { get; set; }
 		public string tag { get; set; } = "Untagged";
-		public bool isStatic { get; set; }
 
 		public GameObject() : this("New Game Object") { }
 		public GameObject(string name) : this(name, false, true) { }
@@ -135,7 +134,6 @@ namespace UnityEngine
 			return null;
 		}
 		public Component GetComponent(string type) => m_Components.FirstOrDefault(c => c.GetType().Name == type && !c.m_Destroyed);
-		public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
 		public T[] GetComponents<T>() => Comps(typeof(T)).Cast<T>().ToArray();
 		public Component[] GetComponents(Type type) => Comps(type).ToArray();
 		public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(Comps(typeof(T)).Cast<T>()); }
@@ -150,7 +148,6 @@ namespace UnityEngine
 		public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
 		public T GetComponentInParent<T>(bool includeInactive) => (T)(object)GetComponentInParent(typeof(T), includeInactive);
 		public Component GetComponentInParent(Type type, bool includeInactive = false) => Parents(includeInactive).SelectMany(g => g.Comps(type)).FirstOrDefault();
-		public T[] GetComponentsInParent<T>(bool includeInactive = false) => Parents(includeInactive).SelectMany(g => g.Comps(typeof(T))).Cast<T>().ToArray();
 
 		// This object and its descendants, depth first; inactive ones (with their subtrees) only if asked.
 		internal IEnumerable<GameObject> Tree(bool includeInactive)
@@ -184,8 +181,6 @@ namespace UnityEngine
 			}
 			return null;
 		}
-		public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-		public static GameObject FindGameObjectWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
 		public static GameObject[] FindGameObjectsWithTag(string tag) => Engine.AllObjects().Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
 
 		public void SendMessage(string methodName, object value = null) => Engine.Message(this, methodName, value);

@@ -20,8 +20,6 @@ namespace UnityEngine.Profiling
 		public static bool enabled { get; set; }
 		public static bool enableBinaryLog { get; set; }
 		public static string logFile { get; set; } = "";
-		public static void BeginSample(string name) { }
-		public static void EndSample() { }
 	}
 }
 
@@ -35,7 +33,6 @@ namespace UnityEngine.Assertions
 		public static void IsNotNull(object value, string message = null) { if (value == null || value is Object o && !o) throw new AssertionException("Value was Null", message); }
 		public static void IsNull(object value, string message = null) { if (!(value == null || value is Object o && !o)) throw new AssertionException("Value was not Null", message); }
 		public static void AreEqual<T>(T expected, T actual, string message = null) { if (!Equals(expected, actual)) throw new AssertionException($"Values are not equal. Expected: {expected} == {actual}", message); }
-		public static void AreNotEqual<T>(T expected, T actual, string message = null) { if (Equals(expected, actual)) throw new AssertionException($"Values are equal. Expected: {expected} != {actual}", message); }
 	}
 }
 

@@ -99,13 +99,7 @@ namespace UnityEngine
 		public void StopCoroutine(string methodName) => Engine.StopCoroutines(this, c => c.m_Name == methodName);
 		public void StopAllCoroutines() => Engine.StopCoroutines(this, null);
 
-		public void Invoke(string methodName, float time) => Engine.Invoke(this, methodName, time, -1);
-		public void InvokeRepeating(string methodName, float time, float repeatRate) => Engine.Invoke(this, methodName, time, repeatRate);
-		public void CancelInvoke() => Engine.Cancel(this, null);
-		public void CancelInvoke(string methodName) => Engine.Cancel(this, methodName);
-		public bool IsInvoking() => Engine.IsInvoking(this, null);
-		public bool IsInvoking(string methodName) => Engine.IsInvoking(this, methodName);
+		public void Invoke(string methodName, float time) => Engine.Invoke(this, methodName, time);
 
-		public static void print(object message) => Debug.Log(message);
 	}
 }

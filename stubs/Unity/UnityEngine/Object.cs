@@ -6,7 +6,6 @@ using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
-	[Flags] public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
 
 	public class Object
 	{
@@ -14,7 +13,6 @@ namespace UnityEngine
 		internal bool m_Destroyed;
 		internal int m_Id = ++s_NextId;
 		string m_Name = "";
-		public HideFlags hideFlags { get; set; }
 
 		public string name { get => GetName(); set => SetName(value); }
 		internal virtual string GetName() => m_Name;

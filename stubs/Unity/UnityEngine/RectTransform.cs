@@ -5,8 +5,6 @@ namespace UnityEngine
 {
 	public class RectTransform : Transform
 	{
-		public enum Axis { Horizontal, Vertical }
-		public enum Edge { Left, Right, Top, Bottom }
 		internal Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f), m_AnchorMax = new Vector2(0.5f, 0.5f), m_Anchored, m_SizeDelta = new Vector2(100, 100), m_Pivot = new Vector2(0.5f, 0.5f);
 
 		public Vector2 anchorMin { get => m_AnchorMin; set => m_AnchorMin = value; }
@@ -42,13 +40,6 @@ namespace UnityEngine
 		{
 			get => m_Anchored + Vector2.Scale(m_SizeDelta, Vector2.one - m_Pivot);
 			set { var d = value - offsetMax; m_SizeDelta += d; m_Anchored += Vector2.Scale(d, m_Pivot); }
-		}
-
-		public void SetSizeWithCurrentAnchors(Axis axis, float size)
-		{
-			int i = (int)axis; var s = m_SizeDelta;
-			s[i] = size - ParentRect.size[i] * (m_AnchorMax[i] - m_AnchorMin[i]);
-			m_SizeDelta = s;
 		}
 
 		public void GetLocalCorners(Vector3[] corners)

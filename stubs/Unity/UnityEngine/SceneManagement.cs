@@ -48,9 +48,7 @@ namespace UnityEngine.SceneManagement
 
 		public static int sceneCountInBuildSettings => s_Builders.Count;
 		public static Scene GetActiveScene() => new Scene(Active);
-		public static bool SetActiveScene(Scene scene) { var d = s_Loaded.FirstOrDefault(s => new Scene(s) == scene); if (d == null) return false; Active = d; return true; }
 		public static Scene GetSceneByName(string name) => new Scene(s_Loaded.FirstOrDefault(s => s.name == name));
-		public static Scene GetSceneAt(int index) => new Scene(s_Loaded[index]);
 
 		static int Index(string name) => s_Builders.FindIndex(b => b.name == name);
 		static bool Check(string name)
