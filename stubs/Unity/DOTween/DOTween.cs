@@ -78,17 +78,13 @@ namespace DG.Tweening
 		public static Sequence Sequence() { return new Sequence(); }
 
 		public static Tweener To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration) { return new ValueTweener<float>(getter, setter, endValue, duration); }
-		public static Tweener To(DOGetter<int> getter, DOSetter<int> setter, int endValue, float duration) { return new ValueTweener<int>(getter, setter, endValue, duration); }
-		public static Tweener To(DOGetter<Vector2> getter, DOSetter<Vector2> setter, Vector2 endValue, float duration) { return new ValueTweener<Vector2>(getter, setter, endValue, duration); }
-		public static Tweener To(DOGetter<Vector3> getter, DOSetter<Vector3> setter, Vector3 endValue, float duration) { return new ValueTweener<Vector3>(getter, setter, endValue, duration); }
-		public static Tweener To(DOGetter<Color> getter, DOSetter<Color> setter, Color endValue, float duration) { return new ValueTweener<Color>(getter, setter, endValue, duration); }
 
-		// Kills the running tweens with this target (or id); returns how many.
+		// Kills the running tweens with this target; returns how many.
 		public static int Kill(object targetOrId, bool complete = false)
 		{
 			int n = 0;
 			foreach (Tween t in running.ToArray())
-				if (t.active && (Equals(t.target, targetOrId) || Equals(t.id, targetOrId))) { t.Kill(complete); n++; }
+				if (t.active && Equals(t.target, targetOrId)) { t.Kill(complete); n++; }
 			return n;
 		}
 		public static int KillAll(bool complete = false)
@@ -100,15 +96,8 @@ namespace DG.Tweening
 		public static bool IsTweening(object targetOrId, bool alsoCheckIfIsPlaying = false)
 		{
 			foreach (Tween t in running)
-				if (t.active && (Equals(t.target, targetOrId) || Equals(t.id, targetOrId)) && (!alsoCheckIfIsPlaying || t.IsPlaying())) return true;
+				if (t.active && Equals(t.target, targetOrId) && (!alsoCheckIfIsPlaying || t.IsPlaying())) return true;
 			return false;
-		}
-		public static int Complete(object targetOrId)
-		{
-			int n = 0;
-			foreach (Tween t in running.ToArray())
-				if (t.active && (Equals(t.target, targetOrId) || Equals(t.id, targetOrId))) { t.Complete(); n++; }
-			return n;
 		}
 	}
 

@@ -16,7 +16,6 @@ namespace DG.Tweening
 	public enum PathType { Linear, CatmullRom, CubicBezier }
 	public enum PathMode { Ignore, Full3D, TopDown2D, Sidescroller2D }
 	public enum RotateMode { Fast, FastBeyond360, WorldAxisAdd, LocalAxisAdd }
-	public enum ScrambleMode { None, All, Uppercase, Lowercase, Numerals, Custom }
 	public enum UpdateType { Normal, Late, Fixed, Manual }
 	public enum LogBehaviour { Default, Verbose, ErrorsOnly }
 }
@@ -29,8 +28,5 @@ namespace DG.Tweening.Core
 
 namespace DG.Tweening.Plugins.Options
 {
-	public struct NoOptions { }
-	public struct FloatOptions { public bool snapping; }
 	public struct VectorOptions { public bool snapping; }
-	public struct ColorOptions { public bool alphaOnly; }
 }

@@ -17,12 +17,10 @@ namespace DG.Tweening
 		}
 		public static T SetAutoKill<T>(this T t, bool autoKillOnCompletion = true) where T : Tween { if (t != null) t.autoKill = autoKillOnCompletion; return t; }
 		public static T SetTarget<T>(this T t, object target) where T : Tween { if (t != null) t.target = target; return t; }
-		public static T SetId<T>(this T t, object id) where T : Tween { if (t != null) t.id = id; return t; }
 		public static T SetRelative<T>(this T t, bool isRelative = true) where T : Tween { if (t != null && !t.started) t.isRelative = isRelative; return t; }
 		public static T SetUpdate<T>(this T t, bool isIndependentUpdate) where T : Tween { if (t != null) t.ignoreTimeScale = isIndependentUpdate; return t; }
 		public static T SetUpdate<T>(this T t, UpdateType updateType, bool isIndependentUpdate = false) where T : Tween { if (t != null) t.ignoreTimeScale = isIndependentUpdate; return t; }
 		public static T OnStart<T>(this T t, TweenCallback action) where T : Tween { if (t != null) t.onStart = action; return t; }
-		public static T OnPlay<T>(this T t, TweenCallback action) where T : Tween { if (t != null) t.onPlay = action; return t; }
 		public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween { if (t != null) t.onUpdate = action; return t; }
 		public static T OnStepComplete<T>(this T t, TweenCallback action) where T : Tween { if (t != null) t.onStepComplete = action; return t; }
 		public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { if (t != null) t.onComplete = action; return t; }
@@ -64,11 +62,10 @@ namespace DG.Tweening
 		}
 		public static T Play<T>(this T t) where T : Tween
 		{
-			if (t != null && t.active && !t.playing) { t.playing = true; t.Fire(t.onPlay); }
+			if (t != null && t.active) t.playing = true;
 			return t;
 		}
 		public static T Pause<T>(this T t) where T : Tween { if (t != null) t.playing = false; return t; }
-		public static void TogglePause(this Tween t) { if (t != null) t.playing = !t.playing; }
 		// Back to the start values and playing again.
 		public static void Restart(this Tween t, bool includeDelay = true)
 		{
@@ -89,11 +86,6 @@ namespace DG.Tweening
 		{
 			if (t == null || !t.active) return null;
 			return DOTweenComponent.Wait(() => t.active && !t.complete);
-		}
-		public static YieldInstruction WaitForKill(this Tween t)
-		{
-			if (t == null || !t.active) return null;
-			return DOTweenComponent.Wait(() => t.active);
 		}
 	}
 }

@@ -82,7 +82,6 @@ namespace DG.Tweening
 		{
 			return Oscillate(t, () => t.localEulerAngles, v => t.localRotation = Quaternion.Euler(v), strength, duration, vibrato, fadeOut, true);
 		}
-		public static Tweener DOShakeRotation(this Transform t, float duration, float strength = 90f, int vibrato = 10, float randomness = 90f, bool fadeOut = true) { return DOShakeRotation(t, duration, new Vector3(strength, strength, strength), vibrato, randomness, fadeOut); }
 
 		public static int DOKill(this Component target, bool complete = false) { return DOTween.Kill(target, complete); }
 
@@ -94,7 +93,6 @@ namespace DG.Tweening
 		{
 			return Oscillate(t, () => t.anchoredPosition, v => t.anchoredPosition = v, strength, duration, vibrato, fadeOut, true);
 		}
-		public static Tweener DOShakeAnchorPos(this RectTransform t, float duration, float strength = 100f, int vibrato = 10, float randomness = 90f, bool snapping = false, bool fadeOut = true) { return DOShakeAnchorPos(t, duration, new Vector2(strength, strength), vibrato, randomness, snapping, fadeOut); }
 		public static Tweener DOFade(this Graphic g, float endValue, float duration) { return Make(g, () => g.color.a, v => { Color c = g.color; c.a = v; g.color = c; }, endValue, duration); }
 		public static Tweener DOColor(this Graphic g, Color endValue, float duration) { return Make(g, () => g.color, v => g.color = v, endValue, duration); }
 		public static Tweener DOFillAmount(this Image image, float endValue, float duration) { return Make(image, () => image.fillAmount, v => image.fillAmount = v, Mathf.Clamp01(endValue), duration); }

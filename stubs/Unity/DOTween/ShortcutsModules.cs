@@ -7,7 +7,6 @@ namespace DG.Tweening
 	public static class DOTweenModuleSprite
 	{
 		public static Tweener DOFade(this SpriteRenderer r, float endValue, float duration) { return ShortcutExtensions.Make(r, () => r.color.a, v => { Color c = r.color; c.a = v; r.color = c; }, endValue, duration); }
-		public static Tweener DOColor(this SpriteRenderer r, Color endValue, float duration) { return ShortcutExtensions.Make(r, () => r.color, v => r.color = v, endValue, duration); }
 	}
 
 	public static class DOTweenModuleAudio

@@ -10,7 +10,6 @@ namespace DG.Tweening
 	public abstract class Tween
 	{
 		public object target;
-		public object id;
 		public float timeScale = 1f;
 		internal float delay, duration, overshoot = 1.70158f, fullPosition;
 		internal int loops = 1, completedLoops;
@@ -18,7 +17,7 @@ namespace DG.Tweening
 		internal Ease ease = DOTween.defaultEaseType;
 		internal bool autoKill = DOTween.defaultAutoKill, ignoreTimeScale, isRelative;
 		internal bool active = true, playing = true, started, startFired, complete;
-		internal TweenCallback onStart, onPlay, onUpdate, onStepComplete, onComplete, onKill;
+		internal TweenCallback onStart, onUpdate, onStepComplete, onComplete, onKill;
 		internal Sequence parent;
 
 		protected Tween() { DOTween.Add(this); }
@@ -116,7 +115,6 @@ namespace DG.Tweening
 			object lerp = null, add = null;
 			Type t = typeof(T);
 			if (t == typeof(float)) { lerp = (Func<float, float, float, float>)((a, b, k) => a + (b - a) * k); add = (Func<float, float, float>)((a, b) => a + b); }
-			else if (t == typeof(int)) { lerp = (Func<int, int, float, int>)((a, b, k) => (int)Math.Round(a + (b - a) * k)); add = (Func<int, int, int>)((a, b) => a + b); }
 			else if (t == typeof(Vector2)) { lerp = (Func<Vector2, Vector2, float, Vector2>)((a, b, k) => a + (b - a) * k); add = (Func<Vector2, Vector2, Vector2>)((a, b) => a + b); }
 			else if (t == typeof(Vector3)) { lerp = (Func<Vector3, Vector3, float, Vector3>)((a, b, k) => a + (b - a) * k); add = (Func<Vector3, Vector3, Vector3>)((a, b) => a + b); }
 			else if (t == typeof(Color)) { lerp = (Func<Color, Color, float, Color>)((a, b, k) => a + (b - a) * k); add = (Func<Color, Color, Color>)((a, b) => a + b); }

@@ -15,9 +15,6 @@ namespace UnityEngine.EventSystems
 	{
 		public BaseEventData(EventSystem eventSystem) { currentInputModule = eventSystem; }
 		public EventSystem currentInputModule;
-		public bool used { get; private set; }
-		public void Use() { used = true; }
-		public GameObject selectedObject;
 	}
 
 	public class PointerEventData : BaseEventData
@@ -28,8 +25,6 @@ namespace UnityEngine.EventSystems
 		public Vector2 position, pressPosition, delta;
 		public InputButton button;
 		public int clickCount;
-		public float clickTime;
-		public bool eligibleForClick;
 		public GameObject pointerEnter, pointerPress, rawPointerPress;
 	}
 
@@ -52,17 +47,11 @@ namespace UnityEngine.EventSystems
 			set { s_Current = value; }
 		}
 		protected virtual void Awake() { if (s_Current == null) s_Current = this; }
-		public GameObject currentSelectedGameObject { get; private set; }
-		public void SetSelectedGameObject(GameObject selected) { currentSelectedGameObject = selected; }
 		public bool IsPointerOverGameObject() { return UIInput.Raycast(StandIn.Device.PointerPosition) != null; }
-		public bool IsPointerOverGameObject(int pointerId) { return IsPointerOverGameObject(); }
 	}
 }
 
 namespace UnityEngine.UI
 {
-	public class GraphicRaycaster : EventSystems.UIBehaviour
-	{
-		public bool ignoreReversedGraphics = true;
-	}
+	public class GraphicRaycaster : EventSystems.UIBehaviour { }
 }

@@ -23,10 +23,7 @@ namespace UnityEngine
 		public Camera worldCamera;
 		public int sortingOrder;
 		public bool overrideSorting;
-		public string sortingLayerName = "Default";
 		public float scaleFactor = 1f;
-		public float planeDistance = 100f;
-		public bool isRootCanvas { get { return transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null; } }
 		public Canvas rootCanvas
 		{
 			get
@@ -42,7 +39,6 @@ namespace UnityEngine
 		}
 		// The camera that maps this canvas to the screen, or null when world = screen pixels.
 		internal Camera ScreenCamera { get { Canvas r = rootCanvas; return r.renderMode == RenderMode.ScreenSpaceOverlay ? null : r.worldCamera; } }
-		public static void ForceUpdateCanvases() { }
 	}
 
 	public sealed class CanvasGroup : Behaviour
@@ -61,16 +57,12 @@ namespace UnityEngine.UI
 	public abstract class Graphic : UIBehaviour
 	{
 		[SerializeField] protected Color m_Color = Color.white;
-		[SerializeField] protected Material m_Material;
+		protected Material m_Material;
 		public virtual Color color { get { return m_Color; } set { m_Color = value; } }
 		public bool raycastTarget = true;
 		public virtual Material material { get { return m_Material; } set { m_Material = value; } }
 		public RectTransform rectTransform { get { return transform as RectTransform; } }
 		public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
-		public virtual Texture mainTexture { get { return null; } }
-		public virtual void SetAllDirty() { }
-		public virtual void SetVerticesDirty() { }
-		public virtual void SetLayoutDirty() { }
 		// Fades color's alpha over time (the stand-in has no separate CanvasRenderer alpha).
 		public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
 		{
@@ -88,16 +80,11 @@ namespace UnityEngine.UI
 	public class Image : MaskableGraphic
 	{
 		public enum Type { Simple, Sliced, Tiled, Filled }
-		public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
 		[SerializeField] Sprite m_Sprite;
 		[SerializeField] float m_FillAmount = 1f;
 		public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
-		public Sprite overrideSprite { get { return m_Sprite; } set { m_Sprite = value; } }
 		public Type type = Type.Simple;
-		public FillMethod fillMethod = FillMethod.Radial360;
-		public bool preserveAspect;
 		public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
-		public override Texture mainTexture { get { return m_Sprite != null ? m_Sprite.texture : null; } }
 		public void SetNativeSize()
 		{
 			if (m_Sprite == null || rectTransform == null) return;

@@ -40,17 +40,13 @@ namespace UnityEngine.UI
 
 	public class GridLayoutGroup : LayoutGroup
 	{
-		public enum Corner { UpperLeft, UpperRight, LowerLeft, LowerRight }
-		public enum Axis { Horizontal, Vertical }
 		public enum Constraint { Flexible, FixedColumnCount, FixedRowCount }
 		public Vector2 cellSize = new Vector2(100, 100);
 		public Vector2 spacing;
-		public Corner startCorner;
-		public Axis startAxis;
 		public Constraint constraint;
 		public int constraintCount = 2;
 
-		// Rows left to right from the top-left corner (the usual setting; corner and axis are kept only).
+		// Rows left to right from the top-left corner.
 		public override void SetLayout()
 		{
 			List<RectTransform> children = Children();
@@ -80,6 +76,5 @@ namespace UnityEngine.UI
 			foreach (LayoutGroup g in layoutRoot.GetComponentsInChildren<LayoutGroup>())
 				if (g.isActiveAndEnabled) g.SetLayout();
 		}
-		public static void MarkLayoutForRebuild(RectTransform rect) { ForceRebuildLayoutImmediate(rect); }
 	}
 }

@@ -10,7 +10,6 @@ namespace UnityEngine.UI
 	public class Selectable : UIBehaviour
 	{
 		[SerializeField] bool m_Interactable = true;
-		public Graphic targetGraphic;
 		public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
 		// As uGUI: CanvasGroups up to the first one that ignores its parents may forbid interaction.
 		public virtual bool IsInteractable()
@@ -29,7 +28,6 @@ namespace UnityEngine.UI
 			}
 			return true;
 		}
-		public virtual void Select() { }
 	}
 
 	public class Button : Selectable, IPointerClickHandler
@@ -49,14 +47,12 @@ namespace UnityEngine.UI
 		public ToggleEvent onValueChanged = new ToggleEvent();
 		[SerializeField] bool m_IsOn;
 		[SerializeField] ToggleGroup m_Group;
-		public Graphic graphic;
 		public ToggleGroup group
 		{
 			get { return m_Group; }
 			set { if (m_Group != null) m_Group.toggles.Remove(this); m_Group = value; if (value != null) { value.toggles.Add(this); if (m_IsOn) value.NotifyOn(this); } }
 		}
 		public bool isOn { get { return m_IsOn; } set { Set(value, true); } }
-		public void SetIsOnWithoutNotify(bool value) { Set(value, false); }
 		void Set(bool value, bool notify)
 		{
 			if (m_IsOn == value) return;
@@ -77,27 +73,17 @@ namespace UnityEngine.UI
 		internal readonly List<Toggle> toggles = new List<Toggle>();
 		internal void NotifyOn(Toggle on) { foreach (Toggle t in toggles.ToArray()) if (t != on && t != null && t.isOn) t.isOn = false; }
 		internal bool AnyOtherOn(Toggle except) { foreach (Toggle t in toggles) if (t != except && t != null && t.isOn) return true; return false; }
-		public bool AnyTogglesOn() { return AnyOtherOn(null); }
-		public void SetAllTogglesOff(bool sendCallback = true) { bool a = allowSwitchOff; allowSwitchOff = true; foreach (Toggle t in toggles.ToArray()) if (sendCallback) t.isOn = false; else t.SetIsOnWithoutNotify(false); allowSwitchOff = a; }
 	}
 
 	public class Slider : Selectable
 	{
 		[Serializable] public class SliderEvent : UnityEvent<float> { }
-		public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
 		public SliderEvent onValueChanged = new SliderEvent();
 		[SerializeField] float m_MinValue, m_MaxValue = 1f, m_Value;
 		public bool wholeNumbers;
-		public Direction direction;
 		public float minValue { get { return m_MinValue; } set { m_MinValue = value; Set(m_Value, true); } }
 		public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; Set(m_Value, true); } }
 		public float value { get { return m_Value; } set { Set(value, true); } }
-		public float normalizedValue
-		{
-			get { return Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.InverseLerp(m_MinValue, m_MaxValue, m_Value); }
-			set { this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value); }
-		}
-		public void SetValueWithoutNotify(float input) { Set(input, false); }
 		void Set(float input, bool notify)
 		{
 			float v = Mathf.Clamp(input, Mathf.Min(m_MinValue, m_MaxValue), Mathf.Max(m_MinValue, m_MaxValue));
@@ -111,14 +97,9 @@ namespace UnityEngine.UI
 	public class Scrollbar : Selectable
 	{
 		[Serializable] public class ScrollEvent : UnityEvent<float> { }
-		public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
 		public ScrollEvent onValueChanged = new ScrollEvent();
-		[SerializeField] float m_Value, m_Size = 0.2f;
-		public Direction direction;
-		public int numberOfSteps;
-		public float size { get { return m_Size; } set { m_Size = Mathf.Clamp01(value); } }
+		[SerializeField] float m_Value;
 		public float value { get { return m_Value; } set { Set(value, true); } }
-		public void SetValueWithoutNotify(float input) { Set(input, false); }
 		void Set(float input, bool notify)
 		{
 			float v = Mathf.Clamp01(input);
@@ -133,13 +114,11 @@ namespace UnityEngine.UI
 	{
 		[Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
 		public RectTransform content;
-		public RectTransform viewport;
 		public bool horizontal = true, vertical = true, inertia = true;
 		public float decelerationRate = 0.135f;
-		public Scrollbar horizontalScrollbar, verticalScrollbar;
 		public ScrollRectEvent onValueChanged = new ScrollRectEvent();
 		public Vector2 velocity;
-		RectTransform View { get { return viewport != null ? viewport : transform as RectTransform; } }
+		RectTransform View { get { return transform as RectTransform; } }
 		public Vector2 normalizedPosition
 		{
 			get { return new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition); }

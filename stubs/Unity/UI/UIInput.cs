@@ -113,7 +113,7 @@ namespace UnityEngine.UI
 
 		static PointerEventData Data(Vector2 pos)
 		{
-			var d = new PointerEventData(EventSystem.current) { position = pos, pressPosition = pos, clickCount = 1, eligibleForClick = true, clickTime = Time.unscaledTime };
+			var d = new PointerEventData(EventSystem.current) { position = pos, pressPosition = pos, clickCount = 1 };
 			return d;
 		}
 
