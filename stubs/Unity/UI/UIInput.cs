@@ -31,7 +31,7 @@ namespace UnityEngine.UI
 			{
 				if (!g.raycastTarget || !g.isActiveAndEnabled || g.rectTransform == null) continue;
 				Canvas canvas = g.canvas;
-				if (canvas == null || !RaycasterOn(g.transform) || !BlocksRaycasts(g.transform)) continue;
+				if (canvas == null || RaycasterOn(g.transform) != true || !BlocksRaycasts(g.transform)) continue;
 				if (!RectTransformUtility.RectangleContainsScreenPoint(g.rectTransform, screen, canvas.ScreenCamera)) continue;
 				int order = canvas.rootCanvas.sortingOrder;
 				List<int> key = Key(g.transform);
@@ -43,7 +43,8 @@ namespace UnityEngine.UI
 			return best != null ? best.gameObject : null;
 		}
 
-		static bool RaycasterOn(Transform t)
+		// Whether the nearest canvas raycaster above is on; null when there is none.
+		static bool? RaycasterOn(Transform t)
 		{
 			for (; t != null; t = t.parent)
 			{
@@ -51,7 +52,7 @@ namespace UnityEngine.UI
 				GraphicRaycaster r = t.GetComponent<GraphicRaycaster>();
 				if (r != null) return r.enabled;
 			}
-			return false;
+			return null;
 		}
 
 		static bool BlocksRaycasts(Transform t)
@@ -125,10 +126,11 @@ namespace UnityEngine.UI
 			return RectTransformUtility.WorldToScreenPoint(canvas != null ? canvas.ScreenCamera : null, rt.TransformPoint(rt.rect.center));
 		}
 
-		// Device.Tap(go): press, release and click on go (or the first of its parents that handles each).
+		// Device.Tap(go): press, release and click on go (or the first of its parents that handles each),
+		// unless its canvas' raycaster is off or a CanvasGroup above blocks raycasts, as for a finger.
 		public static bool Tap(GameObject go)
 		{
-			if (go == null || !go.activeInHierarchy) return false;
+			if (go == null || !go.activeInHierarchy || RaycasterOn(go.transform) == false || !BlocksRaycasts(go.transform)) return false;
 			PointerEventData d = Data(ScreenCenter(go));
 			d.rawPointerPress = go;
 			GameObject down = Execute<IPointerDownHandler>(go, h => h.OnPointerDown(d));
