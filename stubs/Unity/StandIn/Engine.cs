@@ -37,6 +37,7 @@ namespace UnityEngine.StandIn
 		// Scene build in progress: components added now are woken when the builder ends.
 		internal static SceneData Building;
 		internal static List<Component> Built = new List<Component>();
+		internal static void Defer(IEnumerable<Component> cs) { foreach (var c in cs) { c.m_Deferred = true; Built.Add(c); } }
 
 		internal static void Register(GameObject go) { go.m_Scene = Building ?? SceneManager.Active; s_Objects.Add(go); }
 		internal static void Unregister(GameObject go) => s_Objects.Remove(go);
@@ -45,7 +46,7 @@ namespace UnityEngine.StandIn
 		internal static IEnumerable<GameObject> Roots() => AllObjects().Where(g => g.transform.m_Parent == null);
 		internal static IEnumerable<Object> Find(Type type, bool includeInactive) =>
 			AllObjects().Where(g => includeInactive || g.activeInHierarchy)
-				.SelectMany(g => g.Comps(type).Where(c => includeInactive || !(c is Behaviour b) || b.enabled).Cast<Object>()
+				.SelectMany(g => g.Comps(type).Cast<Object>()
 				.Concat(type.IsInstanceOfType(g) ? new Object[] { g } : new Object[0]));
 
 		static float Dt => 1f / 60;
@@ -108,6 +109,7 @@ namespace UnityEngine.StandIn
 			Resources.s_Cache.Clear();
 			PlayerPrefs.s_Data = null;
 			Time.ResetClock();
+			Device.ResetState();
 			QuitRequested = false;
 		}
 
@@ -253,6 +255,7 @@ namespace UnityEngine.StandIn
 			finally { Building = outer; }
 			var added = Built; Built = outerBuilt;
 			foreach (var c in added.ToArray()) if (c) Placeholders.Fill(c, new HashSet<Type>(), added);
+			foreach (var c in added) c.m_Deferred = false;
 			foreach (var c in added) if (c && !c.m_Awoken && c.gameObject.activeInHierarchy) c.Activate();
 		}
 
@@ -262,7 +265,8 @@ namespace UnityEngine.StandIn
 			var added = new List<Component>();
 			foreach (var g in root.Tree(true).ToArray())
 				foreach (var c in g.m_Components.ToArray()) Placeholders.Fill(c, new HashSet<Type>(), added);
-			foreach (var c in added) if (c && !c.m_Awoken && c.gameObject.activeInHierarchy && Building == null) c.Activate();
+			if (Building != null) Defer(added);
+			else foreach (var c in added) if (c && !c.m_Awoken && c.gameObject.activeInHierarchy) c.Activate();
 		}
 	}
 }
