@@ -31,7 +31,7 @@ namespace DG.Tweening
 		internal void Goto(float full)
 		{
 			fullPosition = full;
-			if (full < delay && duration > 0f) return;
+			if (full < delay) return;
 			if (!started) { started = true; Startup(); }
 			if (!startFired) { startFired = true; Fire(onStart); if (!active) return; }
 			float t = full - delay;
