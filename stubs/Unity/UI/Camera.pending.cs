@@ -4,6 +4,8 @@ namespace UnityEngine
 {
 	public class Camera : Behaviour
 	{
+		public bool orthographic = true;
+		public float orthographicSize = 5f, fieldOfView = 60f;
 		public Vector3 WorldToScreenPoint(Vector3 position) { return position; }
 		public Vector3 ScreenToWorldPoint(Vector3 position) { return position; }
 	}

@@ -1,5 +1,6 @@
 // Stand-in for uGUI's drawing side (UnityEngine.UI.Graphic, MaskableGraphic, Image, UIBehaviour)
 // and for UnityEngine.Canvas, CanvasGroup, RenderMode: they keep their values; nothing is drawn.
+using System.Collections.Generic;
 using DG.Tweening;
 using UnityEngine.EventSystems;
 
@@ -24,6 +25,9 @@ namespace UnityEngine
 		public int sortingOrder;
 		public bool overrideSorting;
 		public float scaleFactor = 1f;
+		public float planeDistance = 100f;
+		internal static readonly List<Canvas> s_All = new List<Canvas>();
+		public Canvas() { s_All.Add(this); UI.UIInput.Ensure(); }
 		public Canvas rootCanvas
 		{
 			get
@@ -39,6 +43,31 @@ namespace UnityEngine
 		}
 		// The camera that maps this canvas to the screen, or null when world = screen pixels.
 		internal Camera ScreenCamera { get { Canvas r = rootCanvas; return r.renderMode == RenderMode.ScreenSpaceOverlay ? null : r.worldCamera; } }
+
+		// As Unity drives a root screen-space canvas: screen-sized (over scaleFactor); in screen pixels
+		// without a camera, else facing the camera at planeDistance and filling its view.
+		internal void Fit()
+		{
+			RectTransform rt = transform as RectTransform;
+			if (rt == null || renderMode == RenderMode.WorldSpace || rootCanvas != this) return;
+			float s = scaleFactor > 0f ? scaleFactor : 1f;
+			rt.anchorMin = rt.anchorMax = rt.pivot = new Vector2(0.5f, 0.5f);
+			rt.sizeDelta = new Vector2(Screen.width, Screen.height) / s;
+			Camera cam = renderMode == RenderMode.ScreenSpaceCamera ? worldCamera : null;
+			if (cam == null)
+			{
+				rt.rotation = Quaternion.identity;
+				rt.position = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+				rt.localScale = new Vector3(s, s, s);
+				return;
+			}
+			Transform c = cam.transform;
+			rt.rotation = c.rotation;
+			rt.position = c.position + c.forward * planeDistance;
+			float worldHeight = cam.orthographic ? 2f * cam.orthographicSize : 2f * planeDistance * Mathf.Tan(cam.fieldOfView * Mathf.Deg2Rad / 2f);
+			float k = worldHeight / Mathf.Max(1f, Screen.height) * s;
+			rt.localScale = new Vector3(k, k, k);
+		}
 	}
 
 	public sealed class CanvasGroup : Behaviour

@@ -147,6 +147,12 @@ namespace UnityEngine.UI
 			int frame = Time.frameCount;
 			if (frame < s_Frame) { s_Pressed = s_Hovered = null; s_Data = null; s_LastPos = new Vector2(float.NaN, float.NaN); }
 			s_Frame = frame;
+			for (int i = Canvas.s_All.Count - 1; i >= 0; i--)
+			{
+				Canvas c = Canvas.s_All[i];
+				if (c == null) Canvas.s_All.RemoveAt(i);
+				else if (c.gameObject.activeInHierarchy) c.Fit();
+			}
 			Vector2 pos = Device.PointerPosition;
 			bool pressed = Device.s_DownFrame == frame, released = Device.s_UpFrame == frame;
 			if (!pressed && !released && pos == s_LastPos) return;
