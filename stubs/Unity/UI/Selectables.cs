@@ -1,7 +1,6 @@
-// Stand-in for uGUI's controls (UnityEngine.UI.Selectable, Button, Toggle, ToggleGroup, Slider,
-// Scrollbar, ScrollRect): values and events work; nothing is drawn.
+// Stand-in for uGUI's controls (UnityEngine.UI.Selectable, Button, Toggle, Slider, Scrollbar,
+// ScrollRect): values and events work; nothing is drawn.
 using System;
-using System.Collections.Generic;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -46,33 +45,15 @@ namespace UnityEngine.UI
 		[Serializable] public class ToggleEvent : UnityEvent<bool> { }
 		public ToggleEvent onValueChanged = new ToggleEvent();
 		[SerializeField] bool m_IsOn;
-		[SerializeField] ToggleGroup m_Group;
-		public ToggleGroup group
+		public bool isOn
 		{
-			get { return m_Group; }
-			set { if (m_Group != null) m_Group.toggles.Remove(this); m_Group = value; if (value != null) { value.toggles.Add(this); if (m_IsOn) value.NotifyOn(this); } }
-		}
-		public bool isOn { get { return m_IsOn; } set { Set(value, true); } }
-		void Set(bool value, bool notify)
-		{
-			if (m_IsOn == value) return;
-			if (!value && m_Group != null && !m_Group.allowSwitchOff && m_Group.AnyOtherOn(this) == false && IsActive()) return;
-			m_IsOn = value;
-			if (value && m_Group != null) m_Group.NotifyOn(this);
-			if (notify) onValueChanged.Invoke(value);
+			get { return m_IsOn; }
+			set { if (m_IsOn == value) return; m_IsOn = value; onValueChanged.Invoke(value); }
 		}
 		public virtual void OnPointerClick(PointerEventData eventData)
 		{
 			if (IsActive() && IsInteractable()) isOn = !isOn;
 		}
-	}
-
-	public class ToggleGroup : UIBehaviour
-	{
-		public bool allowSwitchOff;
-		internal readonly List<Toggle> toggles = new List<Toggle>();
-		internal void NotifyOn(Toggle on) { foreach (Toggle t in toggles.ToArray()) if (t != on && t != null && t.isOn) t.isOn = false; }
-		internal bool AnyOtherOn(Toggle except) { foreach (Toggle t in toggles) if (t != except && t != null && t.isOn) return true; return false; }
 	}
 
 	public class Slider : Selectable
@@ -81,16 +62,16 @@ namespace UnityEngine.UI
 		public SliderEvent onValueChanged = new SliderEvent();
 		[SerializeField] float m_MinValue, m_MaxValue = 1f, m_Value;
 		public bool wholeNumbers;
-		public float minValue { get { return m_MinValue; } set { m_MinValue = value; Set(m_Value, true); } }
-		public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; Set(m_Value, true); } }
-		public float value { get { return m_Value; } set { Set(value, true); } }
-		void Set(float input, bool notify)
+		public float minValue { get { return m_MinValue; } set { m_MinValue = value; Set(m_Value); } }
+		public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; Set(m_Value); } }
+		public float value { get { return m_Value; } set { Set(value); } }
+		void Set(float input)
 		{
 			float v = Mathf.Clamp(input, Mathf.Min(m_MinValue, m_MaxValue), Mathf.Max(m_MinValue, m_MaxValue));
 			if (wholeNumbers) v = Mathf.Round(v);
 			if (v == m_Value) return;
 			m_Value = v;
-			if (notify) onValueChanged.Invoke(v);
+			onValueChanged.Invoke(v);
 		}
 	}
 
@@ -99,13 +80,10 @@ namespace UnityEngine.UI
 		[Serializable] public class ScrollEvent : UnityEvent<float> { }
 		public ScrollEvent onValueChanged = new ScrollEvent();
 		[SerializeField] float m_Value;
-		public float value { get { return m_Value; } set { Set(value, true); } }
-		void Set(float input, bool notify)
+		public float value
 		{
-			float v = Mathf.Clamp01(input);
-			if (v == m_Value) return;
-			m_Value = v;
-			if (notify) onValueChanged.Invoke(v);
+			get { return m_Value; }
+			set { float v = Mathf.Clamp01(value); if (v == m_Value) return; m_Value = v; onValueChanged.Invoke(v); }
 		}
 	}
 

@@ -33,7 +33,7 @@ namespace UnityEngine.UI
 				Canvas canvas = g.canvas;
 				if (canvas == null || RaycasterOn(g.transform) != true || !BlocksRaycasts(g.transform)) continue;
 				if (!RectTransformUtility.RectangleContainsScreenPoint(g.rectTransform, screen, canvas.ScreenCamera)) continue;
-				int order = canvas.rootCanvas.sortingOrder;
+				int order = SortingOrder(canvas);
 				List<int> key = Key(g.transform);
 				if (best == null || order > bestOrder || order == bestOrder && Compare(key, bestKey) > 0)
 				{
@@ -41,6 +41,17 @@ namespace UnityEngine.UI
 				}
 			}
 			return best != null ? best.gameObject : null;
+		}
+
+		// The order of the nearest canvas that overrides sorting, else of the root canvas.
+		static int SortingOrder(Canvas c)
+		{
+			for (Transform t = c.transform; t != null; t = t.parent)
+			{
+				Canvas k = t.GetComponent<Canvas>();
+				if (k != null && (k.overrideSorting || t.parent == null || k == c.rootCanvas)) return k.sortingOrder;
+			}
+			return 0;
 		}
 
 		// Whether the nearest canvas raycaster above is on; null when there is none.
