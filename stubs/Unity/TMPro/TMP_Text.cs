@@ -42,7 +42,11 @@ namespace TMPro
 
 	public class TextMeshProUGUI : TMP_Text { }
 
-	public class TextMeshPro : TMP_Text { }
+	// The world-space text: not a UI raycast target.
+	public class TextMeshPro : TMP_Text
+	{
+		public TextMeshPro() { raycastTarget = false; }
+	}
 
 	public class TMP_InputField : Selectable
 	{

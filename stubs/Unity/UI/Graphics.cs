@@ -86,10 +86,8 @@ namespace UnityEngine.UI
 	public abstract class Graphic : UIBehaviour
 	{
 		[SerializeField] protected Color m_Color = Color.white;
-		protected Material m_Material;
 		public virtual Color color { get { return m_Color; } set { m_Color = value; } }
 		public bool raycastTarget = true;
-		public virtual Material material { get { return m_Material; } set { m_Material = value; } }
 		public RectTransform rectTransform { get { return transform as RectTransform; } }
 		public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
 		// Fades color's alpha over time (the stand-in has no separate CanvasRenderer alpha).
@@ -101,10 +99,7 @@ namespace UnityEngine.UI
 		}
 	}
 
-	public abstract class MaskableGraphic : Graphic
-	{
-		public bool maskable = true;
-	}
+	public abstract class MaskableGraphic : Graphic { }
 
 	public class Image : MaskableGraphic
 	{
