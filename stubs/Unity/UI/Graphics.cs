@@ -64,8 +64,8 @@ namespace UnityEngine
 			Transform c = cam.transform;
 			rt.rotation = c.rotation;
 			rt.position = c.position + c.forward * planeDistance;
-			float worldHeight = cam.orthographic ? 2f * cam.orthographicSize : 2f * planeDistance * Mathf.Tan(cam.fieldOfView * Mathf.Deg2Rad / 2f);
-			float k = worldHeight / Mathf.Max(1f, Screen.height) * s;
+			// The Camera stand-in is orthographic: its view is 2 * orthographicSize high.
+			float k = 2f * cam.orthographicSize / Mathf.Max(1f, Screen.height) * s;
 			rt.localScale = new Vector3(k, k, k);
 		}
 	}
