@@ -1,5 +1,5 @@
 // Stand-in for uGUI's layout (UnityEngine.UI.LayoutGroup, GridLayoutGroup, LayoutRebuilder) and
-// UnityEngine.RectOffset: a grid places its active children into cells when layout is rebuilt.
+// UnityEngine.RectOffset: a grid places its active children into cells each frame and on rebuild.
 using System;
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
@@ -36,6 +36,8 @@ namespace UnityEngine.UI
 			return list;
 		}
 		public abstract void SetLayout();
+		// Unity lays out dirty groups before drawing; here every frame, in LateUpdate.
+		protected virtual void LateUpdate() { SetLayout(); }
 	}
 
 	public class GridLayoutGroup : LayoutGroup
