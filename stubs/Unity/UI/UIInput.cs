@@ -116,10 +116,13 @@ namespace UnityEngine.UI
 			return null;
 		}
 
-		static GameObject Execute<T>(GameObject go, Action<T> call) where T : class
+		static GameObject Execute<T>(GameObject go, Action<T> call, bool upwards = true) where T : class
 		{
-			GameObject target = FindHandler<T>(go);
-			if (target != null) foreach (T h in Handlers<T>(target)) call(h);
+			GameObject target = upwards ? FindHandler<T>(go) : go;
+			// As ExecuteEvents: a handler's exception is logged and the others still run.
+			if (target != null)
+				foreach (T h in Handlers<T>(target))
+					try { call(h); } catch (Exception e) { Debug.LogException(e); }
 			return target;
 		}
 
@@ -197,8 +200,8 @@ namespace UnityEngine.UI
 			var newChain = Chain(hit);
 			PointerEventData d = s_Data ?? Data(pos);
 			d.pointerEnter = hit;
-			foreach (GameObject g in oldChain) if (g != null && !newChain.Contains(g)) foreach (IPointerExitHandler h in Handlers<IPointerExitHandler>(g)) h.OnPointerExit(d);
-			foreach (GameObject g in newChain) if (!oldChain.Contains(g)) foreach (IPointerEnterHandler h in Handlers<IPointerEnterHandler>(g)) h.OnPointerEnter(d);
+			foreach (GameObject g in oldChain) if (g != null && !newChain.Contains(g)) Execute<IPointerExitHandler>(g, h => h.OnPointerExit(d), false);
+			foreach (GameObject g in newChain) if (!oldChain.Contains(g)) Execute<IPointerEnterHandler>(g, h => h.OnPointerEnter(d), false);
 			s_Hovered = hit;
 		}
 
