@@ -20,6 +20,8 @@ public class MapManager : MonoBehaviour {
 
 	void Awake () {
 		App.OnCutsceneComplete	+= FocusZoomToDefault;
+		// The map opens once the app has started; a level opened later closes it again.
+		App.OnStart	+= () => App.OpenMap();
 	}
 
 	void Update () {

@@ -15,7 +15,7 @@ namespace UnityEngine
 		{
 			var w = Engine.LogOutput;
 			if (w != null)
-				lock (w) w.WriteLine(type == LogType.Log ? msg : $"[{type}] {msg}");
+				lock (w) w.WriteLine(type == LogType.Log ? msg : type == LogType.Exception ? $"[{type}] {msg}\n{stack}" : $"[{type}] {msg}");
 			Application.Raise(msg, stack, type);
 		}
 		public static void Log(object message) => Write(LogType.Log, message?.ToString() ?? "Null");

@@ -93,6 +93,7 @@ namespace UnityEngine
 			foreach (var f in Serial.Fields(obj.GetType()))
 				if (el.TryGetProperty(f.Name, out var v) && !typeof(Object).IsAssignableFrom(f.FieldType))
 					f.SetValue(obj, Value(v, f.FieldType, f.GetValue(obj)));
+			Serial.Defaults(obj);
 		}
 
 		static object Value(JsonElement v, Type t, object old)

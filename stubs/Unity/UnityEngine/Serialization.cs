@@ -91,6 +91,20 @@ namespace UnityEngine
 			return n;
 		}
 
+		/// <summary>Unity keeps no null in a serialized field of a [Serializable] class, list or array: each gets a new, empty one.</summary>
+		public static void Defaults(object obj, int depth = 0)
+		{
+			if (depth > 7) return;
+			foreach (var f in Fields(obj.GetType()))
+			{
+				var ft = f.FieldType;
+				if (f.GetValue(obj) != null || typeof(Object).IsAssignableFrom(ft) || ft.IsValueType || ft == typeof(string)) continue;
+				if (ft.IsArray) f.SetValue(obj, Array.CreateInstance(ft.GetElementType(), 0));
+				else if (ElementType(ft) != null) f.SetValue(obj, Activator.CreateInstance(ft));
+				else if (IsPlainSerializable(ft)) { var n = New(ft); Defaults(n, depth + 1); f.SetValue(obj, n); }
+			}
+		}
+
 		public static object New(Type t) => t.IsValueType || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
 			? Activator.CreateInstance(t, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
 	}
@@ -101,6 +115,7 @@ namespace UnityEngine
 		public static void Fill(Component c, HashSet<Type> path, List<Component> added)
 		{
 			if (!path.Add(c.GetType()) || path.Count > 8) return;
+			Serial.Defaults(c);
 			foreach (var f in Serial.Fields(c.GetType()))
 			{
 				var ft = f.FieldType;
