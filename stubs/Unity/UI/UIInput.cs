@@ -31,9 +31,9 @@ namespace UnityEngine.UI
 			{
 				if (!g.raycastTarget || !g.isActiveAndEnabled || g.rectTransform == null) continue;
 				Canvas canvas = g.canvas;
-				if (canvas == null || !RaycasterOn(g.transform) || !BlocksRaycasts(g.transform)) continue;
+				if (canvas == null || RaycasterOn(g.transform) != true || !BlocksRaycasts(g.transform)) continue;
 				if (!RectTransformUtility.RectangleContainsScreenPoint(g.rectTransform, screen, canvas.ScreenCamera)) continue;
-				int order = canvas.rootCanvas.sortingOrder;
+				int order = SortingOrder(canvas);
 				List<int> key = Key(g.transform);
 				if (best == null || order > bestOrder || order == bestOrder && Compare(key, bestKey) > 0)
 				{
@@ -43,7 +43,19 @@ namespace UnityEngine.UI
 			return best != null ? best.gameObject : null;
 		}
 
-		static bool RaycasterOn(Transform t)
+		// The order of the nearest canvas that overrides sorting, else of the root canvas.
+		static int SortingOrder(Canvas c)
+		{
+			for (Transform t = c.transform; t != null; t = t.parent)
+			{
+				Canvas k = t.GetComponent<Canvas>();
+				if (k != null && (k.overrideSorting || t.parent == null || k == c.rootCanvas)) return k.sortingOrder;
+			}
+			return 0;
+		}
+
+		// Whether the nearest canvas raycaster above is on; null when there is none.
+		static bool? RaycasterOn(Transform t)
 		{
 			for (; t != null; t = t.parent)
 			{
@@ -51,7 +63,7 @@ namespace UnityEngine.UI
 				GraphicRaycaster r = t.GetComponent<GraphicRaycaster>();
 				if (r != null) return r.enabled;
 			}
-			return false;
+			return null;
 		}
 
 		static bool BlocksRaycasts(Transform t)
@@ -113,7 +125,7 @@ namespace UnityEngine.UI
 
 		static PointerEventData Data(Vector2 pos)
 		{
-			var d = new PointerEventData(EventSystem.current) { position = pos, pressPosition = pos, clickCount = 1, eligibleForClick = true, clickTime = Time.unscaledTime };
+			var d = new PointerEventData(EventSystem.current) { position = pos, pressPosition = pos, clickCount = 1 };
 			return d;
 		}
 
@@ -125,10 +137,11 @@ namespace UnityEngine.UI
 			return RectTransformUtility.WorldToScreenPoint(canvas != null ? canvas.ScreenCamera : null, rt.TransformPoint(rt.rect.center));
 		}
 
-		// Device.Tap(go): press, release and click on go (or the first of its parents that handles each).
+		// Device.Tap(go): press, release and click on go (or the first of its parents that handles each),
+		// unless its canvas' raycaster is off or a CanvasGroup above blocks raycasts, as for a finger.
 		public static bool Tap(GameObject go)
 		{
-			if (go == null || !go.activeInHierarchy) return false;
+			if (go == null || !go.activeInHierarchy || RaycasterOn(go.transform) == false || !BlocksRaycasts(go.transform)) return false;
 			PointerEventData d = Data(ScreenCenter(go));
 			d.rawPointerPress = go;
 			GameObject down = Execute<IPointerDownHandler>(go, h => h.OnPointerDown(d));
@@ -145,6 +158,12 @@ namespace UnityEngine.UI
 			int frame = Time.frameCount;
 			if (frame < s_Frame) { s_Pressed = s_Hovered = null; s_Data = null; s_LastPos = new Vector2(float.NaN, float.NaN); }
 			s_Frame = frame;
+			for (int i = Canvas.s_All.Count - 1; i >= 0; i--)
+			{
+				Canvas c = Canvas.s_All[i];
+				if (c == null) Canvas.s_All.RemoveAt(i);
+				else if (c.gameObject.activeInHierarchy) c.Fit();
+			}
 			Vector2 pos = Device.PointerPosition;
 			bool pressed = Device.s_DownFrame == frame, released = Device.s_UpFrame == frame;
 			if (!pressed && !released && pos == s_LastPos) return;
