@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 /// <summary>
@@ -263,7 +264,8 @@ public abstract partial class JalrinorTrackerAdapterBase : ITrackerAdapter {
 	}
 
 	/// <summary>
-	/// Spending (exploit) is always a negative delta; amount is the balance before the change.
+	/// Spending (exploit) is always a negative delta; amount is the item's balance before the change
+	/// (read without adding the item to the user).
 	/// </summary>
 	protected void DoTrackItem(string itemId, int delta, string eventName, string location, string spec, string group, string eventId = null) {
 		if (eventName == R.exploit) {
@@ -276,7 +278,7 @@ public abstract partial class JalrinorTrackerAdapterBase : ITrackerAdapter {
 			group = group,
 			itemId = itemId,
 			spec = spec,
-			amount = string.IsNullOrEmpty(itemId) ? 0 : App.User.GetItem(itemId).Amount - delta,
+			amount = App.User.Items.Where(x => x.ID == itemId).Sum(x => x.Amount) - delta,
 			delta = delta,
 			timestamp = App.Timestamp,
 		});
