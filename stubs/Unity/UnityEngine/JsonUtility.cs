@@ -72,6 +72,7 @@ namespace UnityEngine
 			if (type.IsAbstract || typeof(Object).IsAssignableFrom(type)) throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");
 			var obj = Serial.New(type);
 			Read(Parse(json), obj);
+			Serial.Defaults(obj);
 			return obj;
 		}
 		public static void FromJsonOverwrite(string json, object objectToOverwrite)
@@ -79,6 +80,7 @@ namespace UnityEngine
 			if (string.IsNullOrEmpty(json)) return;
 			if (objectToOverwrite == null) throw new ArgumentNullException(nameof(objectToOverwrite));
 			Read(Parse(json), objectToOverwrite);
+			Serial.Defaults(objectToOverwrite);
 		}
 
 		static JsonElement Parse(string json)

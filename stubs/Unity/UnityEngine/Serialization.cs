@@ -68,7 +68,7 @@ namespace UnityEngine
 
 		/// <summary>What Unity's serializer leaves in a new or loaded object: serialized strings, arrays, lists and
 		/// [Serializable] class fields are never null (Object references stay null).</summary>
-		public static void Defaults(object obj, int depth)
+		public static void Defaults(object obj, int depth = 0)
 		{
 			if (depth > 7) return;
 			foreach (var f in Fields(obj.GetType()))
@@ -132,7 +132,7 @@ namespace UnityEngine
 		public static void Fill(Component c, HashSet<Type> path, List<Component> added)
 		{
 			if (!path.Add(c.GetType()) || path.Count > 8) return;
-			Serial.Defaults(c, 0);
+			Serial.Defaults(c);
 			foreach (var f in Serial.Fields(c.GetType()))
 			{
 				var ft = f.FieldType;
