@@ -656,6 +656,11 @@ namespace EditorScene
 
         void SaveToFile()
         {
+            var path = StandaloneFileBrowser.SaveFilePanel("Save level", lastPath, view.levelNameText.text, "json");
+            if (string.IsNullOrEmpty(path))
+                return;
+            lastPath = System.IO.Path.GetDirectoryName(path);
+            System.IO.File.WriteAllText(path, CreateLevelInfo().ToJson());
         }
 
         LevelInfo SaveWithDefaultTargets()
