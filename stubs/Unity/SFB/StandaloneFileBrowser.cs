@@ -24,5 +24,12 @@ namespace SFB
 			var paths = Next();
 			return multiselect || paths.Length <= 1 ? paths : new[] { paths[0] };
 		}
+
+		/// <summary>The last path of the next entry (so SFB_PATH=IN:OUT opens IN and saves to OUT); none gives "" (cancel).</summary>
+		public static string SaveFilePanel(string title, string directory, string defaultName, string extension)
+		{
+			var paths = Next();
+			return paths.Length > 0 ? paths[paths.Length - 1] : string.Empty;
+		}
 	}
 }
