@@ -72,6 +72,7 @@ namespace UnityEngine
 			if (type.IsAbstract || typeof(Object).IsAssignableFrom(type)) throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");
 			var obj = Serial.New(type);
 			Read(Parse(json), obj);
+			Serial.Defaults(obj);
 			return obj;
 		}
 		public static void FromJsonOverwrite(string json, object objectToOverwrite)
@@ -79,6 +80,7 @@ namespace UnityEngine
 			if (string.IsNullOrEmpty(json)) return;
 			if (objectToOverwrite == null) throw new ArgumentNullException(nameof(objectToOverwrite));
 			Read(Parse(json), objectToOverwrite);
+			Serial.Defaults(objectToOverwrite);
 		}
 
 		static JsonElement Parse(string json)
@@ -93,7 +95,6 @@ namespace UnityEngine
 			foreach (var f in Serial.Fields(obj.GetType()))
 				if (el.TryGetProperty(f.Name, out var v) && !typeof(Object).IsAssignableFrom(f.FieldType))
 					f.SetValue(obj, Value(v, f.FieldType, f.GetValue(obj)));
-			Serial.Defaults(obj);
 		}
 
 		static object Value(JsonElement v, Type t, object old)
