@@ -1,5 +1,6 @@
 // Stand-in for uGUI's drawing side (UnityEngine.UI.Graphic, MaskableGraphic, Image, UIBehaviour)
 // and for UnityEngine.Canvas, CanvasGroup, RenderMode: they keep their values; nothing is drawn.
+using System.Collections.Generic;
 using DG.Tweening;
 using UnityEngine.EventSystems;
 
@@ -23,10 +24,10 @@ namespace UnityEngine
 		public Camera worldCamera;
 		public int sortingOrder;
 		public bool overrideSorting;
-		public string sortingLayerName = "Default";
 		public float scaleFactor = 1f;
 		public float planeDistance = 100f;
-		public bool isRootCanvas { get { return transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null; } }
+		internal static readonly List<Canvas> s_All = new List<Canvas>();
+		public Canvas() { s_All.Add(this); UI.UIInput.Ensure(); }
 		public Canvas rootCanvas
 		{
 			get
@@ -42,7 +43,31 @@ namespace UnityEngine
 		}
 		// The camera that maps this canvas to the screen, or null when world = screen pixels.
 		internal Camera ScreenCamera { get { Canvas r = rootCanvas; return r.renderMode == RenderMode.ScreenSpaceOverlay ? null : r.worldCamera; } }
-		public static void ForceUpdateCanvases() { }
+
+		// As Unity drives a root screen-space canvas: screen-sized (over scaleFactor); in screen pixels
+		// without a camera, else facing the camera at planeDistance and filling its view.
+		internal void Fit()
+		{
+			RectTransform rt = transform as RectTransform;
+			if (rt == null || renderMode == RenderMode.WorldSpace || rootCanvas != this) return;
+			float s = scaleFactor > 0f ? scaleFactor : 1f;
+			rt.anchorMin = rt.anchorMax = rt.pivot = new Vector2(0.5f, 0.5f);
+			rt.sizeDelta = new Vector2(Screen.width, Screen.height) / s;
+			Camera cam = renderMode == RenderMode.ScreenSpaceCamera ? worldCamera : null;
+			if (cam == null)
+			{
+				rt.rotation = Quaternion.identity;
+				rt.position = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+				rt.localScale = new Vector3(s, s, s);
+				return;
+			}
+			Transform c = cam.transform;
+			rt.rotation = c.rotation;
+			rt.position = c.position + c.forward * planeDistance;
+			// The Camera stand-in is orthographic: its view is 2 * orthographicSize high.
+			float k = 2f * cam.orthographicSize / Mathf.Max(1f, Screen.height) * s;
+			rt.localScale = new Vector3(k, k, k);
+		}
 	}
 
 	public sealed class CanvasGroup : Behaviour
@@ -61,16 +86,10 @@ namespace UnityEngine.UI
 	public abstract class Graphic : UIBehaviour
 	{
 		[SerializeField] protected Color m_Color = Color.white;
-		[SerializeField] protected Material m_Material;
 		public virtual Color color { get { return m_Color; } set { m_Color = value; } }
 		public bool raycastTarget = true;
-		public virtual Material material { get { return m_Material; } set { m_Material = value; } }
 		public RectTransform rectTransform { get { return transform as RectTransform; } }
 		public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
-		public virtual Texture mainTexture { get { return null; } }
-		public virtual void SetAllDirty() { }
-		public virtual void SetVerticesDirty() { }
-		public virtual void SetLayoutDirty() { }
 		// Fades color's alpha over time (the stand-in has no separate CanvasRenderer alpha).
 		public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
 		{
@@ -80,24 +99,16 @@ namespace UnityEngine.UI
 		}
 	}
 
-	public abstract class MaskableGraphic : Graphic
-	{
-		public bool maskable = true;
-	}
+	public abstract class MaskableGraphic : Graphic { }
 
 	public class Image : MaskableGraphic
 	{
 		public enum Type { Simple, Sliced, Tiled, Filled }
-		public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
 		[SerializeField] Sprite m_Sprite;
 		[SerializeField] float m_FillAmount = 1f;
 		public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
-		public Sprite overrideSprite { get { return m_Sprite; } set { m_Sprite = value; } }
 		public Type type = Type.Simple;
-		public FillMethod fillMethod = FillMethod.Radial360;
-		public bool preserveAspect;
 		public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
-		public override Texture mainTexture { get { return m_Sprite != null ? m_Sprite.texture : null; } }
 		public void SetNativeSize()
 		{
 			if (m_Sprite == null || rectTransform == null) return;

@@ -1,5 +1,5 @@
 // Stand-in for uGUI's layout (UnityEngine.UI.LayoutGroup, GridLayoutGroup, LayoutRebuilder) and
-// UnityEngine.RectOffset: a grid places its active children into cells when layout is rebuilt.
+// UnityEngine.RectOffset: a grid places its active children into cells each frame and on rebuild.
 using System;
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
@@ -36,21 +36,19 @@ namespace UnityEngine.UI
 			return list;
 		}
 		public abstract void SetLayout();
+		// Unity lays out dirty groups before drawing; here every frame, in LateUpdate.
+		protected virtual void LateUpdate() { SetLayout(); }
 	}
 
 	public class GridLayoutGroup : LayoutGroup
 	{
-		public enum Corner { UpperLeft, UpperRight, LowerLeft, LowerRight }
-		public enum Axis { Horizontal, Vertical }
 		public enum Constraint { Flexible, FixedColumnCount, FixedRowCount }
 		public Vector2 cellSize = new Vector2(100, 100);
 		public Vector2 spacing;
-		public Corner startCorner;
-		public Axis startAxis;
 		public Constraint constraint;
 		public int constraintCount = 2;
 
-		// Rows left to right from the top-left corner (the usual setting; corner and axis are kept only).
+		// Rows left to right from the top-left corner.
 		public override void SetLayout()
 		{
 			List<RectTransform> children = Children();
@@ -80,6 +78,5 @@ namespace UnityEngine.UI
 			foreach (LayoutGroup g in layoutRoot.GetComponentsInChildren<LayoutGroup>())
 				if (g.isActiveAndEnabled) g.SetLayout();
 		}
-		public static void MarkLayoutForRebuild(RectTransform rect) { ForceRebuildLayoutImmediate(rect); }
 	}
 }

@@ -59,14 +59,17 @@ namespace UnityEngine
 		internal void Propagate(bool active)
 		{
 			foreach (var c in m_Components.ToArray())
+			{
+				if (active && !activeInHierarchy) return;  // an Awake/OnEnable turned it off again
 				if (c.gameObject == this && !c.m_Destroyed) { if (active) c.Activate(); else c.Deactivate(); }
-			foreach (var ch in transform.m_Children.ToArray()) if (ch.gameObject.m_ActiveSelf) ch.gameObject.Propagate(active);
+			}
+			foreach (var ch in transform.m_Children.ToArray()) if (ch.gameObject.m_ActiveSelf && ch.transform.m_Parent == transform) ch.gameObject.Propagate(active);
 		}
 
 		// After Instantiate or a scene build: wake the new hierarchy if it is active.
 		internal void Materialize()
 		{
-			if (Engine.Building != null) Engine.Built.AddRange(Tree(true).SelectMany(g => g.m_Components));
+			if (Engine.Building != null) Engine.Defer(Tree(true).SelectMany(g => g.m_Components));
 			else if (activeInHierarchy) Propagate(true);
 		}
 
@@ -81,7 +84,7 @@ namespace UnityEngine
 		{
 			var added = new List<Component>();
 			var c = Add(type, added);
-			if (Engine.Building != null) Engine.Built.AddRange(added);
+			if (Engine.Building != null) Engine.Defer(added);
 			else if (activeInHierarchy) foreach (var x in added) if (x && !x.m_Awoken) x.Activate();
 			return c;
 		}
@@ -125,7 +128,11 @@ namespace UnityEngine
 		}
 
 		public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
-		public Component GetComponent(Type type) => m_Components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.m_Destroyed);
+		public Component GetComponent(Type type)
+		{
+			foreach (var c in m_Components) if (type.IsInstanceOfType(c) && !c.m_Destroyed) return c;
+			return null;
+		}
 		public Component GetComponent(string type) => m_Components.FirstOrDefault(c => c.GetType().Name == type && !c.m_Destroyed);
 		public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
 		public T[] GetComponents<T>() => Comps(typeof(T)).Cast<T>().ToArray();
@@ -163,20 +170,18 @@ namespace UnityEngine
 				if (includeInactive || t.m_GameObject.activeInHierarchy) yield return t.m_GameObject;
 		}
 
+		// A path "A/B" names an object and its ancestors; a leading '/' anchors it at a root.
 		public static GameObject Find(string name)
 		{
-			if (name.Contains('/'))
+			var parts = name.Split('/');
+			foreach (var g in Engine.AllObjects())
 			{
-				var parts = name.TrimStart('/');
-				int s = parts.IndexOf('/');
-				foreach (var r in Engine.Roots().Where(g => g.activeInHierarchy && g.name == parts.Substring(0, s)))
-				{
-					var t = r.transform.Find(parts.Substring(s + 1));
-					if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
-				}
-				return null;
+				if (!g.activeInHierarchy || g.name != parts[parts.Length - 1]) continue;
+				var t = g.transform; int i = parts.Length - 2;
+				for (; i >= 0 && parts[i].Length > 0; i--) { t = t.m_Parent; if (t == null || t.name != parts[i]) break; }
+				if (i < 0 || parts[i].Length == 0 && i == 0 && t.m_Parent == null) return g;
 			}
-			return Engine.AllObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
+			return null;
 		}
 		public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
 		public static GameObject FindGameObjectWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();

@@ -37,11 +37,14 @@ namespace UnityEngine
 			{
 				if (s_All.TryGetValue(type, out var r)) return r;
 				var list = new List<FieldInfo>();
-				for (var t = type; !IsBase(t) && t != typeof(Transform); t = t.BaseType) list.AddRange(t.GetFields(Inst).Where(f => !f.IsLiteral && !f.IsInitOnly));
+				// Runtime listeners (delegates) are not copied, as in Unity.
+				for (var t = type; !IsBase(t) && t != typeof(Transform); t = t.BaseType)
+					list.AddRange(t.GetFields(Inst).Where(f => !f.IsLiteral && !f.IsInitOnly && !IsDelegate(f.FieldType) && !IsDelegate(ElementType(f.FieldType))));
 				return s_All[type] = list.ToArray();
 			}
 		}
 
+		static bool IsDelegate(Type t) => t != null && typeof(Delegate).IsAssignableFrom(t);
 		public static Type ElementType(Type t) => t.IsArray ? t.GetElementType() : t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) ? t.GetGenericArguments()[0] : null;
 
 		public static bool IsSerializable(Type t)
@@ -85,10 +88,30 @@ namespace UnityEngine
 				foreach (var x in (IList)v) l.Add(Clone(x, map, depth + 1));
 				return l;
 			}
+			if (v is IDictionary d && t.GetConstructor(Type.EmptyTypes) != null)
+			{
+				var nd = (IDictionary)Activator.CreateInstance(t);
+				foreach (DictionaryEntry e in d) nd[e.Key] = Clone(e.Value, map, depth + 1);
+				return nd;
+			}
 			if (!IsPlainSerializable(t)) return v;
 			var n = New(t);
 			CopyFields(v, n, map);
 			return n;
+		}
+
+		/// <summary>Unity keeps no null in a serialized field of a [Serializable] class, list or array: each gets a new, empty one.</summary>
+		public static void Defaults(object obj, int depth = 0)
+		{
+			if (depth > 7) return;
+			foreach (var f in Fields(obj.GetType()))
+			{
+				var ft = f.FieldType;
+				if (f.GetValue(obj) != null || typeof(Object).IsAssignableFrom(ft) || ft.IsValueType || ft == typeof(string)) continue;
+				if (ft.IsArray) f.SetValue(obj, Array.CreateInstance(ft.GetElementType(), 0));
+				else if (ElementType(ft) != null) f.SetValue(obj, Activator.CreateInstance(ft));
+				else if (IsPlainSerializable(ft)) { var n = New(ft); Defaults(n, depth + 1); f.SetValue(obj, n); }
+			}
 		}
 
 		public static object New(Type t) => t.IsValueType || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
@@ -101,6 +124,7 @@ namespace UnityEngine
 		public static void Fill(Component c, HashSet<Type> path, List<Component> added)
 		{
 			if (!path.Add(c.GetType()) || path.Count > 8) return;
+			Serial.Defaults(c);
 			foreach (var f in Serial.Fields(c.GetType()))
 			{
 				var ft = f.FieldType;
