@@ -56,7 +56,7 @@ static class Program
 		var listener = new HttpListener();
 		listener.Prefixes.Add(root);
 		listener.Start();
-		Console.WriteLine("Server stand-in on " + root + " (AuthQuery " + root + "api), db bundle: " + (dbPath ?? "none"));
+		Console.WriteLine("Server stand-in on " + root + " (AuthQuery " + root + "), db bundle: " + (dbPath ?? "none"));
 		while (true)
 		{
 			var ctx = listener.GetContext();
@@ -91,7 +91,7 @@ static class Program
 		var vars = HttpUtility.ParseQueryString(req.Url.Query);
 		if ((req.ContentType ?? "").StartsWith("application/x-www-form-urlencoded")) vars.Add(HttpUtility.ParseQueryString(body));
 
-		if (path == "api") { Send(ctx, 200, new JsonObject { ["url"] = root }); return; }
+		if (path == "" || path == "api") { Send(ctx, 200, new JsonObject { ["url"] = root }); return; }
 		if (path == "stats" && req.HttpMethod == "GET") { Send(ctx, 200, stats); return; }
 		if (path.StartsWith("static/"))
 		{
