@@ -32,11 +32,12 @@ namespace UnityEngine.StandIn
 		internal static readonly List<AsyncOperation> s_Operations = new List<AsyncOperation>();
 		static readonly List<(Object obj, float at)> s_Destroy = new List<(Object, float)>();
 		static readonly List<Invocation> s_Invokes = new List<Invocation>();
-		class Invocation { public MonoBehaviour owner; public string name; public float at, repeat; }
+		class Invocation { public MonoBehaviour owner; public string name; public float at; }
 
 		// Scene build in progress: components added now are woken when the builder ends.
 		internal static SceneData Building;
 		internal static List<Component> Built = new List<Component>();
+		internal static void Defer(IEnumerable<Component> cs) { foreach (var c in cs) { c.m_Deferred = true; Built.Add(c); } }
 
 		internal static void Register(GameObject go) { go.m_Scene = Building ?? SceneManager.Active; s_Objects.Add(go); }
 		internal static void Unregister(GameObject go) => s_Objects.Remove(go);
@@ -45,7 +46,7 @@ namespace UnityEngine.StandIn
 		internal static IEnumerable<GameObject> Roots() => AllObjects().Where(g => g.transform.m_Parent == null);
 		internal static IEnumerable<Object> Find(Type type, bool includeInactive) =>
 			AllObjects().Where(g => includeInactive || g.activeInHierarchy)
-				.SelectMany(g => g.Comps(type).Where(c => includeInactive || !(c is Behaviour b) || b.enabled).Cast<Object>()
+				.SelectMany(g => g.Comps(type).Cast<Object>()
 				.Concat(type.IsInstanceOfType(g) ? new Object[] { g } : new Object[0]));
 
 		static float Dt => 1f / 60;
@@ -70,7 +71,7 @@ namespace UnityEngine.StandIn
 			foreach (var inv in s_Invokes.ToArray())
 				if (inv.at <= Time.time && s_Invokes.Contains(inv))
 				{
-					if (inv.repeat > 0) inv.at += inv.repeat; else s_Invokes.Remove(inv);
+					s_Invokes.Remove(inv);
 					if (inv.owner) CallByName(inv.owner, inv.name);
 				}
 			foreach (var c in s_Coroutines.ToArray()) if (!c.m_Done && Ready(c)) Advance(c);
@@ -108,6 +109,7 @@ namespace UnityEngine.StandIn
 			Resources.s_Cache.Clear();
 			PlayerPrefs.s_Data = null;
 			Time.ResetClock();
+			Device.ResetState();
 			QuitRequested = false;
 		}
 
@@ -210,10 +212,9 @@ namespace UnityEngine.StandIn
 		}
 
 		// ---- Invoke ----
-		internal static void Invoke(MonoBehaviour owner, string name, float time, float repeat) =>
-			s_Invokes.Add(new Invocation { owner = owner, name = name, at = Time.time + time, repeat = repeat });
+		internal static void Invoke(MonoBehaviour owner, string name, float time) =>
+			s_Invokes.Add(new Invocation { owner = owner, name = name, at = Time.time + time });
 		internal static void Cancel(MonoBehaviour owner, string name) => s_Invokes.RemoveAll(i => i.owner == (object)owner && (name == null || i.name == name));
-		internal static bool IsInvoking(MonoBehaviour owner, string name) => s_Invokes.Any(i => i.owner == (object)owner && (name == null || i.name == name));
 		static void CallByName(MonoBehaviour mb, string name)
 		{
 			var m = MonoBehaviour.FindMethod(mb.GetType(), name);
@@ -253,6 +254,7 @@ namespace UnityEngine.StandIn
 			finally { Building = outer; }
 			var added = Built; Built = outerBuilt;
 			foreach (var c in added.ToArray()) if (c) Placeholders.Fill(c, new HashSet<Type>(), added);
+			foreach (var c in added) c.m_Deferred = false;
 			foreach (var c in added) if (c && !c.m_Awoken && c.gameObject.activeInHierarchy) c.Activate();
 		}
 
@@ -262,7 +264,8 @@ namespace UnityEngine.StandIn
 			var added = new List<Component>();
 			foreach (var g in root.Tree(true).ToArray())
 				foreach (var c in g.m_Components.ToArray()) Placeholders.Fill(c, new HashSet<Type>(), added);
-			foreach (var c in added) if (c && !c.m_Awoken && c.gameObject.activeInHierarchy && Building == null) c.Activate();
+			if (Building != null) Defer(added);
+			else foreach (var c in added) if (c && !c.m_Awoken && c.gameObject.activeInHierarchy) c.Activate();
 		}
 	}
 }

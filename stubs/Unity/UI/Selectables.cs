@@ -1,7 +1,6 @@
-// Stand-in for uGUI's controls (UnityEngine.UI.Selectable, Button, Toggle, ToggleGroup, Slider,
-// Scrollbar, ScrollRect): values and events work; nothing is drawn.
+// Stand-in for uGUI's controls (UnityEngine.UI.Selectable, Button, Toggle, Slider, Scrollbar,
+// ScrollRect): values and events work; nothing is drawn.
 using System;
-using System.Collections.Generic;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -10,7 +9,6 @@ namespace UnityEngine.UI
 	public class Selectable : UIBehaviour
 	{
 		[SerializeField] bool m_Interactable = true;
-		public Graphic targetGraphic;
 		public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
 		// As uGUI: CanvasGroups up to the first one that ignores its parents may forbid interaction.
 		public virtual bool IsInteractable()
@@ -29,7 +27,6 @@ namespace UnityEngine.UI
 			}
 			return true;
 		}
-		public virtual void Select() { }
 	}
 
 	public class Button : Selectable, IPointerClickHandler
@@ -48,22 +45,10 @@ namespace UnityEngine.UI
 		[Serializable] public class ToggleEvent : UnityEvent<bool> { }
 		public ToggleEvent onValueChanged = new ToggleEvent();
 		[SerializeField] bool m_IsOn;
-		[SerializeField] ToggleGroup m_Group;
-		public Graphic graphic;
-		public ToggleGroup group
+		public bool isOn
 		{
-			get { return m_Group; }
-			set { if (m_Group != null) m_Group.toggles.Remove(this); m_Group = value; if (value != null) { value.toggles.Add(this); if (m_IsOn) value.NotifyOn(this); } }
-		}
-		public bool isOn { get { return m_IsOn; } set { Set(value, true); } }
-		public void SetIsOnWithoutNotify(bool value) { Set(value, false); }
-		void Set(bool value, bool notify)
-		{
-			if (m_IsOn == value) return;
-			if (!value && m_Group != null && !m_Group.allowSwitchOff && m_Group.AnyOtherOn(this) == false && IsActive()) return;
-			m_IsOn = value;
-			if (value && m_Group != null) m_Group.NotifyOn(this);
-			if (notify) onValueChanged.Invoke(value);
+			get { return m_IsOn; }
+			set { if (m_IsOn == value) return; m_IsOn = value; onValueChanged.Invoke(value); }
 		}
 		public virtual void OnPointerClick(PointerEventData eventData)
 		{
@@ -71,74 +56,47 @@ namespace UnityEngine.UI
 		}
 	}
 
-	public class ToggleGroup : UIBehaviour
-	{
-		public bool allowSwitchOff;
-		internal readonly List<Toggle> toggles = new List<Toggle>();
-		internal void NotifyOn(Toggle on) { foreach (Toggle t in toggles.ToArray()) if (t != on && t != null && t.isOn) t.isOn = false; }
-		internal bool AnyOtherOn(Toggle except) { foreach (Toggle t in toggles) if (t != except && t != null && t.isOn) return true; return false; }
-		public bool AnyTogglesOn() { return AnyOtherOn(null); }
-		public void SetAllTogglesOff(bool sendCallback = true) { bool a = allowSwitchOff; allowSwitchOff = true; foreach (Toggle t in toggles.ToArray()) if (sendCallback) t.isOn = false; else t.SetIsOnWithoutNotify(false); allowSwitchOff = a; }
-	}
-
 	public class Slider : Selectable
 	{
 		[Serializable] public class SliderEvent : UnityEvent<float> { }
-		public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
 		public SliderEvent onValueChanged = new SliderEvent();
 		[SerializeField] float m_MinValue, m_MaxValue = 1f, m_Value;
 		public bool wholeNumbers;
-		public Direction direction;
-		public float minValue { get { return m_MinValue; } set { m_MinValue = value; Set(m_Value, true); } }
-		public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; Set(m_Value, true); } }
-		public float value { get { return m_Value; } set { Set(value, true); } }
-		public float normalizedValue
-		{
-			get { return Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.InverseLerp(m_MinValue, m_MaxValue, m_Value); }
-			set { this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value); }
-		}
-		public void SetValueWithoutNotify(float input) { Set(input, false); }
-		void Set(float input, bool notify)
+		public float minValue { get { return m_MinValue; } set { m_MinValue = value; Set(m_Value); } }
+		public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; Set(m_Value); } }
+		public float value { get { return m_Value; } set { Set(value); } }
+		void Set(float input)
 		{
 			float v = Mathf.Clamp(input, Mathf.Min(m_MinValue, m_MaxValue), Mathf.Max(m_MinValue, m_MaxValue));
 			if (wholeNumbers) v = Mathf.Round(v);
 			if (v == m_Value) return;
 			m_Value = v;
-			if (notify) onValueChanged.Invoke(v);
+			onValueChanged.Invoke(v);
 		}
 	}
 
 	public class Scrollbar : Selectable
 	{
 		[Serializable] public class ScrollEvent : UnityEvent<float> { }
-		public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
 		public ScrollEvent onValueChanged = new ScrollEvent();
-		[SerializeField] float m_Value, m_Size = 0.2f;
-		public Direction direction;
-		public int numberOfSteps;
-		public float size { get { return m_Size; } set { m_Size = Mathf.Clamp01(value); } }
-		public float value { get { return m_Value; } set { Set(value, true); } }
-		public void SetValueWithoutNotify(float input) { Set(input, false); }
-		void Set(float input, bool notify)
+		[SerializeField] float m_Value;
+		public float value
 		{
-			float v = Mathf.Clamp01(input);
-			if (v == m_Value) return;
-			m_Value = v;
-			if (notify) onValueChanged.Invoke(v);
+			get { return m_Value; }
+			set { float v = Mathf.Clamp01(value); if (v == m_Value) return; m_Value = v; onValueChanged.Invoke(v); }
 		}
 	}
 
+	[RequireComponent(typeof(RectTransform))]
 	public class ScrollRect : UIBehaviour
 	{
 		[Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
 		public RectTransform content;
-		public RectTransform viewport;
 		public bool horizontal = true, vertical = true, inertia = true;
 		public float decelerationRate = 0.135f;
-		public Scrollbar horizontalScrollbar, verticalScrollbar;
 		public ScrollRectEvent onValueChanged = new ScrollRectEvent();
 		public Vector2 velocity;
-		RectTransform View { get { return viewport != null ? viewport : transform as RectTransform; } }
+		RectTransform View { get { return transform as RectTransform; } }
 		public Vector2 normalizedPosition
 		{
 			get { return new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition); }

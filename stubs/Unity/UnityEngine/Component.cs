@@ -8,7 +8,7 @@ namespace UnityEngine
 	public class Component : Object
 	{
 		internal GameObject m_GameObject;
-		internal bool m_Awoken;
+		internal bool m_Awoken, m_Deferred;
 		public GameObject gameObject => m_GameObject;
 		public Transform transform => m_GameObject?.transform;
 		public string tag { get => m_GameObject.tag; set => m_GameObject.tag = value; }
@@ -18,7 +18,6 @@ namespace UnityEngine
 
 		public T GetComponent<T>() => m_GameObject.GetComponent<T>();
 		public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
-		public bool TryGetComponent<T>(out T component) => m_GameObject.TryGetComponent(out component);
 		public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
 		public Component[] GetComponents(Type type) => m_GameObject.GetComponents(type);
 		public void GetComponents<T>(List<T> results) => m_GameObject.GetComponents(results);
@@ -28,11 +27,10 @@ namespace UnityEngine
 		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => m_GameObject.GetComponentsInChildren(type, includeInactive);
 		public T GetComponentInParent<T>(bool includeInactive = false) => m_GameObject.GetComponentInParent<T>(includeInactive);
 		public Component GetComponentInParent(Type type, bool includeInactive = false) => m_GameObject.GetComponentInParent(type, includeInactive);
-		public T[] GetComponentsInParent<T>(bool includeInactive = false) => m_GameObject.GetComponentsInParent<T>(includeInactive);
 		public void SendMessage(string methodName, object value = null) => m_GameObject.SendMessage(methodName, value);
 
 		// Lifecycle hooks the engine drives; MonoBehaviour turns them into messages.
-		internal virtual void Activate() => m_Awoken = true;
+		internal virtual void Activate() { if (!m_Deferred) m_Awoken = true; }
 		internal virtual void Deactivate() { }
 		internal override void DestroyNow()
 		{
@@ -63,6 +61,7 @@ namespace UnityEngine
 		public bool isActiveAndEnabled => m_Live;
 		internal override void Activate()
 		{
+			if (m_Deferred) return;
 			if (!m_Awoken) { m_Awoken = true; OnAwake(); if (m_Destroyed || !m_GameObject.activeInHierarchy) return; }
 			if (m_Enabled && !m_Live) Enable();
 		}

@@ -15,7 +15,7 @@ namespace UnityEngine
 		{
 			var w = Engine.LogOutput;
 			if (w != null)
-				lock (w) w.WriteLine(type == LogType.Log ? msg : $"[{type}] {msg}");
+				lock (w) w.WriteLine(type == LogType.Log ? msg : type == LogType.Exception ? $"[{type}] {msg}\n{stack}" : $"[{type}] {msg}");
 			Application.Raise(msg, stack, type);
 		}
 		public static void Log(object message) => Write(LogType.Log, message?.ToString() ?? "Null");
@@ -35,7 +35,5 @@ namespace UnityEngine
 		public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
 		public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message?.ToString()); }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color = default, float duration = 0) { }
-		public static void Break() { }
 	}
 }

@@ -6,7 +6,6 @@ using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
-	[Flags] public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
 
 	public class Object
 	{
@@ -14,7 +13,6 @@ namespace UnityEngine
 		internal bool m_Destroyed;
 		internal int m_Id = ++s_NextId;
 		string m_Name = "";
-		public HideFlags hideFlags { get; set; }
 
 		public string name { get => GetName(); set => SetName(value); }
 		internal virtual string GetName() => m_Name;
@@ -78,11 +76,12 @@ namespace UnityEngine
 			foreach (var (a, b) in pairs) Serial.CopyFields(a, b, map);
 			var t = go.transform;
 			if (pos.HasValue) { t.SetParent(parent, false); t.position = pos.Value; t.rotation = rot; }
-			else if (parent != null)
+			else if (parent == null || worldStays)
 			{
-				if (worldStays) { var p = srcGo.transform.position; var r = srcGo.transform.rotation; t.SetParent(parent, false); t.position = p; t.rotation = r; }
-				else t.SetParent(parent, false);
+				var st = srcGo.transform;
+				if (st.m_Parent != null || parent != null) { t.SetParent(parent, false); t.position = st.position; t.rotation = st.rotation; }
 			}
+			else t.SetParent(parent, false);
 			go.Materialize();
 			return original is GameObject ? go : map[original];
 		}
@@ -97,6 +96,7 @@ namespace UnityEngine
 				if (!(c is Transform))
 				{
 					var n = go.CreateComponent(c.GetType());
+					if (c is Behaviour b) ((Behaviour)n).m_Enabled = b.m_Enabled;
 					map[c] = n; pairs.Add((c, n));
 				}
 			foreach (var ch in src.transform.m_Children.ToArray())

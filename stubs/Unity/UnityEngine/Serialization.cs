@@ -37,11 +37,14 @@ namespace UnityEngine
 			{
 				if (s_All.TryGetValue(type, out var r)) return r;
 				var list = new List<FieldInfo>();
-				for (var t = type; !IsBase(t) && t != typeof(Transform); t = t.BaseType) list.AddRange(t.GetFields(Inst).Where(f => !f.IsLiteral && !f.IsInitOnly));
+				// Runtime listeners (delegates) are not copied, as in Unity.
+				for (var t = type; !IsBase(t) && t != typeof(Transform); t = t.BaseType)
+					list.AddRange(t.GetFields(Inst).Where(f => !f.IsLiteral && !f.IsInitOnly && !IsDelegate(f.FieldType) && !IsDelegate(ElementType(f.FieldType))));
 				return s_All[type] = list.ToArray();
 			}
 		}
 
+		static bool IsDelegate(Type t) => t != null && typeof(Delegate).IsAssignableFrom(t);
 		public static Type ElementType(Type t) => t.IsArray ? t.GetElementType() : t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) ? t.GetGenericArguments()[0] : null;
 
 		public static bool IsSerializable(Type t)
@@ -60,6 +63,28 @@ namespace UnityEngine
 		public static void CopyFields(object src, object dst, Dictionary<Object, Object> map)
 		{
 			foreach (var f in CopyList(src.GetType())) f.SetValue(dst, Clone(f.GetValue(src), map, 0));
+			Defaults(dst, 0);
+		}
+
+		/// <summary>What Unity's serializer leaves in a new or loaded object: serialized strings, arrays, lists and
+		/// [Serializable] class fields are never null (Object references stay null).</summary>
+		public static void Defaults(object obj, int depth = 0)
+		{
+			if (depth > 7) return;
+			foreach (var f in Fields(obj.GetType()))
+			{
+				var t = f.FieldType;
+				if (t.IsValueType || typeof(Object).IsAssignableFrom(t)) continue;
+				var v = f.GetValue(obj);
+				var e = ElementType(t);
+				if (v == null) f.SetValue(obj, v = t == typeof(string) ? "" : t.IsArray ? Array.CreateInstance(e, 0) : e != null ? Activator.CreateInstance(t) : New(t));
+				if (e == null) { if (!(v is string)) Defaults(v, depth + 1); }
+				else if (IsPlainSerializable(e))
+				{
+					var l = (IList)v;
+					for (int i = 0; i < l.Count; i++) { var x = l[i] ?? New(e); Defaults(x, depth + 1); l[i] = x; }
+				}
+			}
 		}
 
 		public static object Clone(object v, Dictionary<Object, Object> map, int depth)
@@ -85,6 +110,12 @@ namespace UnityEngine
 				foreach (var x in (IList)v) l.Add(Clone(x, map, depth + 1));
 				return l;
 			}
+			if (v is IDictionary d && t.GetConstructor(Type.EmptyTypes) != null)
+			{
+				var nd = (IDictionary)Activator.CreateInstance(t);
+				foreach (DictionaryEntry e in d) nd[e.Key] = Clone(e.Value, map, depth + 1);
+				return nd;
+			}
 			if (!IsPlainSerializable(t)) return v;
 			var n = New(t);
 			CopyFields(v, n, map);
@@ -101,6 +132,7 @@ namespace UnityEngine
 		public static void Fill(Component c, HashSet<Type> path, List<Component> added)
 		{
 			if (!path.Add(c.GetType()) || path.Count > 8) return;
+			Serial.Defaults(c);
 			foreach (var f in Serial.Fields(c.GetType()))
 			{
 				var ft = f.FieldType;
