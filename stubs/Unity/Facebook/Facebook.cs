@@ -1,7 +1,8 @@
 // Stand-in for the Facebook SDK for Unity (Facebook.Unity, Facebook.MiniJSON): Init succeeds, a
 // login logs the stand-in user in (FB.UserId, token "standin-fb:" + id, which the server stand-in
-// reads), the graph call "me/friends" answers FB.Friends (none unless the Player or a test lists some),
-// and app events and purchases are only logged. Answers come on a later frame.
+// reads) and is kept on the device (PlayerPrefs) for the next Init; the graph call "me/friends"
+// answers FB.Friends (none unless the Player or a test lists some); app events and purchases are
+// only logged. Answers come on a later frame.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -58,6 +59,7 @@ namespace Facebook.Unity
 
 	public static class FB
 	{
+		const string SESSION = "StandIn.FB.Session";
 		public static bool IsInitialized { get; private set; }
 		public static bool IsLoggedIn { get { return AccessToken.CurrentAccessToken != null; } }
 		public static string GraphApiVersion { get { return "v3.1"; } }
@@ -72,6 +74,9 @@ namespace Facebook.Unity
 			SdkLater.Next(() =>
 			{
 				IsInitialized = true;
+				// As the SDK restores the session it keeps on the device.
+				var saved = PlayerPrefs.GetString(SESSION, "");
+				if (saved != "") AccessToken.CurrentAccessToken = new AccessToken("standin-fb:" + saved, saved, new[] { "public_profile", "user_friends" });
 				if (onInitComplete != null) onInitComplete();
 			});
 		}
@@ -84,12 +89,17 @@ namespace Facebook.Unity
 			{
 				var id = UserId ?? "fb-" + SystemInfo.deviceUniqueIdentifier;
 				AccessToken.CurrentAccessToken = new AccessToken("standin-fb:" + id, id, permissions ?? new string[0]);
+				PlayerPrefs.SetString(SESSION, id);
 				var raw = Json.Serialize(new Dictionary<string, object> { { "user_id", id }, { "access_token", AccessToken.CurrentAccessToken.TokenString } });
 				if (callback != null) callback(new StandInResult { RawResult = raw, AccessToken = AccessToken.CurrentAccessToken });
 			});
 		}
 
-		public static void LogOut() { AccessToken.CurrentAccessToken = null; }
+		public static void LogOut()
+		{
+			AccessToken.CurrentAccessToken = null;
+			PlayerPrefs.DeleteKey(SESSION);
+		}
 
 		public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null, IDictionary<string, string> formData = null)
 		{
