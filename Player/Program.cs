@@ -21,6 +21,7 @@ public static class Program
 				case "--config": Scenes.ConfigPath = args[++i]; break;
 				case "--data": Scenes.DataPath = args[++i]; break;
 				case "--debug": Debug.isDebugBuild = true; break;
+				case "--device": SystemInfo.deviceUniqueIdentifier = args[++i]; break;
 				case "--friends": Facebook.Unity.FB.Friends.AddRange(args[++i].Split(',')); break;
 				case "--scene": scene = args[++i]; break;
 				case "--no-input": noInput = true; break;

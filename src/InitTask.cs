@@ -105,7 +105,7 @@ public class InitTask : AppTask
     /// </summary>
     private Promise Upgrade()
     {
-        if (App.Config.NoMap && !App.ServerManager.Authorized)
+        if (App.Config.NoMap)
         {
             return null;
         }
