@@ -1,0 +1,55 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Modules.Board.Scripts;
+
+// The piece prefabs that scene "Main" gives the Board (Board.Prefabs), one per piece type the levels use; art is blank.
+public static class BoardPrefabs
+{
+	static T Piece<T>(GameObject holder, BoardObjectType type, bool solid, Action<T> set = null) where T : BoardObject
+	{
+		var go = new GameObject(type.ToString(), typeof(SpriteRenderer), typeof(BoardSorter), typeof(ColorMatrix), typeof(Animator));
+		go.transform.SetParent(holder.transform, false);
+		go.GetComponent<BoardSorter>().Layer = BoardSorter.BoardLayer.Solid;
+		var o = go.AddComponent<T>();
+		o.Type = type;
+		o.IsSolid = solid;
+		UnityEngine.StandIn.Engine.FillPlaceholders(go);
+		if (set != null) set(o);
+		return o;
+	}
+
+	static void Set(object o, string name, object value)
+	{
+		for (var t = o.GetType(); t != null; t = t.BaseType)
+		{
+			var f = t.GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+			if (f != null) { f.SetValue(o, value); return; }
+		}
+		throw new MissingFieldException(name);
+	}
+
+	public static void Fill(Board board, GameObject holder)
+	{
+		var sprites = Enumerable.Range(0, 6).Select(i => Resources.Load<Sprite>("Chip" + i)).ToList();
+		var colors = Enumerable.Range(0, 6).Select(i => Color.white).ToList();
+		var bullet = new GameObject("Bullet", typeof(Animator));
+		bullet.transform.SetParent(holder.transform, false);
+		new GameObject("Mask", typeof(SpriteMask)).transform.SetParent(bullet.transform, false);
+		new GameObject("Splash FX", typeof(Animator)).transform.SetParent(bullet.transform, false);
+		var graphics = Activator.CreateInstance(typeof(List<>).MakeGenericType(typeof(BoardGenerator).GetNestedType("Graphics", System.Reflection.BindingFlags.NonPublic)));
+		board.Prefabs = new List<BoardObject>
+		{
+			Piece<BoardFloor>(holder, BoardObjectType.Floor, false),
+			Piece<BoardChip>(holder, BoardObjectType.Chip, true, o => { o.Sprites = sprites; o.Colors = colors; }),
+			Piece<BoardGenerator>(holder, BoardObjectType.Generator, false, o => Set(o, "graphics", graphics)),
+			Piece<BoardBomb>(holder, BoardObjectType.Bomb, true, o => o.IsActivable = true),
+			Piece<BoardColor>(holder, BoardObjectType.Color, true, o => { o.IsActivable = true; Set(o, "colorMatrices", new ColorMatrix[0]); }),
+			Piece<BoardRocket>(holder, BoardObjectType.Rocket, true, o => o.IsActivable = true),
+			Piece<BoardMissile>(holder, BoardObjectType.Missile, true, o => { o.IsActivable = true; o.Bullet = bullet; }),
+			Piece<BoardGrowableSand>(holder, BoardObjectType.Sand, false, o => o.IsBreakFall = true),
+			Piece<BoardObstacleBox>(holder, BoardObjectType.Box, true, o => { o.IsBreakFall = true; o.TouchByMatch = true; o.IsBreakMissile = true; }),
+		};
+	}
+}
