@@ -8,11 +8,16 @@ using UnityEngine.StandIn;
 
 public static class LevelScene
 {
-	/// <summary>Animators: path under the UI root → its states (name or name:seconds; the first is the entry state).</summary>
+	/// <summary>
+	/// Animators: path under the UI root → its states, the first the entry state, each
+	/// `Name[:seconds][&gt;Next][@time=Method]`: its length, the state it moves on to when it ends,
+	/// and its clip's event (a method of the object's behaviours called at that normalized time).
+	/// A trigger that names no state stands for the state it leads to (`CoinState&gt;…`).
+	/// </summary>
 	static readonly string[][] Animators =
 	{
-		new[] { "LevelPanel", "Idle", "Show:0.3", "Hide:0.3", "LevelPanelToCoinState" },
-		new[] { "LevelPanel/LevelPanelBooster", "Idle", "Fill:0.3", "Takeoff:0.4", "TakeoffIdle", "Fly:0.5" },
+		new[] { "LevelPanel", "Idle", "Show:0.3", "Hide:0.3", "CoinState:0.02>LevelPanelToCoinState", "LevelPanelToCoinState" },
+		new[] { "LevelPanel/LevelPanelBooster", "Idle", "Fill:0.3>Idle", "Takeoff:0.4>TakeoffIdle", "TakeoffIdle", "Fly:0.5>Idle@0.2=RunRocket" },
 		new[] { "StripPanel", "Idle", "Show:0.5", "Hide:0.3" },
 		new[] { "LifePanel", "Idle" },
 	};
@@ -27,6 +32,10 @@ public static class LevelScene
 		("LevelPanel/VFXShine", new[] { typeof(ParticleSystem) }),
 		("LevelPanel/VFXCoin", new[] { typeof(UnityEngine.UI.Image) }),
 		("LevelPanel/VFXCoin/Particles", new[] { typeof(ParticleSystem) }),
+		("WinPopup", new[] { typeof(TogglebleController) }),
+		("WinPopup/Standart", new[] { typeof(Toggleble) }),
+		("WinPopup/Caterpiller", new[] { typeof(Toggleble) }),
+		("WinPopup/m_StarImage/Shine", new Type[0]),
 		("LifePanel", new[] { typeof(TogglebleController) }),
 		("LifePanel/UnlimLifes", new[] { typeof(Toggleble) }),
 		("LifePanel/ShowMailIcon", new[] { typeof(Toggleble) }),
@@ -38,6 +47,11 @@ public static class LevelScene
 	/// <summary>Fills the level's panels under the UI root.</summary>
 	public static void Build(GameObject ui)
 	{
+		var prefabs = new GameObject("LevelPrefabs");
+		prefabs.SetActive(false);
+		var panel = ui.transform.Find("LevelPanel").GetComponent<LevelPanel>();
+		panel.LevelPanelBooster = At(ui.transform, "LevelPanel/LevelPanelBooster").gameObject.AddComponent<LevelPanelBooster>();
+		Scenes.SetField(panel.LevelPanelBooster, "m_RocketBoosterPrefab", Scenes.Prefab(prefabs, "BoosterRocket", typeof(RectTransform), typeof(Animator), typeof(LevelPaneBoosterRocket)));
 		Engine.FillPlaceholders(ui);
 		foreach (var (path, components) in Parts)
 		{
@@ -56,17 +70,54 @@ public static class LevelScene
 			{
 				animationClips = entry.Skip(1).Select(Clip).ToArray(),
 			};
+			if (entry.Any(x => x.Contains('>') || x.Contains('@')))
+				go.AddComponent<AnimatorGraph>().States = entry.Skip(1).ToArray();
 		}
 		Engine.FillPlaceholders(ui);
 	}
 
 	static AnimationClip Clip(string state)
 	{
-		var parts = state.Split(':');
+		var parts = state.Split('>', '@')[0].Split(':');
 		var clip = new AnimationClip { name = parts[0] };
 		if (parts.Length > 1)
 			clip.length = float.Parse(parts[1], CultureInfo.InvariantCulture);
 		return clip;
+	}
+
+	/// <summary>
+	/// The animator controller's transitions on a state's end and its clips' events, which the
+	/// Animator stand-in leaves out (States as in LevelScene.Animators).
+	/// </summary>
+	public class AnimatorGraph : MonoBehaviour
+	{
+		public string[] States;
+		string m_State;
+		float m_Time;
+
+		void Update()
+		{
+			var animator = GetComponent<Animator>();
+			string state = animator.GetCurrentAnimatorClipInfo(0)[0].clip.name;
+			float time = animator.GetCurrentAnimatorStateInfo(0).normalizedTime;
+			float last = state == m_State && time >= m_Time ? m_Time : -1f;
+			m_State = state;
+			m_Time = time;
+			string spec = States.FirstOrDefault(x => x.Split('>', '@', ':')[0] == state);
+			if (spec == null)
+				return;
+			int at = spec.IndexOf('@');
+			if (at >= 0)
+			{
+				var ev = spec.Substring(at + 1).Split('=');
+				float t = float.Parse(ev[0], CultureInfo.InvariantCulture);
+				if (last < t && time >= t)
+					SendMessage(ev[1]);
+			}
+			int next = spec.IndexOf('>');
+			if (next >= 0 && time >= 1f)
+				animator.Play(spec.Substring(next + 1).Split('@')[0], 0, 0f);
+		}
 	}
 
 	/// <summary>The object at path under root, made (with a RectTransform) where missing.</summary>
