@@ -36,6 +36,14 @@ public static class LevelScene
 		("WinPopup/Standart", new[] { typeof(Toggleble) }),
 		("WinPopup/Caterpiller", new[] { typeof(Toggleble) }),
 		("WinPopup/m_StarImage/Shine", new Type[0]),
+		("StartPopup", new[] { typeof(TogglebleController) }),
+		("StartPopup/Ad", new[] { typeof(StartPopupSection) }),
+		("StartPopup/NoAd", new[] { typeof(StartPopupSection) }),
+		("StartPopup/Booster_1/Round/RoundCounterText", new[] { typeof(TMPro.TextMeshProUGUI) }),
+		("StartPopup/Booster_2/Round/RoundCounterText", new[] { typeof(TMPro.TextMeshProUGUI) }),
+		("StartPopup/Booster_3/Round/RoundCounterText", new[] { typeof(TMPro.TextMeshProUGUI) }),
+		("StartPopup/Target1", new[] { typeof(BoardTargetView) }),
+		("StartPopup/Target2", new[] { typeof(BoardTargetView) }),
 		("LifePanel", new[] { typeof(TogglebleController) }),
 		("LifePanel/UnlimLifes", new[] { typeof(Toggleble) }),
 		("LifePanel/ShowMailIcon", new[] { typeof(Toggleble) }),
@@ -47,6 +55,9 @@ public static class LevelScene
 	/// <summary>Fills the level's panels under the UI root.</summary>
 	public static void Build(GameObject ui)
 	{
+		// The boards' container measures from the viewport's bottom left, as GetBoardPosition does.
+		var container = (RectTransform)UnityEngine.Object.FindObjectOfType<LevelManager>().Container.transform;
+		container.anchorMin = container.anchorMax = container.pivot = Vector2.zero;
 		var prefabs = new GameObject("LevelPrefabs");
 		prefabs.SetActive(false);
 		var panel = ui.transform.Find("LevelPanel").GetComponent<LevelPanel>();
@@ -62,6 +73,20 @@ public static class LevelScene
 			foreach (var toggle in go.GetComponents<Toggleble>())
 				toggle.TogglebleName = go.name;
 		}
+		// The start popup's three boosters (each its own button) and its two targets.
+		var start = ui.transform.Find("StartPopup");
+		var boosters = new StartPopupBooster[3];
+		for (int i = 0; i < 3; i++)
+		{
+			var slot = start.Find("Booster_" + (i + 1));
+			var b = boosters[i] = slot.gameObject.AddComponent<StartPopupBooster>();
+			b.BoosterType = (OpenLevelOptions.Booster)(1 << i);
+			b.ItemID = b.ProductID = slot.name;
+			b.RoundCounterText = slot.GetComponentInChildren<TMPro.TextMeshProUGUI>();
+			slot.gameObject.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(b.OnClick);
+		}
+		Set(start.GetComponent<StartPopup>(), "m_Boosters", boosters);
+		Set(start.GetComponent<StartPopup>(), "m_Targets", start.GetComponentsInChildren<BoardTargetView>(true));
 		foreach (var entry in Animators)
 		{
 			var go = At(ui.transform, entry[0]).gameObject;
@@ -74,6 +99,11 @@ public static class LevelScene
 				go.AddComponent<AnimatorGraph>().States = entry.Skip(1).ToArray();
 		}
 		Engine.FillPlaceholders(ui);
+	}
+
+	static void Set(object target, string name, object value)
+	{
+		target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
 	}
 
 	static AnimationClip Clip(string state)
