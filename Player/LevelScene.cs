@@ -44,6 +44,17 @@ public static class LevelScene
 		("StartPopup/Booster_3/Round/RoundCounterText", new[] { typeof(TMPro.TextMeshProUGUI) }),
 		("StartPopup/Target1", new[] { typeof(BoardTargetView) }),
 		("StartPopup/Target2", new[] { typeof(BoardTargetView) }),
+		("LosePopup", new[] { typeof(TogglebleController) }),
+		("LosePopup/Ads", new[] { typeof(Toggleble) }),
+		("LosePopup/Reward", new[] { typeof(Toggleble) }),
+		("LosePopup/Sand", new[] { typeof(Toggleble) }),
+		("LosePopup/m_CaterpillarToggle/Standart", new[] { typeof(Toggleble) }),
+		("LosePopup/m_CaterpillarToggle/Caterpillar", new[] { typeof(Toggleble) }),
+		("LosePopup/Target1", new[] { typeof(BoardTargetView) }),
+		("LosePopup/Target2", new[] { typeof(BoardTargetView) }),
+		("LosePopup/Rewards/Reward1", new[] { typeof(LosePopupReward) }),
+		("LosePopup/Rewards/Reward2", new[] { typeof(LosePopupReward) }),
+		("LosePopup/Rewards/Reward3", new[] { typeof(LosePopupReward) }),
 		("LifePanel", new[] { typeof(TogglebleController) }),
 		("LifePanel/UnlimLifes", new[] { typeof(Toggleble) }),
 		("LifePanel/ShowMailIcon", new[] { typeof(Toggleble) }),
@@ -87,6 +98,12 @@ public static class LevelScene
 		}
 		Set(start.GetComponent<StartPopup>(), "m_Boosters", boosters);
 		Set(start.GetComponent<StartPopup>(), "m_Targets", start.GetComponentsInChildren<BoardTargetView>(true));
+		// The lose popup's targets and continue rewards (what the continue products give).
+		var lose = ui.transform.Find("LosePopup");
+		Set(lose.GetComponent<LosePopup>(), "m_TargetsViewList", lose.GetComponentsInChildren<BoardTargetView>(true).ToList());
+		Set(lose.GetComponent<LosePopup>(), "m_Rewards", lose.GetComponentsInChildren<LosePopupReward>(true));
+		foreach (var reward in lose.GetComponentsInChildren<LosePopupReward>(true))
+			reward.LosePopupProducts = new[] { "Turn", "Bomb", "Rocket" }.Select(x => new LosePopupReward.LosePopupProduct { Name = x }).ToList();
 		foreach (var entry in Animators)
 		{
 			var go = At(ui.transform, entry[0]).gameObject;
@@ -99,6 +116,9 @@ public static class LevelScene
 				go.AddComponent<AnimatorGraph>().States = entry.Skip(1).ToArray();
 		}
 		Engine.FillPlaceholders(ui);
+		// A caterpillar's animator drives its skeleton.
+		foreach (var caterpillar in ui.GetComponentsInChildren<Caterpillar>(true))
+			caterpillar.Skeleton = caterpillar.Animator.gameObject.AddComponent<Spine.Unity.SkeletonMecanim>();
 	}
 
 	static void Set(object target, string name, object value)
