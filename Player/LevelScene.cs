@@ -20,6 +20,7 @@ public static class LevelScene
 		new[] { "LevelPanel/LevelPanelBooster", "Idle", "Fill:0.3>Idle", "Takeoff:0.4>TakeoffIdle", "TakeoffIdle", "Fly:0.5>Idle@0.2=RunRocket" },
 		new[] { "StripPanel", "Idle", "Show:0.5", "Hide:0.3" },
 		new[] { "LifePanel", "Idle" },
+		new[] { "ShufflePanel", "Idle", "Play:1.2" },
 	};
 
 	/// <summary>Named parts: path under the UI root → the components it carries.</summary>
