@@ -60,8 +60,9 @@ public class DeskPopup : BasePopup
 
     public IEnumerator Open(Section section)
     {
+        var popup = base.Open(false); // first, so the sections animate on the shown popup
         CurrentSection = section;
-        return base.Open(false);
+        return popup;
     }
 
     protected override IEnumerator Show()

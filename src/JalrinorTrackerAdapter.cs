@@ -129,6 +129,7 @@ public class JalrinorTrackerAdapter : JalrinorTrackerAdapterBase, ITrackerAdapte
 	/// </summary>
 	private void OnTutorStepBegin(string triggerId) {
 
+		if (App.TriggerManager.GetTrigger(triggerId) == null) return; // a tip (ShowTip), not a step
 		var isPopupTutorial = App.TriggerManager.GetTrigger(triggerId).Events.Any(e => ((TriggerEvent) e).Event == TriggerEvent.EventType.OnPopup);
 		DoTrackEvent(new JalrinorTrackerAdapterBase.TrackEvent {
 			eventName = R.tutorial_step_start,
@@ -141,6 +142,7 @@ public class JalrinorTrackerAdapter : JalrinorTrackerAdapterBase, ITrackerAdapte
 
 	private void OnTutorStepEnd(string triggerId) {
 
+		if (App.TriggerManager.GetTrigger(triggerId) == null) return; // a tip (ShowTip), not a step
 		var isPopupTutorial = App.TriggerManager.GetTrigger(triggerId).Events.Any(e => ((TriggerEvent) e).Event == TriggerEvent.EventType.OnPopup);
 		DoTrackEvent(new JalrinorTrackerAdapterBase.TrackEvent {
 			eventName = R.tutorial_step_complete,
