@@ -1,4 +1,5 @@
-// The device stand-in's command lines (tap, press, move, release, key, wait, screen, quit) and
+// The device stand-in's command lines (tap, press, move, release, key, wait, screen, quit; sfb PATH
+// queues the file dialog's next answer, none when empty) and
 // the `screen` printout of what a person would see.
 using System;
 using System.IO;
@@ -37,6 +38,7 @@ public static class Commands
 				Engine.Run(Mathf.Max(1, Mathf.RoundToInt(float.Parse(arg, CultureInfo.InvariantCulture) * 60f)));
 				return true;
 			case "screen": Screen(output); return true;
+			case "sfb": SFB.StandaloneFileBrowser.NextPaths.Enqueue(arg.Length == 0 ? new string[0] : new[] { arg }); return true;
 			default: output.WriteLine("unknown command " + words[0]); return true;
 		}
 		Engine.Run(2);
