@@ -1,5 +1,5 @@
 // Stand-in for the OneSignal push SDK: initialisation is only logged; no notification ever
-// arrives, so the handlers are kept but never called.
+// arrives by itself: a test's own call (Open) delivers an opened one to the kept handler.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -10,10 +10,14 @@ public class OneSignal
 	public delegate void IdsAvailableCallback(string playerID, string pushToken);
 
 	public static OSInFocusDisplayOption inFocusDisplayType = OSInFocusDisplayOption.InAppAlert;
+	static NotificationOpened s_Opened;
+
+	/// <summary>For tests only: the user opens a notification with this result.</summary>
+	public static void Open(OSNotificationOpenedResult result) { s_Opened?.Invoke(result); }
 
 	public class UnityBuilder
 	{
-		public UnityBuilder HandleNotificationOpened(NotificationOpened inNotificationOpenedDelegate) { return this; }
+		public UnityBuilder HandleNotificationOpened(NotificationOpened inNotificationOpenedDelegate) { s_Opened = inNotificationOpenedDelegate; return this; }
 		public void EndInit() { Debug.Log("[OneSignal] EndInit"); }
 	}
 

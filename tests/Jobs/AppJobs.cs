@@ -1,0 +1,121 @@
+using System.Collections;
+using System.Linq;
+using Modules.Core.Tasks;
+using NUnit.Framework;
+using UnityEngine;
+using UnityEngine.StandIn;
+using UnityEngine.TestTools;
+
+/// <summary>The app's own jobs: start, save and load, settings, console, level refresh, quit.</summary>
+public class AppJobs : JobTest
+{
+	[UnityTest]
+	public IEnumerator StartUp_OpensTheMapWithItsHud()
+	{
+		yield return new WaitForMapOpened();
+		if (App.UI.Get<PreloaderPanel>().IsShow)
+		{
+			yield return Until(() => App.UI.Get<PreloaderPanel>().transform.Find("m_Button").gameObject.activeInHierarchy, "preloader's start button");
+			Device.Tap(App.UI.Get<PreloaderPanel>().transform.Find("m_Button").gameObject);
+			yield return Until(() => !App.UI.Get<PreloaderPanel>().IsShow, "preloader closed");
+		}
+		Assert.IsTrue(App.MapManager.IsActive);
+		Assert.IsTrue(App.UI.Get<StartPanel>().IsShow && App.UI.Get<CoinPanel>().IsShow && App.UI.Get<LifePanel>().IsShow && App.UI.Get<SettingsPanel>().IsShow);
+		Assert.AreEqual((App.User.Progress + 1).ToString(), App.UI.Get<StartPanel>().GetComponentInChildren<TMPro.TMP_Text>().text);
+	}
+
+	[UnityTest]
+	public IEnumerator SaveThenLoad_RestoresCoinsAndProgress()
+	{
+		App.User.NumCoins = 1234;
+		App.User.Progress = 3;
+		yield return App.Do(new SaveTask(false));
+		ClearUser();
+		yield return App.Do<LoadTask>().Begin();
+		Assert.AreEqual(1234, App.User.NumCoins);
+		Assert.AreEqual(3, App.User.Progress);
+	}
+
+	[UnityTest]
+	public IEnumerator Settings_MusicSoundAndLanguage()
+	{
+		yield return new WaitForMapOpened();
+		Tap<SettingsPanel>();
+		yield return Shown<SettingsPopup>();
+		bool music = App.Config.EnableMusic, sound = App.Config.EnableSounds;
+		var general = App.UI.Get<SettingsPopup>().GetComponentInChildren<SettingsPopupSectionGeneral>();
+		Assert.IsNotNull(general, "SettingsPopup has no general section");
+		Device.Tap(general.transform.Find("m_MusicButton").gameObject);
+		Device.Tap(general.transform.Find("m_SoundButton").gameObject);
+		yield return null;
+		Assert.AreEqual(!music, App.Config.EnableMusic);
+		Assert.AreEqual(!sound, App.Config.EnableSounds);
+		var language = App.UI.Get<SettingsPopup>().GetComponentsInChildren<SettingsPopupButtonLanguage>(true).FirstOrDefault(x => x.name != App.Config.Locale);
+		Assert.IsNotNull(language, "SettingsPopup has no other language's button");
+		Device.Tap(language.gameObject);
+		yield return null;
+		Assert.AreNotEqual(language.name, App.Config.Locale);
+	}
+
+	[UnityTest]
+	public IEnumerator Console_CoinRowChangesCoins()
+	{
+		yield return new WaitForMapOpened();
+		// The console reads the build type once, at its start: a debug build's console.
+		var release = App.Instance.GetComponent<ConsoleBehaviour>();
+		release.enabled = false;
+		Debug.isDebugBuild = true;
+		var console = App.Instance.gameObject.AddComponent<ConsoleBehaviour>();
+		try
+		{
+			yield return null;
+			for (int i = 0; i < 3; i++)
+			{
+				Device.Press(new Vector2(20, Screen.height - 20));
+				yield return null;
+				Device.Release(new Vector2(20, Screen.height - 20));
+				yield return null;
+			}
+			yield return null;
+			var drawn = GUI.Drawn.ToList();
+			int row = drawn.FindIndex(c => c.text != null && c.text.StartsWith("Coin\n"));
+			Assert.GreaterOrEqual(row, 0, "no Coin row in the console: " + string.Join(", ", drawn));
+			int coins = App.User.NumCoins;
+			var plus = drawn[row + 2].rect;
+			Device.Press(new Vector2(plus.center.x, Screen.height - plus.center.y));
+			yield return null;
+			yield return null;
+			Device.Release(new Vector2(plus.center.x, Screen.height - plus.center.y));
+			Assert.AreEqual(coins + 50, App.User.NumCoins);
+		}
+		finally
+		{
+			Object.Destroy(console);
+			release.enabled = true;
+			Debug.isDebugBuild = false;
+		}
+	}
+
+	[UnityTest]
+	public IEnumerator RefreshLevels_ReadsTheLevelFolder()
+	{
+		var before = App.Data.Levels;
+		App.Data.Levels = new LevelInfo[0];
+		yield return DatabaseUtil.RefreshLevels();
+		CollectionAssert.AreEquivalent(Resources.LoadAll<TextAsset>(DatabaseUtil.LEVEL_FOLDER).Select(x => x.name), App.Data.Levels.Select(x => x.name));
+		Assert.IsNotEmpty(App.Data.Levels);
+		App.Data.Levels = before;
+	}
+
+	[UnityTest]
+	public IEnumerator BackKeyOnTheMap_AsksThenQuits()
+	{
+		yield return new WaitForMapOpened();
+		bool quit = false;
+		Application.quitting += () => quit = true;
+		Device.Key(KeyCode.Escape);
+		yield return Shown<ExitMapPopup>();
+		App.UI.Get<ExitMapPopup>().Exit();
+		Assert.IsTrue(quit, "Application.Quit not asked");
+	}
+}

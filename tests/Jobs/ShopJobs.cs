@@ -1,0 +1,99 @@
+using System.Collections;
+using System.Linq;
+using NUnit.Framework;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using UnityEngine.TestTools;
+
+/// <summary>What the player buys or earns: lives, the bank, an offer, a rewarded ad, the strongbox.</summary>
+public class ShopJobs : JobTest
+{
+	[UnityTearDown]
+	public IEnumerator Unpaid()
+	{
+		StandInStore.Reset();
+		yield break;
+	}
+
+	[UnityTest]
+	public IEnumerator Lives_BoughtForCoinsAndRefilledByTime()
+	{
+		yield return new WaitForMapOpened();
+		int limit = App.Data.Setting.LifeLimit;
+		App.User.NumLifes = 0;
+		App.User.NumCoins = 1000;
+		App.UI.Get<LifePanel>().OpenLifeBank();
+		yield return Shown<LifePopup>();
+		Tap<LifePopup>("OnBuyClick");
+		yield return Until(() => App.User.NumLifes == limit, "lives bought");
+		Assert.AreEqual(1000 - App.Data.Products.First(x => x.ID == AppProduct.PRODUCT_LIFE).Coins, App.User.NumCoins);
+
+		App.User.NumLifes = 1;
+		App.User.LifeTimestamp = App.Timestamp - 2 * App.Data.Setting.LifeTimeout - 5;
+		Assert.AreEqual(3, App.User.NumLifes, "two timeouts passed refill two lives");
+	}
+
+	[UnityTest]
+	public IEnumerator Bank_UnpaidPurchaseShowsAnErrorAndGrantsNothing()
+	{
+		yield return Authorize();
+		yield return new WaitForMapOpened();
+		int coins = App.User.NumCoins;
+		Tap<CoinPanel>("OnPlusClick");
+		yield return Shown<BankPopup>();
+		App.UI.Get<BankPopup>().OnProductClick(App.Data.Products.First(x => x.ID == "Bank_1"), Vector3.zero);
+		yield return Shown<ErrorPopup>();
+		Assert.AreEqual(coins, App.User.NumCoins);
+	}
+
+	[UnityTest]
+	public IEnumerator Offer_ShownOnTheMapAndBought()
+	{
+		yield return Authorize();
+		yield return new WaitForMapOpened();
+		App.User.Progress = 5;
+		App.User.Offers.Clear();
+		App.User.NumCoins = 0;
+		PlayerPrefs.SetInt("TrackSessionNumber", 2);
+		App.OfferManager.Refresh();
+		yield return Shown<OfferPopup>();
+		StandInStore.PayNext();
+		Tap<OfferPopup>("OnBuyButtonClick");
+		yield return Until(() => App.User.NumCoins == 3000, "the offer's coins granted");
+		Assert.IsTrue(App.User.Offers.Single(x => x.ID == "offerconversion").Purchased);
+	}
+
+	[UnityTest]
+	public IEnumerator RewardedAd_GrantsItsReward()
+	{
+		yield return new WaitForMapOpened();
+		int coins = App.User.NumCoins;
+		var task = new ShowAdTask(AdPlacement.QuestPanel);
+		App.Do(task);
+		yield return Shown<GiftPopup>();
+		Assert.IsFalse(task.Promise.keepWaiting);
+		App.UI.Get<GiftPopup>().Close();
+		yield return Until(() => App.User.NumCoins == coins + 10, "the ad's 10 coins");
+	}
+
+	[UnityTest]
+	public IEnumerator Strongbox_PaidPurchaseMovesItsCoins()
+	{
+		yield return Authorize();
+		App.User.Progress = App.Data.Setting.StrongboxMinProgress;
+		App.User.StrongboxState = StrongboxManager.State.Disabled;
+		App.User.NumStrongboxCoins = App.Data.Setting.StrongboxMinCoins;
+		App.User.NumCoins = 0;
+		yield return App.OpenMap();
+		yield return new WaitForMapOpened();
+		Assert.AreEqual(StrongboxManager.State.Open, App.User.StrongboxState);
+		yield return Shown<StrongboxPanel>();
+		UnityEngine.StandIn.Device.Tap(App.UI.Get<StrongboxPanel>().transform.Find("m_Button").gameObject);
+		yield return Shown<StrongboxPopup>();
+		StandInStore.PayNext();
+		Tap<StrongboxPopup>("OnOKButtonClick");
+		yield return Until(() => App.User.StrongboxState == StrongboxManager.State.Bought, "strongbox bought");
+		Assert.AreEqual(App.Data.Setting.StrongboxMinCoins, App.User.NumCoins);
+		Assert.AreEqual(0, App.User.NumStrongboxCoins);
+	}
+}

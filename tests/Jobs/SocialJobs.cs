@@ -1,0 +1,109 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Facebook.Unity;
+using NUnit.Framework;
+using UnityEngine;
+using UnityEngine.TestTools;
+
+/// <summary>Jobs that come with time and people: the daily bonus, mail and friends, the caterpillar event, the referral.</summary>
+public class SocialJobs : JobTest
+{
+	[UnityTest]
+	public IEnumerator DailyBonus_OpensOnTheMapAndGrantsTheDay()
+	{
+		yield return Authorize();
+		App.User.Progress = App.Data.Setting.DailyBonusLevel;
+		App.User.DailyTimestamp = 0;
+		yield return App.OpenMap();
+		yield return Shown<DailyPopup>();
+		var reward = App.DailyBonusManager.DayReward.Select(x => new Quantity(x.ID, App.User.GetItem(x.ID).Amount + x.Amount)).ToList();
+		Tap<DailyPopup>("OnExitButtonClick");
+		yield return Until(() => !App.UI.Get<DailyPopup>().IsShow, "daily popup closed");
+		foreach (var item in reward)
+			Assert.AreEqual(item.Amount, App.User.GetItem(item.ID).Amount, item.ID);
+		Assert.IsFalse(App.DailyBonusManager.IsAvailable);
+	}
+
+	[UnityTest]
+	public IEnumerator Mail_LifeSentToAFriendArrivesAndIsAccepted()
+	{
+		yield return Authorize();
+		yield return new WaitForMapOpened();
+		FB.UserId = "fb-me";
+		FB.Friends.Clear();
+		FB.Friends.Add("fb-me:Me");
+		yield return App.Do(new FacebookConnectTask());
+		yield return Until(() => App.SocialManager.IsConnected && App.SocialManager.Friends.Length == 1, "connected with one friend");
+
+		App.UI.Get<LifePanel>().OpenLifeBank();
+		yield return Shown<LifePopup>();
+		Tap<LifePopup>("OnSendLifes");
+		yield return Shown<FriendsPopup>();
+		App.UI.Get<FriendsPopup>().OnAccept();
+		yield return Until(() => App.User.Mailbox.Any(x => !x.inbox && x.userId == "fb-me"), "life sent");
+		App.UI.Get<LifePopup>().Close();
+
+		App.User.Mailbox.RemoveAll(x => !x.inbox);
+		yield return App.OpenMap();
+		yield return Until(() => App.User.Mailbox.Any(x => x.inbox && x.type == "life"), "life arrived", 30);
+		App.User.NumLifes = 1;
+		var desk = App.UI.OpenPopup<DeskPopup>();
+		desk.CurrentSection = DeskPopup.Section.Mail;
+		yield return Shown<DeskPopup>();
+		yield return App.MailboxManager.Accept(App.User.Mailbox.Where(x => x.inbox).ToList());
+		Assert.AreEqual(2, App.User.NumLifes);
+		Assert.IsFalse(App.User.Mailbox.Any(x => x.inbox));
+	}
+
+	[UnityTest]
+	public IEnumerator Gift_ShowsItsItemsAndGrantsThem()
+	{
+		yield return new WaitForMapOpened();
+		int hammers = App.User.GetItem("Booster_Hammer").Amount;
+		App.Do(new GiftItemsTask(new List<Quantity> { new Quantity("Booster_Hammer", 2) }));
+		yield return Shown<GiftPopup>();
+		Tap<GiftPopup>("OnExitButtonClick");
+		yield return Until(() => App.User.GetItem("Booster_Hammer").Amount == hammers + 2, "gift granted");
+	}
+
+	[UnityTest]
+	public IEnumerator Caterpillar_StartsOnTheMapAndRewardsWins()
+	{
+		yield return Authorize();
+		var config = App.Data.Setting.WormConfig;
+		App.User.Progress = config.Progress;
+		App.User.WormTimestamp = 0;
+		// The event's window opens SpanFrom seconds after the week's start: the clock is moved into it.
+		var now = App.ServerManager.UTC.ToLocalTime();
+		double fromMonday = (now - now.AddDays(-((7 + (int)now.DayOfWeek - 1) % 7)).Date).TotalSeconds;
+		long shift = (long)((config.SpanFrom + config.SpanTo) / 2 - fromMonday);
+		App.ServerManager.Session.Timestamp += shift;
+		bool started = false;
+		System.Action onStart = () => started = true;
+		App.OnWormEventStart += onStart;
+		yield return App.OpenMap();
+		App.OnWormEventStart -= onStart;
+		App.ServerManager.Session.Timestamp -= shift;
+		Assert.IsTrue(started && App.CaterpillerManager.IsActive, "the event did not start");
+
+		var step = config.Steps[0];
+		App.User.Progress = App.User.ProgressOnWormStart + step.Level;
+		int before = App.User.GetItem(step.Reward[0].ID).Amount;
+		App.OnLevelWin.Invoke();
+		Assert.AreEqual(before + step.Reward[0].Amount, App.User.GetItem(step.Reward[0].ID).Amount);
+	}
+
+	[UnityTest]
+	public IEnumerator NotificationReferral_IsObtained()
+	{
+		yield return new WaitForMapOpened();
+		bool obtained = false;
+		System.Action onReferral = () => obtained = true;
+		App.OnReferralObtained += onReferral;
+		OneSignal.Open(new OSNotificationOpenedResult { notification = new OSNotification { payload = new OSNotificationPayload { additionalData = new Dictionary<string, object> { { "referral", "friend42" } } } } });
+		App.OnReferralObtained -= onReferral;
+		Assert.IsTrue(obtained);
+		Assert.AreEqual("friend42", App.NotificationsManager.Referral);
+	}
+}
