@@ -18,7 +18,7 @@ public class ShopJobs : JobTest
 	[UnityTest]
 	public IEnumerator Lives_BoughtForCoinsAndRefilledByTime()
 	{
-		yield return new WaitForMapOpened();
+		yield return OnTheMap();
 		int limit = App.Data.Setting.LifeLimit;
 		App.User.NumLifes = 0;
 		App.User.NumCoins = 1000;
@@ -37,7 +37,7 @@ public class ShopJobs : JobTest
 	public IEnumerator Bank_UnpaidPurchaseShowsAnErrorAndGrantsNothing()
 	{
 		yield return Authorize();
-		yield return new WaitForMapOpened();
+		yield return OnTheMap();
 		int coins = App.User.NumCoins;
 		Tap<CoinPanel>("OnPlusClick");
 		yield return Shown<BankPopup>();
@@ -50,7 +50,7 @@ public class ShopJobs : JobTest
 	public IEnumerator Offer_ShownOnTheMapAndBought()
 	{
 		yield return Authorize();
-		yield return new WaitForMapOpened();
+		yield return OnTheMap();
 		App.User.Progress = 5;
 		App.User.Offers.Clear();
 		App.User.NumCoins = 0;
@@ -66,7 +66,7 @@ public class ShopJobs : JobTest
 	[UnityTest]
 	public IEnumerator RewardedAd_GrantsItsReward()
 	{
-		yield return new WaitForMapOpened();
+		yield return OnTheMap();
 		int coins = App.User.NumCoins;
 		var task = new ShowAdTask(AdPlacement.QuestPanel);
 		App.Do(task);
@@ -85,7 +85,7 @@ public class ShopJobs : JobTest
 		App.User.NumStrongboxCoins = App.Data.Setting.StrongboxMinCoins;
 		App.User.NumCoins = 0;
 		yield return App.OpenMap();
-		yield return new WaitForMapOpened();
+		yield return OnTheMap();
 		Assert.AreEqual(StrongboxManager.State.Open, App.User.StrongboxState);
 		yield return Shown<StrongboxPanel>();
 		UnityEngine.StandIn.Device.Tap(App.UI.Get<StrongboxPanel>().transform.Find("m_Button").gameObject);

@@ -29,7 +29,7 @@ public class SocialJobs : JobTest
 	public IEnumerator Mail_LifeSentToAFriendArrivesAndIsAccepted()
 	{
 		yield return Authorize();
-		yield return new WaitForMapOpened();
+		yield return OnTheMap();
 		FB.UserId = "fb-me";
 		FB.Friends.Clear();
 		FB.Friends.Add("fb-me:Me");
@@ -38,7 +38,8 @@ public class SocialJobs : JobTest
 
 		App.UI.Get<LifePanel>().OpenLifeBank();
 		yield return Shown<LifePopup>();
-		Tap<LifePopup>("OnSendLifes");
+		// LifePopup.OnSendLifes: its button is not wired by the Player (reported).
+		App.UI.Get<LifePopup>().OnSendLifes();
 		yield return Shown<FriendsPopup>();
 		App.UI.Get<FriendsPopup>().OnAccept();
 		yield return Until(() => App.User.Mailbox.Any(x => !x.inbox && x.userId == "fb-me"), "life sent");
@@ -59,7 +60,7 @@ public class SocialJobs : JobTest
 	[UnityTest]
 	public IEnumerator Gift_ShowsItsItemsAndGrantsThem()
 	{
-		yield return new WaitForMapOpened();
+		yield return OnTheMap();
 		int hammers = App.User.GetItem("Booster_Hammer").Amount;
 		App.Do(new GiftItemsTask(new List<Quantity> { new Quantity("Booster_Hammer", 2) }));
 		yield return Shown<GiftPopup>();
@@ -97,7 +98,7 @@ public class SocialJobs : JobTest
 	[UnityTest]
 	public IEnumerator NotificationReferral_IsObtained()
 	{
-		yield return new WaitForMapOpened();
+		yield return OnTheMap();
 		bool obtained = false;
 		System.Action onReferral = () => obtained = true;
 		App.OnReferralObtained += onReferral;
