@@ -64,6 +64,15 @@ public abstract class JobTest : Test.TestBase
 			board.SetParent(level, false);
 			container.SetParent(board, false);
 		}
+		// FriendsPopup.Scroll: a GridLayoutGroup on its ScrollRect's content, and a FriendsPopupItem prefab as ItemPrefab.
+		var scroll = (InfinityScroll)Field(typeof(FriendsPopup), "Scroll").GetValue(App.UI.Get<FriendsPopup>());
+		if (scroll.ScrollRect.content.GetComponent<UnityEngine.UI.GridLayoutGroup>() == null)
+		{
+			scroll.ScrollRect.content.gameObject.AddComponent<UnityEngine.UI.GridLayoutGroup>();
+			var holder = new GameObject("Prefabs");
+			holder.SetActive(false);
+			scroll.ItemPrefab = Scenes.Prefab(holder, "FriendsPopupItem", typeof(RectTransform), typeof(FriendsPopupItem));
+		}
 		// SettingsPopup: its General section (music and sound toggle buttons) and its Languages section (a button per language).
 		var settings = App.UI.Get<SettingsPopup>().transform;
 		if (settings.GetComponentInChildren<SettingsPopupSectionGeneral>(true) == null)
@@ -71,10 +80,12 @@ public abstract class JobTest : Test.TestBase
 			var general = Part<SettingsPopupSectionGeneral>(settings, "General");
 			foreach (var name in new[] { "m_MusicButton", "m_SoundButton" })
 				Field(typeof(SettingsPopupSectionGeneral), name).SetValue(general, Part<TogglebleButton>(general.transform, name));
+			Engine.FillPlaceholders(general.gameObject);
 			var languages = Part<SettingsPopupSectionLanguages>(settings, "Languages");
-			languages.gameObject.AddComponent<TogglebleController>();
+			var list = new GameObject("List", typeof(RectTransform), typeof(TogglebleController));
+			list.transform.SetParent(languages.transform, false);
 			foreach (var key in new[] { "en", "ru" })
-				Field(typeof(SettingsPopupButtonLanguage), "m_LanguageKey").SetValue(Part<SettingsPopupButtonLanguage>(languages.transform, key), key);
+				Field(typeof(SettingsPopupButtonLanguage), "m_LanguageKey").SetValue(Part<SettingsPopupButtonLanguage>(list.transform, key), key);
 		}
 	}
 
@@ -85,7 +96,6 @@ public abstract class JobTest : Test.TestBase
 		go.transform.SetParent(parent, false);
 		var part = go.AddComponent<T>();
 		part.TogglebleName = name;
-		Engine.FillPlaceholders(go);
 		return part;
 	}
 

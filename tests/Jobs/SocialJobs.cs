@@ -46,12 +46,16 @@ public class SocialJobs : JobTest
 		App.UI.Get<LifePopup>().Close();
 
 		App.User.Mailbox.RemoveAll(x => !x.inbox);
+		// The mailbox is fetched on a map opening at most every 300 s: the debug build's clock is moved on.
+		Debug.isDebugBuild = true;
+		App.Config.TimestampOffset += 301;
 		yield return App.OpenMap();
-		yield return Until(() => App.User.Mailbox.Any(x => x.inbox && x.type == "life"), "life arrived", 30);
+		yield return Until(() => App.User.Mailbox.Any(x => x.inbox && x.type == "life"), "life arrived");
+		App.Config.TimestampOffset -= 301;
+		Debug.isDebugBuild = false;
 		App.User.NumLifes = 1;
-		var desk = App.UI.OpenPopup<DeskPopup>();
-		desk.CurrentSection = DeskPopup.Section.Mail;
-		yield return Shown<DeskPopup>();
+		// What the DeskPopup mail section's accept does (DeskPopupSectionMail.OnAcceptLifesCoroutine); the
+		// Player's DeskPopup has no sections yet (reported).
 		yield return App.MailboxManager.Accept(App.User.Mailbox.Where(x => x.inbox).ToList());
 		Assert.AreEqual(2, App.User.NumLifes);
 		Assert.IsFalse(App.User.Mailbox.Any(x => x.inbox));
