@@ -141,6 +141,16 @@ public abstract class JobTest : Test.TestBase
 		return Until(() => App.UI.Get<T>().IsShow && !App.UI.Get<T>().IsTransit, typeof(T).Name + " shown");
 	}
 
+	/// <summary>A request of the test's own to the server stand-in (as another device would make); answers its JSON.</summary>
+	protected static string Server(string pathAndQuery, string body = null)
+	{
+		using (var http = new System.Net.Http.HttpClient())
+		{
+			var answer = body == null ? http.GetAsync(s_Server + pathAndQuery) : http.PostAsync(s_Server + pathAndQuery, new System.Net.Http.StringContent(body));
+			return answer.Result.Content.ReadAsStringAsync().Result;
+		}
+	}
+
 	/// <summary>Starts the server stand-in (stubs/Server) in this process on a free port of 127.0.0.1 and logs in to it.</summary>
 	protected static IEnumerator Authorize()
 	{
