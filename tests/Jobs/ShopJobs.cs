@@ -64,16 +64,18 @@ public class ShopJobs : JobTest
 	}
 
 	[UnityTest]
-	public IEnumerator RewardedAd_GrantsItsReward()
+	public IEnumerator RewardedAd_WatchedForLivesGrantsThemAndItsReward()
 	{
 		yield return OnTheMap();
+		App.User.NumLifes = 0;
 		int coins = App.User.NumCoins;
-		var task = new ShowAdTask(AdPlacement.QuestPanel);
-		App.Do(task);
+		App.UI.Get<LifePanel>().OpenLifeBank();
+		yield return Shown<LifePopup>();
+		Tap<LifePopup>("OnAdClick");
 		yield return Shown<GiftPopup>();
-		Assert.IsFalse(task.Promise.keepWaiting);
-		App.UI.Get<GiftPopup>().Close();
+		Tap<GiftPopup>("OnExitButtonClick");
 		yield return Until(() => App.User.NumCoins == coins + 10, "the ad's 10 coins");
+		Assert.AreEqual(App.Data.Setting.LifeLimit, App.User.NumLifes);
 	}
 
 	[UnityTest]

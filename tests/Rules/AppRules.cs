@@ -1,0 +1,77 @@
+using System.Collections;
+using System.Collections.Generic;
+using NUnit.Framework;
+using UnityEngine.TestTools;
+
+/// <summary>The rules the jobs rest on, in the started app: panel requests, conditions, timers.</summary>
+public class AppRules : JobTest
+{
+	[UnityTest]
+	public IEnumerator Require_LargestRequestWinsAndWithdrawingRestoresTheScene()
+	{
+		yield return OnTheMap();
+		var panel = App.UI.Get<OfferPanel>();
+		object a = new object(), b = new object();
+		bool scene = panel.IsShow;
+		panel.Require(a, 1);
+		Assert.IsTrue(panel.IsShow);
+		panel.Require(b, -2);
+		Assert.IsFalse(panel.IsShow, "-2 hides over 1");
+		panel.Require(a, 2);
+		Assert.IsTrue(panel.IsShow, "of equal magnitude the latest wins");
+		panel.Require(a, 0);
+		Assert.IsFalse(panel.IsShow);
+		panel.Require(b);
+		Assert.AreEqual(scene, panel.IsShow, "no request: as the scene had it");
+		yield return Until(() => !panel.IsTransit, "panel settled");
+	}
+
+	[UnityTest]
+	public IEnumerator Conditions_FirstWhoseTermsAllHoldWins()
+	{
+		yield return OnTheMap();
+		App.User.Progress = 5;
+		App.User.NumCoins = 0;
+		var conditions = new List<Database.Condition>
+		{
+			Condition("far", "progress", "greater", 5),
+			Condition("broke", "progress", "greaterOrEqual", 5, "coinsAmout", "less", 10),
+			Condition("any", "progress", "greaterOrEqual", 0),
+		};
+		Assert.AreEqual("broke", App.ConditionManager.Check(conditions));
+		App.User.NumCoins = 10;
+		Assert.AreEqual("any", App.ConditionManager.Check(conditions));
+		Assert.IsFalse(App.ConditionManager.Check(Condition("bad", "progress", "near", 5)), "an unknown operator fails");
+		Assert.IsFalse(App.ConditionManager.Check(Condition("bad", "height", "equal", 5)), "an unknown parameter fails");
+	}
+
+	static Database.Condition Condition(string id, params object[] terms)
+	{
+		var condition = new Database.Condition { ID = id, Terms = new List<Database.Condition.Term>() };
+		for (int i = 0; i < terms.Length; i += 3)
+			condition.Terms.Add(new Database.Condition.Term { Param = (string)terms[i], Operator = (string)terms[i + 1], Value = (int)terms[i + 2] });
+		return condition;
+	}
+
+	[UnityTest]
+	public IEnumerator Timers_UnlimitedLivesRunOutAndTheStrongboxWindowCloses()
+	{
+		yield return Authorize();
+		var setting = App.Data.Setting;
+		App.User.GetItem("Life_Unlim").Amount = 3;
+		App.User.LifeUnlimTimestamp = App.Timestamp - 2 * setting.LifeUnlimTimeout - 10;
+		Assert.AreEqual(1, App.User.NumLifesUnlim, "two of three periods passed");
+		App.User.LifeUnlimTimestamp = App.Timestamp - setting.LifeUnlimTimeout - 10;
+		Assert.AreEqual(0, App.User.NumLifesUnlim);
+		Assert.AreEqual(-1, App.User.LifeUnlimTimestamp, "idle once run out");
+
+		App.User.Progress = setting.StrongboxMinProgress;
+		App.User.StrongboxState = StrongboxManager.State.Open;
+		App.User.StrongboxTimestamp = App.ServerManager.Timestamp - setting.StrongboxBuyTimeout + 60;
+		App.StrongboxManager.Refresh();
+		Assert.AreEqual(StrongboxManager.State.Open, App.User.StrongboxState, "a minute left to buy");
+		App.User.StrongboxTimestamp -= 61;
+		App.StrongboxManager.Refresh();
+		Assert.AreEqual(StrongboxManager.State.Missed, App.User.StrongboxState);
+	}
+}
