@@ -23,7 +23,9 @@ public class PromiseRules
 		inner.Fulfill();
 		inner.Reject(new Exception("late"));
 		Assert.AreEqual(new[] { "value 2", "caught thrown", "recovered" }, log);
-		Assert.IsFalse(first.keepWaiting);
+		int again = 0;
+		first.Then<int>(x => again = x);
+		Assert.AreEqual(1, again, "the late reject was ignored");
 	}
 
 	[Test]
