@@ -37,6 +37,7 @@ public class AppJobs : JobTest
 		Tap<SettingsPanel>();
 		yield return Shown<SettingsPopup>();
 		bool music = App.Config.EnableMusic, sound = App.Config.EnableSounds;
+		string locale = App.Config.Locale;
 		var general = App.UI.Get<SettingsPopup>().GetComponentInChildren<SettingsPopupSectionGeneral>();
 		Assert.IsNotNull(general, "SettingsPopup has no general section");
 		Assert.IsTrue(Device.Tap(general.transform.Find("m_MusicButton").gameObject), "music button");
@@ -50,6 +51,9 @@ public class AppJobs : JobTest
 		App.UI.Get<SettingsPopup>().TogglebleController.SetCurrentTogglable("Languages");
 		Assert.IsTrue(Device.Tap(language.gameObject));
 		Assert.AreEqual(language.name, App.Config.Locale);
+		App.Config.EnableMusic = music;
+		App.Config.EnableSounds = sound;
+		App.Config.Locale = locale;
 	}
 
 	[UnityTest]
