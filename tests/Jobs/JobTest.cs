@@ -55,6 +55,13 @@ public abstract class JobTest : Test.TestBase
 				info.GetType().GetField("Locale").SetValue(info, "error_" + type);
 				types.Add(info);
 			}
+		// The App's first child is the holder of the triggers (BotManager.StartRun switches it off), not the AudioManager.
+		if (App.Instance.transform.GetChild(0).GetComponent<AudioManager>() != null)
+		{
+			var triggers = new GameObject("Triggers").transform;
+			triggers.SetParent(App.Instance.transform, false);
+			triggers.SetAsFirstSibling();
+		}
 		// LevelManager.Container lies two levels under the level's root object, which Hide switches off.
 		var container = App.LevelManager.Container.transform;
 		if (container.parent == App.Instance.transform)
