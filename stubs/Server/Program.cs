@@ -114,7 +114,7 @@ static class Program
 				Send(ctx, 200, Ok());
 				break;
 			case "user/fb/connect":
-				Connect(ctx, user, vars["fb_token"]);
+				Connect(ctx, user, vars.GetValues("fb_token")?.Last()); // the posted token (the query may carry the current login too)
 				break;
 			case "user/request/send":
 				var send = JsonNode.Parse(body);
