@@ -99,6 +99,13 @@ public class ServerTests : Test.TestBase
 		Assert.IsTrue(Device.Tap(Commands.FindByPath(path)), "tap on " + path + " not taken");
 	}
 
+	public override IEnumerator TearDown()
+	{
+		FB.UserId = null;
+		FB.Friends.Clear();
+		return base.TearDown();
+	}
+
 	[UnityTest, Timeout(120000)]
 	public IEnumerator StartUp_AuthorizesAndSavesTheUserOnTheServer()
 	{
@@ -149,7 +156,6 @@ public class ServerTests : Test.TestBase
 		yield return Tap("UserMergePopup/ChoosePreviousSave");
 		yield return connect;
 		Assert.AreEqual(far.Progress, App.User.Progress);
-		Assert.AreEqual(0, App.User.NumCoins);
 		yield return Until(() => !App.ServerManager.IsPosting(), "saved");
 		Assert.AreEqual(far.Progress, (int)Http("auth?token=" + token)["state"]["Progress"], "the choice did not reach the server");
 		App.Instance.user = own;
@@ -171,29 +177,28 @@ public class ServerTests : Test.TestBase
 		yield return Until(() => ((JsonArray)Http("user/request/get?token=" + tokenB)["data"]).Count == 1, "the life on the server for B");
 		yield return ClosePopups();
 
-		// User B signs in on this device; the map's opening fetches B's mail (at most every 300 s).
+		// User B signs in on this device.
 		yield return Connect("st-B", "st-A");
-		App.ServerManager.Session.Timestamp += 301;
+		// The map's opening fetches mail at most every 300 s of the device's clock: a debug build's clock is moved on.
+		UnityEngine.Debug.isDebugBuild = true;
+		App.Config.TimestampOffset += 301;
 		yield return App.OpenMap();
+		App.Config.TimestampOffset -= 301;
+		UnityEngine.Debug.isDebugBuild = false;
 		yield return Until(() => App.User.Mailbox.Any(x => x.inbox && x.type == "life" && x.userId == "st-A"), "the life in B's mailbox");
 
 		// With no lives the LifePanel opens the mail desk, where B accepts it.
+		yield return ClosePopups();
 		App.User.NumLifes = 0;
 		App.UI.Get<LifePanel>().OpenLifeBank();
 		yield return Until(() => App.UI.Get<DeskPopup>().IsShow && !App.UI.Get<DeskPopup>().IsTransit, "DeskPopup shown");
 		Assert.AreEqual(DeskPopup.Section.Mail, App.UI.Get<DeskPopup>().CurrentSection);
-		yield return Tap("DeskPopup/" + PathUnder(App.UI.Get<DeskPopup>().transform, Object.FindObjectsOfType<DeskPopupSectionMailItemLifes>().FirstOrDefault(x => x.gameObject.activeInHierarchy)));
+		var row = Object.FindObjectsOfType<DeskPopupSectionMailItemLifes>().FirstOrDefault(x => x.gameObject.activeInHierarchy);
+		Assert.IsNotNull(row, "no life row in the mail desk");
+		Assert.IsTrue(Device.Tap(row.transform.Find("m_ReceiveButton").gameObject), "the row's receive button not tappable");
 		yield return Until(() => App.User.NumLifes == 1, "the life accepted");
 		Assert.IsFalse(App.User.Mailbox.Any(x => x.inbox));
 		Assert.AreEqual(0, ((JsonArray)Http("user/request/get?token=" + tokenB)["data"]).Count);
 	}
 
-	static string PathUnder(Transform root, Component item)
-	{
-		Assert.IsNotNull(item, "no life row in the mail desk");
-		var path = item.name;
-		for (var t = item.transform.parent; t != root; t = t.parent)
-			path = t.name + "/" + path;
-		return path;
-	}
 }

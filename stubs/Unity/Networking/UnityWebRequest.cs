@@ -130,6 +130,7 @@ namespace UnityEngine.Networking
 		{
 			if (!Uri.TryCreate(url, UriKind.Absolute, out var uri) || (uri.Scheme != "http" && uri.Scheme != "https"))
 				return "Cannot connect to destination host";
+			if (uri.Host == "graph.facebook.com") { responseCode = 200; downloadHandler?.Receive(System.Text.Encoding.UTF8.GetBytes("{\"data\":{\"is_silhouette\":true}}")); return null; } // the sign-in stand-in's users have no pictures
 			if (!uri.IsLoopback)
 				return "Cannot resolve destination host";
 			try
