@@ -201,4 +201,15 @@ public class ServerTests : Test.TestBase
 		Assert.AreEqual(0, ((JsonArray)Http("user/request/get?token=" + tokenB)["data"]).Count);
 	}
 
+	[UnityTest]
+	public IEnumerator Tracking_APlayedLevelsEventsArePostedToTheServer()
+	{
+		yield return Authorize();
+		int before = ((JsonArray)Http("stats")).Count;
+		yield return OpenLevelByProgress(0);
+		yield return Test.Board.BoardUtility.DoSwipeAndWait(1, 6, Vector2.right);
+		yield return ExitLevel();
+		yield return Until(() => ((JsonArray)Http("stats")).Skip(before).Any(x => x["data"]["events"] is JsonArray events
+			&& events.Any(e => (string)e["eventName"] == "level_start")), "the level's start on the server", 30);
+	}
 }
