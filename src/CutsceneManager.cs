@@ -153,6 +153,7 @@ public class CutsceneManager : MonoBehaviour
                 // Arg2 must be a float string; a bad value makes float.Parse throw before any
                 // later action is queued.
                 case "Delay":queue.Enqueue(new Delay() {Timeout = float.Parse(act.Arg2)});break;
+                case "GiftHalfDay": case "GiftDay": case "GiftStoryFinish": // the quest's reward, set on the popup by QuestCompleteTask
                 case "Gift":queue.Enqueue(new Gift());break;
             }
         }

@@ -15,9 +15,9 @@ public class Matte : ICutscenePlayback
     public IEnumerator Play()
     {
         if (Show)
-            App.UI.Get<MattePanel>().Require(this, 1);
+            App.UI.Get<MattePanel>().Require(typeof(Matte), 1); // one owner for all steps, so Matte(false) withdraws Matte(true)
         else
-            App.UI.Get<MattePanel>().Require(this, 0);
+            App.UI.Get<MattePanel>().Require(typeof(Matte), 0);
         yield return null;
     }
 }

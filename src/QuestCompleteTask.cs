@@ -36,6 +36,7 @@ public class QuestCompleteTask : ITask {
 			}
 
 			App.OnQuestChange.Invoke( this.quest );
+			App.UI.Get<GiftPopup>().SetItems( this.quest.Reward.ToList() ); // shown by the cutscene's Gift step
 			App.CutsceneManager.Play( App.Data.Quests.Find( q => q.ID == this.quest.ID ).CutsceneEnd );
 
 			// Only hidden quests whose Prev is this quest get started.
