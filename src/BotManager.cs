@@ -164,7 +164,7 @@ public class BotManager : MonoBehaviour
 		foreach (var lvlConfig in App.Config.BotManagerConfig.levels)
 		{
 			var lvl = lvlConfig.level;
-			if (lvl != null)
+			if (lvl != null && lvl.boards != null && lvl.boards.Any()) // a serialized config always holds an instance; an empty one is none
 			{
 				App.Log(this, "using provided level instance");
 			}
