@@ -40,7 +40,8 @@ public class Board : MonoBehaviour
 	public System.Random Random { get; private set; }
 	public WeightPicker Picker { get; private set; }
 	public List<BoardTarget> Targets { get; private set; } = new List<BoardTarget>();
-	public List<BoardObject> Objects { get; private set; } = new List<BoardObject>();
+	public List<BoardObject> Objects => objects.ToList(); // a copy: callers (LevelManager's bonus round) activate objects while they walk it
+	readonly List<BoardObject> objects = new List<BoardObject>();
 	public List<Cell> Cells { get; private set; } = new List<Cell>();
 	public Rect[] Areas { get; private set; } = new Rect[0];
 	public int CurrentAreaIndex { get; private set; }
@@ -187,7 +188,7 @@ public class Board : MonoBehaviour
 			throw new ArgumentException("no prefab for " + type);
 		var obj = Instantiate(prefab, transform);
 		obj.gameObject.SetActive(true);
-		Objects.Add(obj);
+		objects.Add(obj);
 		obj.Reset(counter);
 		if (cell != null)
 		{
@@ -203,7 +204,7 @@ public class Board : MonoBehaviour
 
 	public void RemoveObject(BoardObject obj)
 	{
-		if (!Objects.Remove(obj))
+		if (!objects.Remove(obj))
 			return;
 		obj.Cell = null;
 		obj.gameObject.SetActive(false);
