@@ -1,0 +1,42 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using NUnit.Framework;
+using UnityEngine;
+using UnityEngine.StandIn;
+using UnityEngine.TestTools;
+
+/// <summary>The bot's run: the configured levels played by BoardBot one after another, back to the map each time, then the app quits.</summary>
+public class BotTests : Test.TestBase
+{
+	[UnityTest]
+	public IEnumerator Bot_WinsEachConfiguredLevelThenQuits()
+	{
+		// One level by name from the game's data, one from a file, as a config file would list them.
+		string file = Path.Combine(Scenes.Root, "tests", "Resources", "DraftLevels", "bug_tests", "basic.json");
+		var before = App.Config.BotManagerConfig;
+		App.Config.BotManagerConfig = JsonUtility.FromJson<BotManager.Config>(
+			"{\"botConfig\":{\"runBot\":true,\"waitChanges\":true},\"timeMultiplier\":4,\"levels\":[{\"name\":\"001a\",\"seeds\":[1]},{\"name\":\""
+			+ file.Replace("\\", "\\\\") + "\"}]}");
+		var closed = new List<LevelManager.CloseMode>();
+		Action onClose = () => closed.Add(App.LevelManager.Mode);
+		App.OnLevelClose += onClose;
+		try
+		{
+			// What the start does with a bot config: InitTask calls Initialize, App.OnStart calls StartRun.
+			App.BotManager.Initialize();
+			App.BotManager.StartRun();
+			yield return new WaitUntil(() => Engine.QuitRequested);
+			CollectionAssert.AreEqual(new[] { LevelManager.CloseMode.Win, LevelManager.CloseMode.Win }, closed);
+			Assert.IsTrue(App.MapManager.IsActive, "the bot's last level did not go back to the map");
+		}
+		finally
+		{
+			App.OnLevelClose -= onClose;
+			App.OnStart -= App.BotManager.StartRun;
+			App.Config.BotManagerConfig = before;
+			Time.timeScale = 1;
+		}
+	}
+}
