@@ -1,0 +1,120 @@
+using System.Collections;
+using System.Linq;
+using Modules.Core.Tasks;
+using NUnit.Framework;
+using UnityEngine;
+using UnityEngine.StandIn;
+using UnityEngine.TestTools;
+
+/// <summary>The app's own jobs: start, save and load, settings, console, level refresh, quit.</summary>
+public class AppJobs : JobTest
+{
+	[UnityTest]
+	public IEnumerator StartUp_OpensTheMapWithItsHud()
+	{
+		yield return OnTheMap();
+		Assert.IsTrue(App.MapManager.IsActive);
+		Assert.IsTrue(App.UI.Get<StartPanel>().IsShow && App.UI.Get<CoinPanel>().IsShow && App.UI.Get<LifePanel>().IsShow && App.UI.Get<SettingsPanel>().IsShow);
+		Assert.Greater(int.Parse(App.UI.Get<StartPanel>().GetComponentInChildren<TMPro.TMP_Text>().text), 0, "the next level's number");
+	}
+
+	[UnityTest]
+	public IEnumerator SaveThenLoad_RestoresCoinsAndProgress()
+	{
+		App.User.NumCoins = 1234;
+		App.User.Progress = 3;
+		yield return App.Do(new SaveTask(false));
+		ClearUser();
+		yield return App.Do<LoadTask>().Begin();
+		Assert.AreEqual(1234, App.User.NumCoins);
+		Assert.AreEqual(3, App.User.Progress);
+	}
+
+	[UnityTest]
+	public IEnumerator Settings_MusicSoundAndLanguage()
+	{
+		yield return OnTheMap();
+		Tap<SettingsPanel>();
+		yield return Shown<SettingsPopup>();
+		bool music = App.Config.EnableMusic, sound = App.Config.EnableSounds;
+		string locale = App.Config.Locale;
+		var general = App.UI.Get<SettingsPopup>().GetComponentInChildren<SettingsPopupSectionGeneral>();
+		Assert.IsNotNull(general, "SettingsPopup has no general section");
+		Assert.IsTrue(Device.Tap(general.transform.Find("m_MusicButton").gameObject), "music button");
+		Assert.IsTrue(Device.Tap(general.transform.Find("m_SoundButton").gameObject), "sound button");
+		yield return null;
+		Assert.AreEqual(!music, App.Config.EnableMusic);
+		Assert.AreEqual(!sound, App.Config.EnableSounds);
+		var language = App.UI.Get<SettingsPopup>().GetComponentsInChildren<SettingsPopupButtonLanguage>(true).FirstOrDefault(x => x.name != App.Config.Locale);
+		Assert.IsNotNull(language, "SettingsPopup has no other language's button");
+		// The general section's language button (a scene event) shows the languages.
+		App.UI.Get<SettingsPopup>().TogglebleController.SetCurrentTogglable("Languages");
+		Assert.IsTrue(Device.Tap(language.gameObject));
+		Assert.AreEqual(language.name, App.Config.Locale);
+		App.Config.EnableMusic = music;
+		App.Config.EnableSounds = sound;
+		App.Config.Locale = locale;
+	}
+
+	[UnityTest]
+	public IEnumerator Console_CoinRowChangesCoins()
+	{
+		yield return OnTheMap();
+		// The console reads the build type once, at its start: a debug build's console.
+		var release = App.Instance.GetComponent<ConsoleBehaviour>();
+		release.enabled = false;
+		Debug.isDebugBuild = true;
+		var console = App.Instance.gameObject.AddComponent<ConsoleBehaviour>();
+		try
+		{
+			yield return null;
+			for (int i = 0; i < 3; i++)
+			{
+				Device.Press(new Vector2(20, Screen.height - 20));
+				yield return null;
+				Device.Release(new Vector2(20, Screen.height - 20));
+				yield return null;
+			}
+			yield return null;
+			var drawn = GUI.Drawn.ToList();
+			int row = drawn.FindIndex(c => c.text != null && c.text.StartsWith("Coin\n"));
+			Assert.GreaterOrEqual(row, 0, "no Coin row in the console: " + string.Join(", ", drawn));
+			int coins = App.User.NumCoins;
+			var plus = drawn[row + 1].rect;
+			Device.Press(new Vector2(plus.center.x, Screen.height - plus.center.y));
+			yield return null;
+			yield return null;
+			Device.Release(new Vector2(plus.center.x, Screen.height - plus.center.y));
+			Assert.AreEqual(coins + 1, App.User.NumCoins);
+		}
+		finally
+		{
+			Object.Destroy(console);
+			release.enabled = true;
+			Debug.isDebugBuild = false;
+		}
+	}
+
+	[UnityTest]
+	public IEnumerator RefreshLevels_ReadsTheLevelFolder()
+	{
+		var before = App.Data.Levels;
+		App.Data.Levels = new LevelInfo[0];
+		yield return DatabaseUtil.RefreshLevels();
+		CollectionAssert.AreEquivalent(Resources.LoadAll<TextAsset>(DatabaseUtil.LEVEL_FOLDER).Select(x => x.name), App.Data.Levels.Select(x => x.name));
+		Assert.IsNotEmpty(App.Data.Levels);
+		App.Data.Levels = before;
+	}
+
+	[UnityTest]
+	public IEnumerator BackKeyOnTheMap_AsksThenQuits()
+	{
+		yield return OnTheMap();
+		bool quit = false;
+		Application.quitting += () => quit = true;
+		Device.Key(KeyCode.Escape);
+		yield return Shown<ExitMapPopup>();
+		App.UI.Get<ExitMapPopup>().Exit();
+		Assert.IsTrue(quit, "Application.Quit not asked");
+	}
+}
