@@ -1,5 +1,5 @@
-// What scene "Main" holds for a level beyond blank references: the level panels' named parts,
-// the components the code fetches from them, and animators with the states the code plays.
+// What scene "Main" holds for a level beyond what Scenes places: the boards' container's anchoring,
+// the hammer booster with its rocket prefab, and animators with the states the code plays.
 using System;
 using System.Globalization;
 using System.Linq;
@@ -23,47 +23,6 @@ public static class LevelScene
 		new[] { "ShufflePanel", "Idle", "Play:1.2" },
 	};
 
-	/// <summary>Named parts: path under the UI root → the components it carries.</summary>
-	static readonly (string path, Type[] components)[] Parts =
-	{
-		("LevelPanel/BoosterDoubleRocketImage/VFXShine", new Type[0]),
-		("LevelPanel/BoardTargetPrefab/Body", new[] { typeof(UnityEngine.UI.Image) }),
-		("LevelPanel/BoardTargetPrefab/Shadow", new[] { typeof(UnityEngine.UI.Image) }),
-		("LevelPanel/VFXTrail/Particles", new[] { typeof(ParticleSystem) }),
-		("LevelPanel/VFXShine", new[] { typeof(ParticleSystem) }),
-		("LevelPanel/VFXCoin", new[] { typeof(UnityEngine.UI.Image) }),
-		("LevelPanel/VFXCoin/Particles", new[] { typeof(ParticleSystem) }),
-		("WinPopup", new[] { typeof(TogglebleController) }),
-		("WinPopup/Standart", new[] { typeof(Toggleble) }),
-		("WinPopup/Caterpiller", new[] { typeof(Toggleble) }),
-		("WinPopup/m_StarImage/Shine", new Type[0]),
-		("StartPopup", new[] { typeof(TogglebleController) }),
-		("StartPopup/Ad", new[] { typeof(StartPopupSection) }),
-		("StartPopup/NoAd", new[] { typeof(StartPopupSection) }),
-		("StartPopup/Booster_1/Round/RoundCounterText", new[] { typeof(TMPro.TextMeshProUGUI) }),
-		("StartPopup/Booster_2/Round/RoundCounterText", new[] { typeof(TMPro.TextMeshProUGUI) }),
-		("StartPopup/Booster_3/Round/RoundCounterText", new[] { typeof(TMPro.TextMeshProUGUI) }),
-		("StartPopup/Target1", new[] { typeof(BoardTargetView) }),
-		("StartPopup/Target2", new[] { typeof(BoardTargetView) }),
-		("LosePopup", new[] { typeof(TogglebleController) }),
-		("LosePopup/Ads", new[] { typeof(Toggleble) }),
-		("LosePopup/Reward", new[] { typeof(Toggleble) }),
-		("LosePopup/Sand", new[] { typeof(Toggleble) }),
-		("LosePopup/m_CaterpillarToggle/Standart", new[] { typeof(Toggleble) }),
-		("LosePopup/m_CaterpillarToggle/Caterpillar", new[] { typeof(Toggleble) }),
-		("LosePopup/Target1", new[] { typeof(BoardTargetView) }),
-		("LosePopup/Target2", new[] { typeof(BoardTargetView) }),
-		("LosePopup/Rewards/Reward1", new[] { typeof(LosePopupReward) }),
-		("LosePopup/Rewards/Reward2", new[] { typeof(LosePopupReward) }),
-		("LosePopup/Rewards/Reward3", new[] { typeof(LosePopupReward) }),
-		("LifePanel", new[] { typeof(TogglebleController) }),
-		("LifePanel/UnlimLifes", new[] { typeof(Toggleble) }),
-		("LifePanel/ShowMailIcon", new[] { typeof(Toggleble) }),
-		("LifePanel/FullLifes", new[] { typeof(Toggleble) }),
-		("LifePanel/ShowPlusIcon", new[] { typeof(Toggleble) }),
-		("LifePanel/Icon", new[] { typeof(RectTransform) }),
-	};
-
 	/// <summary>Fills the level's panels under the UI root.</summary>
 	public static void Build(GameObject ui)
 	{
@@ -75,36 +34,6 @@ public static class LevelScene
 		var panel = ui.transform.Find("LevelPanel").GetComponent<LevelPanel>();
 		panel.LevelPanelBooster = At(ui.transform, "LevelPanel/LevelPanelBooster").gameObject.AddComponent<LevelPanelBooster>();
 		Scenes.SetField(panel.LevelPanelBooster, "m_RocketBoosterPrefab", Scenes.Prefab(prefabs, "BoosterRocket", typeof(RectTransform), typeof(Animator), typeof(LevelPaneBoosterRocket)));
-		Engine.FillPlaceholders(ui);
-		foreach (var (path, components) in Parts)
-		{
-			var go = At(ui.transform, path).gameObject;
-			foreach (var type in components)
-				if (go.GetComponent(type) == null)
-					go.AddComponent(type);
-			foreach (var toggle in go.GetComponents<Toggleble>())
-				toggle.TogglebleName = go.name;
-		}
-		// The start popup's three boosters (each its own button) and its two targets.
-		var start = ui.transform.Find("StartPopup");
-		var boosters = new StartPopupBooster[3];
-		for (int i = 0; i < 3; i++)
-		{
-			var slot = start.Find("Booster_" + (i + 1));
-			var b = boosters[i] = slot.gameObject.AddComponent<StartPopupBooster>();
-			b.BoosterType = (OpenLevelOptions.Booster)(1 << i);
-			b.ItemID = b.ProductID = slot.name;
-			b.RoundCounterText = slot.GetComponentInChildren<TMPro.TextMeshProUGUI>();
-			slot.gameObject.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(b.OnClick);
-		}
-		Set(start.GetComponent<StartPopup>(), "m_Boosters", boosters);
-		Set(start.GetComponent<StartPopup>(), "m_Targets", start.GetComponentsInChildren<BoardTargetView>(true));
-		// The lose popup's targets and continue rewards (what the continue products give).
-		var lose = ui.transform.Find("LosePopup");
-		Set(lose.GetComponent<LosePopup>(), "m_TargetsViewList", lose.GetComponentsInChildren<BoardTargetView>(true).ToList());
-		Set(lose.GetComponent<LosePopup>(), "m_Rewards", lose.GetComponentsInChildren<LosePopupReward>(true));
-		foreach (var reward in lose.GetComponentsInChildren<LosePopupReward>(true))
-			reward.LosePopupProducts = new[] { "Turn", "Bomb", "Rocket" }.Select(x => new LosePopupReward.LosePopupProduct { Name = x }).ToList();
 		foreach (var entry in Animators)
 		{
 			var go = At(ui.transform, entry[0]).gameObject;
@@ -116,15 +45,6 @@ public static class LevelScene
 			if (entry.Any(x => x.Contains('>') || x.Contains('@')))
 				go.AddComponent<AnimatorGraph>().States = entry.Skip(1).ToArray();
 		}
-		Engine.FillPlaceholders(ui);
-		// A caterpillar's animator drives its skeleton.
-		foreach (var caterpillar in ui.GetComponentsInChildren<Caterpillar>(true))
-			caterpillar.Skeleton = caterpillar.Animator.gameObject.AddComponent<Spine.Unity.SkeletonMecanim>();
-	}
-
-	static void Set(object target, string name, object value)
-	{
-		target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
 	}
 
 	static AnimationClip Clip(string state)
