@@ -82,7 +82,7 @@ public static class LevelScene
 			var b = boosters[i] = slot.gameObject.AddComponent<StartPopupBooster>();
 			b.BoosterType = (OpenLevelOptions.Booster)(1 << i);
 			b.ItemID = b.ProductID = slot.name;
-			b.RoundCounterText = slot.GetComponentInChildren<TMPro.TextMeshProUGUI>();
+			b.RoundCounterText = slot.GetComponentInChildren<TMPro.TextMeshProUGUI>(true);
 			slot.gameObject.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(b.OnClick);
 		}
 		Set(start.GetComponent<StartPopup>(), "m_Boosters", boosters);
