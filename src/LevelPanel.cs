@@ -103,7 +103,7 @@ public class LevelPanel : BasePanel
         _VFXTrailPool = new FXPool(VFXContainer, VFXTrail, 6, offset);
         _VFXShinePool = new FXPool(VFXContainer, VFXShine, 8);
         _VFXCoinPool = new FXPool(VFXContainer, VFXCoin, 20, ImageCoin.transform.position);
-        _VFXBoardTargetPool = new FXPool(VFXContainer, BoardTargetPrefab, 8);
+        _VFXBoardTargetPool = new FXPool(VFXContainer, BoardTargetPrefab, 64);
     }
 
     private void UpdateBooster()
@@ -381,7 +381,7 @@ public class LevelPanel : BasePanel
         var targetView = GetTargetView(boardObject);
 
         Sprite flyImage = boardObject.FlyImage;
-        // The pool result is used without a null check, so more than eight pieces flying at once
+        // The pool result is used without a null check, so more than 64 pieces flying at once
         // throws here.
         var fx = _VFXBoardTargetPool.GetFromPool();
         fx.transform.position = boardObject.transform.TransformPoint(boardObject.FlyPosition);
