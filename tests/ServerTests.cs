@@ -21,11 +21,11 @@ public class ServerTests : Test.TestBase
 	static string s_Url;
 
 	/// <summary>The running server: the one this App is authorized with, or one started here.</summary>
-	static string Url
+	internal static string Url
 	{
 		get
 		{
-			if (App.ServerManager.Authorized)
+			if (App.Instance != null && App.ServerManager.Authorized)
 				return s_Url = App.ServerManager.Session.ServerURL;
 			if (s_Url == null)
 			{
@@ -44,7 +44,7 @@ public class ServerTests : Test.TestBase
 	}
 
 	/// <summary>A request of the test's own (another device's); its JSON answer, or null.</summary>
-	static JsonNode Http(string path, string body = null)
+	internal static JsonNode Http(string path, string body = null)
 	{
 		using (var http = new HttpClient())
 		{
@@ -104,37 +104,6 @@ public class ServerTests : Test.TestBase
 		FB.UserId = null;
 		FB.Friends.Clear();
 		return base.TearDown();
-	}
-
-	[UnityTest, Timeout(120000)]
-	public IEnumerator StartUp_AuthorizesAndSavesTheUserOnTheServer()
-	{
-		Assert.NotNull(Url);
-		// The Player started as device "st-start" with NoServer off and AuthQuery at the server.
-		var dir = Path.Combine(Path.GetTempPath(), "st-start-" + System.Guid.NewGuid().ToString("N"));
-		Directory.CreateDirectory(dir);
-		var config = JsonNode.Parse(File.ReadAllText(Path.Combine(Scenes.Root, "Resources", "AppConfig.json")));
-		config["NoServer"] = false;
-		config["AuthQuery"] = s_Url;
-		File.WriteAllText(Path.Combine(dir, "config.json"), config.ToJsonString());
-		var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
-		foreach (var arg in new[] { Path.Combine(System.AppContext.BaseDirectory, "Player.dll"), "--no-input", "--device", "st-start", "--data", dir, "--config", Path.Combine(dir, "config.json") })
-			start.ArgumentList.Add(arg);
-		using (var player = Process.Start(start))
-		{
-			var output = player.StandardOutput.ReadToEndAsync();
-			player.StandardError.ReadToEnd();
-			player.WaitForExit();
-			Assert.AreEqual(0, player.ExitCode, "the Player did not reach OnStart");
-		}
-		yield return null;
-		// The device keeps the token the server gave; the server logs it in with the saved user.
-		var prefs = JsonNode.Parse(File.ReadAllText(Path.Combine(dir, "PlayerPrefs.json")));
-		var token = (string)prefs["string"]["session"];
-		Assert.IsNotEmpty(token, "no session token kept");
-		var auth = Http("auth?token=" + token);
-		Assert.AreEqual(true, (bool)auth["ok"]);
-		Assert.AreEqual("st-start", (string)auth["state"]["Device"], "the user's save did not reach the server");
 	}
 
 	[UnityTest]
@@ -211,5 +180,38 @@ public class ServerTests : Test.TestBase
 		yield return ExitLevel();
 		yield return Until(() => ((JsonArray)Http("stats")).Skip(before).Any(x => x["data"]["events"] is JsonArray events
 			&& events.Any(e => (string)e["eventName"] == "level_start")), "the level's start on the server", 30);
+	}
+}
+
+/// <summary>The Player's start-up against the server stand-in: a process of its own, as a device starts the game.</summary>
+public class ServerStartUpTests
+{
+	[Test, Timeout(120000)]
+	public void StartUp_AuthorizesAndSavesTheUserOnTheServer()
+	{
+		// The Player started as device "st-start" with NoServer off and AuthQuery at the server.
+		var dir = Path.Combine(Path.GetTempPath(), "st-start-" + System.Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(dir);
+		var config = JsonNode.Parse(File.ReadAllText(Path.Combine(Scenes.Root, "Resources", "AppConfig.json")));
+		config["NoServer"] = false;
+		config["AuthQuery"] = ServerTests.Url;
+		File.WriteAllText(Path.Combine(dir, "config.json"), config.ToJsonString());
+		var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
+		foreach (var arg in new[] { Path.Combine(System.AppContext.BaseDirectory, "Player.dll"), "--no-input", "--device", "st-start", "--data", dir, "--config", Path.Combine(dir, "config.json") })
+			start.ArgumentList.Add(arg);
+		using (var player = Process.Start(start))
+		{
+			player.StandardOutput.ReadToEndAsync();
+			player.StandardError.ReadToEnd();
+			player.WaitForExit();
+			Assert.AreEqual(0, player.ExitCode, "the Player did not reach OnStart");
+		}
+		// The device keeps the token the server gave; the server logs it in with the saved user.
+		var prefs = JsonNode.Parse(File.ReadAllText(Path.Combine(dir, "PlayerPrefs.json")));
+		var token = (string)prefs["string"]["session"];
+		Assert.IsNotEmpty(token, "no session token kept");
+		var auth = ServerTests.Http("auth?token=" + token);
+		Assert.AreEqual(true, (bool)auth["ok"]);
+		Assert.AreEqual("st-start", (string)auth["state"]["Device"], "the user's save did not reach the server");
 	}
 }
