@@ -140,6 +140,7 @@ public class ServerTests : Test.TestBase
 		yield return Until(() => App.SocialManager.IsConnected && App.SocialManager.Friends.Length == 1, "A signed in with friend B");
 		App.User.Mailbox.Clear();
 		App.User.NumLifes = 1;
+		yield return ClosePopups();
 		App.UI.Get<LifePanel>().OpenLifeBank();
 		yield return Tap("LifePopup/m_SendButton");
 		yield return Tap("FriendsPopup/Accept");
