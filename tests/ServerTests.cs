@@ -99,22 +99,32 @@ public class ServerTests : Test.TestBase
 		Assert.IsTrue(Device.Tap(Commands.FindByPath(path)), "tap on " + path + " not taken");
 	}
 
+	AppUser saved;
+
+	/// <summary>Each test plays on a copy of the user, which the tear-down puts back.</summary>
+	public override IEnumerator SetUp()
+	{
+		yield return base.SetUp();
+		saved = App.User;
+		App.Instance.user = JsonUtility.FromJson<AppUser>(JsonUtility.ToJson(saved));
+	}
+
 	public override IEnumerator TearDown()
 	{
 		FB.UserId = null;
 		FB.Friends.Clear();
-		return base.TearDown();
+		yield return base.TearDown();
+		App.Instance.user = saved;
 	}
 
 	[UnityTest]
 	public IEnumerator Merge_ServerUserThatDiffersIsOfferedAndTheChoiceKept()
 	{
 		yield return Authorize();
-		var own = App.User;
 		// This Facebook account was played further on another device, with fewer coins than here.
-		var far = JsonUtility.FromJson<AppUser>(JsonUtility.ToJson(own));
+		var far = JsonUtility.FromJson<AppUser>(JsonUtility.ToJson(App.User));
 		far.Device = "st-far-device";
-		far.Progress = own.Progress + 3;
+		far.Progress = App.User.Progress + 3;
 		far.NumCoins = 0;
 		var token = Account("st-far", far);
 		App.User.NumCoins = 300;
@@ -127,7 +137,6 @@ public class ServerTests : Test.TestBase
 		Assert.AreEqual(far.Progress, App.User.Progress);
 		yield return Until(() => !App.ServerManager.IsPosting(), "saved");
 		Assert.AreEqual(far.Progress, (int)Http("auth?token=" + token)["state"]["Progress"], "the choice did not reach the server");
-		App.Instance.user = own;
 	}
 
 	[UnityTest]
