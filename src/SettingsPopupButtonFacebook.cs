@@ -16,6 +16,16 @@ public class SettingsPopupButtonFacebook : TogglebleButton
 	public Translater Translater => m_Translater != null ? m_Translater : m_Translater = GetComponentInChildren<Translater>();
 
 
+	/// <summary>
+	/// Turning the button on connects the account to Facebook.
+	/// </summary>
+	public override void OnClick()
+	{
+		base.OnClick();
+		if (IsActive && !App.SocialManager.IsConnected)
+			App.Do(new FacebookConnectTask());
+	}
+
 	public override void Open()
 	{
 		base.Open();
