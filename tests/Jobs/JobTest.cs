@@ -11,6 +11,7 @@ using UnityEngine.StandIn;
 public abstract class JobTest : Test.TestBase
 {
 	static string s_Server;
+	string m_User;
 
 	public override IEnumerator SetUp()
 	{
@@ -18,6 +19,14 @@ public abstract class JobTest : Test.TestBase
 			App.OnStart += SceneGaps;
 		yield return base.SetUp();
 		SceneGaps();
+		m_User = JsonUtility.ToJson(App.User);
+	}
+
+	/// <summary>The player is given back as the test found them, so later tests start alike.</summary>
+	public override IEnumerator TearDown()
+	{
+		yield return base.TearDown();
+		App.Instance.user = JsonUtility.FromJson<AppUser>(m_User);
 	}
 
 	/// <summary>

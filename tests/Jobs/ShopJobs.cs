@@ -85,17 +85,20 @@ public class ShopJobs : JobTest
 		App.User.Progress = App.Data.Setting.StrongboxMinProgress;
 		App.User.StrongboxState = StrongboxManager.State.Disabled;
 		App.User.NumStrongboxCoins = App.Data.Setting.StrongboxMinCoins;
-		App.User.NumCoins = 0;
 		yield return App.OpenMap();
 		yield return OnTheMap();
 		Assert.AreEqual(StrongboxManager.State.Open, App.User.StrongboxState);
+		// What else the map opens with (an offer, the daily bonus) is closed first, as a player would.
+		yield return new WaitForSeconds(1);
+		yield return ClosePopups();
 		yield return Shown<StrongboxPanel>();
 		UnityEngine.StandIn.Device.Tap(App.UI.Get<StrongboxPanel>().transform.Find("m_Button").gameObject);
 		yield return Shown<StrongboxPopup>();
+		int coins = App.User.NumCoins;
 		StandInStore.PayNext();
 		Tap<StrongboxPopup>("OnOKButtonClick");
 		yield return Until(() => App.User.StrongboxState == StrongboxManager.State.Bought, "strongbox bought");
-		Assert.AreEqual(App.Data.Setting.StrongboxMinCoins, App.User.NumCoins);
+		Assert.AreEqual(coins + App.Data.Setting.StrongboxMinCoins, App.User.NumCoins);
 		Assert.AreEqual(0, App.User.NumStrongboxCoins);
 	}
 }
