@@ -7,6 +7,7 @@ using UnityEngine.StandIn;
 using UnityEngine.TestTools;
 
 /// <summary>The app's own jobs: start, save and load, settings, console, level refresh, quit.</summary>
+[Order(1)] // before the level-playing fixtures, whose level flow may leave the app off the map
 public class AppJobs : JobTest
 {
 	[UnityTest]

@@ -18,6 +18,7 @@ public abstract class JobTest : Test.TestBase
 		if (App.Instance == null)
 			App.OnStart += SceneGaps;
 		yield return base.SetUp();
+		m_User = null;
 		SceneGaps();
 		m_User = JsonUtility.ToJson(App.User);
 	}
@@ -26,7 +27,8 @@ public abstract class JobTest : Test.TestBase
 	public override IEnumerator TearDown()
 	{
 		yield return base.TearDown();
-		App.Instance.user = JsonUtility.FromJson<AppUser>(m_User);
+		if (m_User != null)
+			App.Instance.user = JsonUtility.FromJson<AppUser>(m_User);
 	}
 
 	/// <summary>
@@ -130,8 +132,14 @@ public abstract class JobTest : Test.TestBase
 	}
 
 	/// <summary>The map as the player reaches it at start: opened, the preloader's start button tapped.</summary>
-	protected static IEnumerator OnTheMap()
+	protected IEnumerator OnTheMap()
 	{
+		// A level left open by an earlier test is left for the map.
+		if (!App.MapManager.IsActive && App.LevelManager.Info != null)
+		{
+			yield return ClosePopups();
+			App.OpenMap();
+		}
 		yield return new WaitForMapOpened();
 		var preloader = App.UI.Get<PreloaderPanel>();
 		if (preloader.IsShow)

@@ -6,6 +6,7 @@ using UnityEngine.Purchasing;
 using UnityEngine.TestTools;
 
 /// <summary>What the player buys or earns: lives, the bank, an offer, a rewarded ad, the strongbox.</summary>
+[Order(1)] // before the level-playing fixtures, whose level flow may leave the app off the map
 public class ShopJobs : JobTest
 {
 	[UnityTearDown]

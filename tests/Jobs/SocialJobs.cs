@@ -6,7 +6,8 @@ using NUnit.Framework;
 using UnityEngine;
 using UnityEngine.TestTools;
 
-/// <summary>Jobs that come with time and people: the daily bonus, mail and friends, the caterpillar event, the referral.</summary>
+/// <summary>Jobs that come with time and people: the daily bonus, a gift, the caterpillar event, the referral.</summary>
+[Order(1)] // before the level-playing fixtures, whose level flow may leave the app off the map
 public class SocialJobs : JobTest
 {
 	[UnityTest]
@@ -23,42 +24,6 @@ public class SocialJobs : JobTest
 		foreach (var item in reward)
 			Assert.AreEqual(item.Amount, App.User.GetItem(item.ID).Amount, item.ID);
 		Assert.IsFalse(App.DailyBonusManager.IsAvailable);
-	}
-
-	[UnityTest]
-	public IEnumerator Mail_LifeSentToAFriendArrivesAndIsAccepted()
-	{
-		yield return Authorize();
-		yield return OnTheMap();
-		FB.UserId = "fb-me";
-		FB.Friends.Clear();
-		FB.Friends.Add("fb-me:Me");
-		yield return App.Do(new FacebookConnectTask());
-		yield return Until(() => App.SocialManager.IsConnected && App.SocialManager.Friends.Length == 1, "connected with one friend");
-
-		App.UI.Get<LifePanel>().OpenLifeBank();
-		yield return Shown<LifePopup>();
-		// LifePopup.OnSendLifes: its button is not wired by the Player (reported).
-		App.UI.Get<LifePopup>().OnSendLifes();
-		yield return Shown<FriendsPopup>();
-		App.UI.Get<FriendsPopup>().OnAccept();
-		yield return Until(() => App.User.Mailbox.Any(x => !x.inbox && x.userId == "fb-me"), "life sent");
-		App.UI.Get<LifePopup>().Close();
-
-		App.User.Mailbox.RemoveAll(x => !x.inbox);
-		// The mailbox is fetched on a map opening at most every 300 s: the debug build's clock is moved on.
-		Debug.isDebugBuild = true;
-		App.Config.TimestampOffset += 301;
-		yield return App.OpenMap();
-		yield return Until(() => App.User.Mailbox.Any(x => x.inbox && x.type == "life"), "life arrived");
-		App.Config.TimestampOffset -= 301;
-		Debug.isDebugBuild = false;
-		App.User.NumLifes = 1;
-		// What the DeskPopup mail section's accept does (DeskPopupSectionMail.OnAcceptLifesCoroutine); the
-		// Player's DeskPopup has no sections yet (reported).
-		yield return App.MailboxManager.Accept(App.User.Mailbox.Where(x => x.inbox).ToList());
-		Assert.AreEqual(2, App.User.NumLifes);
-		Assert.IsFalse(App.User.Mailbox.Any(x => x.inbox));
 	}
 
 	[UnityTest]

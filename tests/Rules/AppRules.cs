@@ -4,6 +4,7 @@ using NUnit.Framework;
 using UnityEngine.TestTools;
 
 /// <summary>The rules the jobs rest on, in the started app: panel requests, conditions, timers.</summary>
+[Order(1)] // before the level-playing fixtures, whose level flow may leave the app off the map
 public class AppRules : JobTest
 {
 	[UnityTest]

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using NUnit.Framework;
 
 /// <summary>The Promise rules every task and manager chain rests on.</summary>
+[Order(1)] // before the level-playing fixtures, whose level flow may leave the app off the map
 public class PromiseRules
 {
 	[Test]
