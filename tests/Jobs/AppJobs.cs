@@ -48,8 +48,7 @@ public class AppJobs : JobTest
 		Assert.AreEqual(!sound, App.Config.EnableSounds);
 		var language = App.UI.Get<SettingsPopup>().GetComponentsInChildren<SettingsPopupButtonLanguage>(true).FirstOrDefault(x => x.name != App.Config.Locale);
 		Assert.IsNotNull(language, "SettingsPopup has no other language's button");
-		// The general section's language button (a scene event) shows the languages.
-		App.UI.Get<SettingsPopup>().TogglebleController.SetCurrentTogglable("Languages");
+		Tap<SettingsPopup>("LanguagesTab");
 		Assert.IsTrue(Device.Tap(language.gameObject));
 		Assert.AreEqual(language.name, App.Config.Locale);
 		App.Config.EnableMusic = music;
@@ -115,7 +114,7 @@ public class AppJobs : JobTest
 		Application.quitting += () => quit = true;
 		Device.Key(KeyCode.Escape);
 		yield return Shown<ExitMapPopup>();
-		App.UI.Get<ExitMapPopup>().Exit();
+		Tap<ExitMapPopup>("Exit");
 		Assert.IsTrue(quit, "Application.Quit not asked");
 	}
 }

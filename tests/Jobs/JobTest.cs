@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using System.Reflection;
 using System.Threading;
 using NUnit.Framework;
@@ -15,11 +14,8 @@ public abstract class JobTest : Test.TestBase
 
 	public override IEnumerator SetUp()
 	{
-		if (App.Instance == null)
-			App.OnStart += SceneGaps;
-		yield return base.SetUp();
 		m_User = null;
-		SceneGaps();
+		yield return base.SetUp();
 		m_User = JsonUtility.ToJson(App.User);
 	}
 
@@ -31,104 +27,13 @@ public abstract class JobTest : Test.TestBase
 			App.Instance.user = JsonUtility.FromJson<AppUser>(m_User);
 	}
 
-	/// <summary>
-	/// What the game's scene holds and the Player's scene builder does not give yet (reported to the
-	/// coordinator): each block is one missing wire. Remove it once Player/Scenes.cs sets it.
-	/// </summary>
-	static void SceneGaps()
-	{
-		// LifePanel, LifePopup and SettingsPopup switch their parts through a TogglebleController on their object.
-		foreach (var go in new[] { App.UI.Get<LifePanel>().gameObject, App.UI.Get<LifePopup>().gameObject, App.UI.Get<SettingsPopup>().gameObject })
-			if (go.GetComponent<TogglebleController>() == null)
-				go.AddComponent<TogglebleController>();
-		// LifePopup.m_SpritesLifeText: one sprite per life count, 0..LifeLimit.
-		var lifeSprites = Field(typeof(LifePopup), "m_SpritesLifeText");
-		if (((Sprite[])lifeSprites.GetValue(App.UI.Get<LifePopup>())).Length == 0)
-		{
-			var sprites = new Sprite[App.Data.Setting.LifeLimit + 1];
-			for (int i = 0; i < sprites.Length; i++)
-				sprites[i] = Resources.Load<Sprite>("life_" + i);
-			lifeSprites.SetValue(App.UI.Get<LifePopup>(), sprites);
-		}
-		// BankPopup: TogglebleAnimation components named FirstSection and ScrollSection on its object.
-		var bank = App.UI.Get<BankPopup>().gameObject;
-		if (bank.GetComponent<TogglebleAnimation>() == null)
-			foreach (var name in new[] { "FirstSection", "ScrollSection" })
-				bank.AddComponent<TogglebleAnimation>().TogglebleName = name;
-		// ErrorPopup.types: an entry per ErrorPopupType (sprite, locale key).
-		var error = App.UI.Get<ErrorPopup>();
-		var types = (IList)Field(typeof(ErrorPopup), "types").GetValue(error);
-		if (types.Count == 0)
-			foreach (ErrorPopupType type in Enum.GetValues(typeof(ErrorPopupType)))
-			{
-				var info = Activator.CreateInstance(typeof(ErrorPopup).GetNestedType("TypeInfo", BindingFlags.NonPublic));
-				info.GetType().GetField("Type").SetValue(info, type);
-				info.GetType().GetField("Locale").SetValue(info, "error_" + type);
-				types.Add(info);
-			}
-		// The App's first child is the holder of the triggers (BotManager.StartRun switches it off), not the AudioManager.
-		if (App.Instance.transform.GetChild(0).GetComponent<AudioManager>() != null)
-		{
-			var triggers = new GameObject("Triggers").transform;
-			triggers.SetParent(App.Instance.transform, false);
-			triggers.SetAsFirstSibling();
-		}
-		// LevelManager.Container lies two levels under the level's root object, which Hide switches off.
-		var container = App.LevelManager.Container.transform;
-		if (container.parent == App.Instance.transform)
-		{
-			var level = new GameObject("Level").transform;
-			var board = new GameObject("Board").transform;
-			board.SetParent(level, false);
-			container.SetParent(board, false);
-		}
-		// FriendsPopup.Scroll: a GridLayoutGroup on its ScrollRect's content, and a FriendsPopupItem prefab as ItemPrefab.
-		var scroll = (InfinityScroll)Field(typeof(FriendsPopup), "Scroll").GetValue(App.UI.Get<FriendsPopup>());
-		if (scroll.ScrollRect.content.GetComponent<UnityEngine.UI.GridLayoutGroup>() == null)
-		{
-			scroll.ScrollRect.content.gameObject.AddComponent<UnityEngine.UI.GridLayoutGroup>();
-			var holder = new GameObject("Prefabs");
-			holder.SetActive(false);
-			scroll.ItemPrefab = Scenes.Prefab(holder, "FriendsPopupItem", typeof(RectTransform), typeof(FriendsPopupItem));
-		}
-		// SettingsPopup: its General section (music and sound toggle buttons) and its Languages section (a button per language).
-		var settings = App.UI.Get<SettingsPopup>().transform;
-		if (settings.GetComponentInChildren<SettingsPopupSectionGeneral>(true) == null)
-		{
-			var general = Part<SettingsPopupSectionGeneral>(settings, "General");
-			foreach (var name in new[] { "m_MusicButton", "m_SoundButton" })
-				Field(typeof(SettingsPopupSectionGeneral), name).SetValue(general, Part<TogglebleButton>(general.transform, name));
-			Engine.FillPlaceholders(general.gameObject);
-			var languages = Part<SettingsPopupSectionLanguages>(settings, "Languages");
-			var list = new GameObject("List", typeof(RectTransform), typeof(TogglebleController));
-			list.transform.SetParent(languages.transform, false);
-			foreach (var key in new[] { "en", "ru" })
-				Field(typeof(SettingsPopupButtonLanguage), "m_LanguageKey").SetValue(Part<SettingsPopupButtonLanguage>(list.transform, key), key);
-		}
-	}
-
-	static T Part<T>(Transform parent, string name) where T : Toggleble
-	{
-		var go = new GameObject(name, typeof(RectTransform), typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Button));
-		go.SetActive(typeof(TogglebleButton).IsAssignableFrom(typeof(T)));
-		go.transform.SetParent(parent, false);
-		var part = go.AddComponent<T>();
-		part.TogglebleName = name;
-		return part;
-	}
-
-	static FieldInfo Field(Type type, string name)
-	{
-		return type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-	}
-
-	/// <summary>Taps the element's wired button (Player/Scenes.cs WireClicks): its own, or the child named after the handler.</summary>
-	protected static void Tap<T>(string handler = null) where T : UIBase.UIElement
+	/// <summary>Taps a button of the element (Player/Scenes.cs): its own, or the one at the path under it.</summary>
+	protected static void Tap<T>(string path = null) where T : UIBase.UIElement
 	{
 		var element = App.UI.Get<T>();
-		var target = handler == null ? element.gameObject : element.transform.Find(handler)?.gameObject;
-		Assert.IsNotNull(target, "{0} has no button {1}", typeof(T).Name, handler);
-		Assert.IsTrue(Device.Tap(target), "tap on {0}/{1} was not taken", typeof(T).Name, handler);
+		var target = path == null ? element.gameObject : element.transform.Find(path)?.gameObject;
+		Assert.IsNotNull(target, "{0} has no button {1}", typeof(T).Name, path);
+		Assert.IsTrue(Device.Tap(target), "tap on {0}/{1} was not taken", typeof(T).Name, path);
 	}
 
 	/// <summary>The map as the player reaches it at start: opened, the preloader's start button tapped.</summary>

@@ -23,7 +23,7 @@ public class ShopJobs : JobTest
 		int limit = App.Data.Setting.LifeLimit;
 		App.User.NumLifes = 0;
 		App.User.NumCoins = 1000;
-		App.UI.Get<LifePanel>().OpenLifeBank();
+		Tap<LifePanel>("OpenLifeBank");
 		yield return Shown<LifePopup>();
 		Tap<LifePopup>("OnBuyClick");
 		yield return Until(() => App.User.NumLifes == limit, "lives bought");
@@ -42,7 +42,7 @@ public class ShopJobs : JobTest
 		int coins = App.User.NumCoins;
 		Tap<CoinPanel>("OnPlusClick");
 		yield return Shown<BankPopup>();
-		App.UI.Get<BankPopup>().OnProductClick(App.Data.Products.First(x => x.ID == "Bank_1"), Vector3.zero);
+		Tap<BankPopup>("m_ScrollRect/Bank_1");
 		yield return Shown<ErrorPopup>();
 		Assert.AreEqual(coins, App.User.NumCoins);
 	}
@@ -70,7 +70,7 @@ public class ShopJobs : JobTest
 		yield return OnTheMap();
 		App.User.NumLifes = 0;
 		int coins = App.User.NumCoins;
-		App.UI.Get<LifePanel>().OpenLifeBank();
+		Tap<LifePanel>("OpenLifeBank");
 		yield return Shown<LifePopup>();
 		Tap<LifePopup>("OnAdClick");
 		yield return Shown<GiftPopup>();
