@@ -111,10 +111,14 @@ public class AppJobs : JobTest
 	{
 		yield return OnTheMap();
 		bool quit = false;
-		Application.quitting += () => quit = true;
+		System.Action onQuit = () => quit = true;
+		Application.quitting += onQuit;
 		Device.Key(KeyCode.Escape);
 		yield return Shown<ExitMapPopup>();
 		Tap<ExitMapPopup>("Exit");
+		Application.quitting -= onQuit;
+		// The engine stand-in is told the player stays, so the tests after this one run on.
+		typeof(Engine).GetProperty("QuitRequested").SetValue(null, false);
 		Assert.IsTrue(quit, "Application.Quit not asked");
 	}
 }
