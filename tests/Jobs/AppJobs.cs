@@ -7,6 +7,7 @@ using UnityEngine.StandIn;
 using UnityEngine.TestTools;
 
 /// <summary>The app's own jobs: start, save and load, settings, console, level refresh, quit.</summary>
+[Order(1)] // before the level-playing fixtures, whose level flow may leave the app off the map
 public class AppJobs : JobTest
 {
 	[UnityTest]
@@ -47,8 +48,7 @@ public class AppJobs : JobTest
 		Assert.AreEqual(!sound, App.Config.EnableSounds);
 		var language = App.UI.Get<SettingsPopup>().GetComponentsInChildren<SettingsPopupButtonLanguage>(true).FirstOrDefault(x => x.name != App.Config.Locale);
 		Assert.IsNotNull(language, "SettingsPopup has no other language's button");
-		// The general section's language button (a scene event) shows the languages.
-		App.UI.Get<SettingsPopup>().TogglebleController.SetCurrentTogglable("Languages");
+		Tap<SettingsPopup>("LanguagesTab");
 		Assert.IsTrue(Device.Tap(language.gameObject));
 		Assert.AreEqual(language.name, App.Config.Locale);
 		App.Config.EnableMusic = music;
@@ -111,10 +111,14 @@ public class AppJobs : JobTest
 	{
 		yield return OnTheMap();
 		bool quit = false;
-		Application.quitting += () => quit = true;
+		System.Action onQuit = () => quit = true;
+		Application.quitting += onQuit;
 		Device.Key(KeyCode.Escape);
 		yield return Shown<ExitMapPopup>();
-		App.UI.Get<ExitMapPopup>().Exit();
+		Tap<ExitMapPopup>("Exit");
+		Application.quitting -= onQuit;
+		// The engine stand-in is told the player stays, so the tests after this one run on.
+		typeof(Engine).GetProperty("QuitRequested").SetValue(null, false);
 		Assert.IsTrue(quit, "Application.Quit not asked");
 	}
 }
