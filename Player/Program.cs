@@ -43,7 +43,7 @@ public static class Program
 
 		Engine.Run(2);
 		string line;
-		while ((line = System.Console.In.ReadLine()) != null)
+		while (!Engine.QuitRequested && (line = System.Console.In.ReadLine()) != null)
 		{
 			if (!Commands.Run(line.Trim(), System.Console.Out))
 				break;

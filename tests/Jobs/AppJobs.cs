@@ -118,7 +118,7 @@ public class AppJobs : JobTest
 		Tap<ExitMapPopup>("Exit");
 		Application.quitting -= onQuit;
 		// The engine stand-in is told the player stays, so the tests after this one run on.
-		typeof(Engine).GetProperty("QuitRequested").SetValue(null, false);
+		Engine.QuitRequested = false;
 		Assert.IsTrue(quit, "Application.Quit not asked");
 	}
 }

@@ -20,7 +20,7 @@ namespace UnityEngine.StandIn
 		/// <summary>Where Debug writes (null: silent).</summary>
 		public static TextWriter LogOutput = Console.Out;
 		/// <summary>Set by Application.Quit.</summary>
-		public static bool QuitRequested { get; internal set; }
+		public static bool QuitRequested { get; set; }
 
 		/// <summary>Registers the code that builds a scene (replacing one of the same name); SceneManager.LoadScene(Async) runs it. Build index = registration order.</summary>
 		public static void RegisterScene(string name, Action builder) => SceneManager.Register(name, builder);
