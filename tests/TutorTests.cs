@@ -1,0 +1,62 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using NUnit.Framework;
+using UnityEngine;
+using UnityEngine.StandIn;
+using UnityEngine.TestTools;
+
+/// <summary>The tutorial: level 1's first step shows at turn 1, takes only the swipe it asks for, and ends when that swipe plays.</summary>
+public class TutorTests : Test.TestBase
+{
+	[UnityTest]
+	public IEnumerator Tutor_Level1StepTakesOnlyItsSwipe()
+	{
+		// The tests' start switches the tutorial off (NoTutorial), as a bot run does; a player has it on.
+		App.TriggerManager.SetSectionActive("Tutor", true);
+		var ended = new List<string>();
+		Action<string> onEnd = ended.Add;
+		App.OnTutorStepEnd += onEnd;
+		try
+		{
+			yield return OpenLevelByProgress(0);
+			var panel = App.UI.Get<TutorPanel>();
+			yield return new WaitUntil(() => panel.IsShow && App.LevelManager.Board.IsInteractable && !App.LevelManager.Board.IsChanging);
+			var step = App.TriggerManager.GetTutorEvents().First(e => e.Level == 1 && e.Turn == 1).GetComponent<TriggerActionTutor>().Step;
+			Assert.AreNotEqual(Vector2.zero, step.Turn.Source, "the level-1 step asks for no swipe");
+			var board = App.LevelManager.Board;
+			var from = board.GetCell((int)step.Turn.Source.x, (int)step.Turn.Source.y);
+			var to = new[] { from.Top, from.Right, from.Bottom, from.Left }[(int)Math.Log((int)step.Turn.Direction, 2)];
+			int swipes = 0, turns = App.LevelManager.Turns;
+			Action onSwipe = () => swipes++;
+			board.OnSwipe += onSwipe;
+
+			yield return Swipe(from.Bottom.Bottom, from.Bottom.Bottom.Bottom);
+			Assert.AreEqual(0, swipes, "a swipe the step does not ask for was taken");
+			yield return Swipe(from, to);
+			yield return new WaitUntil(() => !panel.IsShow && !board.IsChanging);
+			board.OnSwipe -= onSwipe;
+			Assert.AreEqual(1, swipes);
+			Assert.AreEqual(turns - 1, App.LevelManager.Turns, "the step's swipe did not play as a turn");
+			CollectionAssert.Contains(ended, "Tutor_Level1");
+		}
+		finally
+		{
+			App.OnTutorStepEnd -= onEnd;
+			App.TriggerManager.SetSectionActive("Tutor", false);
+		}
+	}
+
+	/// <summary>A finger from one cell's centre to another's, a frame apart.</summary>
+	static IEnumerator Swipe(Cell from, Cell to)
+	{
+		Func<Cell, Vector2> screen = c => Camera.main.WorldToScreenPoint(c.Board.transform.TransformPoint(c.Position));
+		Device.Press(screen(from));
+		yield return null;
+		Device.Move(screen(to));
+		yield return null;
+		Device.Release(screen(to));
+		yield return new WaitForSeconds(0.5f);
+	}
+}
