@@ -39,7 +39,7 @@ public class TutorTests : Test.TestBase
 			board.OnSwipe -= onSwipe;
 			Assert.AreEqual(1, swipes);
 			Assert.AreEqual(turns - 1, App.LevelManager.Turns, "the step's swipe did not play as a turn");
-			CollectionAssert.Contains(ended, "Tutor_Level1");
+			CollectionAssert.AreEqual(new[] { "Tutor_Level1" }, ended, "the step did not end once");
 		}
 		finally
 		{
