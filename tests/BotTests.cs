@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using NUnit.Framework;
 using UnityEngine;
-using UnityEngine.StandIn;
 using UnityEngine.TestTools;
 
 /// <summary>The bot's run: the configured levels played by BoardBot one after another, back to the map each time, then the app quits.</summary>
@@ -20,20 +19,23 @@ public class BotTests : Test.TestBase
 			"{\"botConfig\":{\"runBot\":true,\"waitChanges\":true},\"timeMultiplier\":4,\"levels\":[{\"name\":\"001a\",\"seeds\":[1]},{\"name\":\""
 			+ file.Replace("\\", "\\\\") + "\"}]}");
 		var closed = new List<LevelManager.CloseMode>();
-		Action onClose = () => closed.Add(App.LevelManager.Mode);
+		bool quit = false;
+		Action onClose = () => closed.Add(App.LevelManager.Mode), onQuit = () => quit = true;
 		App.OnLevelClose += onClose;
+		Application.quitting += onQuit;
 		try
 		{
 			// What the start does with a bot config: InitTask calls Initialize, App.OnStart calls StartRun.
 			App.BotManager.Initialize();
 			App.BotManager.StartRun();
-			yield return new WaitUntil(() => Engine.QuitRequested);
+			yield return new WaitUntil(() => quit);
 			CollectionAssert.AreEqual(new[] { LevelManager.CloseMode.Win, LevelManager.CloseMode.Win }, closed);
 			Assert.IsTrue(App.MapManager.IsActive, "the bot's last level did not go back to the map");
 		}
 		finally
 		{
 			App.OnLevelClose -= onClose;
+			Application.quitting -= onQuit;
 			App.OnStart -= App.BotManager.StartRun;
 			App.Config.BotManagerConfig = before;
 			Time.timeScale = 1;
