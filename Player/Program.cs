@@ -36,6 +36,9 @@ public static class Program
 			bool started = false;
 			App.OnStart += () => started = true;
 			bool ok = Engine.RunUntil(() => started, 120f);
+			// A bot run plays its levels and quits by itself.
+			if (ok && App.Config.BotManagerConfig.Active)
+				return Engine.RunUntil(() => Engine.QuitRequested, 3600f) ? Engine.ExitCode : 1;
 			Engine.Run(60);
 			Commands.Screen(System.Console.Out);
 			return ok ? 0 : 1;
@@ -48,6 +51,6 @@ public static class Program
 			if (!Commands.Run(line.Trim(), System.Console.Out))
 				break;
 		}
-		return 0;
+		return Engine.ExitCode;
 	}
 }

@@ -21,6 +21,8 @@ namespace UnityEngine.StandIn
 		public static TextWriter LogOutput = Console.Out;
 		/// <summary>Set by Application.Quit.</summary>
 		public static bool QuitRequested { get; set; }
+		/// <summary>The code the game quit with (Application.Quit).</summary>
+		public static int ExitCode { get; internal set; }
 
 		/// <summary>Registers the code that builds a scene (replacing one of the same name); SceneManager.LoadScene(Async) runs it. Build index = registration order.</summary>
 		public static void RegisterScene(string name, Action builder) => SceneManager.Register(name, builder);

@@ -45,6 +45,7 @@ namespace UnityEngine
 		{
 			Debug.Write(LogType.Log, $"Application.Quit({exitCode})");
 			quitting?.Invoke();
+			Engine.ExitCode = exitCode;
 			Engine.OnQuit();
 		}
 		public static void OpenURL(string url) => Debug.Write(LogType.Log, "Application.OpenURL: " + url);
