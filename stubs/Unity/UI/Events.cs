@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.Events (UnityAction, UnityEvent and its generic forms): runtime listeners only.
+// Stand-in for UnityEngine.Events (UnityAction, UnityEvent and its generic forms): runtime listeners, and a
+// scene's persistent listeners, which Instantiate copies with the object they call.
 using System;
 using System.Collections.Generic;
 
@@ -9,10 +10,26 @@ namespace UnityEngine.Events
 	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 	public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
+	/// <summary>A listener set in the scene: a method without arguments of an object.</summary>
+	[Serializable]
+	public class PersistentCall
+	{
+		public Object target;
+		public string method;
+	}
+
 	[Serializable]
 	public abstract class UnityEventBase
 	{
 		protected readonly List<Delegate> listeners = new List<Delegate>();
+		[SerializeField] List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
+		/// <summary>What the inspector sets (the Player's scene builders use it): it follows its object through Instantiate.</summary>
+		public void AddPersistentListener(Object target, string method) { m_PersistentCalls.Add(new PersistentCall { target = target, method = method }); }
+		protected void InvokePersistent()
+		{
+			foreach (var call in m_PersistentCalls.ToArray())
+				if (call.target) call.target.GetType().GetMethod(call.method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, Type.EmptyTypes, null).Invoke(call.target, null);
+		}
 		public void RemoveAllListeners() { listeners.Clear(); }
 		public int GetListenerCount() { return listeners.Count; }
 		protected void Add(Delegate d) { if (d != null) listeners.Add(d); }
@@ -26,7 +43,7 @@ namespace UnityEngine.Events
 	{
 		public void AddListener(UnityAction call) { Add(call); }
 		public void RemoveListener(UnityAction call) { Remove(call); }
-		public void Invoke() { foreach (UnityAction a in Snapshot()) a(); }
+		public void Invoke() { foreach (UnityAction a in Snapshot()) a(); InvokePersistent(); }
 	}
 
 	[Serializable]
