@@ -36,6 +36,9 @@ public static class Program
 			bool started = false;
 			App.OnStart += () => started = true;
 			bool ok = Engine.RunUntil(() => started, 120f);
+			// A bot run plays its levels and quits by itself.
+			if (ok && App.Config.BotManagerConfig.Active)
+				return Engine.RunUntil(() => Engine.QuitRequested, 3600f) ? Engine.ExitCode : 1;
 			Engine.Run(60);
 			Commands.Screen(System.Console.Out);
 			return ok ? 0 : 1;
@@ -43,11 +46,11 @@ public static class Program
 
 		Engine.Run(2);
 		string line;
-		while ((line = System.Console.In.ReadLine()) != null)
+		while (!Engine.QuitRequested && (line = System.Console.In.ReadLine()) != null)
 		{
 			if (!Commands.Run(line.Trim(), System.Console.Out))
 				break;
 		}
-		return 0;
+		return Engine.ExitCode;
 	}
 }

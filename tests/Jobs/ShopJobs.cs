@@ -6,6 +6,7 @@ using UnityEngine.Purchasing;
 using UnityEngine.TestTools;
 
 /// <summary>What the player buys or earns: lives, the bank, an offer, a rewarded ad, the strongbox.</summary>
+[Order(1)] // before the level-playing fixtures, whose level flow may leave the app off the map
 public class ShopJobs : JobTest
 {
 	[UnityTearDown]
@@ -22,7 +23,7 @@ public class ShopJobs : JobTest
 		int limit = App.Data.Setting.LifeLimit;
 		App.User.NumLifes = 0;
 		App.User.NumCoins = 1000;
-		App.UI.Get<LifePanel>().OpenLifeBank();
+		Tap<LifePanel>("OpenLifeBank");
 		yield return Shown<LifePopup>();
 		Tap<LifePopup>("OnBuyClick");
 		yield return Until(() => App.User.NumLifes == limit, "lives bought");
@@ -41,7 +42,7 @@ public class ShopJobs : JobTest
 		int coins = App.User.NumCoins;
 		Tap<CoinPanel>("OnPlusClick");
 		yield return Shown<BankPopup>();
-		App.UI.Get<BankPopup>().OnProductClick(App.Data.Products.First(x => x.ID == "Bank_1"), Vector3.zero);
+		Tap<BankPopup>("m_ScrollRect/Bank_1");
 		yield return Shown<ErrorPopup>();
 		Assert.AreEqual(coins, App.User.NumCoins);
 	}
@@ -69,7 +70,7 @@ public class ShopJobs : JobTest
 		yield return OnTheMap();
 		App.User.NumLifes = 0;
 		int coins = App.User.NumCoins;
-		App.UI.Get<LifePanel>().OpenLifeBank();
+		Tap<LifePanel>("OpenLifeBank");
 		yield return Shown<LifePopup>();
 		Tap<LifePopup>("OnAdClick");
 		yield return Shown<GiftPopup>();
@@ -85,17 +86,20 @@ public class ShopJobs : JobTest
 		App.User.Progress = App.Data.Setting.StrongboxMinProgress;
 		App.User.StrongboxState = StrongboxManager.State.Disabled;
 		App.User.NumStrongboxCoins = App.Data.Setting.StrongboxMinCoins;
-		App.User.NumCoins = 0;
 		yield return App.OpenMap();
 		yield return OnTheMap();
 		Assert.AreEqual(StrongboxManager.State.Open, App.User.StrongboxState);
+		// What else the map opens with (an offer, the daily bonus) is closed first, as a player would.
+		yield return new WaitForSeconds(1);
+		yield return ClosePopups();
 		yield return Shown<StrongboxPanel>();
 		UnityEngine.StandIn.Device.Tap(App.UI.Get<StrongboxPanel>().transform.Find("m_Button").gameObject);
 		yield return Shown<StrongboxPopup>();
+		int coins = App.User.NumCoins;
 		StandInStore.PayNext();
 		Tap<StrongboxPopup>("OnOKButtonClick");
 		yield return Until(() => App.User.StrongboxState == StrongboxManager.State.Bought, "strongbox bought");
-		Assert.AreEqual(App.Data.Setting.StrongboxMinCoins, App.User.NumCoins);
+		Assert.AreEqual(coins + App.Data.Setting.StrongboxMinCoins, App.User.NumCoins);
 		Assert.AreEqual(0, App.User.NumStrongboxCoins);
 	}
 }
