@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.TestTools;
 
 /// <summary>The bot's run: the configured levels played by BoardBot one after another, back to the map each time, then the app quits.</summary>
-public class BotTests : Test.TestBase
+public class BotTests : JobTest
 {
 	[UnityTest]
 	public IEnumerator Bot_WinsEachConfiguredLevelThenQuits()

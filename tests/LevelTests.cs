@@ -8,7 +8,7 @@ using UnityEngine.TestTools;
 namespace Test
 {
 	/// <summary>The level jobs as a player does them: taps on the popups, swipes with the finger on the board.</summary>
-	public class LevelTests : TestBase
+	public class LevelTests : JobTest
 	{
 		static Vector2 ScreenOf(int x, int y)
 		{

@@ -12,7 +12,7 @@ using UnityEngine.TestTools;
 /// completing it from the quests desk spends its cheese, plays its end dialog phrase by phrase and
 /// gives its gift.
 /// </summary>
-public class QuestJobs : Test.TestBase
+public class QuestJobs : JobTest
 {
 	public override IEnumerator SetUp()
 	{

@@ -8,7 +8,7 @@ using UnityEngine.StandIn;
 using UnityEngine.TestTools;
 
 /// <summary>The tutorial: level 1's first step shows at turn 1, takes only the swipe it asks for, and ends when that swipe plays.</summary>
-public class TutorTests : Test.TestBase
+public class TutorTests : JobTest
 {
 	[UnityTest]
 	public IEnumerator Tutor_Level1StepTakesOnlyItsSwipe()
