@@ -10,14 +10,17 @@ public static class LevelScene
 {
 	/// <summary>
 	/// Animators: path under the UI root → its states, the first the entry state, each
-	/// `Name[:seconds][&gt;Next][@time=Method]`: its length, the state it moves on to when it ends,
-	/// and its clip's event (a method of the object's behaviours called at that normalized time).
-	/// A trigger that names no state stands for the state it leads to (`CoinState&gt;…`).
+	/// `Name[:seconds][&gt;Next][@time=Method][|Trigger&gt;State…]`: its length, the state it moves on
+	/// to when it ends, its clip's event (a method of the object's behaviours called at that
+	/// normalized time), and the triggers it takes, in order (where no state lists any, a trigger
+	/// leads to the state named like it: `CoinState&gt;…`). Triggers wait for a transition that takes
+	/// them: the booster's Fill, set again at each count change, waits for Idle.
 	/// </summary>
 	static readonly string[][] Animators =
 	{
 		new[] { "LevelPanel", "Idle", "Show:0.3", "Hide:0.3", "CoinState:0.02>LevelPanelToCoinState", "LevelPanelToCoinState" },
-		new[] { "LevelPanel/LevelPanelBooster", "Idle", "Fill:0.3>Idle", "Takeoff:0.4>TakeoffIdle", "TakeoffIdle", "Fly:0.5>Idle@0.2=RunRocket" },
+		new[] { "LevelPanel/LevelPanelBooster", "Idle|TakeOff>Takeoff|Fill>Fill", "Fill:0.3>Idle",
+			"Takeoff:0.4>TakeoffIdle|Fly>Fly|Idle>Idle|TakeOff>Takeoff", "TakeoffIdle|Fly>Fly|Idle>Idle", "Fly:0.5>Idle@0.2=RunRocket" },
 		new[] { "StripPanel", "Idle", "Show:0.5", "Hide:0.3" },
 		new[] { "LifePanel", "Idle" },
 		new[] { "ShufflePanel", "Idle", "Play:1.2" },
@@ -96,6 +99,8 @@ public static class LevelScene
 			{
 				animationClips = entry.Skip(1).Select(Clip).ToArray(),
 			};
+			if (entry.Any(x => x.Contains('|')))
+				animator.transitions = state => entry.Skip(1).FirstOrDefault(x => x.Split('|', ':', '>', '@')[0] == state)?.Split('|').Skip(1).ToArray();
 			if (entry.Any(x => x.Contains('>') || x.Contains('@')))
 				go.AddComponent<AnimatorGraph>().States = entry.Skip(1).ToArray();
 		}
@@ -109,7 +114,7 @@ public static class LevelScene
 
 	static AnimationClip Clip(string state)
 	{
-		var parts = state.Split('>', '@')[0].Split(':');
+		var parts = state.Split('>', '@', '|')[0].Split(':');
 		var clip = new AnimationClip { name = parts[0] };
 		if (parts.Length > 1)
 			clip.length = float.Parse(parts[1], CultureInfo.InvariantCulture);
@@ -118,7 +123,7 @@ public static class LevelScene
 
 	/// <summary>
 	/// The animator controller's transitions on a state's end and its clips' events, which the
-	/// Animator stand-in leaves out (States as in LevelScene.Animators).
+	/// Animator stand-in leaves out (States as in LevelScene.Animators; the Animator takes triggers).
 	/// </summary>
 	public class AnimatorGraph : MonoBehaviour
 	{
@@ -134,7 +139,7 @@ public static class LevelScene
 			float last = state == m_State && time >= m_Time ? m_Time : -1f;
 			m_State = state;
 			m_Time = time;
-			string spec = States.FirstOrDefault(x => x.Split('>', '@', ':')[0] == state);
+			string spec = States.Select(x => x.Split('|')[0]).FirstOrDefault(x => x.Split('>', '@', ':')[0] == state);
 			if (spec == null)
 				return;
 			int at = spec.IndexOf('@');

@@ -118,7 +118,8 @@ namespace Test
 		{
 			ClearUser();
 			App.User.Progress = 6;
-			App.User.GetItem("Booster_Hammer").Amount = 1;
+			// Two hammers: the one left re-fills the booster while the rocket flies.
+			App.User.GetItem("Booster_Hammer").Amount = 2;
 			var boosters = OpenLevelOptions.Booster.Booster_1 | OpenLevelOptions.Booster.Booster_2;
 			yield return OpenLevelFromPath("DraftLevels/bug_tests/basic", new OpenLevelOptions(0) { Boosters = boosters });
 			Assert.AreEqual(1, Count(BoardObjectType.Bomb), "booster 1 gives a bomb");
@@ -126,15 +127,13 @@ namespace Test
 			Assert.AreEqual(1, Count(BoardObjectType.Color), "booster 2 a colour bomb");
 
 			var chip = App.LevelManager.Board.GetCell(1, 1).Solid;
-			// The booster's own click (LevelPanel.OnBoosterClick first re-fills it, and the Animator
-			// stand-in enters a triggered state at once, where Unity waits for its next update).
-			App.UI.Get<LevelPanel>().LevelPanelBooster.OnClick();
+			yield return Tap("LevelPanel/OnBoosterClick");
 			Assert.IsTrue(App.UI.Get<LevelPanel>().LevelPanelBooster.IsReadyToFly, "hammer ready");
 			Device.Press(ScreenOf(1, 1));
 			yield return null;
 			Device.Release(ScreenOf(1, 1));
 			yield return new WaitForSeconds(3f);
-			Assert.AreEqual(0, App.User.GetItem("Booster_Hammer").Amount, "hammer used");
+			Assert.AreEqual(1, App.User.GetItem("Booster_Hammer").Amount, "hammer used");
 			Assert.IsTrue(chip == null || chip.Cell != App.LevelManager.Board.GetCell(1, 1), "the hammer broke the chip");
 			yield return ExitLevel();
 		}

@@ -1,5 +1,7 @@
 // Stand-in for UnityEngine.Animator: keeps its parameters and the last played or triggered state per
-// layer; the state's time advances each frame (and on Update), so waits on normalizedTime end.
+// layer; the state's time advances each frame (and on Update), so waits on normalizedTime end. A
+// trigger waits for the next update and a transition that takes it (the controller's, else any
+// state to the state named like it); a disabled animator starts afresh, as in Unity.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,10 +14,15 @@ namespace UnityEngine
 
 		public float speed = 1f;
 		public Avatar avatar = new Avatar();
+		/// <summary>Stand-in only: the controller's transitions on triggers, state → `Trigger&gt;State` in
+		/// order (set by a scene's builder; unset, any state goes to the state named like a trigger).</summary>
+		public Func<string, string[]> transitions;
 		[SerializeField] RuntimeAnimatorController m_Controller;
 		Animator m_Self;
 		Dictionary<string, object> m_Params;
 		Dictionary<int, Layer> m_Layers;
+		List<string> m_Triggers;
+		bool m_Off;
 
 		public RuntimeAnimatorController runtimeAnimatorController
 		{
@@ -30,7 +37,12 @@ namespace UnityEngine
 			m_Self = this;
 			m_Params = new Dictionary<string, object>();
 			m_Layers = new Dictionary<int, Layer>();
-			FrameHook.Add(this, () => { if (isActiveAndEnabled) Update(Time.deltaTime); });
+			m_Triggers = new List<string>();
+			FrameHook.Add(this, () =>
+			{
+				if (isActiveAndEnabled) { m_Off = false; Update(Time.deltaTime); }
+				else if (!m_Off) { m_Off = true; m_Layers.Clear(); m_Params.Clear(); m_Triggers.Clear(); }
+			});
 		}
 
 		Layer GetLayer(int layer)
@@ -70,24 +82,51 @@ namespace UnityEngine
 			Play(c != null ? c.name : GetLayer(Math.Max(layer, 0)).State, layer, float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime);
 		}
 
-		/// <summary>With no state machine here, a trigger enters the state named like it (a clip of the
-		/// controller whose name matches ignoring case, else the trigger's own name).</summary>
+		/// <summary>Set until a transition of layer 0 takes it at an update.</summary>
 		public void SetTrigger(string name)
 		{
 			Init();
 			m_Params[name] = true;
-			var c = runtimeAnimatorController.animationClips.FirstOrDefault(x => x != null && string.Equals(x.name, name, StringComparison.OrdinalIgnoreCase));
-			Play(c != null ? c.name : name, 0, 0f);
+			if (!m_Triggers.Contains(name)) m_Triggers.Add(name);
+		}
+
+		/// <summary>
+		/// One transition on a set trigger: the first of the current state's `transitions` whose trigger
+		/// is set; with none given, the oldest trigger to the clip named like it ignoring case (else to
+		/// the trigger's own name).
+		/// </summary>
+		void Transit()
+		{
+			if (m_Triggers.Count == 0) return;
+			string trigger = null, next = null;
+			var own = transitions;
+			if (own == null)
+			{
+				trigger = m_Triggers[0];
+				var c = runtimeAnimatorController.animationClips.FirstOrDefault(x => x != null && string.Equals(x.name, trigger, StringComparison.OrdinalIgnoreCase));
+				next = c != null ? c.name : trigger;
+			}
+			else
+				foreach (var t in own(GetLayer(0).State) ?? new string[0])
+				{
+					var p = t.Split('>');
+					if (m_Triggers.Contains(p[0])) { trigger = p[0]; next = p[1]; break; }
+				}
+			if (trigger == null) return;
+			m_Triggers.Remove(trigger);
+			m_Params.Remove(trigger);
+			Play(next, 0, 0f);
 		}
 
 		public void SetBool(string name, bool value) { Init(); m_Params[name] = value; }
 		public void SetInteger(string name, int value) { Init(); m_Params[name] = value; }
 		public void SetFloat(string name, float value) { Init(); m_Params[name] = value; }
 
-		/// <summary>Advances every layer's state time by deltaTime times speed.</summary>
+		/// <summary>Takes a set trigger, then advances every layer's state time by deltaTime times speed.</summary>
 		public void Update(float deltaTime)
 		{
 			Init();
+			Transit();
 			foreach (var l in m_Layers.Values) l.Time += deltaTime * speed;
 		}
 
