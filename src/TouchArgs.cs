@@ -4,7 +4,7 @@ using System.Collections.Generic;
 /// One touch of a cell: self is the touched cell, source the cell it comes from, splash the cells
 /// already hit by the same blow (each is hit once), cover whether it spreads cover.
 /// </summary>
-public class TouchArgs
+public struct TouchArgs
 {
 	public enum SourceType
 	{
