@@ -1,10 +1,10 @@
+// The piece prefabs that scene "Main" gives the Board (Board.Prefabs), one per piece type the levels use; art is blank.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Modules.Board.Scripts;
 
-// The piece prefabs that scene "Main" gives the Board (Board.Prefabs), one per piece type the levels use; art is blank.
 public static class BoardPrefabs
 {
 	static T Piece<T>(GameObject holder, BoardObjectType type, bool solid, Action<T> set = null) where T : BoardObject
