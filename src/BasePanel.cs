@@ -43,27 +43,6 @@ public class BasePanel : UIBase.UIPanel
 		Require(this, 0);
 	}
 
-	public RectTransform rectTransform
-	{
-		get { return GetComponent<RectTransform>(); }
-	}
-
-	public Animator animator
-	{
-		get { return GetComponent<Animator>(); }
-	}
-
-	private CanvasGroup canvasGroup
-	{
-		get { return GetComponent<CanvasGroup>(); }
-	}
-
-	public bool interactable
-	{
-		get { return canvasGroup.interactable; }
-		set { canvasGroup.interactable = value; }
-	}
-
 	public float alpha
 	{
 		get { return canvasGroup.alpha; }

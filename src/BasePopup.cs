@@ -15,27 +15,6 @@ public class BasePopup : UIBase.UIPopup
 
 	private readonly List<KeyValuePair<Transform, int>> m_Upwarded = new List<KeyValuePair<Transform, int>>();
 
-	public Animator animator
-	{
-		get { return GetComponent<Animator>(); }
-	}
-
-	public CanvasGroup canvasGroup
-	{
-		get { return GetComponent<CanvasGroup>(); }
-	}
-
-	public RectTransform rectTransform
-	{
-		get { return GetComponent<RectTransform>(); }
-	}
-
-	public bool interactable
-	{
-		get { return canvasGroup.interactable; }
-		set { canvasGroup.interactable = value; }
-	}
-
 	protected override IEnumerator Show()
 	{
 		return PlayAndWaitForComplete("Show");

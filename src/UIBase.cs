@@ -154,6 +154,27 @@ public class UIBase : MonoBehaviour
 	/// </summary>
 	public abstract class UIElement : MonoBehaviour
 	{
+		public RectTransform rectTransform
+		{
+			get { return GetComponent<RectTransform>(); }
+		}
+
+		public Animator animator
+		{
+			get { return GetComponent<Animator>(); }
+		}
+
+		public CanvasGroup canvasGroup
+		{
+			get { return GetComponent<CanvasGroup>(); }
+		}
+
+		public bool interactable
+		{
+			get { return canvasGroup.interactable; }
+			set { canvasGroup.interactable = value; }
+		}
+
 		private bool m_Target;
 		private bool m_Reached;
 		private bool m_Transit;

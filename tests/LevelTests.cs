@@ -37,14 +37,6 @@ namespace Test
 			yield return new WaitForSeconds(0.1f);
 		}
 
-		static IEnumerator Until(System.Func<bool> done, string what, float seconds = 10f)
-		{
-			float end = Time.time + seconds;
-			while (!done() && Time.time < end)
-				yield return null;
-			Assert.IsTrue(done(), what);
-		}
-
 		static int Count(BoardObjectType type)
 		{
 			return App.LevelManager.Board.Objects.Count(o => o != null && o.Type == type);

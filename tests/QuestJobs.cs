@@ -92,15 +92,6 @@ public class QuestJobs : JobTest
 		Device.Tap(target);
 	}
 
-	static IEnumerator Until(Func<bool> done, string what, float seconds = 15f)
-	{
-		for (float end = Time.time + seconds; !done(); )
-		{
-			Assert.Less(Time.time, end, "timed out waiting: " + what);
-			yield return null;
-		}
-	}
-
 	/// <summary>A player's taps on the screen's middle, one each quarter second, until done.</summary>
 	static IEnumerator ClickUntil(Func<bool> done, string what)
 	{
