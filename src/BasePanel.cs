@@ -77,19 +77,6 @@ public class BasePanel : UIBase.UIPanel
 		}
 	}
 
-	/// <summary>
-	/// Plays the state from its start and waits for the length the animator reports right after.
-	/// </summary>
-	public IEnumerator PlayAndWaitForComplete(string state)
-	{
-		Animator current = animator;
-		if (current == null || !current.enabled)
-		{
-			yield break;
-		}
-		current.Play(state, 0, 0f);
-		yield return new WaitForSeconds(current.GetCurrentAnimatorStateInfo(0).length);
-	}
 
 	/// <summary>
 	/// Moves the panel to x, the place its show and hide animations run at.

@@ -30,19 +30,6 @@ public class BasePopup : UIBase.UIPopup
 		Close();
 	}
 
-	/// <summary>
-	/// Plays the state from its start and waits for the length the animator reports right after.
-	/// </summary>
-	public IEnumerator PlayAndWaitForComplete(string state)
-	{
-		Animator current = animator;
-		if (current == null || !current.enabled)
-		{
-			yield break;
-		}
-		current.Play(state, 0, 0f);
-		yield return new WaitForSeconds(current.GetCurrentAnimatorStateInfo(0).length);
-	}
 
 	/// <summary>
 	/// Waits for the store under the lock panel; if it could not start, the popup closes, which

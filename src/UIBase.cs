@@ -175,6 +175,20 @@ public class UIBase : MonoBehaviour
 			set { canvasGroup.interactable = value; }
 		}
 
+		/// <summary>
+		/// Plays the state from its start and waits for the length the animator reports right after.
+		/// </summary>
+		public IEnumerator PlayAndWaitForComplete(string state)
+		{
+			Animator current = animator;
+			if (current == null || !current.enabled)
+			{
+				yield break;
+			}
+			current.Play(state, 0, 0f);
+			yield return new WaitForSeconds(current.GetCurrentAnimatorStateInfo(0).length);
+		}
+
 		private bool m_Target;
 		private bool m_Reached;
 		private bool m_Transit;
