@@ -37,6 +37,34 @@ public class SocialJobs : JobTest
 		yield return Until(() => App.User.GetItem("Booster_Hammer").Amount == hammers + 2, "gift granted");
 	}
 
+	/// <summary>Nothing in the game opens these two: opened as its code would, they work from their own buttons.</summary>
+	[UnityTest]
+	public IEnumerator RateAndAcceptGift_WorkFromTheirButtons()
+	{
+		yield return OnTheMap();
+		PlayerPrefs.DeleteKey("IsGameRated");
+		string store = null;
+		Application.LogCallback onLog = (message, stack, type) => { if (message.StartsWith("Application.OpenURL")) store = message; };
+		Application.logMessageReceived += onLog;
+		var rate = App.UI.OpenPopup<RateGamePopup>();
+		yield return Shown<RateGamePopup>();
+		Tap<RateGamePopup>("Stars/Toggle3");
+		CollectionAssert.AreEqual(new[] { true, true, true, true, false }, rate.GetComponentsInChildren<UnityEngine.UI.Toggle>().Select(x => x.isOn));
+		Tap<RateGamePopup>("Rate");
+		Application.logMessageReceived -= onLog;
+		yield return Until(() => !rate.IsShow, "rate popup closed");
+		Assert.AreEqual("true", PlayerPrefs.GetString("IsGameRated"));
+		Assert.IsNotNull(store, "four stars open the store");
+
+		int hammers = App.User.GetItem("Booster_Hammer").Amount;
+		App.UI.OpenPopup<AcceptGiftPopup>().SetItem(new Quantity("Booster_Hammer", 2));
+		yield return Shown<AcceptGiftPopup>();
+		Tap<AcceptGiftPopup>("Claim");
+		yield return Shown<GiftPopup>();
+		Tap<GiftPopup>("OnExitButtonClick");
+		yield return Until(() => App.User.GetItem("Booster_Hammer").Amount == hammers + 2, "gift claimed");
+	}
+
 	[UnityTest]
 	public IEnumerator Caterpillar_StartsOnTheMapAndRewardsWins()
 	{
