@@ -1,7 +1,9 @@
 // The device stand-in's command lines (tap, press, move, release, key, wait, screen, quit; sfb PATH
-// queues the file dialog's next answer, none when empty) and
+// queues the file dialog's next answer, none when empty; push JSON opens a push notification with
+// that additional data) and
 // the `screen` printout of what a person would see.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Globalization;
@@ -38,6 +40,10 @@ public static class Commands
 				Engine.Run(Mathf.Max(1, Mathf.RoundToInt(float.Parse(arg, CultureInfo.InvariantCulture) * 60f)));
 				return true;
 			case "screen": Screen(output); return true;
+			case "push":
+				var data = UnityEngine.Purchasing.MiniJson.JsonDecode(arg) as Dictionary<string, object>;
+				OneSignal.Open(new OSNotificationOpenedResult { notification = new OSNotification { payload = new OSNotificationPayload { additionalData = data } } });
+				break;
 			case "sfb": SFB.StandaloneFileBrowser.NextPaths.Enqueue(arg.Length == 0 ? new string[0] : new[] { arg }); return true;
 			default: output.WriteLine("unknown command " + words[0]); return true;
 		}

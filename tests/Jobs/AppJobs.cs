@@ -57,6 +57,20 @@ public class AppJobs : JobTest
 	}
 
 	[UnityTest]
+	public IEnumerator SettingsHelp_MarksAnUnreadReplyAndLocksUntilTheHelpScreenShows()
+	{
+		yield return OnTheMap();
+		HelpDesk.HelpCenter.AddReply("Fixed in the next update");
+		Tap<SettingsPanel>();
+		yield return Shown<SettingsPopup>();
+		Assert.IsTrue(App.UI.Get<SettingsPopup>().transform.Find("General/m_SupportNotificationImage").GetComponent<UnityEngine.UI.Image>().enabled, "the Help mark");
+		Tap<SettingsPopup>("General/OnHelpButtonClick");
+		yield return Shown<LockPanel>();
+		yield return Until(() => !App.UI.Get<LockPanel>().IsShow, "LockPanel closed");
+		Assert.IsFalse(App.ZendeskManager.HasNotification, "the reply is read once the help screen shows");
+	}
+
+	[UnityTest]
 	public IEnumerator Console_CoinRowChangesCoins()
 	{
 		yield return OnTheMap();

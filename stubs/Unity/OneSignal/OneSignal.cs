@@ -1,5 +1,6 @@
 // Stand-in for the OneSignal push SDK: initialisation is only logged; no notification ever
-// arrives by itself: a test's own call (Open) delivers an opened one to the kept handler.
+// arrives by itself: a test's own call or the Player's push command (Open) delivers an opened one
+// to the kept handler.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -12,7 +13,7 @@ public class OneSignal
 	public static OSInFocusDisplayOption inFocusDisplayType = OSInFocusDisplayOption.InAppAlert;
 	static NotificationOpened s_Opened;
 
-	/// <summary>For tests only: the user opens a notification with this result.</summary>
+	/// <summary>For tests and the Player's push command: the user opens a notification with this result.</summary>
 	public static void Open(OSNotificationOpenedResult result) { s_Opened?.Invoke(result); }
 
 	public class UnityBuilder
