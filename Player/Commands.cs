@@ -65,7 +65,7 @@ public static class Commands
 		return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
 	}
 
-	/// <summary>Prints each shown panel and popup with its visible texts and buttons, and each active sprite.</summary>
+	/// <summary>Prints each shown panel and popup with its visible texts and buttons, each active sprite and each drawn IMGUI control.</summary>
 	public static void Screen(System.IO.TextWriter output)
 	{
 		output.WriteLine("== screen at {0:0.00} s", Time.time);
@@ -83,5 +83,7 @@ public static class Commands
 			Vector3 p = camera != null ? camera.WorldToScreenPoint(sprite.transform.position) : sprite.transform.position;
 			output.WriteLine("sprite {0} ({1}) at {2:0} {3:0}", sprite.name, sprite.sprite.name, p.x, p.y);
 		}
+		foreach (var control in GUI.Drawn)
+			output.WriteLine("gui {0}", control.ToString().Replace("\n", " "));
 	}
 }

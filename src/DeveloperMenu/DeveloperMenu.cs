@@ -27,6 +27,8 @@ namespace DeveloperMenu
 
 		View m_View;
 		bool m_IsOpen;
+		int m_Taps;
+		float m_TapTime;
 
 		public void Open()
 		{
@@ -40,6 +42,25 @@ namespace DeveloperMenu
 		{
 			m_IsOpen = false;
 			OnClose?.Invoke();
+		}
+
+		/// <summary>
+		/// Only in a debug build: three taps within 200 pixels of the top-right corner, each within
+		/// 0.3 seconds of the last, open or close the menu.
+		/// </summary>
+		void Update()
+		{
+			if (!Debug.isDebugBuild || !Input.GetMouseButtonDown(0) || Vector2.Distance(Input.mousePosition, new Vector2(Screen.width, Screen.height)) >= 200f)
+				return;
+			m_Taps = Time.unscaledTime - m_TapTime < 0.3f ? m_Taps + 1 : 1;
+			m_TapTime = Time.unscaledTime;
+			if (m_Taps < 3)
+				return;
+			m_Taps = 0;
+			if (m_IsOpen)
+				Close();
+			else
+				Open();
 		}
 
 		void OnGUI()

@@ -1,6 +1,8 @@
 // Stand-in for the game's server (ServerManager, Loader, SaveTask, MailboxManager, FacebookConnectTask,
-// PurchaseManager, the stats collector and BundleManager talk to it): an HttpListener on 127.0.0.1
-// that keeps users, their saved state, their mail, payments and posted stats in memory while it runs.
+// PurchaseManager, the stats collector and BundleManager talk to it), and for the messenger that
+// Telegram sends files to the testers through (POST /telegram, GET /telegram lists what came): an
+// HttpListener on 127.0.0.1 that keeps users, their saved state, their mail, payments, posted stats
+// and sent files in memory while it runs.
 // Wire format (Loader): variables in the query string (id, token, fb_token, ...); POST data of one
 // string is the raw body (JSON), of key/value pairs a form; answers are JSON with "ok", and on failure
 // "code" (ServerManager.ResponseErrorCode, or PurchaseManager's 2 bad receipt / 3 duplicate).
@@ -43,6 +45,7 @@ static class Program
 	static readonly List<Mail> mails = new List<Mail>();
 	static readonly HashSet<string> transactions = new HashSet<string>();
 	static readonly JsonArray stats = new JsonArray();
+	static readonly JsonArray files = new JsonArray();
 	static string root, dbPath;
 	static int lastId, lastMail;
 
@@ -93,6 +96,13 @@ static class Program
 
 		if (path == "" || path == "api") { Send(ctx, 200, new JsonObject { ["url"] = root }); return; }
 		if (path == "stats" && req.HttpMethod == "GET") { Send(ctx, 200, stats); return; }
+		if (path == "telegram" && req.HttpMethod == "GET") { Send(ctx, 200, files); return; }
+		if (path == "telegram")
+		{
+			files.Add(new JsonObject { ["caption"] = vars["caption"], ["file_name"] = vars["file_name"], ["content"] = body });
+			Send(ctx, 200, Ok());
+			return;
+		}
 		if (path.StartsWith("static/"))
 		{
 			var name = path.Substring(path.LastIndexOf('/') + 1);

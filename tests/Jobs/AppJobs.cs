@@ -68,14 +68,7 @@ public class AppJobs : JobTest
 		try
 		{
 			yield return null;
-			for (int i = 0; i < 3; i++)
-			{
-				Device.Press(new Vector2(20, Screen.height - 20));
-				yield return null;
-				Device.Release(new Vector2(20, Screen.height - 20));
-				yield return null;
-			}
-			yield return null;
+			yield return TapConsoleCorner();
 			var drawn = GUI.Drawn.ToList();
 			int row = drawn.FindIndex(c => c.text != null && c.text.StartsWith("Coin\n"));
 			Assert.GreaterOrEqual(row, 0, "no Coin row in the console: " + string.Join(", ", drawn));
@@ -93,6 +86,40 @@ public class AppJobs : JobTest
 			release.enabled = true;
 			Debug.isDebugBuild = false;
 		}
+	}
+
+	[UnityTest]
+	public IEnumerator ConsoleSend_DeliversTheReport()
+	{
+		yield return OnTheMap();
+		yield return Authorize();
+		string line = "console report " + System.Guid.NewGuid();
+		Debug.Log(line);
+		yield return TapConsoleCorner();
+		var send = GUI.Drawn.FirstOrDefault(c => c.kind == "button" && c.text == "Send").rect;
+		Device.Press(new Vector2(send.center.x, Screen.height - send.center.y));
+		yield return null;
+		yield return null;
+		Device.Release(new Vector2(send.center.x, Screen.height - send.center.y));
+		yield return TapConsoleCorner();
+		System.Text.Json.Nodes.JsonNode file = null;
+		yield return Until(() => (file = System.Text.Json.Nodes.JsonNode.Parse(Server("telegram")).AsArray().LastOrDefault()) != null, "a file at the server stand-in");
+		Assert.AreEqual("log.txt", (string)file["file_name"]);
+		Assert.AreEqual(App.Config.DeviceInfo, (string)file["caption"]);
+		StringAssert.Contains("L: " + line + "\n", (string)file["content"]);
+	}
+
+	/// <summary>The console's hidden gesture: three taps at the top-left corner.</summary>
+	static IEnumerator TapConsoleCorner()
+	{
+		for (int i = 0; i < 3; i++)
+		{
+			Device.Press(new Vector2(20, Screen.height - 20));
+			yield return null;
+			Device.Release(new Vector2(20, Screen.height - 20));
+			yield return null;
+		}
+		yield return null;
 	}
 
 	[UnityTest]

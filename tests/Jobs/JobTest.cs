@@ -95,6 +95,8 @@ public abstract class JobTest : Test.TestBase
 			Thread.Sleep(300);
 		}
 		App.Config.AuthQuery = s_Server;
+		// Telegram follows AuthQuery to the server stand-in, as the Player's scene points it.
+		typeof(Telegram).GetField("url", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(App.Telegram, s_Server + "telegram");
 		if (!App.ServerManager.Authorized)
 			yield return App.ServerManager.Auth();
 		Assert.IsTrue(App.ServerManager.Authorized, "not authorized by the server stand-in");
