@@ -27,6 +27,7 @@ public class PreloaderPanel : BasePanel
 	private void ShowButton()
 	{
 		m_Button.gameObject.SetActive(true);
+		App.OnStartingMenuLoaded.Invoke();
 		if (OnButtonShow != null)
 		{
 			OnButtonShow();

@@ -16,6 +16,7 @@ public class PurchaseTask : AppTask {
 		} else if ( this.Product.IsRealPurchase ) {
 			// A real-money purchase goes through the store. A coin purchase is handled in the else
 			// branch below.
+			App.OnPurchaseBegin.Invoke( this.Product );
 			var purchase = App.PurchaseManager.Purchase( this.Product )
 					.Then<Product>( p => {
 						// Marks only the first matching offer that the user actually holds.

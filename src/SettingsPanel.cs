@@ -23,6 +23,8 @@ public class SettingsPanel : BasePanel {
     get { return m_IsMaximazed; }
     set {
       m_IsMaximazed = value;
+      if (m_IsMaximazed)
+        App.OnSettingsOpened.Invoke();
       // Every assignment fires an animator trigger, even when the value has not changed.
       Animator.SetTrigger(!m_IsMaximazed ? "Minimaze" : "Maximaze");
       UpdateButtonsView();

@@ -21,6 +21,7 @@ public class SettingsPopup : BasePopup
     protected override IEnumerator Show()
     {
         App.Audio.Play(Sound.clickfx, 0.07f);
+        App.OnSettingsOpened.Invoke();
 
         // Resets to the General section each time, so the last section viewed is never restored.
         this.TogglebleController.SetCurrentTogglable("General");

@@ -191,6 +191,17 @@ public class ServerTests : Test.TestBase
 		yield return Until(() => ((JsonArray)Http("stats")).Skip(before).Any(x => x["data"]["events"] is JsonArray events
 			&& events.Any(e => (string)e["eventName"] == "level_start")), "the level's start on the server", 30);
 	}
+
+	[UnityTest]
+	public IEnumerator Tracking_SettingsOpenedOnTheMapIsPosted()
+	{
+		yield return Authorize();
+		int before = ((JsonArray)Http("stats")).Count;
+		yield return ClosePopups();
+		yield return Tap("SettingsPanel");
+		yield return Until(() => ((JsonArray)Http("stats")).Skip(before).Any(x => x["data"]["events"] is JsonArray events
+			&& events.Any(e => (string)e["eventName"] == "settings_start" && (string)e["location"] == "map_settings")), "settings_start on the server", 30);
+	}
 }
 
 /// <summary>The Player's start-up against the server stand-in: a process of its own, as a device starts the game.</summary>
