@@ -341,8 +341,9 @@ public class BotManager : MonoBehaviour
 
 	private void OnPopupOpened(BasePopup popup)
 	{
-		// Lose and exit popups get an explicit exit result so the level ends and the map reopens;
-		// others are just closed.
+		// Lose and exit popups get an explicit exit result so the level ends; the start popup a lost
+		// level opens for a replay is left by its exit button, so the map reopens; others are just
+		// closed.
 		App.Log(this, "automatically closing popup {0}", popup.GetType().ToString());
 		if (popup is LosePopup)
 		{
@@ -353,6 +354,10 @@ public class BotManager : MonoBehaviour
 		{
 			((ExitPopup)popup).Result = true;
 			((ExitPopup)popup).Close();
+		}
+		else if (popup is StartPopup)
+		{
+			popup.OnExitButtonClick();
 		}
 		else
 		{

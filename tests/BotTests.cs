@@ -6,18 +6,19 @@ using NUnit.Framework;
 using UnityEngine;
 using UnityEngine.TestTools;
 
-/// <summary>The bot's run: the configured levels played by BoardBot one after another, back to the map each time, then the app quits.</summary>
+/// <summary>The bot's run: the configured levels played by BoardBot one after another, back to the map each time (a lost one too), then the app quits.</summary>
 public class BotTests : JobTest
 {
 	[UnityTest]
 	public IEnumerator Bot_WinsEachConfiguredLevelThenQuits()
 	{
-		// One level by name from the game's data, one from a file, as a config file would list them.
+		// One level by name from the game's data, one from a file, as a config file would list them; a one-turn level between them is lost.
 		string file = Path.Combine(Scenes.Root, "tests", "Resources", "DraftLevels", "bug_tests", "basic.json");
+		string lost = Path.Combine(Scenes.Root, "tests", "Resources", "DraftLevels", "level_tests", "one_turn.json");
 		var before = App.Config.BotManagerConfig;
 		App.Config.BotManagerConfig = JsonUtility.FromJson<BotManager.Config>(
 			"{\"botConfig\":{\"runBot\":true,\"waitChanges\":true},\"timeMultiplier\":4,\"levels\":[{\"name\":\"001a\",\"seeds\":[1]},{\"name\":\""
-			+ file.Replace("\\", "\\\\") + "\"}]}");
+			+ lost.Replace("\\", "\\\\") + "\"},{\"name\":\"" + file.Replace("\\", "\\\\") + "\"}]}");
 		var closed = new List<LevelManager.CloseMode>();
 		bool quit = false;
 		Action onClose = () => closed.Add(App.LevelManager.Mode), onQuit = () => quit = true;
@@ -29,7 +30,7 @@ public class BotTests : JobTest
 			App.BotManager.Initialize();
 			App.BotManager.StartRun();
 			yield return new WaitUntil(() => quit);
-			CollectionAssert.AreEqual(new[] { LevelManager.CloseMode.Win, LevelManager.CloseMode.Win }, closed);
+			CollectionAssert.AreEqual(new[] { LevelManager.CloseMode.Win, LevelManager.CloseMode.Lose, LevelManager.CloseMode.Win }, closed);
 			Assert.IsTrue(App.MapManager.IsActive, "the bot's last level did not go back to the map");
 		}
 		finally
