@@ -85,10 +85,22 @@ public class SocialJobs : JobTest
 		App.ServerManager.Session.Timestamp -= shift;
 		Assert.IsTrue(started && App.CaterpillerManager.IsActive, "the event did not start");
 
+		// The first step is one level won after the start: a level won by its swipes.
 		var step = config.Steps[0];
-		App.User.Progress = App.User.ProgressOnWormStart + step.Level;
 		int before = App.User.GetItem(step.Reward[0].ID).Amount;
-		App.OnLevelWin.Invoke();
+		yield return OpenLevelFromPath("DraftLevels/bug_tests/basic", new OpenLevelOptions(0) { DisableSuperGame = true });
+		yield return Test.Board.BoardUtility.DoSwipeAndWait(4, 3, Vector2.down);
+		yield return Test.Board.BoardUtility.DoSwipeAndWait(6, 2, Vector2.left);
+		yield return Test.Board.BoardUtility.DoSwipeAndWait(3, 4, Vector2.left);
+		yield return Test.Board.BoardUtility.DoSwipeAndWait(4, 4, Vector2.up);
+		yield return Shown<WinPopup>();
+		yield return new WaitForSeconds(2f);
+		Tap<WinPopup>("OnExitButtonClick");
+		// The worm eats the level and hands its step's reward.
+		yield return Shown<GiftPopup>();
+		Tap<GiftPopup>("OnExitButtonClick");
+		yield return new WaitForMapOpened();
+		Assert.AreEqual(App.User.ProgressOnWormStart + step.Level, App.User.Progress);
 		Assert.AreEqual(before + step.Reward[0].Amount, App.User.GetItem(step.Reward[0].ID).Amount);
 	}
 
