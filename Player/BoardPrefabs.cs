@@ -50,6 +50,15 @@ public static class BoardPrefabs
 			Piece<BoardMissile>(holder, BoardObjectType.Missile, true, o => { o.IsActivable = true; o.Bullet = bullet; }),
 			Piece<BoardGrowableSand>(holder, BoardObjectType.Sand, false, o => o.IsBreakFall = true),
 			Piece<BoardObstacleBox>(holder, BoardObjectType.Box, true, o => { o.IsBreakFall = true; o.TouchByMatch = true; o.IsBreakMissile = true; }),
+			Piece<BoardFence>(holder, BoardObjectType.Fence, false, o => Set(o, "sprites", Enumerable.Range(0, 4).Select(i => Resources.Load<Sprite>("Fence" + i)).ToArray())),
+			Piece<BoardPortal>(holder, BoardObjectType.Portal, false),
+			Piece<BoardPot>(holder, BoardObjectType.Pot, true, o => { o.IsBreakFall = true; o.TouchByMatch = true; }),
+			Piece<BoardPotBank>(holder, BoardObjectType.PotBank, true, o => { o.IsBreakFall = true; Set(o, "sprites", Enumerable.Range(0, 4).Select(i => Resources.Load<Sprite>("PotBank" + i)).ToArray()); }),
+			Piece<BoardRocketAim>(holder, BoardObjectType.RocketAim, false),
+			Piece<BoardRune>(holder, BoardObjectType.Rune, true),
+			Piece<BoardRuneCatcher>(holder, BoardObjectType.RuneCatcher, false),
+			Piece<BoardObject>(holder, BoardObjectType.Tile, false),
+			Piece<BoardObject>(holder, BoardObjectType.Highlight, false),
 		};
 	}
 }

@@ -10,14 +10,14 @@ namespace Test
 	/// <summary>The level jobs as a player does them: taps on the popups, swipes with the finger on the board.</summary>
 	public class LevelTests : JobTest
 	{
-		static Vector2 ScreenOf(int x, int y)
+		internal static Vector2 ScreenOf(int x, int y)
 		{
 			var floor = App.LevelManager.Board.GetCell(x, y).First(o => o.Type == BoardObjectType.Floor);
 			return Camera.main.WorldToScreenPoint(floor.transform.position);
 		}
 
 		/// <summary>A finger swipe from a cell to its neighbour, then the board's calm.</summary>
-		static IEnumerator Swipe(int x, int y, int dx, int dy)
+		internal static IEnumerator Swipe(int x, int y, int dx, int dy)
 		{
 			Vector2 from = ScreenOf(x, y), to = ScreenOf(x + dx, y + dy);
 			Device.Press(from);
@@ -37,7 +37,7 @@ namespace Test
 			yield return new WaitForSeconds(0.1f);
 		}
 
-		static int Count(BoardObjectType type)
+		internal static int Count(BoardObjectType type)
 		{
 			return App.LevelManager.Board.Objects.Count(o => o != null && o.Type == type);
 		}
