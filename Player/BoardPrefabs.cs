@@ -50,6 +50,13 @@ public static class BoardPrefabs
 			Piece<BoardMissile>(holder, BoardObjectType.Missile, true, o => { o.IsActivable = true; o.Bullet = bullet; }),
 			Piece<BoardGrowableSand>(holder, BoardObjectType.Sand, false, o => o.IsBreakFall = true),
 			Piece<BoardObstacleBox>(holder, BoardObjectType.Box, true, o => { o.IsBreakFall = true; o.TouchByMatch = true; o.IsBreakMissile = true; }),
+			Piece<BoardGrowableIce>(holder, BoardObjectType.Ice, false, o => o.numOfNewborns = 1),
+			Piece<BoardCover>(holder, BoardObjectType.Cover, false),
+			Piece<BoardObstacleCloud>(holder, BoardObjectType.Cloud, false, o => { o.IsBreakFall = true; o.IsBreakMatch = true; o.IsBreakTouch = true; o.TouchByMatch = true; }),
+			Piece<BoardObstacleChain>(holder, BoardObjectType.Chain, false, o => { o.IsBreakFall = true; o.IsBreakTouch = true; }),
+			Piece<BoardObstacleShield>(holder, BoardObjectType.Shield, true, o => { o.IsBreakFall = true; o.TouchByMatch = true; o.IsBreakMissile = true; }),
+			Piece<BoardObstacleApples>(holder, BoardObjectType.Apples, true, o => { o.IsBreakFall = true; o.TouchByMatch = true; o.IsBreakMissile = true; Set(o, "sprites", Enumerable.Range(0, 10).Select(i => Resources.Load<Sprite>("Apples" + i)).ToList()); }),
+			Piece<BoardBerry>(holder, BoardObjectType.Berry, true),
 		};
 	}
 }
