@@ -71,7 +71,7 @@ public static class Commands
 		return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
 	}
 
-	/// <summary>Prints each shown panel and popup with its visible texts and buttons, each active sprite and each drawn IMGUI control.</summary>
+	/// <summary>Prints each shown panel and popup with its visible texts and buttons (a toggle's chosen one marked), each active sprite and each drawn IMGUI control.</summary>
 	public static void Screen(System.IO.TextWriter output)
 	{
 		output.WriteLine("== screen at {0:0.00} s", Time.time);
@@ -81,7 +81,7 @@ public static class Commands
 			foreach (var text in element.GetComponentsInChildren<TMP_Text>().Where(t => !string.IsNullOrEmpty(t.text)))
 				output.WriteLine("  text {0}: {1}", text.name, text.text.Replace("\n", " "));
 			foreach (var button in element.GetComponentsInChildren<Button>().Where(b => b.interactable))
-				output.WriteLine("  button {0}", PathOf(button.transform));
+				output.WriteLine("  button {0}{1}", PathOf(button.transform), button.GetComponent<Toggleble>() is Toggleble toggle && toggle.IsActive ? " (chosen)" : "");
 		}
 		var camera = Camera.main;
 		foreach (var sprite in UnityEngine.Object.FindObjectsOfType<SpriteRenderer>().Where(s => s.enabled && s.sprite != null))
