@@ -68,6 +68,8 @@ public static class LevelScene
 		panel.LevelPanelBooster = At(ui.transform, "LevelPanel/LevelPanelBooster").gameObject.AddComponent<LevelPanelBooster>();
 		Scenes.SetField(panel.LevelPanelBooster, "m_RocketBoosterPrefab", Scenes.Prefab(prefabs, "BoosterRocket", typeof(RectTransform), typeof(Animator), typeof(LevelPaneBoosterRocket)));
 		Engine.FillPlaceholders(ui);
+		// The coin counter holds its starting number, which a pot's coin adds to.
+		panel.CoinText.text = "0";
 		foreach (var (path, components) in Parts)
 		{
 			var go = At(ui.transform, path).gameObject;

@@ -434,7 +434,7 @@ public class Board : MonoBehaviour
 			OnMatch(match);
 		var splash = new HashSet<Cell>(match);
 		foreach (var cell in match.ToList())
-			cell.Touch(TouchType.Match, match.Source, match, splash);
+			cell.Touch(TouchType.Match, match.Source, match, splash, match.HasCover);
 	}
 
 	/// <summary>

@@ -96,8 +96,9 @@ public class SocialJobs : JobTest
 		yield return Shown<WinPopup>();
 		yield return new WaitForSeconds(2f);
 		Tap<WinPopup>("OnExitButtonClick");
-		// The worm eats the level and hands its step's reward.
+		// The worm eats the level, one lump of as many as the event's levels, and hands its step's reward.
 		yield return Shown<GiftPopup>();
+		Assert.AreEqual($"{step.Level}/{config.Progress}", App.UI.Get<WinPopup>().GetComponentInChildren<Caterpillar>(true).Counter.text);
 		Tap<GiftPopup>("OnExitButtonClick");
 		yield return new WaitForMapOpened();
 		Assert.AreEqual(App.User.ProgressOnWormStart + step.Level, App.User.Progress);

@@ -82,7 +82,8 @@ public class BoardPieceRules : JobTest
 	[UnityTest]
 	public IEnumerator Cover_SpreadsOverAMatchMadeOnIt()
 	{
-		yield return Open(PieceRows, (BoardObjectType.Cover, -1), Put(2, 1, BoardObjectType.Cover));
+		// The cover lies on a cell of the match other than the swiped chip's.
+		yield return Open(PieceRows, (BoardObjectType.Cover, -1), Put(0, 1, BoardObjectType.Cover));
 		yield return Swipe(2, 2, 0, -1);
 		Assert.IsTrue(Enumerable.Range(0, 3).All(x => PieceAt(x, 1, BoardObjectType.Cover)), "the match's cells are not all covered");
 		Assert.AreEqual(22, TargetAmount(BoardObjectType.Cover), "25 floors, 3 covered");
@@ -226,6 +227,20 @@ public class BoardPieceRules : JobTest
 		yield return Until(() => bank.NumCoins == 1, "the coin in the bank");
 		Assert.AreEqual(0, Count(BoardObjectType.Pot), "the match beside the pots broke them");
 		Assert.AreEqual(1, TargetAmount(BoardObjectType.Pot), "the pot at 0 alone counts");
+		yield return ExitLevel();
+	}
+
+	[UnityTest]
+	public IEnumerator Pot_WithNoBankPaysItsCoinToTheLevelPanel_AndTheLevelEnds()
+	{
+		yield return Open(".234../2304../342042/4..320/110142", (BoardObjectType.Pot, 2),
+			Put(1, 1, BoardObjectType.Pot, 0), Put(2, 1, BoardObjectType.Pot, 1));
+		App.LevelManager.Turns = 1;
+		var coins = App.UI.Get<LevelPanel>().CoinText;
+		var before = coins.text;
+		yield return Swipe(2, 0, 1, 0);
+		yield return Until(() => App.UI.Get<LosePopup>().IsShow, "the lose popup after the last turn");
+		Assert.AreEqual((int.Parse(before) + 1).ToString(), coins.text, "the pot's coin on the panel's counter");
 		yield return ExitLevel();
 	}
 
