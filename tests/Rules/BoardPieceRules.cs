@@ -16,6 +16,8 @@ public class BoardPieceRules : JobTest
 	const string PieceRows = "vvvvv/01234/23402/40123/11340/34012";
 	// Swapping 2x2 up would line up three 1s in row 3.
 	const string FenceRows = "01234/21013/34120/40302/12431";
+	// Swiping (2,0) right matches the row beside the pots at (1,1) and (2,1).
+	const string PotRows = ".234../2304../342042/4..320/110142";
 
 	/// <summary>Opens a level of rows given top down ('/' between them): a digit a chip of that colour, '.' an empty floor,
 	/// ' ' no floor, 'v' a generator; the pieces put on it; its targets: the one given (amount -1: counted on the board), if
@@ -220,7 +222,7 @@ public class BoardPieceRules : JobTest
 	[UnityTest]
 	public IEnumerator Pot_AtZeroCountsForTheTargetElseGivesTheBankACoin()
 	{
-		yield return Open(".234../2304../342042/4..320/110142", (BoardObjectType.Pot, 2),
+		yield return Open(PotRows, (BoardObjectType.Pot, 2),
 			Put(1, 1, BoardObjectType.Pot, 0), Put(2, 1, BoardObjectType.Pot, 1), Put(4, 3, BoardObjectType.PotBank));
 		var bank = (BoardPotBank)App.LevelManager.Board.Objects.First(o => o.Type == BoardObjectType.PotBank);
 		yield return Swipe(2, 0, 1, 0);
@@ -233,7 +235,7 @@ public class BoardPieceRules : JobTest
 	[UnityTest]
 	public IEnumerator Pot_WithNoBankPaysItsCoinToTheLevelPanel_AndTheLevelEnds()
 	{
-		yield return Open(".234../2304../342042/4..320/110142", (BoardObjectType.Pot, 2),
+		yield return Open(PotRows, (BoardObjectType.Pot, 2),
 			Put(1, 1, BoardObjectType.Pot, 0), Put(2, 1, BoardObjectType.Pot, 1));
 		App.LevelManager.Turns = 1;
 		var coins = App.UI.Get<LevelPanel>().CoinText;
