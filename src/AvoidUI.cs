@@ -53,8 +53,8 @@ public class AvoidUI : MonoBehaviour {
 
 		if (fixedTopLineY.HasValue) {
 			Vector2 offset = Vector2.zero;
-			if (currentTopY > topLineY) {
-				offset = new Vector2(0, currentTopY - topLineY);
+			if (currentTopY > fixedTopLineY.Value) {
+				offset = new Vector2(0, currentTopY - fixedTopLineY.Value);
 			}
 			AvoidPanels.ForEach(x=> {
 				// Lerp factor 20*deltaTime reaches 1 at 50 ms frames, so slow frames snap straight
