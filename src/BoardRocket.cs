@@ -369,7 +369,7 @@ public class BoardRocket : BoardObject
 		Explode.Play();
 
 		// Handle target type
-		if (Pair != null && CargoType != BoardObjectType.Rocket)
+		if (CargoType != BoardObjectType.Chip && CargoType != BoardObjectType.Rocket)
 		{
 			// Cover
 			if (CargoCover)
@@ -432,7 +432,7 @@ public class BoardRocket : BoardObject
 			throw new InvalidOperationException("source cannot be null");
 
 		// Invalidate cell
-		if (Board.ShareInfoRocket.Active.Any(x => x.target == cell))
+		if (Board.ShareInfoRocket.Active.Any(x => x != this && x.target == cell))
 			return 0;
 
 		// Calc priority
