@@ -358,6 +358,11 @@ public class Cell : IComparable<Cell>, IList<BoardObject>
 		// These locals hide the dx and dy fields.
 		int dx = cell.X - this.X;
 		int dy = cell.Y - this.Y;
+		if (this.ahead.Count == 1)
+		{
+			this.dx = dx;
+			this.dy = dy;
+		}
 
 		// 일직선이었을 때, 대각선으로 얻을 경우가 있다.
 		if (dx == 0 || dy == 0)
