@@ -28,6 +28,7 @@ public class CharactersIdleArea : MonoBehaviour {
             // player and HemmingMap stay where they are.
             if (validAreas.Count == 0) {
                 validAreas = Areas.Where(a=> a.IsStart && a.QuestID == "0").ToList();
+                busyChars = busyChars.Except(validAreas.Select(a=>a.Character)).ToList();
                 busyChars.Remove(FindObjectOfType<PlayerController>());
                 busyChars.Remove(FindObjectOfType<HemmingMap>());
             }
