@@ -36,6 +36,7 @@ public class CharractersIdleArea : MonoBehaviour {
             // the player is kept out of the hide list.
             if (validAreas.Count == 0) {
                 validAreas = Areas.Where(a=> a.QuestID == "0").ToList();
+                busyChars = busyChars.Except(validAreas.Select(a=>a.Character)).ToList();
                 busyChars.Remove(FindObjectOfType<PlayerController>());
             }
             foreach (var area in validAreas) { area.Restore(); }
