@@ -10,9 +10,10 @@ public class DailyPopup : BasePopup
 
 	protected override IEnumerator Show()
 	{
-		// DayPreset must be a valid preset index, and the preset needs at least as many days as
-		// Days has entries.
-		var preset = App.Data.Setting.DailyRewards.Presets[App.DailyBonusManager.DayPreset];
+		// DayPreset wraps around the preset count, as the manager does, and the preset needs at
+		// least as many days as Days has entries.
+		var presets = App.Data.Setting.DailyRewards.Presets;
+		var preset = presets[App.DailyBonusManager.DayPreset % presets.Length];
 		for (int i = 0; i < Days.Count; i++)
 		{
 			var items = preset.Days[i].Items.ToList();
