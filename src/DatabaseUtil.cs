@@ -142,9 +142,10 @@ public static class DatabaseUtil
 
        var sheet = new GoogleSheet();
 
-        // The load continues after a request error, so the sheet may be empty. In that case every
-        // Length call returns 0 and the stages below do nothing.
+        // After a request error the refresh stops here, so no stage below runs on an empty sheet.
         yield return sheet.Load("YOUR_SPREADSHEET_ID", "YOUR_API_KEY");
+        if (sheet.Failed)
+            yield break;
 
         if ((include & RefreshStage.Locales) != 0)
         {
@@ -212,9 +213,9 @@ public static class DatabaseUtil
                     SetRefreshProgress((float)i/length);
 
                     string id = sheet.ReadString("Quests", 0, i);
-                    // A null id means the row belongs to the previous quest. Before any id is
+                    // A null or empty id means the row belongs to the previous quest. Before any id is
                     // seen, cells go into a throwaway Quest that is never added.
-                    if(id != null)
+                    if(!string.IsNullOrEmpty(id))
                     {
                         // Each new quest restarts both dialog cursors, so speech lines never join
                         // a dialog opened by the previous quest.
@@ -319,7 +320,7 @@ public static class DatabaseUtil
     private static void ReadCutscene(GoogleSheet sheet, int x, int i, Database.Quest cursorQuest, List<Database.CutsceneAction> cursorCutscene, ref DialogInfo cursorDialog, string dialogSuffix)
     {
         string actionObject = sheet.ReadString("Quests", x, i);
-        if(actionObject != null)
+        if(!string.IsNullOrEmpty(actionObject))
         {
             var action = new Database.CutsceneAction() 
             {
@@ -700,6 +701,8 @@ public static class DatabaseUtil
 
         private Document document;
 
+        public bool Failed { get; private set; }
+
         public GoogleSheet()
         {
 
@@ -707,6 +710,7 @@ public static class DatabaseUtil
         
         public IEnumerator Load(string sheetId, string key, Action<float> onProgress = null)
         {
+            Failed = false;
             string url = string.Format(URL, sheetId, key);
             UnityWebRequest www = UnityWebRequest.Get(url);
             var request = www.SendWebRequest();
@@ -721,6 +725,7 @@ public static class DatabaseUtil
             if(www.isNetworkError || www.isHttpError) 
             {
                 Debug.Log(www.error);
+                Failed = true;
             }
             // Parsing runs even after an error, and JsonUtility leaves document empty when the
             // fields don't match.
