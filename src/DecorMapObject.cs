@@ -72,10 +72,11 @@ public class DecorMapObject : MapObject {
    
    public bool SetFirstObjectOnBuildPanelIfSpriteNone = true;
     void Start() {
-        m_StartScale = transform.localScale;
+        if (m_StartScale == Vector3.zero) { m_StartScale = transform.localScale; }
     }
    
     void UpdateView() {
+        if (m_StartScale == Vector3.zero) { m_StartScale = transform.localScale; }
         // The scale is reset first so an interrupted tween cannot leave a squashed start.
         transform.localScale = m_StartScale;
 
