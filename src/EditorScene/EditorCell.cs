@@ -101,9 +101,10 @@ namespace EditorScene
                 catch(Exception ex)
                 {
                     App.LogException(this, ex);
-                    // cashedBoard is the list that ClearAllBlocksExcept last emptied, so this
-                    // replays whatever it still holds.
-                    cashedBoard.ForEach(x => AddItem(x.type, x.counter));
+                    // cashedBoard is a copy of the pieces held before ClearAllBlocksExcept last ran,
+                    // so this restores those that are no longer here.
+                    cashedBoard?.Where(x => !items.Contains(x)).ToList().ForEach(x => AddItem(x.type, x.counter));
+                    return;
                 }
             }
 
@@ -327,8 +328,8 @@ namespace EditorScene
             
             weights.Clear();
             
-            // This is the same list object as items, so the loop below empties it as well.
-            cashedBoard = items;
+            // This is a copy of items, so it keeps the pieces the loop below removes.
+            cashedBoard = new List<EditorController.CellData>(items);
             // Iterate backwards so RemoveAt does not skip entries.
             for(int i = items.Count - 1; i >= 0; i--)
             {
