@@ -616,7 +616,7 @@ namespace EditorScene
                     {
                         SetFloor(cell.x, cell.y);
                     }
-                    else
+                    if (item.type == BoardObjectType.Apples)
                     {
                         if (item.type == BoardObjectType.Apples)
                         {
