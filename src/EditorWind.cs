@@ -41,7 +41,13 @@ public class EditorWind : MonoBehaviour, IPointerClickHandler
                 return m_RectTransform;
             }
 
-            return m_RectTransform = gameObject.AddComponent<RectTransform>();
+            m_RectTransform = GetComponent<RectTransform>();
+            if (m_RectTransform == null)
+            {
+                m_RectTransform = gameObject.AddComponent<RectTransform>();
+            }
+
+            return m_RectTransform;
         }
     }
 
