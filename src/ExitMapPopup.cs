@@ -17,6 +17,7 @@ public class ExitMapPopup : BasePopup
         IsShowing = true;
         App.Audio.Play(Sound.clickfx, 0.07f);
         animator.Play("Show", 0, 0);
+        animator.Update(0f);
         App.UI.Get<LoadPanel>().OpenHalf();
         // Waits for the clip just started, whose length is read right after Play.
         yield return new WaitForSeconds(animator.GetCurrentAnimatorStateInfo(0).length);
@@ -26,6 +27,7 @@ public class ExitMapPopup : BasePopup
     {
         App.Audio.Play(Sound.clickfx, 0.07f);
         animator.Play("Hide", 0, 0);
+        animator.Update(0f);
         App.UI.Get<LoadPanel>().Close();
         yield return new WaitForSeconds(animator.GetCurrentAnimatorStateInfo(0).length);
         IsShowing = false;
