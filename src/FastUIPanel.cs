@@ -44,6 +44,8 @@ public class FastUIPanel : BasePanel {
     /// </summary>
     private List<string> GenerateKeys(int amount) {
         List<string> result = new List<string>();
+        if(amount <= 0)
+            return result;
         string prefix = string.Empty;
         while(true) {
             foreach (char c in KEY_CHARS) {
