@@ -107,7 +107,7 @@ public class InfinityScroll : MonoBehaviour
 
         GridLayout.enabled = true;
 
-        var row = Source.Count / GridLayout.constraintCount;
+        var row = (Source.Count + GridLayout.constraintCount - 1) / GridLayout.constraintCount;
 
         // Content height; for example, cell 100, spacing 10, 4 rows and top padding 20 give 400 +
         // 30 + 20 = 450.
@@ -119,7 +119,7 @@ public class InfinityScroll : MonoBehaviour
 
         ScrollRect.verticalNormalizedPosition = 1f;
 
-        var visibleContentHeight = ScrollRect.GetComponent<RectTransform>().sizeDelta.y;
+        var visibleContentHeight = ScrollRect.GetComponent<RectTransform>().rect.height;
         // For example, viewport 500 with cell 100 and spacing 10 gives ceil(500 / 110 + 1) = 6
         // rows.
         var rowsCountVisible = Mathf.CeilToInt((visibleContentHeight / (GridLayout.cellSize.y + GridLayout.spacing.y)) + 1);
