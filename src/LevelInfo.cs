@@ -257,7 +257,7 @@ public class BoardInfo
 			// start at y, y+6 and y+11.
 			var offset = (count * blockSize - bounds.height) / (count - 1);
 			for (int i = 0; i < count; i++)
-				result.Add(new Rect(0, bounds.y + blockSize * i - (int)(i * offset), bounds.width, blockSize));
+				result.Add(new Rect(bounds.x, bounds.y + blockSize * i - (int)(i * offset), bounds.width, blockSize));
 		}
 		else
 			result.Add(bounds);
