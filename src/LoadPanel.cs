@@ -72,7 +72,7 @@ public class LoadPanel : BasePanel
     }
 
     // A repeat request for the running target shares its promise; a different target rejects the
-    // old one.
+    // old one and stops its tween.
     if (IsAnimating && m_CurrentTo == to)
     {
       return m_CurrentPromise;
@@ -81,6 +81,7 @@ public class LoadPanel : BasePanel
     if (IsAnimating && m_CurrentTo != to)
     {
       m_CurrentPromise.Reject();
+      DOTween.Kill(this);
     }
 
     IsAnimating = true;
@@ -118,8 +119,14 @@ public class LoadPanel : BasePanel
   {
     m_CurrentDelay = delay;
     m_CurrentTo = to;
+    var promise = m_CurrentPromise;
 
     yield return new WaitForSeconds(m_CurrentDelay);
+
+    if (promise != m_CurrentPromise)
+    {
+      yield break;
+    }
 
     // Closing resets all UI; opening hides the listed panels through -1.
     if (m_CurrentTo == 0.0f)
@@ -143,7 +150,7 @@ public class LoadPanel : BasePanel
     // Jumps over 0.3 take 0.75 s, smaller ones 0.35 s.
     var time = (delta > 0.3f) ? 0.75f : 0.35f;
 
-    yield return DOVirtual.Float(m_CurrentFrom, m_CurrentTo, time,
+    var tween = DOVirtual.Float(m_CurrentFrom, m_CurrentTo, time,
       (v) =>
       {
         if (v >= 0.99f)
@@ -152,7 +159,13 @@ public class LoadPanel : BasePanel
         }
 
         ShowValue = v;
-      }).SetEase(Ease.InOutSine).WaitForCompletion();
+      }).SetEase(Ease.InOutSine).SetTarget(this);
+    yield return tween.WaitForCompletion();
+
+    if (promise != m_CurrentPromise)
+    {
+      yield break;
+    }
 
     IsAnimating = false;
 
