@@ -114,7 +114,7 @@ public class MapManager : MonoBehaviour {
 
 	public YieldInstruction LoadSceneActivation () {
 		// Only unblocks a load still in progress; a finished or never-started load returns null.
-		if (m_MapController == null)
+		if (m_MapController != null)
 			return null;
 
 		if (m_MapAsync == null)
