@@ -165,7 +165,7 @@ public class MapObjectState : MonoBehaviour
   public bool IsActive
   {
     get { return Parent.CurrentStateIndex == Index; }
-    set { Parent.SetStateIndex(Index, false); }      // Parent에 의해서 상태변경 될 수 있음.
+    set { if (value) Parent.SetStateIndex(Index, false); }      // Parent에 의해서 상태변경 될 수 있음.
   }
 
   [SerializeField]
