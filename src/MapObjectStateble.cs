@@ -50,6 +50,7 @@ public class MapObjectStateble : MonoBehaviour
 
     private EditorCoroutine m_EditorCoroutineTransitionAnimation;
     private EditorCoroutine m_EditorCoroutinePS;
+    private Coroutine m_TransitionCoroutine;
     private int m_CurrentStateIndex;
 
     public int CurrentStateIndex
@@ -108,6 +109,12 @@ public class MapObjectStateble : MonoBehaviour
         int fromState = m_CurrentStateIndex;
         m_CurrentStateIndex = Mathf.Clamp(stateIndex, 0, States.Count - 1);
 
+        if (m_TransitionCoroutine != null)
+        {
+            StopCoroutine(m_TransitionCoroutine);
+            m_TransitionCoroutine = null;
+        }
+
         if (animate)
         {
             // In play mode a state with an appearing Spine effect swaps GameObjects directly,
@@ -135,7 +142,7 @@ public class MapObjectStateble : MonoBehaviour
                     CurrentState.PlayAppearingSpineFX();
                 }
                 else
-                    StartCoroutine(PlayTransitionClip(fromState, m_CurrentStateIndex));
+                    m_TransitionCoroutine = StartCoroutine(PlayTransitionClip(fromState, m_CurrentStateIndex));
             }
             else
             {
