@@ -51,26 +51,32 @@ public class MapTransparentObjectByDistance : MonoBehaviour
 
   private void Update()
   {
-    // A single touched flag is shared by all targets, so a later target out of range can clear a
-    // fade that an earlier one started.
+    // A single touched flag is shared by all targets; it stays set while any target is in range.
+    bool anyInside = false;
+    bool anyNotOutside = false;
     foreach (Transform pTarget in Targets)
     {
       float dist = Vector2.Distance(transform.position, pTarget.position);
 
-      if (!touched)
+      if (dist < Distance)
+        anyInside = true;
+      if (!(dist > Distance))
+        anyNotOutside = true;
+    }
+
+    if (!touched)
+    {
+      if (anyInside)
       {
-        if (dist < Distance)
-        {
-          touched = true;
-          isFadeActive = true;
-        }
+        touched = true;
+        isFadeActive = true;
       }
-      else
+    }
+    else
+    {
+      if (!anyNotOutside)
       {
-        if (dist > Distance)
-        {
-          touched = false;
-        }
+        touched = false;
       }
     }
   }
