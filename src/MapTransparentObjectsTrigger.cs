@@ -67,14 +67,16 @@ public class MapTransparentObjectsTrigger : MonoBehaviour
     {
         m_CurrentAlpha += (m_AlphaTo - m_CurrentAlpha) / 10;
 
-        SetAlphaForTransparentObjects(m_CurrentAlpha);
-
         // The fade itself switches the sprites' Animators off; they come back on only once nothing
-        // overlaps and alpha is below 0.01.
-        if (CurrentCollisionList.Count == 0 && m_CurrentAlpha <= 0.01)
+        // overlaps and alpha is back above 0.99.
+        if (CurrentCollisionList.Count == 0 && m_CurrentAlpha >= 0.99)
         {
             foreach (var to in TransparentObjects)
             {
+                var color = to.color;
+                color.a = 1;
+                to.color = color;
+
                 var animatior = to.GetComponent<Animator>();
                 if (animatior != null)
                 {
@@ -83,6 +85,8 @@ public class MapTransparentObjectsTrigger : MonoBehaviour
                 }
             }
         }
+        else
+            SetAlphaForTransparentObjects(m_CurrentAlpha);
     }
 
     /// <summary>
@@ -97,7 +101,7 @@ public class MapTransparentObjectsTrigger : MonoBehaviour
         if (!CurrentCollisionList.Contains(other.gameObject))
             CurrentCollisionList.Add(other.gameObject);
 
-        m_AlphaTo = 0;
+        m_AlphaTo = m_TransparentObjectsAlpha;
     }
 
     private void OnTriggerExit2D(Collider2D other)
