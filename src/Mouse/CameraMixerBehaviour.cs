@@ -49,6 +49,7 @@ namespace Mouse
             m_CameraStartPosition = MainCamera.transform.position;
             m_CurrentCameraPosition = m_CameraStartPosition;
             m_CameraStartSize = MainCamera.orthographicSize;
+            m_CurrentCameraSize = m_CameraStartSize;
 
             m_SmoothVelocityMove = Vector3.zero;
             m_SmoothVelocityScale = 0f;
