@@ -142,9 +142,9 @@ namespace Mouse
 
                     if (Application.isPlaying)
                     {
-                        // Ease-in is subtracted twice here, so when ease-in and ease-out differ
-                        // this slot length differs from durationOfOnePhrase.
-                        double durationWithoutEasing = input.Duration - (input.EaseInDuration + input.EaseInDuration);
+                        // Ease-in and ease-out are both subtracted here, so this slot length
+                        // matches durationOfOnePhrase.
+                        double durationWithoutEasing = input.Duration - (input.EaseInDuration + input.EaseOutDuration);
                         m_PlayingClip = m_PlayableDirector.time >= input.StartTime && m_PlayableDirector.time <= input.EndTime;
                         double durationWithoutEasingAndEnding = input.EndTime - input.EaseOutDuration - (input.StartTime + input.EaseInDuration);
                         // Example: start 0, end 10, ease in 1, ease out 1, 4 phrases gives 8 / 4 =
@@ -224,7 +224,7 @@ namespace Mouse
                         if (input.PhrasesInfo.Length > 0)
                         {
 
-                            double durationWithoutEasing = input.Duration - (input.EaseInDuration + input.EaseInDuration);
+                            double durationWithoutEasing = input.Duration - (input.EaseInDuration + input.EaseOutDuration);
                             m_PlayingClip = m_PlayableDirector.time >= input.StartTime && m_PlayableDirector.time <= input.EndTime;
 
                             if (m_PlayableDirector.time > input.StartTime + input.EaseInDuration && m_PlayableDirector.time < input.EndTime - input.EaseOutDuration)
@@ -263,7 +263,7 @@ namespace Mouse
 
                     // Reapplies emoji keys of all phrases up to the current one, so scrubbing
                     // shows each character's latest emoji.
-                    for (int i1 = 0; i1 < m_CurrentPhraseIndex + 1; i1++)  
+                    for (int i1 = 0; i1 < m_CurrentPhraseIndex + 1 && i1 < input.PhrasesInfo.Length; i1++)  
                     {
                         if (input.PhrasesInfo.Length == 0)
                         {
