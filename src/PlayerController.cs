@@ -68,7 +68,7 @@ public class PlayerController : Character {
         if (m_IsBehaviorTreeActive == value) { return; }
         
         if (value) { BehaviorTreeMoveAndCommentDecorMapObjects(); }
-        else { m_AI.isTerminated = true;}
+        else if (m_AI != null) { m_AI.isTerminated = true;}
         
         m_IsBehaviorTreeActive = !m_IsBehaviorTreeActive;
     }
