@@ -20,9 +20,10 @@ public class ShufflePanel : BasePanel {
 
   IEnumerator ShowCoroutine() {
     Animator.Play("Play");
+    Animator.Update(0f);
     var state = Animator.GetCurrentAnimatorStateInfo(0);
     Debug.Log(state.length);
-    // The length is read right after Play; the wait lasts as long as whatever state the animator
+    // The animator is updated right after Play; the wait lasts as long as the state the animator
     // reports then.
     yield return new WaitForSeconds(Animator.GetCurrentAnimatorStateInfo(0).length);
 
