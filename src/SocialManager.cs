@@ -171,15 +171,15 @@ public class SocialManager : MonoBehaviour
     {
         get
         {
-            // Returns null when not connected.
-            return IsConnected ? AccessToken.CurrentAccessToken.TokenString : null;
+            // Returns null when not connected or the SDK has no current token.
+            return IsConnected && AccessToken.CurrentAccessToken != null ? AccessToken.CurrentAccessToken.TokenString : null;
         }
     }
 
     public string UserID
     {
         get
-        {  return IsConnected ? AccessToken.CurrentAccessToken.UserId : null; }
+        {  return IsConnected && AccessToken.CurrentAccessToken != null ? AccessToken.CurrentAccessToken.UserId : null; }
     }
 
     public SocialProfile[] Friends
