@@ -204,9 +204,8 @@ public class SpeechPanel : BasePanel {
     transform.DOScaleX(1, durationX).SetEase(Ease.OutBack);
 
     if (autoDestroyAfterSecons > 0) {
-      // The delayed hide is not killed by a later Show, so an earlier timer can close a bubble
-      // shown again.
-      DOVirtual.DelayedCall(autoDestroyAfterSecons, Hide);
+      // The delayed hide targets the transform, so a later Show or Hide kills it.
+      DOVirtual.DelayedCall(autoDestroyAfterSecons, Hide).SetTarget(transform);
     }
     // Rebuilds the layout now so sizes read in Update fit the new text.
     LayoutRebuilder.ForceRebuildLayoutImmediate(rectTransform);
