@@ -19,6 +19,11 @@ public class StrongboxCoinText : MonoBehaviour {
     UpdateValue();
   }
 
+  private void OnDestroy() {
+    if (App.Instance != null)
+      App.User.GetItem("StrongboxCoin").OnChange -= UpdateValue;
+  }
+
   /// <summary>
   /// Counts from the given number up to the current target value, then snaps to the formatted final
   /// text.
