@@ -55,6 +55,11 @@ public class Translater : MonoBehaviour
         Translate();
     }
 
+    private void OnDestroy()
+    {
+        App.OnLocaleChanged-=Translate;
+    }
+
     /// <summary>
     /// Применяет перевод для компонентов.
     /// </summary>
