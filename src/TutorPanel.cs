@@ -291,7 +291,7 @@ public class TutorPanel : BasePanel
         // Clamped to the panel first, then pushed off the hole; the second shift can move it back
         // over the edge.
         position -= CalculateBoundsOffset(position);
-        position -= CalculateOverlapsOffset(position);
+        position += CalculateOverlapsOffset(position);
 
         return position;
     }
@@ -376,6 +376,12 @@ public class TutorPanel : BasePanel
             // Skips one frame so the tap that opened the step does not also close it.
             yield return null;
             while (!Input.anyKeyDown)
+                yield return null;
+        }
+        else if (cancel == TriggerActionTutor.CancelAction.OnClick)
+        {
+            yield return null;
+            while (!(Input.GetMouseButtonDown(0) && HasTransparentPixelUnderCursor()))
                 yield return null;
         }
         else if (cancel == TriggerActionTutor.CancelAction.OnTurn)
