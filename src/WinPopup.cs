@@ -60,6 +60,7 @@ public class WinPopup : BasePopup
         
         ParticleSystem.EmissionModule fxBGEmissionModule = m_FXBGParticles.emission; 
         fxBGEmissionModule.rateOverTime = 15;
+        m_FXBGParticles.gameObject.SetActive(true);
     }
 
     private void Update()
