@@ -20,6 +20,7 @@ public class AcceptGiftPopup : BasePopup
     {
         App.Audio.Play(Sound.clickfx, .07f);
         animator.Play("Show", 0, 0f);
+        animator.Update(0f);
         this.HidePanel<QuestsPanel>(true);
         this.HidePanel<StartPanel>(true);
         this.HidePanel<LifePanel>(true);
@@ -39,6 +40,7 @@ public class AcceptGiftPopup : BasePopup
     {
         App.Audio.Play(Sound.clickfx, .07f);
         animator.Play("Hide", 0, 0f);
+        animator.Update(0f);
 
         yield return new WaitForSeconds(animator.GetCurrentAnimatorStateInfo(0).length);
     }

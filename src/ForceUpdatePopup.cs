@@ -34,6 +34,7 @@ public class ForceUpdatePopup : BasePopup
     {
         App.Audio.Play(Sound.clickfx, 0.07f);
         animator.Play("Show", 0, 0);
+        animator.Update(0f);
         yield return new WaitForSeconds(animator.GetCurrentAnimatorStateInfo(0).length);
     }
 
@@ -41,6 +42,7 @@ public class ForceUpdatePopup : BasePopup
     {
         App.Audio.Play(Sound.clickfx, 0.07f);
         animator.Play("Hide", 0, 0);
+        animator.Update(0f);
         yield return new WaitForSeconds(animator.GetCurrentAnimatorStateInfo(0).length);
     }
 

@@ -69,6 +69,7 @@ public class FriendsPopup : BasePopup
 
         App.Audio.Play(Sound.clickfx, 0.07f);
         animator.Play("Show", 0, 0);
+        animator.Update(0f);
         App.UI.Get<LoadPanel>().OpenHalf();
         yield return new UnityEngine.WaitForSeconds(animator.GetCurrentAnimatorStateInfo(0).length);
     }
@@ -77,6 +78,7 @@ public class FriendsPopup : BasePopup
     {
         App.Audio.Play(Sound.clickfx, 0.07f);
         animator.Play("Hide", 0, 0);
+        animator.Update(0f);
         // Opens the load panel half again rather than closing it.
         App.UI.Get<LoadPanel>().OpenHalf();
         yield return new UnityEngine.WaitForSeconds(animator.GetCurrentAnimatorStateInfo(0).length);

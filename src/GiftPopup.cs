@@ -90,6 +90,7 @@ public class GiftPopup : BasePopup
 
         m_ReadyToOpenGift = true;
         animator.Play("Show", 0, 0);
+        animator.Update(0f);
         yield return new WaitForSeconds(animator.GetCurrentAnimatorStateInfo(0).length);
     }
 

@@ -21,8 +21,8 @@ public class MapObjectAnimation : MapObject {
     
     public float Play(string name) {
         Animator.Play(name);
-        // Returns the length of the state current at call time; a state change from Play takes
-        // effect on a later frame.
+        Animator.Update(0f);
+        // The animator is updated right after Play, so this is the length of the state just played.
         return Animator.GetCurrentAnimatorStateInfo(0).length;
     }
 

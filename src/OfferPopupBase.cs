@@ -68,6 +68,7 @@ public class OfferPopupBase : BasePopup
 
 		App.Audio.Play(Sound.clickfx, 0.07f);
 	    animator.Play("Show", 0, 0);
+	    animator.Update(0f);
 	    yield return new WaitForSeconds(animator.GetCurrentAnimatorStateInfo(0).length);
 
 	}
@@ -76,6 +77,7 @@ public class OfferPopupBase : BasePopup
 	{
 		App.Audio.Play(Sound.clickfx, 0.07f);
 		animator.Play("Hide", 0, 0);
+		animator.Update(0f);
 		yield return new WaitForSeconds(animator.GetCurrentAnimatorStateInfo(0).length);
 	}
 

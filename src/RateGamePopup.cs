@@ -25,6 +25,7 @@ public class RateGamePopup : BasePopup
         App.Audio.Play(Sound.clickfx, 0.07f);
         
         this.animator.Play("Show", 0, 0);
+        this.animator.Update(0f);
        
         this.HidePanel<QuestsPanel>();
         this.HidePanel<StartPanel>();
@@ -36,8 +37,7 @@ public class RateGamePopup : BasePopup
         this.HidePanel<StrongboxPanel>();
         this.HidePanel<DailyPanel>();
 
-        // Waits for the length of the state current on layer 0; right after Play that may still be
-        // the previous state until the animator updates.
+        // Waits for the length of the Show state; the animator is updated right after Play.
         yield return new WaitForSeconds(animator.GetCurrentAnimatorStateInfo(0).length);
     }
 
@@ -46,6 +46,7 @@ public class RateGamePopup : BasePopup
         App.Audio.Play(Sound.clickfx, 0.07f);
 
         this.animator.Play("Hide", 0, 0);
+        this.animator.Update(0f);
 
         yield return new WaitForSeconds(animator.GetCurrentAnimatorStateInfo(0).length);
     }

@@ -49,6 +49,7 @@ public class StartPopupSection : Toggleble
         {
             Debug.Log("Play " + m_ShowAnimationName + " on layer " +  m_AnimationLayer);
             Animator.Play(m_ShowAnimationName, m_AnimationLayer, 0);
+            Animator.Update(0f);
             Debug.Log("Wait for seconds " + Animator.GetCurrentAnimatorStateInfo(m_AnimationLayer).length);
             yield return new WaitForSeconds(Animator.GetCurrentAnimatorStateInfo(m_AnimationLayer).length);
         }
@@ -61,6 +62,7 @@ public class StartPopupSection : Toggleble
         {
             Debug.Log("Play " + m_HideAnimationName + " on layer " +  m_AnimationLayer);
             Animator.Play(m_HideAnimationName, m_AnimationLayer, 0);
+            Animator.Update(0f);
             Debug.Log("Wait for seconds " + Animator.GetCurrentAnimatorStateInfo(m_AnimationLayer).length);
             yield return new WaitForSeconds(Animator.GetCurrentAnimatorStateInfo(m_AnimationLayer).length);
         }

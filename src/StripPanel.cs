@@ -23,6 +23,7 @@ public abstract class StripPanelBase : BasePanel {
     animator.enabled = true;
 
     animator.Play("Show", 0, 0f);
+    animator.Update(0f);
 
     yield return new WaitForSeconds(animator.GetCurrentAnimatorStateInfo(0).length);
 
@@ -52,6 +53,7 @@ public abstract class StripPanelBase : BasePanel {
   protected override IEnumerator Hide() {
     App.Audio.Play(Sound.interface_Swish);
     animator.Play("Hide", 0, 0f);
+    animator.Update(0f);
     yield return new WaitForSeconds(animator.GetCurrentAnimatorStateInfo(0).length);
   }
 }

@@ -186,6 +186,7 @@ public class UIBase : MonoBehaviour
 				yield break;
 			}
 			current.Play(state, 0, 0f);
+			current.Update(0f);
 			yield return new WaitForSeconds(current.GetCurrentAnimatorStateInfo(0).length);
 		}
 

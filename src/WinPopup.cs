@@ -203,6 +203,7 @@ public class WinPopup : BasePopup
         // "Hide" state plays from its first frame.
         animator.enabled = true;
         animator.Play("Hide", 0, 0);
+        animator.Update(0f);
         m_TitleAnimator.enabled = false;
 	    
         yield return new WaitForSeconds(animator.GetCurrentAnimatorStateInfo(0).length);
