@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using NUnit.Framework;
+using UnityEngine;
 using UnityEngine.TestTools;
 
 /// <summary>The rules the jobs rest on, in the started app: panel requests, conditions, timers.</summary>
@@ -25,6 +26,25 @@ public class AppRules : JobTest
 		panel.Require(b);
 		Assert.AreEqual(scene, panel.IsShow, "no request: as the scene had it");
 		yield return Until(() => !panel.IsTransit, "panel settled");
+	}
+
+	[UnityTest]
+	public IEnumerator LoadPanel_ANewTargetStopsTheTweenOfTheOldOne()
+	{
+		yield return OnTheMap();
+		var panel = App.UI.Get<LoadPanel>();
+		panel.Open();
+		yield return new WaitForSeconds(0.1f);
+		panel.Close();
+		yield return Until(() => !panel.IsAnimating && !panel.IsShow, "closed");
+		yield return new WaitForSeconds(1);
+		Assert.AreEqual(0f, panel.ShowValue, "the open's tween does not outlive the close");
+		bool opened = false;
+		panel.Open().Then(() => { opened = true; });
+		Assert.IsFalse(opened, "the next open animates");
+		yield return Until(() => opened, "opened");
+		panel.Close();
+		yield return Until(() => !panel.IsAnimating, "closed again");
 	}
 
 	[UnityTest]
