@@ -26,6 +26,24 @@ public class SocialJobs : JobTest
 		Assert.IsFalse(App.DailyBonusManager.IsAvailable);
 	}
 
+	/// <summary>A preset saved before the preset list shrank: the popup wraps it around, as the manager does.</summary>
+	[UnityTest]
+	public IEnumerator DailyBonus_NextDayOfAPresetBeyondTheListIsShownAndGranted()
+	{
+		yield return Authorize();
+		App.User.Progress = App.Data.Setting.DailyBonusLevel;
+		App.User.DailyTimestamp = App.ServerManager.Timestamp - 60 * 60 * 36;
+		App.User.DailyDay = 1;
+		App.User.DailyPreset = App.Data.Setting.DailyRewards.Presets.Length;
+		yield return App.OpenMap();
+		yield return Shown<DailyPopup>();
+		Assert.AreEqual(2, App.DailyBonusManager.DayIndex);
+		Tap<DailyPopup>("OnExitButtonClick");
+		yield return Until(() => !App.UI.Get<DailyPopup>().IsShow, "daily popup closed");
+		Assert.AreEqual(2, App.User.DailyDay);
+		Assert.IsFalse(App.DailyBonusManager.IsAvailable);
+	}
+
 	[UnityTest]
 	public IEnumerator Gift_ShowsItsItemsAndGrantsThem()
 	{
