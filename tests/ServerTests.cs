@@ -139,6 +139,20 @@ public class ServerTests : Test.TestBase
 		Assert.AreEqual(far.Progress, (int)Http("auth?token=" + token)["state"]["Progress"], "the choice did not reach the server");
 	}
 
+	/// <summary>The stored sign-in outlives the SDK's session: posts go on without a Facebook token.</summary>
+	[UnityTest]
+	public IEnumerator Mail_IsFetchedAfterTheFacebookSessionEnded()
+	{
+		yield return Authorize();
+		yield return Connect("st-out");
+		yield return Until(() => App.SocialManager.IsConnected, "signed in");
+		FB.LogOut();
+		bool fetched = false;
+		App.ServerManager.PostMailGet().Then(() => fetched = true);
+		yield return Until(() => fetched, "the mail fetched");
+		yield return Until(() => !App.ServerManager.IsPosting(), "the post queue emptied");
+	}
+
 	[UnityTest]
 	public IEnumerator Mail_LifeSentByOneUserIsAcceptedByTheOther()
 	{
