@@ -51,22 +51,14 @@ public class MapTransparentObjectByDistance : MonoBehaviour
 
   private void Update()
   {
-    // A single touched flag is shared by all targets; it stays set while any target is in range.
-    bool anyInside = false;
-    bool anyNotOutside = false;
+    // A single touched flag is shared by all targets, so it follows the nearest one.
+    float dist = float.MaxValue;
     foreach (Transform pTarget in Targets)
-    {
-      float dist = Vector2.Distance(transform.position, pTarget.position);
-
-      if (dist < Distance)
-        anyInside = true;
-      if (!(dist > Distance))
-        anyNotOutside = true;
-    }
+      dist = Mathf.Min(dist, Vector2.Distance(transform.position, pTarget.position));
 
     if (!touched)
     {
-      if (anyInside)
+      if (dist < Distance)
       {
         touched = true;
         isFadeActive = true;
@@ -74,7 +66,7 @@ public class MapTransparentObjectByDistance : MonoBehaviour
     }
     else
     {
-      if (!anyNotOutside)
+      if (dist > Distance)
       {
         touched = false;
       }
