@@ -258,4 +258,14 @@ public class BoardPieceRules : JobTest
 		yield return Until(() => Count(BoardObjectType.RocketAim) == 0, "the rocket at the aim");
 		yield return ExitLevel();
 	}
+
+	[UnityTest]
+	public IEnumerator TallBoard_ItsRightmostColumnTakesSwipes_WhenItsFloorsStartPastColumn0()
+	{
+		// Ten rows make two windows, the top one in play; swiping (5,8) down lines up three 4s in row 8.
+		yield return Open(" 01234/ 23441/ 40124/ 12340/ 34012/ 01234/ 23401/ 40123/ 12340/ 34012", null);
+		yield return Swipe(5, 8, 0, -1);
+		Assert.AreEqual(19, App.LevelManager.Turns, "the swipe on the rightmost column was refused");
+		yield return ExitLevel();
+	}
 }
