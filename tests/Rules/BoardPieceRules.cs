@@ -24,6 +24,12 @@ public class BoardPieceRules : JobTest
 	/// any, and chips enough to keep the level open.</summary>
 	static YieldInstruction Open(string rows, (BoardObjectType type, int amount)? target, params BoardObjectInfo[] pieces)
 	{
+		return Open(OpenLevelOptions.Booster.None, rows, target, pieces);
+	}
+
+	/// <summary>As above, the level started with the given boosters.</summary>
+	static YieldInstruction Open(OpenLevelOptions.Booster boosters, string rows, (BoardObjectType type, int amount)? target, params BoardObjectInfo[] pieces)
+	{
 		var lines = rows.Split('/');
 		var board = new BoardInfo { width = lines.Max(l => l.Length), height = lines.Length, objects = new List<BoardObjectInfo>(), areas = new List<BoardArea>(),
 			weights = Enumerable.Range(0, 5).Select(i => new BoardObjectWeight { type = BoardObjectType.Chip, counter = i, weight = 100, limit = -1 }).ToList(),
@@ -40,7 +46,7 @@ public class BoardPieceRules : JobTest
 					board.objects.Add(Put(x, y, BoardObjectType.Chip, lines[j][x] - '0'));
 			}
 		board.objects.AddRange(pieces);
-		return App.OpenLevel(new LevelInfo { boards = new List<BoardInfo> { board }, seeds = new List<LevelSeed>(), turns = 20 }, new OpenLevelOptions(0));
+		return App.OpenLevel(new LevelInfo { boards = new List<BoardInfo> { board }, seeds = new List<LevelSeed>(), turns = 20 }, new OpenLevelOptions(0) { Boosters = boosters });
 	}
 
 	static BoardObjectInfo Put(int x, int y, BoardObjectType type, int counter = 0)
@@ -256,6 +262,18 @@ public class BoardPieceRules : JobTest
 		yield return null;
 		Device.Release(ScreenOf(0, 0));
 		yield return Until(() => Count(BoardObjectType.RocketAim) == 0, "the rocket at the aim");
+		yield return ExitLevel();
+	}
+
+	[UnityTest]
+	public IEnumerator Rocket_PairedWithAMissileUnderTheDoubleRocketBooster_BothRocketsCarryAMissile()
+	{
+		yield return Open(OpenLevelOptions.Booster.Booster_3, FenceRows.Replace("/12", "/.."), null, Put(0, 0, BoardObjectType.Rocket), Put(1, 0, BoardObjectType.Missile));
+		int missiles = 0;
+		App.LevelManager.Board.OnObjectActivate += o => missiles += o.Type == BoardObjectType.Missile ? 1 : 0;
+		yield return Swipe(0, 0, 1, 0);
+		yield return Until(() => Count(BoardObjectType.Rocket) == 0 && !App.LevelManager.Board.IsChanging, "both rockets landed");
+		Assert.AreEqual(2, missiles, "missiles set off where the rockets landed");
 		yield return ExitLevel();
 	}
 
