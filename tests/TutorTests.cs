@@ -48,6 +48,44 @@ public class TutorTests : JobTest
 		}
 	}
 
+	[UnityTest]
+	public IEnumerator Tutor_OnClickStepWaitsForAPressInItsHole()
+	{
+		yield return OnTheMap();
+		var ended = new List<string>();
+		Action<string> onEnd = ended.Add;
+		App.OnTutorStepEnd += onEnd;
+		var panel = App.UI.Get<TutorPanel>();
+		try
+		{
+			panel.Open(new TriggerActionTutor.Info
+			{
+				Name = "Tip_StartPanel",
+				Shade = new TriggerActionTutor.ShadeData
+				{
+					Position = TriggerActionTutor.ShadeData.ShadePosition.UI,
+					UI = App.UI.Get<StartPanel>().GetComponent<RectTransform>(),
+					Shape = Sprite.Create(new Texture2D(100, 100), new Rect(0, 0, 100, 100), new Vector2(0.5f, 0.5f))
+				},
+				Message = new TriggerActionTutor.MessageData { Message = "int_tip_booster_lock", Anchor = TriggerActionTutor.MessageData.MessageAnchor.Top },
+				Cancel = TriggerActionTutor.CancelAction.OnClick
+			});
+			yield return new WaitForSeconds(1);
+			Assert.IsEmpty(ended, "the step ended without a click");
+			// The stand-in's shape is not readable: any press inside the hole's rect ends the step.
+			var hole = RectTransformUtility.WorldToScreenPoint(Camera.main, panel.ShadeMask.transform.position);
+			Device.Press(hole);
+			yield return null;
+			yield return null;
+			Device.Release(hole);
+			CollectionAssert.AreEqual(new[] { "Tip_StartPanel" }, ended, "the press in the hole did not end the step");
+		}
+		finally
+		{
+			App.OnTutorStepEnd -= onEnd;
+		}
+	}
+
 	/// <summary>A finger from one cell's centre to another's, a frame apart.</summary>
 	static IEnumerator Swipe(Cell from, Cell to)
 	{
