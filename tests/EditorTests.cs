@@ -31,6 +31,16 @@ public class EditorTests
 			board.objects.Where(o => o.x == 8 && o.y == 4 && o.type != BoardObjectType.Floor).Select(o => (o.type, o.counter)));
 	}
 
+	[Test, Timeout(120000)]
+	public void Editor_SavesTheFloorsUnderApples()
+	{
+		// Apples at (2,2) cover (3,2), (2,3) and (3,3); emptied there, those cells still need floors for the 2x2 piece.
+		var (_, board) = PaintAndSave("tap palette/Apples 0\n" + Paint(2, 2) + "tap palette/Floor -1\n" + Paint(3, 2) + Paint(2, 3) + Paint(3, 3));
+		Assert.IsTrue(board.objects.Any(o => o.x == 2 && o.y == 2 && o.type == BoardObjectType.Apples), "the apples were not saved");
+		foreach (var (x, y) in new[] { (3, 2), (2, 3), (3, 3) })
+			Assert.IsTrue(board.objects.Any(o => o.x == x && o.y == y && o.type == BoardObjectType.Floor), $"no floor saved at {x},{y}");
+	}
+
 	/// <summary>Runs the editor in its own Player with these commands; what it printed.</summary>
 	static string RunEditor(string dir, string commands)
 	{
