@@ -20,8 +20,8 @@ public class BuildPanel : BasePanel
 
 	private void CheckClickPosition()
 	{
-		bool flag = RectTransformUtility.RectangleContainsScreenPoint(base.rectTransform, Input.mousePosition, base.GetComponentInParent<Canvas>().worldCamera);
-		if (!flag)
+		bool inside = RectTransformUtility.RectangleContainsScreenPoint(base.rectTransform, Input.mousePosition, base.GetComponentInParent<Canvas>().worldCamera);
+		if (!inside)
 		{
 			// A click outside the panel nudges the accept button; scale is reset and tweens killed
 			// first so repeated clicks don't compound the punch.

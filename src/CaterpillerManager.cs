@@ -183,14 +183,14 @@ public class CaterpillerManager : MonoBehaviour
 			return;
 		}
 		double totalSeconds = GetTimeSpanFromMonday(App.ServerManager.UTC.ToLocalTime()).TotalSeconds;
-		if (!(totalSeconds > (double)Cfg.SpanFrom) || !(totalSeconds < (double)Cfg.SpanTo))
+		if (!(totalSeconds > Cfg.SpanFrom) || !(totalSeconds < Cfg.SpanTo))
 		{
 			return;
 		}
 		// Start of this local week as a timestamp; the event starts only when the last start came
 		// before it, so once a week.
-		double num = App.Timestamp - totalSeconds;
-		if (num > App.User.WormTimestamp)
+		double weekStart = App.Timestamp - totalSeconds;
+		if (weekStart > App.User.WormTimestamp)
 		{
 			IsActive = true;
 			App.User.ProgressOnWormStart = App.User.Progress;
@@ -203,8 +203,8 @@ public class CaterpillerManager : MonoBehaviour
 	private TimeSpan GetTimeSpanFromMonday(DateTime dateTime)
 	{
 		// Maps Monday to 0 and Sunday to 6: (7 + (0 - 1)) % 7 = 6 for Sunday.
-		int num = (7 + ((int)dateTime.DayOfWeek - 1)) % 7;
-		DateTime dateTime2 = dateTime.AddDays(-1 * num).Date;
-		return dateTime - dateTime2;
+		int daysFromMonday = (7 + ((int)dateTime.DayOfWeek - 1)) % 7;
+		DateTime monday = dateTime.AddDays(-daysFromMonday).Date;
+		return dateTime - monday;
 	}
 }

@@ -37,7 +37,7 @@ namespace Mouse
 			// raises it again only if some input has weight.
 			this.m_BlackScreenWithTextPanel.ShowValue = 0f;
 			int inputCount = playable.GetInputCount();
-			float num = 0f;
+			float maxWeight = 0f;
 			for (int i = 0; i < inputCount; i++)
 			{
 				float inputWeight = playable.GetInputWeight(i);
@@ -45,7 +45,7 @@ namespace Mouse
 				BlackScreenWithTextBehaviour behaviour = scriptPlayable.GetBehaviour();
 				// Only the strongest input drives the panel; with two overlapping clips at equal
 				// weight the first one wins.
-				if (inputWeight > num)
+				if (inputWeight > maxWeight)
 				{
 					this.m_BlackScreenWithTextPanel.ShowValue = inputWeight;
 					if (Application.isPlaying)
@@ -84,17 +84,17 @@ namespace Mouse
 						// Hold length between eases, e.g. 3 s clip with 0.5 s eases gives 2 s; a
 						// zero hold leaves the condition below always false, so no division by
 						// zero occurs.
-						double num2 = behaviour.Duration - (behaviour.EaseInDuration + behaviour.EaseOutDuration);
+						double holdDuration = behaviour.Duration - (behaviour.EaseInDuration + behaviour.EaseOutDuration);
 						if (this.m_PlayableDirector.time > behaviour.StartTime + behaviour.EaseInDuration && this.m_PlayableDirector.time < behaviour.EndTime - behaviour.EaseOutDuration)
 						{
 							this.m_BlackScreenWithTextPanel.Text = App.Translate(behaviour.PhraseKey, null, new string[0]);
-							double num3 = (this.m_PlayableDirector.time - (behaviour.StartTime + behaviour.EaseInDuration)) / num2;
+							double holdProgress = (this.m_PlayableDirector.time - (behaviour.StartTime + behaviour.EaseInDuration)) / holdDuration;
 							// Editor scrubbing preview: text reveal follows the playhead, nudged
 							// by 0.1 so the first characters show at the start of the hold.
-							this.m_BlackScreenWithTextPanel.ShowTextValue = (float)num3 + 0.1f;
+							this.m_BlackScreenWithTextPanel.ShowTextValue = (float)holdProgress + 0.1f;
 						}
 					}
-					num = inputWeight;
+					maxWeight = inputWeight;
 				}
 			}
 		}
