@@ -135,8 +135,7 @@ public class BlackScreenWithTextPanel : BasePanel
 		// count.
 		yield return new WaitUntil(delegate()
 		{
-			bool flag = true;
-			return Input.GetMouseButtonDown(0) == flag;
+			return Input.GetMouseButtonDown(0);
 		});
 		if (callback != null)
 		{

@@ -171,8 +171,7 @@ public abstract class BoardGrowable : BoardObject
 		{
 		}
 
-		int num = candidates.Count;
-		if (num <= 0) return;
+		if (candidates.Count <= 0) return;
 
 		try
 		{

@@ -352,13 +352,13 @@ public class DialogPanel : BasePanel
             {
                 // The scale keeps the sign of x, so a mirrored right side character stays mirrored
                 // as it shrinks to 0.9.
-                character.transform.DOScale((Vector2)new Vector2(Mathf.Sign(character.transform.localScale.x) * 0.9f, 0.9f), updateInterval).SetEase(Ease.OutSine);
+                character.transform.DOScale(new Vector2(Mathf.Sign(character.transform.localScale.x) * 0.9f, 0.9f), updateInterval).SetEase(Ease.OutSine);
                 character.Image.DOColor(new Color(0.7f, 0.7f, 0.7f), updateInterval);
             }
             else
             {
                 character.Image.DOColor(Color.white, updateInterval);
-                character.transform.DOScale((Vector2)(character.IsLeft ? new Vector2(1, 1) : new Vector2(-1, 1)), updateInterval).SetEase(Ease.OutSine);
+                character.transform.DOScale(character.IsLeft ? new Vector2(1, 1) : new Vector2(-1, 1), updateInterval).SetEase(Ease.OutSine);
             }
         }
 

@@ -75,18 +75,18 @@ public class TimelinePlayableController : MonoBehaviour
             // out of Fill and leaves the later outputs unbound.
             if (item.outputTargetType == typeof(MattePanel))
                 PlayableDirector.SetGenericBinding(item.sourceObject,
-                    (m_RootUILayer.Find(m_UILayerPath + "MattePanel") as Transform).GetComponent<MattePanel>());
+                    m_RootUILayer.Find(m_UILayerPath + "MattePanel").GetComponent<MattePanel>());
             else if (item.outputTargetType == typeof(DialogPanel))
                 PlayableDirector.SetGenericBinding(item.sourceObject,
-                    (m_RootUILayer.Find(m_UILayerPath + "DialogPanel") as Transform).GetComponent<DialogPanel>());
+                    m_RootUILayer.Find(m_UILayerPath + "DialogPanel").GetComponent<DialogPanel>());
             else if (item.streamName == "BlackScreen")
                 PlayableDirector.SetGenericBinding(item.sourceObject,
-                    (m_RootUILayer.Find("Container/Black") as Transform).gameObject);
+                    m_RootUILayer.Find("Container/Black").gameObject);
             else if (item.streamName == "BlackScreenImage")
             {
                 Debug.Log(gameObject);
                 PlayableDirector.SetGenericBinding(item.sourceObject,
-                    (m_RootUILayer.Find("Container/Black") as Transform).GetComponent<Image>());
+                    m_RootUILayer.Find("Container/Black").GetComponent<Image>());
             }
             else if (item.streamName.Split(':')[0] == "FindUI")
             {
@@ -110,16 +110,16 @@ public class TimelinePlayableController : MonoBehaviour
         {
             if (item.outputTargetType == typeof(GameObject) || item.outputTargetType == null)
                 PlayableDirector.SetGenericBinding(item.sourceObject,
-                    (root.Find(path) as Transform).transform.gameObject);
+                    root.Find(path).gameObject);
             else if (item.outputTargetType == typeof(Image))
                 PlayableDirector.SetGenericBinding(item.sourceObject,
-                    (root.Find(path) as Transform).GetComponent<Image>());
+                    root.Find(path).GetComponent<Image>());
             else if (item.outputTargetType == typeof(Animator))
                 PlayableDirector.SetGenericBinding(item.sourceObject,
-                    (root.Find(path) as Transform).GetComponent<Animator>());
+                    root.Find(path).GetComponent<Animator>());
             else if (item.outputTargetType == typeof(Character))
                 PlayableDirector.SetGenericBinding(item.sourceObject,
-                    (root.Find(path) as Transform).GetComponent<Character>());
+                    root.Find(path).GetComponent<Character>());
         }
         catch (Exception e)
         {

@@ -74,7 +74,7 @@ namespace Mouse
                 var weight = playable.GetInputWeight(i);
 
                 var input = (ScriptPlayable<CameraShotPlayable>)playable.GetInput(i);
-                var clip = (CameraShotPlayable)input.GetBehaviour();
+                var clip = input.GetBehaviour();
 
                 var clipInfo = new ClipInfo
                 {
