@@ -30,8 +30,8 @@ public class BankPopupPackItem : BankPopupItem
 		for(int i = 0; i < boostersProducts.Count;++i)
 		{
 			Quantity 					prodAmount = boostersProducts[i];
-			GameObject 					component = Instantiate(m_ItemPrefab, Vector3.zero, Quaternion.identity);
-			BankPopupPackBoosterItem	booster = component.GetComponent<BankPopupPackBoosterItem>();
+			GameObject 					itemObject = Instantiate(m_ItemPrefab, Vector3.zero, Quaternion.identity);
+			BankPopupPackBoosterItem	booster = itemObject.GetComponent<BankPopupPackBoosterItem>();
 			m_AddedBoosters.Add(booster);
 			// worldPositionStays is false so the prefab keeps its local layout under the
 			// container.

@@ -73,19 +73,19 @@ public class BlackScreenWithTextPanel : BasePanel
 		set
 		{
 			this.m_ShowValue = value;
-			Color color = this.m_BackgroundImage.color;
-			Color color2 = this.m_InstructionText.color;
-			Color color3 = this.ShowTextMeshProUGUI.color;
-			color.a = this.m_ShowValue;
-			color2.a = this.m_ShowValue;
-			color3.a = this.m_ShowValue;
-			this.m_BackgroundImage.color = color;
+			Color backgroundColor = this.m_BackgroundImage.color;
+			Color instructionColor = this.m_InstructionText.color;
+			Color showTextColor = this.ShowTextMeshProUGUI.color;
+			backgroundColor.a = this.m_ShowValue;
+			instructionColor.a = this.m_ShowValue;
+			showTextColor.a = this.m_ShowValue;
+			this.m_BackgroundImage.color = backgroundColor;
 			// The instruction text only follows ShowValue when the flag is set, so during typing
 			// it keeps whatever alpha PlayCoroutine gave it.
-			this.ShowTextMeshProUGUI.color = color3;
+			this.ShowTextMeshProUGUI.color = showTextColor;
 			if (this.IncludeTextInstructionAlphaInShowValue)
 			{
-				this.m_InstructionText.color = color2;
+				this.m_InstructionText.color = instructionColor;
 			}
 		}
 	}

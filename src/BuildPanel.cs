@@ -91,9 +91,9 @@ public class BuildPanel : BasePanel
 				this.ResetItems();
 				item.IsActive = true;
 				// Glow replays only when the selection actually changed the state.
-				float a = (float)statable.CurrentStateIndex;
+				int previousIndex = statable.CurrentStateIndex;
 				statable.SetStateIndex(currentState.Index, true);
-				if (a != (float)statable.CurrentStateIndex)
+				if (previousIndex != statable.CurrentStateIndex)
 				{
 					statable.PlayGlowAnimation(true);
 				}
@@ -150,7 +150,7 @@ public class BuildPanel : BasePanel
 				Transform transform = this.view.items[i].transform;
 				transform.DOKill(false);
 				transform.localScale = Vector3.one;
-				transform.DOPunchScale(Vector3.one * 0.1f, 0.25f, 2, 1f).SetDelay((float)i * 0.05f);
+				transform.DOPunchScale(Vector3.one * 0.1f, 0.25f, 2, 1f).SetDelay(i * 0.05f);
 			}
 			return;
 		}
@@ -164,10 +164,10 @@ public class BuildPanel : BasePanel
 		}
 		if (this.m_PrevStateIndex != 0 && this.m_CurrentStatable.CurrentState.GetComponent<MapObjectStateble>() != null && this.m_CurrentStatable.CurrentState.Animator.GetAnimationClip("Appear") != null && this.m_CurrentStatable.CurrentState.Animator.GetAnimationClip("1") != null)
 		{
-			MapObjectStateble component = this.m_CurrentStatable.CurrentState.GetComponent<MapObjectStateble>();
-			if (component.CurrentStateIndex != 0)
+			MapObjectStateble stateStatable = this.m_CurrentStatable.CurrentState.GetComponent<MapObjectStateble>();
+			if (stateStatable.CurrentStateIndex != 0)
 			{
-				component.SetStateIndex(this.m_CurrentStatable.CurrentStateIndex, true);
+				stateStatable.SetStateIndex(this.m_CurrentStatable.CurrentStateIndex, true);
 			}
 		}
 		// The task takes a zero-based variant, hence the minus one.

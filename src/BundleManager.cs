@@ -139,9 +139,9 @@ public class BundleManager : MonoBehaviour
 			}
 			promise.Fulfill(manifest);
 		}
-		catch (Exception e2)
+		catch (Exception e)
 		{
-			App.LogException(this, e2);
+			App.LogException(this, e);
 			// Any failure also resolves with null, so the caller's error handler never runs from
 			// this coroutine.
 			promise.Fulfill(null);

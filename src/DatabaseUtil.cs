@@ -565,8 +565,8 @@ public static class DatabaseUtil
         App.Data.Advertices.Clear();
 
         var advertices = new List<Database.Advertise>();
-        var json1 = (Dictionary<string, object>)db["adevent.json"];
-        foreach (Dictionary<string, object> data in json1.Values) 
+        var adEvents = (Dictionary<string, object>)db["adevent.json"];
+        foreach (Dictionary<string, object> data in adEvents.Values) 
         {
             var isactive = ReadBool(data, "isactive");
             if (isactive) 
@@ -601,8 +601,8 @@ public static class DatabaseUtil
     private static void RefreshArchiveProducts(Dictionary<string, object> db) 
     {
         var products = new List<AppProduct>();
-        var json2 = (Dictionary<string, object>)db["inapp.json"];
-        foreach (Dictionary<string, object> data in json2.Values) 
+        var inApps = (Dictionary<string, object>)db["inapp.json"];
+        foreach (Dictionary<string, object> data in inApps.Values) 
         {
             var id = ReadString(data, "sysName");
             var product = new AppProduct()
@@ -636,22 +636,22 @@ public static class DatabaseUtil
     private static void RefreshArchiveOffer(Dictionary<string, object> db) 
     {
         var offers = new List<Database.Offer>();
-        var json3 = (Dictionary<string, object>)db["offer.json"];
-        foreach (var pair in json3) 
+        var offersJson = (Dictionary<string, object>)db["offer.json"];
+        foreach (var pair in offersJson) 
         {
-            var data2 = (Dictionary<string, object>)pair.Value;
-            var isactive = ReadBool(data2, "active");
+            var data = (Dictionary<string, object>)pair.Value;
+            var isactive = ReadBool(data, "active");
             if (isactive) 
             {
                 var offer = new Database.Offer();
-                offer.ID = ReadString(data2, "sysName");
-                offer.Discount = ReadInt(data2, "discountValue");
-                offer.Duration = ReadFloat(data2, "lifetime") * 60 * 60;
-                offer.Cooldown = ReadFloat(data2, "cooldown") * 60 * 60;
-                var productId = ReadString(data2, "inapp");
+                offer.ID = ReadString(data, "sysName");
+                offer.Discount = ReadInt(data, "discountValue");
+                offer.Duration = ReadFloat(data, "lifetime") * 60 * 60;
+                offer.Cooldown = ReadFloat(data, "cooldown") * 60 * 60;
+                var productId = ReadString(data, "inapp");
                 offer.Product = App.Data.Products.First(x => x.ID == productId);
                 offer.Conditions = new List<Database.Condition>();
-                var offerConditions = (List<object>)(data2)["condition"];
+                var offerConditions = (List<object>)(data)["condition"];
 
                 foreach (var sysName in offerConditions) {
                     // Offers share the condition instances directly, unlike ads.

@@ -118,11 +118,11 @@ public class DeskPopupSectionMail : DeskPopupSection
 
 		// Each support mail gets its own row, but only if at least one attachment has an ID that
 		// Item.IsValid accepts.
-		var list2 = App.User.Mailbox.Where(x => x.type == "support" && x.attachments.Where(y => Item.IsValid(y.ID)).Count() > 0)
+		var supportMails = App.User.Mailbox.Where(x => x.type == "support" && x.attachments.Where(y => Item.IsValid(y.ID)).Count() > 0)
 									 .Where(x => x.inbox == true).ToList();
-		for (var i = 0; i < list2.Count; i++)
+		for (var i = 0; i < supportMails.Count; i++)
 		{
-			var mail = list2[i];
+			var mail = supportMails[i];
 			var data = new DeskPopupMailItem.Data();
 			data.Mails.Add(mail);
 			m_ListData.Add(data);

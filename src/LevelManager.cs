@@ -147,13 +147,13 @@ public class LevelManager : MonoBehaviour
 				// boards share one seeded Random, so the same seed always rebuilds the same
 				// layout.
 				BoardInfo copy = boardInfo.Clone();
-				Board component = this.GetBoard();
-				component.LoadBoard(copy, random);
-				component.GetComponent<RectTransform>().sizeDelta = copy.GetRect().max * 112f;
+				Board newBoard = this.GetBoard();
+				newBoard.LoadBoard(copy, random);
+				newBoard.GetComponent<RectTransform>().sizeDelta = copy.GetRect().max * 112f;
 				// A board starts positioned on its last area. ShowAllBoard then pans back to area
 				// 0.
-				component.transform.localPosition = this.GetBoardPosition(component, this.Boards.Count, component.Areas.Length - 1);
-				this.Boards.Add(component);
+				newBoard.transform.localPosition = this.GetBoardPosition(newBoard, this.Boards.Count, newBoard.Areas.Length - 1);
+				this.Boards.Add(newBoard);
 			}
 		}
 		catch (Exception ex)

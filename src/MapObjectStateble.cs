@@ -302,11 +302,11 @@ public class MapObjectStateble : MonoBehaviour
     /// <summary>
     /// Transition clips are named "from-to", e.g. "1-3".
     /// </summary>
-    public AnimationClip GetTransitionClip(int index1, int index2)
+    public AnimationClip GetTransitionClip(int indexFrom, int indexTo)
     {
         if (Animator == null) return null;
         
-        var stateName = $"{index1}-{index2}";
+        var stateName = $"{indexFrom}-{indexTo}";
         return Animator.runtimeAnimatorController.animationClips.FirstOrDefault(x => x.name == stateName);
     }
 }

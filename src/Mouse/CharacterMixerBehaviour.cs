@@ -14,7 +14,7 @@ namespace Mouse
         private CharacterBehaviour m_Input;
         private bool m_IsReseted;
         private int m_ClipPlaying = 0;
-        private Quaternion m_PlayerStartEulerAngles;
+        private Quaternion m_AvatarStartRotation;
 
         /// <summary>
         /// Setting a different index snapshots the avatar's current rotation; assigning the same
@@ -49,7 +49,7 @@ namespace Mouse
             }
             int inputCount = playable.GetInputCount();
             float blendIn = 0f;
-            float blendZero = 0f;
+            float totalWeight = 0f;
             // Clears every clip's animator-action flags once per mixer lifetime, so actions fire
             // once per graph build rather than once per frame.
             Reset(playable);
@@ -63,7 +63,7 @@ namespace Mouse
                 float inputWeight = playable.GetInputWeight (i);
                 // Running sum of weights up to this input; while two clips blend it reaches 1,
                 // e.g. 0.3 + 0.7.
-                blendZero += inputWeight;
+                totalWeight += inputWeight;
                 // Strict comparisons, so a clip is not reported as playing exactly on its start or
                 // end frame.
                 if (m_Input.Start < m_PlayableDirector.time && m_Input.End > m_PlayableDirector.time)
@@ -71,11 +71,11 @@ namespace Mouse
                 // blendIn stays 0, so every input with positive weight is applied in order and
                 // later clips overwrite earlier ones.
                 if (inputWeight > blendIn) {
-                    double value = m_PlayableDirector.time - m_Input.Start;
-                    var value2 = value / m_Input.Duration;
+                    double elapsed = m_PlayableDirector.time - m_Input.Start;
+                    var clipFraction = elapsed / m_Input.Duration;
                     // Inside the ease-out tail the rotation snaps fully to the target; otherwise
                     // the accumulated weight drives the lerp.
-                    float lerpValue = m_PlayableDirector.time > m_Input.End - m_Input.EaseOutDuration ? 1 : blendZero;
+                    float lerpValue = m_PlayableDirector.time > m_Input.End - m_Input.EaseOutDuration ? 1 : totalWeight;
                     if (m_Input.ClipActionType == CharacterBehaviour.ActionType.Rotate && m_Input.RotateToEndLocation)
                         m_TrackBinding.Avatar3d.transform.localRotation = GetLocalRotateTo(lerpValue);
 
@@ -92,13 +92,13 @@ namespace Mouse
                         m_TrackBinding.transform.position = result;
                         if (m_Input.RotateToEndLocation)
                             m_TrackBinding.Avatar3d.transform.localRotation = GetLocalRotateTo(lerpValue);
-                            m_TrackBinding.WalkSpeed(blendZero);
+                            m_TrackBinding.WalkSpeed(totalWeight);
                     } else if (m_Input.ClipActionType == CharacterBehaviour.ActionType.Rotate) {
                         // Rotate clips turn over the whole clip: director time since clip start
                         // over clip duration, e.g. 1 s into 4 s gives 0.25.
-                        lerpValue = (float)value2;
+                        lerpValue = (float)clipFraction;
                         m_TrackBinding.Avatar3d.transform.localRotation = GetLocalRotateTo(lerpValue);
-                        m_TrackBinding.WalkSpeed(blendZero);
+                        m_TrackBinding.WalkSpeed(totalWeight);
                     }
                     AnimationActions();
                     if (m_Input.ControlAlpha)
@@ -167,7 +167,7 @@ namespace Mouse
         }
 
         private void OnClipChange () {
-            m_PlayerStartEulerAngles = m_TrackBinding.Avatar3d.transform.localRotation;
+            m_AvatarStartRotation = m_TrackBinding.Avatar3d.transform.localRotation;
         }
 
         /// <summary>

@@ -160,8 +160,8 @@ namespace Mouse
                             // The clamp keeps the index in range when time lands on the last
                             // slot's edge.
                             m_CurrentPhraseIndex = Mathf.Clamp(m_CurrentPhraseIndex, 0, input.PhrasesInfo.Length - 1);
-                            double timeToEnd = toCurrentPhraseTime - (m_CurrentPhraseIndex * durationOfOnePhrase);
-                            double progress = timeToEnd / durationOfOnePhrase;
+                            double timeIntoPhrase = toCurrentPhraseTime - (m_CurrentPhraseIndex * durationOfOnePhrase);
+                            double progress = timeIntoPhrase / durationOfOnePhrase;
 
                             // Pause after 90% of the current phrase slot; the player's advance
                             // callback resumes playback.
