@@ -88,7 +88,7 @@ public class BoardGenerator : BoardObject
         if (this.Picker == null) return;
 
         // Cells are 112 units across; the 0.5 offsets centre the spawner in its cell.
-        this.transform.localPosition = new Vector2(this.Cell.X + 0.5f, this.Cell.Y + 0.5f) * 112;
+        this.transform.localPosition = new Vector2(this.Cell.X + 0.5f, this.Cell.Y + 0.5f) * Cell.SIZE;
 
         foreach (var graphic in this.graphics)
         {

@@ -541,12 +541,12 @@ public class BoardObject : MonoBehaviour
                     distancePassed = 0;
                     // 112 is the length of one step; velocity carries over between steps so falls
                     // keep accelerating.
-                    distanceTotal = 112f;
+                    distanceTotal = Cell.SIZE;
                     if (portal)
                     {
-                        middle1 = from + direction / 2 * 112f;
-                        middle2 = to - direction / 2 * 112f;
-                        distanceTotal = 112f;
+                        middle1 = from + direction / 2 * Cell.SIZE;
+                        middle2 = to - direction / 2 * Cell.SIZE;
+                        distanceTotal = Cell.SIZE;
                     }
                     if (State == BoardObjectState.Idle)
                         Fall();

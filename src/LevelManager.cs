@@ -149,7 +149,7 @@ public class LevelManager : MonoBehaviour
 				BoardInfo copy = boardInfo.Clone();
 				Board newBoard = this.GetBoard();
 				newBoard.LoadBoard(copy, random);
-				newBoard.GetComponent<RectTransform>().sizeDelta = copy.GetRect().max * 112f;
+				newBoard.GetComponent<RectTransform>().sizeDelta = copy.GetRect().max * Cell.SIZE;
 				// A board starts positioned on its last area. ShowAllBoard then pans back to area
 				// 0.
 				newBoard.transform.localPosition = this.GetBoardPosition(newBoard, this.Boards.Count, newBoard.Areas.Length - 1);
@@ -211,10 +211,10 @@ public class LevelManager : MonoBehaviour
 		float rightGap = GetWidth(Management.UI.Get<LevelPanel>().transform.GetChild(0).GetComponent<RectTransform>());
 		float leftGap = GetWidth(Management.UI.Get<SettingsPanel>().rectTransform) * 1.5f;
         Rect boardArea = board.Areas[areaIndex];
-        float boardLocalX = boardArea.x * 112f;
-        float boardLocalY = boardArea.y * 112f;
-        float boardLocalWidth = boardArea.width * 112f;
-        float boardLocalHeight = boardArea.height * 112f;
+        float boardLocalX = boardArea.x * Cell.SIZE;
+        float boardLocalY = boardArea.y * Cell.SIZE;
+        float boardLocalWidth = boardArea.width * Cell.SIZE;
+        float boardLocalHeight = boardArea.height * Cell.SIZE;
 
         return new Vector2(
             -boardLocalX + (containerWidth - boardLocalWidth) / 2 + (rightGap - leftGap) / 2 + containerWidth * boardIndex,  
@@ -232,8 +232,8 @@ public class LevelManager : MonoBehaviour
         float containerHeight = Size.y;
 		float rightGap = GetWidth(Management.UI.Get<LevelPanel>().transform.GetChild(0).GetComponent<RectTransform>());
 		float leftGap = GetWidth(Management.UI.Get<SettingsPanel>().rectTransform) * 1.5f;
-        int boardWidth = cellWidth * 112;
-        int boardHeight = cellHeight * 112;
+        int boardWidth = cellWidth * Cell.SIZE;
+        int boardHeight = cellHeight * Cell.SIZE;
 
         return new Vector2(
             (containerWidth - boardWidth) / 2 + (rightGap - leftGap) / 2,
@@ -250,7 +250,7 @@ public class LevelManager : MonoBehaviour
     private Rect GetMaskRect()
     {
         Vector2 a = GetBoardBasis(11, 9);
-        Vector2 b = a + new Vector2(11, 9) * 112f;
+        Vector2 b = a + new Vector2(11, 9) * Cell.SIZE;
         Vector2 p = (a + b) / 2;
         Vector2 size = b - a;
 
@@ -264,7 +264,7 @@ public class LevelManager : MonoBehaviour
 		float scaleRatio = Container.transform.lossyScale.x / Mask.parent.lossyScale.x;
         Rect r = new Rect();
         r.position = rect.anchoredPosition;
-        r.size = (rect.sizeDelta + 112f * Vector2.one) * scaleRatio;
+        r.size = (rect.sizeDelta + Cell.SIZE * Vector2.one) * scaleRatio;
         Destroy(rect.gameObject);
 
         return r;

@@ -239,7 +239,7 @@ public class TutorPanel : BasePanel
             // Corner is in cells of 112 units; the mask centre is the corner plus half the scaled
             // texture, minus an 11.2 margin. Corner (1,2) with a 100-pixel texture: (112+56-11.2,
             // 224+56-11.2) = (156.8, 268.8).
-            var cellPoint = new Vector2(shade.Corner.x, shade.Corner.y) * 112 + new Vector2(shade.Shape.texture.width * scale, shade.Shape.texture.height * scale) / 2 - Vector2.one * offset;
+            var cellPoint = new Vector2(shade.Corner.x, shade.Corner.y) * Cell.SIZE + new Vector2(shade.Shape.texture.width * scale, shade.Shape.texture.height * scale) / 2 - Vector2.one * offset;
             var worldPoint = App.LevelManager.Board.transform.TransformPoint(cellPoint);
             var localPoint = transform.InverseTransformPoint(worldPoint);
             return localPoint;
