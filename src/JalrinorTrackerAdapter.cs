@@ -341,9 +341,8 @@ public class JalrinorTrackerAdapter : JalrinorTrackerAdapterBase, ITrackerAdapte
 		if (popup == null) {
 			return;
 		}
-		var component = x.GetComponent<ExitPopup>();
 		DoTrackEvent(new JalrinorTrackerAdapterBase.TrackEvent {
-			eventName = !component.Result ? R.level_exit_popup_close : R.level_exit,
+			eventName = !popup.Result ? R.level_exit_popup_close : R.level_exit,
 			eventId = GetLevelHash(),
 			itemId = App.LevelManager.GameGUID.ToString(),
 			location = R.exit_popup,
@@ -371,10 +370,8 @@ public class JalrinorTrackerAdapter : JalrinorTrackerAdapterBase, ITrackerAdapte
 		if (popup == null) {
 			return;
 		}
-		var component = x.GetComponent<LosePopup>();
 		// Only Continue is reported as more moves; every other result is reported as a close.
-		bool isMoreMoves = component.Result == LosePopup.LosePopupResult.Continue;
-		bool isUserExit = component.Result == LosePopup.LosePopupResult.Exit;
+		bool isMoreMoves = popup.Result == LosePopup.LosePopupResult.Continue;
 		DoTrackEvent(new JalrinorTrackerAdapterBase.TrackEvent {
 			eventName = !isMoreMoves ? R.loss_popup_close : R.loss_more_moves,
 			eventId = GetLevelHash(),
@@ -505,15 +502,14 @@ public class JalrinorTrackerAdapter : JalrinorTrackerAdapterBase, ITrackerAdapte
 		if (popup == null) {
 			return;
 		}
-		var source = popup;
 		var location = !popup.IsAutoOpened ? R.map : R.auto;
 		DoTrackEvent(new JalrinorTrackerAdapterBase.TrackEvent {
 			eventName = R.offer_open,
 			group = R.purchase,
 			location = location,
 			amount = App.User.NumCoins,
-			eventId = source.Offer.GetInfo().Product.ID,
-			itemId = source.Offer.Condition,
+			eventId = popup.Offer.GetInfo().Product.ID,
+			itemId = popup.Offer.Condition,
 			spec = GetLevelHash(),
 		});
 	}
@@ -571,16 +567,15 @@ public class JalrinorTrackerAdapter : JalrinorTrackerAdapterBase, ITrackerAdapte
 		if (popup == null) {
 			return;
 		}
-		var source = popup;
 		// Sources not listed below leave the location empty.
 		string locationName = "";
-		if (source.Source == LifePopup.SourceEnum.LivePanel) {
+		if (popup.Source == LifePopup.SourceEnum.LivePanel) {
 			locationName = R.live;
 		}
-		if (source.Source == LifePopup.SourceEnum.PlayPanel) {
+		if (popup.Source == LifePopup.SourceEnum.PlayPanel) {
 			locationName = R.map;
 		}
-		if (source.Source == LifePopup.SourceEnum.QuestsPopup) {
+		if (popup.Source == LifePopup.SourceEnum.QuestsPopup) {
 			locationName = R.quest_popup;
 		}
 		DoTrackEvent(new JalrinorTrackerAdapterBase.TrackEvent {
@@ -596,15 +591,14 @@ public class JalrinorTrackerAdapter : JalrinorTrackerAdapterBase, ITrackerAdapte
 		if (popup == null) {
 			return;
 		}
-		var source = popup;
 		string locationName = "";
-		if (source.Source == LifePopup.SourceEnum.LivePanel) {
+		if (popup.Source == LifePopup.SourceEnum.LivePanel) {
 			locationName = R.live;
 		}
-		if (source.Source == LifePopup.SourceEnum.PlayPanel) {
+		if (popup.Source == LifePopup.SourceEnum.PlayPanel) {
 			locationName = R.map;
 		}
-		if (source.Source == LifePopup.SourceEnum.QuestsPopup) {
+		if (popup.Source == LifePopup.SourceEnum.QuestsPopup) {
 			locationName = R.quest_popup;
 		}
 		DoTrackEvent(new JalrinorTrackerAdapterBase.TrackEvent {
@@ -780,9 +774,7 @@ public class JalrinorTrackerAdapter : JalrinorTrackerAdapterBase, ITrackerAdapte
 		if ((options & OpenLevelOptions.Booster.Booster_3) != 0) {
 			result.Add(OpenLevelOptions.Booster.Booster_3);
 		}
-		OpenLevelOptions.Booster[] itemIds = result.ToArray();
-		OpenLevelOptions.Booster[] array = itemIds;
-		foreach (OpenLevelOptions.Booster itemByEnum in array) {
+		foreach (OpenLevelOptions.Booster itemByEnum in result) {
 			DoTrackItemOnLevel(itemByEnum.ToString(), -1, R.exploit, R.play_popup, null);
 		}
 	}
