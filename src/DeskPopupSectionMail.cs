@@ -66,8 +66,8 @@ public class DeskPopupSectionMail : DeskPopupSection
 		m_Tab.GetComponent<CanvasGroup>().interactable = false;
 		var deskPopupAnimator = App.UI.Get<DeskPopup>().animator;
 		deskPopupAnimator.Play("SectionMailShow", 2, 0);
-		// The wait reads the state length from layer 0, while the clip was played on layer 2.
-		yield return new WaitForSeconds(deskPopupAnimator.GetCurrentAnimatorStateInfo(0).length);
+		deskPopupAnimator.Update(0f);
+		yield return new WaitForSeconds(deskPopupAnimator.GetCurrentAnimatorStateInfo(2).length);
 		m_Tab.GetComponent<CanvasGroup>().interactable = true;
 	}
 
@@ -77,7 +77,8 @@ public class DeskPopupSectionMail : DeskPopupSection
 		m_Tab.GetComponent<CanvasGroup>().interactable = false;
 		var deskPopupAnimator = App.UI.Get<DeskPopup>().animator;
 		deskPopupAnimator.Play("SectionMailHide", 2, 0);
-		yield return new WaitForSeconds(deskPopupAnimator.GetCurrentAnimatorStateInfo(0).length);
+		deskPopupAnimator.Update(0f);
+		yield return new WaitForSeconds(deskPopupAnimator.GetCurrentAnimatorStateInfo(2).length);
 		base.Close();
 		m_Tab.GetComponent<CanvasGroup>().interactable = true;
 	}

@@ -103,7 +103,8 @@ public class DeskPopupSectionQuests : DeskPopupSection
         m_Tab.GetComponent<CanvasGroup>().interactable = false;
 		var deskPopupAnimator = App.UI.Get<DeskPopup>().animator;
 		deskPopupAnimator.Play("SectionQuestShow", 1, 0);
-		yield return new WaitForSeconds(deskPopupAnimator.GetCurrentAnimatorStateInfo(0).length);
+		deskPopupAnimator.Update(0f);
+		yield return new WaitForSeconds(deskPopupAnimator.GetCurrentAnimatorStateInfo(1).length);
 		m_Tab.GetComponent<CanvasGroup>().interactable = true;
 	}
 
@@ -113,7 +114,8 @@ public class DeskPopupSectionQuests : DeskPopupSection
 		m_Tab.GetComponent<CanvasGroup>().interactable = false;
 		var deskPopupAnimator = App.UI.Get<DeskPopup>().animator;
 		deskPopupAnimator.Play("SectionQuestHide", 1, 0);
-		yield return new WaitForSeconds(deskPopupAnimator.GetCurrentAnimatorStateInfo(0).length);
+		deskPopupAnimator.Update(0f);
+		yield return new WaitForSeconds(deskPopupAnimator.GetCurrentAnimatorStateInfo(1).length);
 		m_Tab.GetComponent<CanvasGroup>().interactable = true;
 		base.Close();
 	}
