@@ -69,9 +69,9 @@ public class AdManager : MonoBehaviour
         }
     }
 
-    private void OnAdClicked(IronSourcePlacement obj)
+    private void OnAdClicked(IronSourcePlacement placement)
     {
-        App.Log(this, "OnAdClicked " + obj);
+        App.Log(this, "OnAdClicked " + placement);
     }
 
     /// <summary>
@@ -103,25 +103,25 @@ public class AdManager : MonoBehaviour
             return false;
         }
 
-        var db = App.Data.Advertices.FirstOrDefault(x => x.Placement == adString);
-        if (db == null)
+        var ad = App.Data.Advertices.FirstOrDefault(x => x.Placement == adString);
+        if (ad == null)
         {
             App.Log(this, "Can't find Advertice Info");
             return false;
         }
 
-        var cooldown = AdCooldown(db);
+        var cooldown = AdCooldown(ad);
         if (cooldown)
         {
             return false;
         }
 
-        var currentKey = App.ConditionManager.Check(db);
+        var currentKey = App.ConditionManager.Check(ad);
         var keyHasChanged = !string.IsNullOrEmpty(currentKey);
         if (keyHasChanged)
         {
-            db.ConditionKey = currentKey;
-            if (db.Cooldownable)
+            ad.ConditionKey = currentKey;
+            if (ad.Cooldownable)
             {
                 // Cooldownable placements record a show here already, when the ad is offered, in
                 // addition to the record made when a show finishes.
@@ -198,16 +198,16 @@ public class AdManager : MonoBehaviour
         return false;
     }
 
-    private void OnAdShowFailed(IronSourceError obj)
+    private void OnAdShowFailed(IronSourceError error)
     {
-        App.Log(this, "OnAdShowFailed " + obj);
-        state.OnAdShowFailed(obj);
+        App.Log(this, "OnAdShowFailed " + error);
+        state.OnAdShowFailed(error);
     }
 
-    private void OnAdRewarded(IronSourcePlacement obj)
+    private void OnAdRewarded(IronSourcePlacement placement)
     {
-        App.Log(this, "OnAdRewarded " + obj);
-        state.OnAdRewarded(obj);
+        App.Log(this, "OnAdRewarded " + placement);
+        state.OnAdRewarded(placement);
     }
 
     /// <summary>

@@ -208,9 +208,9 @@ public class App : MonoBehaviour
 			// Whole seconds since the Unix epoch in UTC. Debug builds add Config.TimestampOffset,
 			// so with an offset of 3600 every timer, refill and mail check sees the clock an hour
 			// ahead; release builds ignore it.
-			DateTime tmstConvert = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-			long tmAccessTokenFetch = (long) (DateTime.Now.ToUniversalTime() - tmstConvert).TotalSeconds;
-			return tmAccessTokenFetch + (Debug.isDebugBuild ? Config.TimestampOffset : 0);
+			DateTime epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+			long secondsSinceEpoch = (long) (DateTime.Now.ToUniversalTime() - epoch).TotalSeconds;
+			return secondsSinceEpoch + (Debug.isDebugBuild ? Config.TimestampOffset : 0);
 		}
 	}
 

@@ -295,12 +295,12 @@ public class AppUser
 		if (group == null)
 			return null;
 
-		var group2 = group.OrderBy(x => x.Group).ToList();
+		var variants = group.OrderBy(x => x.Group).ToList();
 
 		var selectedLevelInd = App.ServerManager.Session.StatID;
 		selectedLevelInd += App.Config.ABOffset;
 
-		LevelInfo outLvl = group2[selectedLevelInd % group2.Count];
+		LevelInfo outLvl = variants[selectedLevelInd % variants.Count];
 
 		return outLvl;
 	}
@@ -310,8 +310,8 @@ public class AppUser
 		var ret = Decors.FirstOrDefault(x => x.ID == id);
 		if (ret == null)
 		{
-			var beg = App.Data.Decors.FirstOrDefault(x => x.ID == id);
-			if (beg == null)
+			var info = App.Data.Decors.FirstOrDefault(x => x.ID == id);
+			if (info == null)
 			{
 				App.Log(this, "Unknown Decor {0}", id);
 				return null;
@@ -319,7 +319,7 @@ public class AppUser
 
 			// IDs missing from Data.Decors give null; known ones get an entry with State -1 on
 			// first access.
-			ret = new UserDecor() { ID = beg.ID, State = -1};
+			ret = new UserDecor() { ID = info.ID, State = -1};
 			Decors.Add(ret);
 		}
 		return ret;

@@ -71,9 +71,9 @@ public class AppsFlyerTrackerAdapter : ITrackerAdapter {
 				// signature. A missing key or a non-JSON value throws, and the catch below logs
 				// it, so that receipt is not sent for validation.
 				var dict = MiniJson.JsonDecode( realProduct.receipt ) as Dictionary<string, object>;
-				var Payload = dict[ "Payload" ] as string;
+				var payloadJson = dict[ "Payload" ] as string;
 				var TransactionID = dict[ "TransactionID" ] as string;
-				var payload = MiniJson.JsonDecode( Payload ) as Dictionary<string, object>;
+				var payload = MiniJson.JsonDecode( payloadJson ) as Dictionary<string, object>;
 				var json = payload[ "json" ] as string;
 				var signature = payload[ "signature" ] as string;
 				AppsFlyer.validateReceipt( "YOUR_GOOGLE_PLAY_PUBLIC_KEY",

@@ -62,10 +62,10 @@ public class BankPopup : BasePopup
 		}
         App.Audio.Play(Sound.clickfx, 0.07f);
         m_WasShowed = true;
-		var coinPanelAccess = App.UI.Get<CoinPanel>();
+		var coinPanel = App.UI.Get<CoinPanel>();
 		// Saved so Hide can slide the coin panel back to where it started.
-		m_CoinPanelAnchorPos = coinPanelAccess.rectTransform.anchoredPosition;
-		coinPanelAccess.rectTransform.DOAnchorPosX(100, 0.25f);
+		m_CoinPanelAnchorPos = coinPanel.rectTransform.anchoredPosition;
+		coinPanel.rectTransform.DOAnchorPosX(100, 0.25f);
 		
 		HidePanel<QuestsPanel>(true);
 		HidePanel<StartPanel>(true);
