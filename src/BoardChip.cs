@@ -154,8 +154,8 @@ public class BoardChip : BoardObject
 
 		transform.DOScale(Vector3.one, 0.2f);
 		transform.DOLocalMove(transform.localPosition, defaultTime);
-		var julaTransformPosition = args.source.First(x => x.Type == BoardObjectType.Floor).transform.position;
-		var dist = (julaTransformPosition - transform.position).magnitude;
+		var sourcePosition = args.source.First(x => x.Type == BoardObjectType.Floor).transform.position;
+		var dist = (sourcePosition - transform.position).magnitude;
 		// Flight time is the distance, clamped to 1..2.6s and then scaled by a random 0.95..1.3.
 		var moveTime = Mathf.Min(defaultTime, dist);
 		moveTime = Mathf.Max(1, moveTime);
@@ -163,10 +163,10 @@ public class BoardChip : BoardObject
 		var moveDelay = dist * 0.01f;
 		DOVirtual.Float(0, 1, moveTime, value => brightness = value);
 		sprite.DOFade(0, moveTime * 0.75f).SetDelay(moveTime * 0.25f);
-		yield return transform.DOMove(julaTransformPosition, moveTime).SetEase(Ease.InOutExpo).SetDelay(moveDelay);
+		yield return transform.DOMove(sourcePosition, moveTime).SetEase(Ease.InOutExpo).SetDelay(moveDelay);
 		DOVirtual.Float(0, -25, moveTime, value =>
 		{
-			transform.RotateAround(julaTransformPosition, Vector3.forward, -(value * value));
+			transform.RotateAround(sourcePosition, Vector3.forward, -(value * value));
 			transform.localRotation = Quaternion.identity;
 		}).SetDelay(moveDelay);
 

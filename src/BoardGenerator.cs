@@ -345,16 +345,16 @@ public class BoardGenerator : BoardObject
 
         public bool TryAdd(Cell cell)
         {
-            // Despite its name, true means the cell was added: it has a floor and, unless it is
-            // the line's first cell, is not already in the path.
-            var useless = (this.cells.Count == 0 || !this.HasInTrail(cell)) && cell.HasFloor;
+            // True means the cell was added: it has a floor and, unless it is the line's first
+            // cell, is not already in the path.
+            var added = (this.cells.Count == 0 || !this.HasInTrail(cell)) && cell.HasFloor;
 
-            if (useless)
+            if (added)
             {
                 this.cells.Add(cell);
             }
 
-            return useless;
+            return added;
         }
 
         public IEnumerator<Cell> GetEnumerator()

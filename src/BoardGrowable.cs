@@ -137,11 +137,11 @@ public abstract class BoardGrowable : BoardObject
 		{
 			foreach (var cell in this.Share.Sand)
 			{
-				var iceObject = cell.First(x => x.Type == this.Type) as BoardGrowable;
-				if (iceObject.IsNewborn)
+				var tile = cell.First(x => x.Type == this.Type) as BoardGrowable;
+				if (tile.IsNewborn)
 					this.Trigger(false, true, +1);
 
-				iceObject.IsNewborn = false;
+				tile.IsNewborn = false;
 			}
 
 			if (!needInstantiate)

@@ -58,13 +58,13 @@ public class BoardMissile : BoardObject
 			// diagonal tie the type is unchanged.
 			if (args.type == TouchType.Missile)
 			{
-				int X = Mathf.Abs(this.Cell.X - args.source.X);
-				int Y = Mathf.Abs(this.Cell.Y - args.source.Y);
+				int dx = Mathf.Abs(this.Cell.X - args.source.X);
+				int dy = Mathf.Abs(this.Cell.Y - args.source.Y);
 
-				if (X > Y)
+				if (dx > dy)
 					this.missileType = TouchType.MissileVertical;
 
-				else if (X < Y)
+				else if (dx < dy)
 					this.missileType = TouchType.MissileHorizontal;
 			}
 

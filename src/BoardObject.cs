@@ -291,9 +291,9 @@ public class BoardObject : MonoBehaviour
         var p0 = from.Position;
         var p2 = to.Position;
         var p1 = new Vector2((p0.x + p2.x) / 2, (p0.y + p2.y) / 2);
-        var layer = GetComponent<BoardSorter>();
-        if (layer)
-            layer.Order = upside ? 1 : -1;
+        var sorter = GetComponent<BoardSorter>();
+        if (sorter)
+            sorter.Order = upside ? 1 : -1;
         transform.localPosition = p0;
         transform.DOScale(scale, 0.1f).SetEase(Ease.OutSine);
         transform.DOLocalMove(p1, 0.1f).SetEase(Ease.InSine);
@@ -302,8 +302,8 @@ public class BoardObject : MonoBehaviour
         transform.DOLocalMove(p2, 0.1f).SetEase(Ease.OutSine);
         yield return new WaitForSeconds(0.1f);
         transform.localPosition = p2;
-        if (layer)
-            layer.Order = 0;
+        if (sorter)
+            sorter.Order = 0;
         if (State == BoardObjectState.Swap)
             State = finishState;
     }
@@ -409,11 +409,11 @@ public class BoardObject : MonoBehaviour
 
     public virtual void OnVFX(string vfxname)
     {
-        var allComponentsInChildren = GetComponentsInChildren<ParticleSystem>(true);
-        var result = allComponentsInChildren.Where(ps => ps.gameObject.name == vfxname);
+        var particleSystems = GetComponentsInChildren<ParticleSystem>(true);
+        var named = particleSystems.Where(ps => ps.gameObject.name == vfxname);
         // Union keeps each particle system once so Reset can switch them all off later.
-        activatedVFX = activatedVFX.Union(result).ToList();
-        foreach (var ps in result)
+        activatedVFX = activatedVFX.Union(named).ToList();
+        foreach (var ps in named)
         {
             ps.gameObject.SetActive(true);
         }
@@ -512,8 +512,8 @@ public class BoardObject : MonoBehaviour
         try
         {
             // A falling piece may only take its next cell after finishing the current step.
-            var waitAnimation = State == BoardObjectState.Idle || State == BoardObjectState.Fall && distancePassed >= distanceTotal;
-            if (!waitAnimation)
+            var stepDone = State == BoardObjectState.Idle || State == BoardObjectState.Fall && distancePassed >= distanceTotal;
+            if (!stepDone)
                 return;
         }
         finally { }

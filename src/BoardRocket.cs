@@ -94,14 +94,14 @@ public class BoardRocket : BoardObject
 			{
 				Match = args.match;
 
-				var pair = args.match.Source != Cell ? args.match.Source : args.match[1];
-				if (pair.Solid != null)
+				var pairCell = args.match.Source != Cell ? args.match.Source : args.match[1];
+				if (pairCell.Solid != null)
 				{
-					if (pair.Solid.Type == BoardObjectType.Missile ||
-						pair.Solid.Type == BoardObjectType.Bomb ||
-						pair.Solid.Type == BoardObjectType.Rocket)
+					if (pairCell.Solid.Type == BoardObjectType.Missile ||
+						pairCell.Solid.Type == BoardObjectType.Bomb ||
+						pairCell.Solid.Type == BoardObjectType.Rocket)
 					{
-						Pair = pair.Solid;
+						Pair = pairCell.Solid;
 						// The partner is marked dead first so its own touch does not activate it
 						// separately.
 						Pair.State = BoardObjectState.Die;
@@ -508,11 +508,11 @@ public class BoardRocket : BoardObject
 		{
 			int numRunes = Board.CountOf(BoardObjectType.Rune, -1);
 
-			HashSet<Cell> aurea = new HashSet<Cell>();
+			HashSet<Cell> visited = new HashSet<Cell>();
 			Queue<Cell> queue = new Queue<Cell>();
 
 			queue.Enqueue(cell);
-			aurea.Add(cell);
+			visited.Add(cell);
 
 			// Breadth-first search backwards along flow, scoring the cell if a rune, or an empty
 			// rune generator, lies upstream.
@@ -525,9 +525,9 @@ public class BoardRocket : BoardObject
 	
 				foreach (var back in item.Aback)
 				{
-					if (!aurea.Contains(back))
+					if (!visited.Contains(back))
 					{
-						aurea.Add(back);
+						visited.Add(back);
 						queue.Enqueue(back);
 					}
 				}
