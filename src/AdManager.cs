@@ -423,7 +423,6 @@ public class AdManager : MonoBehaviour
         public override void OnAdRewarded(IronSourcePlacement placement)
         {
             App.Log(this, "OnAdRewarded placement: " + placement);
-            var reward = placement.getRewardAmount();
             var item = new Quantity(placement.getRewardName(), placement.getRewardAmount());
             Finish(new RewardAdResult(item, Placement));
         }

@@ -300,9 +300,7 @@ public class AppUser
 		var selectedLevelInd = App.ServerManager.Session.StatID;
 		selectedLevelInd += App.Config.ABOffset;
 
-		LevelInfo outLvl = variants[selectedLevelInd % variants.Count];
-
-		return outLvl;
+		return variants[selectedLevelInd % variants.Count];
 	}
 
 	public UserDecor GetDecorOrNull(string id)

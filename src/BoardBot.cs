@@ -77,7 +77,7 @@ public class BoardBot
     var topTarget = copyOfTargets[0];
     // Ordering is lazy, so GetPriority and its random term run again each time the result is
     // enumerated; Update enumerates it twice.
-    var turns = board.FindPossibleTurns( null ).OrderByDescending( t =>
+    return board.FindPossibleTurns( null ).OrderByDescending( t =>
     {
       int priority = t.Match.Sum( GetPriority );
 
@@ -105,7 +105,6 @@ public class BoardBot
 
       return priority;
     } );
-    return turns;
   }
 
   private int GetPriority( Cell cell )

@@ -102,8 +102,6 @@ public class BoardPotBank : BoardObject
 
 	private IEnumerator ReleaseCoinsCoroutine()
 	{
-		List<YieldInstruction> coroutines = new List<YieldInstruction>();
-	
 		// Pays out one coin every 0.15 s, e.g. 4 coins take about 0.6 s.
 		while (numCoins > 0)
 		{
