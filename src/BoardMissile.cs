@@ -203,10 +203,10 @@ public class BoardMissile : BoardObject
 				newScale = new Vector3(Mathf.Abs(this.source.X - last.X), 1);
 		}
 
-		// The mask is stretched over the path length in cells (15 when the line is infinite). 112
-		// appears to be the per-cell offset in mask units, and -168 is the starting x.
+		// The mask is stretched over the path length in cells (15 when the line is infinite), one
+		// Cell.SIZE per cell, and -168 is the starting x.
 		mask.transform.localScale = newScale * 100;
-		mask.transform.localPosition = mask.transform.localPosition.WithNewX(-168 + (newScale.x / 2 * 112));
+		mask.transform.localPosition = mask.transform.localPosition.WithNewX(-168 + (newScale.x / 2 * Cell.SIZE));
 		
 		yield return new WaitForSeconds(time);
 
@@ -215,8 +215,8 @@ public class BoardMissile : BoardObject
 			var splashGO = mask.transform.parent.Find("Splash FX").gameObject;
 			splashGO.SetActive(true);
 			splashGO.GetComponent<Animator>().Play(0);
-			// The impact effect is placed at the last cell, (length - 2) * 112 along the bullet.
-			splashGO.transform.localPosition = splashGO.transform.localPosition.WithNewX((newScale.x - 2) * 112);
+			// The impact effect is placed at the last cell, (length - 2) cells along the bullet.
+			splashGO.transform.localPosition = splashGO.transform.localPosition.WithNewX((newScale.x - 2) * Cell.SIZE);
 			yield return new WaitForSeconds(1f);
 			splashGO.SetActive(false);
 		}
