@@ -480,7 +480,7 @@ public class App : MonoBehaviour
     {   
 	    try
 	    {
-		    // Source of debug message as a string or an object with defined .ToString() method or type
+		    // Source of debug message as a string, a type or an object named by its type
 		    string section;
 		    if (source is string)
 		    {
