@@ -171,9 +171,7 @@ public class BotManager : MonoBehaviour
 			else
 			{
 				App.Log(this, "trying to load level name {0}", lvlConfig.name);
-				var level = App.Data.Levels.FirstOrDefault(l => l.name == lvlConfig.name);
-
-				lvl = level;
+				lvl = App.Data.Levels.FirstOrDefault(l => l.name == lvlConfig.name);
 			}
 
 			if (lvl == null)

@@ -152,10 +152,9 @@ public class BundleManager : MonoBehaviour
 	{
 		BundleInfo bundleInfo = GetBundleInfo(bundleName);
 		App.Log(this, "Request: " + bundleInfo);
-		CachedAssetBundle cache = bundleInfo.Cache;
 		// Before the request, every other cached hash of this bundle is removed, keeping one
 		// version on disk.
-		Caching.ClearOtherCachedVersions(cache.name, bundleInfo.Cache.hash);
+		Caching.ClearOtherCachedVersions(bundleInfo.Cache.name, bundleInfo.Cache.hash);
 		return UnityWebRequestAssetBundle.GetAssetBundle(bundleInfo.Uri, bundleInfo.Cache).SendWebRequest();
 	}
 

@@ -46,13 +46,11 @@ public class CameraTouchControl : MonoBehaviour
             }
             else if (Input.touchCount == 1)
             {
-                var touch = Input.GetTouch(0);
-                return touch.position;
+                return Input.GetTouch(0).position;
             }
             else
             {
-                var touch1 = Input.GetTouch(0);
-                return Vector2.Lerp(touch1.position, Input.GetTouch(1).position, 0.5f);
+                return Vector2.Lerp(Input.GetTouch(0).position, Input.GetTouch(1).position, 0.5f);
             }
         }
     }
@@ -274,18 +272,15 @@ public class CameraTouchControl : MonoBehaviour
                     m_DragVelocity = Vector2.zero;
 
                     // Find the position in the previous frame of each touch.
-                    Touch touchZero1 = Input.GetTouch(0);
-                    Touch touchOne1 = Input.GetTouch(1);
-
-                    var touchZeroPrevPos = touchZero1.position - touchZero1.deltaPosition;
-                    var touchOnePrevPos = touchOne1.position - touchOne1.deltaPosition;
+                    var touchZeroPrevPos = touchZero.position - touchZero.deltaPosition;
+                    var touchOnePrevPos = touchOne.position - touchOne.deltaPosition;
 
                     // Find the magnitude of the vector (the distance) between the touches in each frame.
                     var prevTouchDeltaMag = (touchZeroPrevPos - touchOnePrevPos).magnitude;
-                    var touchDeltaMag = (touchZero1.position - touchOne1.position).magnitude;
+                    var touchDeltaMag = (touchZero.position - touchOne.position).magnitude;
 
                     // Get offset value.
-                    var deltaMagnitudeDiff = (touchZero1.deltaPosition - touchOne1.deltaPosition).magnitude * m_OrthoSizeDampTime;
+                    var deltaMagnitudeDiff = (touchZero.deltaPosition - touchOne.deltaPosition).magnitude * m_OrthoSizeDampTime;
 
                     deltaMagnitudeDiff *= m_ZoomModifierKof;
 

@@ -124,8 +124,7 @@ public class ConditionManager : MonoBehaviour
 	            // Sums every remaining goal except runes, which the mouse parameter reports on its
 	            // own.
 	            var examples = App.LevelManager.GetTargetRest().Where(x => x.type != BoardObjectType.Rune);
-        		int ex = examples.Sum(x => x.amount);
-        		return ex;
+        		return examples.Sum(x => x.amount);
             case R.mouse:
                 // Only the first rune goal's amount is used; with no rune goal this yields 0.
                 var mice = App.LevelManager.GetTargetRest()

@@ -51,8 +51,7 @@ public class CutsceneActionClip : PlayableAsset, ITimelineClipAsset
 
     public override Playable CreatePlayable(PlayableGraph graph, GameObject owner)
     {
-        var playable = ScriptPlayable<CutsceneActionBehaviour>.Create(graph, template);
-        return playable;
+        return ScriptPlayable<CutsceneActionBehaviour>.Create(graph, template);
     }
 }
 #endregion

@@ -311,10 +311,9 @@ public static class DatabaseUtil
         // The reward JSON must be an object mapping item id to an integer count, for example
         // {"Coin":100}. Any non-integer value throws.
         var rewardMap = (Dictionary<string, object>)MiniJson.JsonDecode(json);
-        Quantity[] reward = rewardMap
+        return rewardMap
             .Select(pair => new Quantity(pair.Key, int.Parse(pair.Value.ToString())))
             .ToArray();
-        return reward;
     }
 
     private static void ReadCutscene(GoogleSheet sheet, int x, int i, Database.Quest cursorQuest, List<Database.CutsceneAction> cursorCutscene, ref DialogInfo cursorDialog, string dialogSuffix)
@@ -564,7 +563,6 @@ public static class DatabaseUtil
     {
         App.Data.Advertices.Clear();
 
-        var advertices = new List<Database.Advertise>();
         var adEvents = (Dictionary<string, object>)db["adevent.json"];
         foreach (Dictionary<string, object> data in adEvents.Values) 
         {
