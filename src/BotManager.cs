@@ -346,12 +346,12 @@ public class BotManager : MonoBehaviour
 		if (popup is LosePopup)
 		{
 			((LosePopup)popup).Result = LosePopup.LosePopupResult.Exit;
-			((LosePopup)popup).Close();
+			popup.Close();
 		}
 		else if (popup is ExitPopup)
 		{
 			((ExitPopup)popup).Result = true;
-			((ExitPopup)popup).Close();
+			popup.Close();
 		}
 		else if (popup is StartPopup)
 		{

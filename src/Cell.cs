@@ -820,16 +820,16 @@ public class Cell : IComparable<Cell>, IList<BoardObject>
 
     public int IndexOf(BoardObject item)
     {
-        return ((IList<BoardObject>)objects).IndexOf(item);
+        return objects.IndexOf(item);
     }
 
     public void Insert(int index, BoardObject item)
     {
-        ((IList<BoardObject>)objects).Insert(index, item);
+        objects.Insert(index, item);
     }
 
     public void RemoveAt(int index)
     {
-        ((IList<BoardObject>)objects).RemoveAt(index);
+        objects.RemoveAt(index);
     }
 }
