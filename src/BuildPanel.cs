@@ -147,10 +147,10 @@ public class BuildPanel : BasePanel
 		{
 			for (int i = 0; i < this.view.items.Count; i++)
 			{
-				Transform transform = this.view.items[i].transform;
-				transform.DOKill(false);
-				transform.localScale = Vector3.one;
-				transform.DOPunchScale(Vector3.one * 0.1f, 0.25f, 2, 1f).SetDelay(i * 0.05f);
+				Transform itemTransform = this.view.items[i].transform;
+				itemTransform.DOKill(false);
+				itemTransform.localScale = Vector3.one;
+				itemTransform.DOPunchScale(Vector3.one * 0.1f, 0.25f, 2, 1f).SetDelay(i * 0.05f);
 			}
 			return;
 		}

@@ -87,9 +87,9 @@ public class CellMatch : List<Cell> {
     public override int GetHashCode()
     {
         // Sorting distinct cell hashes makes the hash ignore order, like Equals.
-        var lst = (from c in this.Distinct() select c.GetHashCode()).OrderBy(c => c);
+        var hashes = (from c in this.Distinct() select c.GetHashCode()).OrderBy(c => c);
         var hashCode = 17;
-        foreach (int i in lst)
+        foreach (int i in hashes)
         {
             hashCode = hashCode * 23 + i;
         }

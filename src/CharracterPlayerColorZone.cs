@@ -20,15 +20,15 @@ public class CharracterPlayerColorZone : MonoBehaviour {
         }
       
         for (var index = 0; index < OutList.Count; index++) {
-            var collider2D = OutList[index];
+            var character = OutList[index];
             // After leaving, the colour eases back toward white by a seventh per frame and snaps
             // to white once red reaches 0.99.
-            collider2D.Color += new Color((1 - collider2D.Color.r) / kof, (1 - collider2D.Color.g) / kof, (1 - collider2D.Color.b) / kof);
-            if (collider2D.Color.r >= 0.99f) {
-                collider2D.Color = Color.white;
+            character.Color += new Color((1 - character.Color.r) / kof, (1 - character.Color.g) / kof, (1 - character.Color.b) / kof);
+            if (character.Color.r >= 0.99f) {
+                character.Color = Color.white;
                 // Removing inside the indexed loop skips the next entry this frame; it is handled
                 // on the next frame.
-                OutList.Remove(collider2D);
+                OutList.Remove(character);
             }
         }
     }

@@ -123,8 +123,8 @@ public class ConditionManager : MonoBehaviour
             case R.goalsRemaining: 
 	            // Sums every remaining goal except runes, which the mouse parameter reports on its
 	            // own.
-	            var examples = App.LevelManager.GetTargetRest().Where(x => x.type != BoardObjectType.Rune);
-        		return examples.Sum(x => x.amount);
+	            var goals = App.LevelManager.GetTargetRest().Where(x => x.type != BoardObjectType.Rune);
+        		return goals.Sum(x => x.amount);
             case R.mouse:
                 // Only the first rune goal's amount is used; with no rune goal this yields 0.
                 var mice = App.LevelManager.GetTargetRest()

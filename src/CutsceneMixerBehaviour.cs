@@ -155,8 +155,8 @@ public class CutsceneActionMixerBehaviour : PlayableBehaviour
                     {
                         // Requires a root object named "Map"; MapObjectPath is resolved relative
                         // to it.
-                        Transform mapManager = GameObject.Find("Map").transform;
-                        Transform itemForChange = mapManager.Find(m_input.MapObjectPath);
+                        Transform map = GameObject.Find("Map").transform;
+                        Transform itemForChange = map.Find(m_input.MapObjectPath);
 
                         if (itemForChange == null)
                         {

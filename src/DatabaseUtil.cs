@@ -344,12 +344,12 @@ public static class DatabaseUtil
                     // The dialog id counts Dialog actions already in the cutscene. For example,
                     // quest "12" with one earlier dialog in its begin cutscene gives "q12b_1". The
                     // suffix "b" or "e" keeps begin and end ids apart.
-                    var did = "q" + cursorQuest.ID + dialogSuffix + "_" + cursorCutscene.Count(a => a.Action == "Dialog");
+                    var dialogId = "q" + cursorQuest.ID + dialogSuffix + "_" + cursorCutscene.Count(a => a.Action == "Dialog");
 
-                    cursorDialog = new DialogInfo() { ID = did };
+                    cursorDialog = new DialogInfo() { ID = dialogId };
                     // A placeholder Dialog action is put in the cutscene at the point the first
                     // speech row appears. Later consecutive speech rows only add phrases.
-                    cursorCutscene.Add(new Database.CutsceneAction() { Object = "Global", Action = "Dialog", Arg2 = did });
+                    cursorCutscene.Add(new Database.CutsceneAction() { Object = "Global", Action = "Dialog", Arg2 = dialogId });
 
                     App.Data.Dialogs.Add(cursorDialog);
                 }
@@ -380,15 +380,15 @@ public static class DatabaseUtil
                         var m = Regex.Match(ext, @"q(?:\((.*)\))?");
                         if(m.Success)
                         {
-                            var qq = m.Groups[1].Value;
-                            if(string.IsNullOrEmpty(qq))
-                                qq = cursorQuest.ID;
+                            var questId = m.Groups[1].Value;
+                            if(string.IsNullOrEmpty(questId))
+                                questId = cursorQuest.ID;
 
                             // Only two quest ids are kept. A third replaces the second.
                             if(qid == null)
-                                qid  = qq;
+                                qid  = questId;
                             else
-                                qid2 = qq;
+                                qid2 = questId;
                         }
                     }
                 }
@@ -510,8 +510,8 @@ public static class DatabaseUtil
     #region web archive
     public static void RefreshArchive(byte[] bytes) 
     {
-        var unpacked	    = new MemoryStream(bytes);
-        var gzDecompressor  = new GZipStream(unpacked, CompressionMode.Decompress);
+        var compressed	    = new MemoryStream(bytes);
+        var gzDecompressor  = new GZipStream(compressed, CompressionMode.Decompress);
         var reader          = new StreamReader(gzDecompressor);
         var data            = reader.ReadToEnd();
 
