@@ -17,13 +17,13 @@ public class ConsoleBehaviour : Console
     private void Start()
     {
         // Добавить отображение LiveOps Id
-        cmd.Add(6, () => $"v{Application.version} / id{App.ServerManager.Session.StatID}", 1f, TextAnchor.MiddleCenter);
-        cmd.Add(6, () => App.ServerManager.Authorized ? "Connected" : "Disconnected", 1f, TextAnchor.MiddleCenter);
+        cmd.Add(Columns, () => $"v{Application.version} / id{App.ServerManager.Session.StatID}", 1f, TextAnchor.MiddleCenter);
+        cmd.Add(Columns, () => App.ServerManager.Authorized ? "Connected" : "Disconnected", 1f, TextAnchor.MiddleCenter);
 
         cmd.Add(5, () => "Close", () => shown = false);
 
         cmd.Add(1, () => this.Send, this.SendLogs);
-        cmd.Add(6);
+        cmd.Add(Columns);
 
         if (!Debug.isDebugBuild)
         {
@@ -53,7 +53,7 @@ public class ConsoleBehaviour : Console
             shown = false;
         });
 
-        cmd.Add(6);
+        cmd.Add(Columns);
 
         cmd.If(null);
 
@@ -72,7 +72,7 @@ public class ConsoleBehaviour : Console
             () => OpenQuestDayCycle(false)
         );
 
-        cmd.Add(6);
+        cmd.Add(Columns);
 
         // The clock offset is counted in seconds, so 3600 is one hour and 3600 * 24 is one day.
         Add(() => string.Format(FormatUtil.GetLocalizedTimer(App.Config.TimestampOffset, false)), 1,
@@ -82,7 +82,7 @@ public class ConsoleBehaviour : Console
             () => App.Config.TimestampOffset -= 3600 * 24
         );
 
-        cmd.Add(6);
+        cmd.Add(Columns);
 
         Add("Cheese",
             () => App.User.NumCheese,
@@ -103,10 +103,10 @@ public class ConsoleBehaviour : Console
             50
         );
 
-        cmd.Add(6);
+        cmd.Add(Columns);
 
         // Deletes all saved PlayerPrefs and the asset cache, then quits.
-        cmd.Add(6, () => "Clear & Close", () =>
+        cmd.Add(Columns, () => "Clear & Close", () =>
         {
             PlayerPrefs.DeleteAll();
             UnityEngine.Caching.ClearCache();
