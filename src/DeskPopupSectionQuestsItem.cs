@@ -53,24 +53,24 @@ public class DeskPopupSectionQuestsItem : MonoBehaviour
         add
         {
             System.Action action = m_OnClickCompleteButton;
-            System.Action action2;
+            System.Action expected;
             do
             {
-                action2 = action;
+                expected = action;
                 action = System.Threading.Interlocked.CompareExchange(ref m_OnClickCompleteButton,
-                    (System.Action) System.Delegate.Combine(action2, value), action);
-            } while (action != action2);
+                    (System.Action) System.Delegate.Combine(expected, value), action);
+            } while (action != expected);
         }
         remove
         {
             System.Action action = m_OnClickCompleteButton;
-            System.Action action2;
+            System.Action expected;
             do
             {
-                action2 = action;
+                expected = action;
                 action = System.Threading.Interlocked.CompareExchange(ref m_OnClickCompleteButton,
-                    (System.Action) System.Delegate.Remove(action2, value), action);
-            } while (action != action2);
+                    (System.Action) System.Delegate.Remove(expected, value), action);
+            } while (action != expected);
         }
     }
 
@@ -79,24 +79,24 @@ public class DeskPopupSectionQuestsItem : MonoBehaviour
         add
         {
             System.Action action = m_OnClickPlayButton;
-            System.Action action2;
+            System.Action expected;
             do
             {
-                action2 = action;
+                expected = action;
                 action = System.Threading.Interlocked.CompareExchange(ref m_OnClickPlayButton,
-                    (System.Action) System.Delegate.Combine(action2, value), action);
-            } while (action != action2);
+                    (System.Action) System.Delegate.Combine(expected, value), action);
+            } while (action != expected);
         }
         remove
         {
             System.Action action = m_OnClickPlayButton;
-            System.Action action2;
+            System.Action expected;
             do
             {
-                action2 = action;
+                expected = action;
                 action = System.Threading.Interlocked.CompareExchange(ref m_OnClickPlayButton,
-                    (System.Action) System.Delegate.Remove(action2, value), action);
-            } while (action != action2);
+                    (System.Action) System.Delegate.Remove(expected, value), action);
+            } while (action != expected);
         }
     }
 
@@ -156,10 +156,10 @@ public class DeskPopupSectionQuestsItem : MonoBehaviour
 
         App.Audio.Play(Sound.task_complete);
 
-        var moneyPanelIcon = App.UI.Get<ScorePanel>().view.icon;
-        var cheeseFX = Instantiate(m_FlyCheeseFX, moneyPanelIcon.transform.position, Quaternion.identity);
+        var scorePanelIcon = App.UI.Get<ScorePanel>().view.icon;
+        var cheeseFX = Instantiate(m_FlyCheeseFX, scorePanelIcon.transform.position, Quaternion.identity);
         cheeseFX.transform.SetParent(transform.parent, false);
-        cheeseFX.transform.position = moneyPanelIcon.transform.position;
+        cheeseFX.transform.position = scorePanelIcon.transform.position;
 
         // Without a day-end quest the bar only reaches half, so k scales progress to 0.5. Example:
         // total 10, before 4, cost 2, no day-end gives 0.2 to 0.3.
@@ -185,7 +185,7 @@ public class DeskPopupSectionQuestsItem : MonoBehaviour
         float flyTime = 1.35f;
         // The curve's ends are pinned each time to the score icon and the button star, so the path
         // follows wherever they sit on screen now.
-        m_FlyCheeseCurve.Points[0].transform.position = moneyPanelIcon.transform.position;
+        m_FlyCheeseCurve.Points[0].transform.position = scorePanelIcon.transform.position;
         m_FlyCheeseCurve.Points[m_FlyCheeseCurve.Points.Length - 1].transform.position =
             m_CompleteButtonStarImage.transform.position;
         var flyPath = m_FlyCheeseCurve.GetFullPath();
