@@ -300,7 +300,7 @@ public class DialogPanel : BasePanel
 
     private void AddCharacters(DialogInfo info, Action OnComplete = null)
     {
-        int OnCompleteIndex = 0;
+        int completedCount = 0;
         for (int i = 0; i < info.Actors.Count; i++)
         {
             var actor = info.Actors[i];
@@ -333,10 +333,10 @@ public class DialogPanel : BasePanel
                 character.enabled = true;
             }).OnComplete(() =>
             {
-                OnCompleteIndex += 1;
+                completedCount += 1;
                 // OnComplete runs once, when the last slide-in ends, whatever order the tweens
                 // finish in.
-                if (OnCompleteIndex == info.Actors.Count && OnComplete != null) OnComplete();
+                if (completedCount == info.Actors.Count && OnComplete != null) OnComplete();
             });
         }
     }

@@ -66,7 +66,7 @@ public class DialogPanelCharacterFX : MonoBehaviour
         {
             // Takes the part after the first 'X' in the object name; a name without 'X' throws,
             // and FX is read before the null check below it.
-            string splitedSpriteName = fxEmoji.FX.name.Split('X')[1];
+            string reactionName = fxEmoji.FX.name.Split('X')[1];
             List<string> names = new List<string>{
                 "Woof",
                 "Meow",
@@ -74,8 +74,8 @@ public class DialogPanelCharacterFX : MonoBehaviour
             };
             // Woof, Meow and Love get lower-case keys, any other effect is keyed by its full
             // object name.
-            if(names.Contains(splitedSpriteName))
-                fxEmoji.FXEmojiKey = splitedSpriteName.ToLower();
+            if(names.Contains(reactionName))
+                fxEmoji.FXEmojiKey = reactionName.ToLower();
             else if (fxEmoji.FX != null)
                 fxEmoji.FXEmojiKey = fxEmoji.FX.name;
             else

@@ -138,9 +138,9 @@ public class DialogPanelMixerBehaviour : PlayableBehaviour {
 					if(time > input.StartTime + input.EaseInDuration && time < input.EndTime - input.EaseOutDuration && Input.GetMouseButtonDown(0)) {
 						var anim = m_TrackBinding.view.btnSkip.GetComponent<Animator>();
 						AnimatorStateInfo animStateInfo = anim.GetCurrentAnimatorStateInfo(0);
-						bool isAnimationPlaying = animStateInfo.IsName("Highlighted");
+						bool isSkipHighlighted = animStateInfo.IsName("Highlighted");
 
-						if(isAnimationPlaying) {
+						if(isSkipHighlighted) {
 							m_SkipDialog = true;
 						}
 
@@ -165,9 +165,9 @@ public class DialogPanelMixerBehaviour : PlayableBehaviour {
 
 							var anim = m_TrackBinding.view.btnSkip.GetComponent<Animator>();
 							AnimatorStateInfo animStateInfo = anim.GetCurrentAnimatorStateInfo(0);
-							bool isAnimationPlaying = animStateInfo.IsName("Highlighted");
+							bool isSkipHighlighted = animStateInfo.IsName("Highlighted");
 
-							if(isAnimationPlaying) {
+							if(isSkipHighlighted) {
 								m_SkipDialog = true;
 							}
 

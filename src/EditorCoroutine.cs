@@ -35,9 +35,9 @@ public class EditorCoroutine {
             Stop();
         } else {
             IEnumerator currentRoutine = routines.Peek();
-            bool done = currentRoutine.MoveNext();
+            bool yielded = currentRoutine.MoveNext();
             // MoveNext returning true means the routine yielded rather than finished.
-            if (done) {
+            if (yielded) {
                 var current = currentRoutine.Current;
                 if (current is IEnumerator) {
                     // A yielded IEnumerator runs to completion, starting on the next Update,
