@@ -74,13 +74,13 @@ namespace EditorScene
                 {
                     // Holding P while clicking a cell always adds a preset, even if that piece is
                     // already in a list.
-                    bool isControlKeyPressed = Input.GetKey(KeyCode.P);
+                    bool isPresetKeyHeld = Input.GetKey(KeyCode.P);
 
                     // Only the weights list is checked, so each piece appears there at most once
                     // through clicks.
                     Item foundItem = items.Find(x => x.editorObject == editorObj);
 
-                    if (isControlKeyPressed)
+                    if (isPresetKeyHeld)
                     {
                         AddItem(editorObj, true);
                     }

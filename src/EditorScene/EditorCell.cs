@@ -78,19 +78,19 @@ namespace EditorScene
                     // Large pieces take this tile plus the right, lower and lower-right
                     // neighbours. Find returns null at the grid edge, so the calls below throw and
                     // the catch runs.
-                    var cell2 = editor.board.cells.Find(item => item.x == x + 1 && item.y == y);
-                    var cell3 = editor.board.cells.Find(item => item.x == x && item.y == y + 1);
-                    var cell4 = editor.board.cells
+                    var rightCell = editor.board.cells.Find(item => item.x == x + 1 && item.y == y);
+                    var lowerCell = editor.board.cells.Find(item => item.x == x && item.y == y + 1);
+                    var lowerRightCell = editor.board.cells
                         .Find(item => item.x == x + 1 && item.y == y + 1);
 
                     // Each neighbour is reduced to a bare floor so the 2x2 piece can cover it.
-                    cell2.ClearAllBlocksExcept();
-                    cell3.ClearAllBlocksExcept();
-                    cell4.ClearAllBlocksExcept();
+                    rightCell.ClearAllBlocksExcept();
+                    lowerCell.ClearAllBlocksExcept();
+                    lowerRightCell.ClearAllBlocksExcept();
 
-                    cell2.AddItem(BoardObjectType.Floor, 0);
-                    cell3.AddItem(BoardObjectType.Floor, 0);
-                    cell4.AddItem(BoardObjectType.Floor, 0);
+                    rightCell.AddItem(BoardObjectType.Floor, 0);
+                    lowerCell.AddItem(BoardObjectType.Floor, 0);
+                    lowerRightCell.AddItem(BoardObjectType.Floor, 0);
 
                     // The counter label shows counter + 1, so a fresh piece reads "2".
                     var obj = Instantiate(Resources.Load<GameObject>("TextEditorCell"), Vector3.one, Quaternion.identity, transform);
@@ -133,7 +133,7 @@ namespace EditorScene
             }
               
 
-            var cellRatio = data.currentBoard.grid.cellSize;
+            var cellSize = data.currentBoard.grid.cellSize;
 
             // Prefer the view for this exact counter, else fall back to any view of the type; with
             // no view of the type at all this is null and the next line throws.
@@ -159,8 +159,8 @@ namespace EditorScene
             var srcSize = img.rectTransform.sizeDelta;
             // Scale to the grid cell width and keep the aspect ratio: a 200x300 sprite in a
             // 100-wide cell becomes 100x150.
-            var scale = cellRatio.x / srcSize.x;
-            img.rectTransform.sizeDelta = new Vector2(cellRatio.x, srcSize.y * scale);
+            var scale = cellSize.x / srcSize.x;
+            img.rectTransform.sizeDelta = new Vector2(cellSize.x, srcSize.y * scale);
             img.raycastTarget = false;
 
             var block = new EditorController.CellData(type);

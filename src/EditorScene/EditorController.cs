@@ -237,12 +237,12 @@ namespace EditorScene
                 var portal = cell.items.Find(x => x.type == BoardObjectType.Portal);
                 if (portal != null)
                 {
-                    board.cells.ForEach(cell2 =>
+                    board.cells.ForEach(otherCell =>
                     {
-                        if (cell2.items.Find(x => x.type == BoardObjectType.Portal && x.counter == -portal.counter) != null)
+                        if (otherCell.items.Find(x => x.type == BoardObjectType.Portal && x.counter == -portal.counter) != null)
                         {
                             Gizmos.color = Color.cyan;
-                            Gizmos.DrawLine(cell.transform.position, cell2.transform.position);
+                            Gizmos.DrawLine(cell.transform.position, otherCell.transform.position);
                         }
                     });
                 }
@@ -257,14 +257,14 @@ namespace EditorScene
 
         private void AddBoard(int width, int height)
         {
-            var board = Instantiate(data.boardPrefab, Vector3.zero, Quaternion.identity, view.ScrollRect.transform.GetChild(0));
-            var rectBoard = board.GetComponent<RectTransform>();
+            var boardObject = Instantiate(data.boardPrefab, Vector3.zero, Quaternion.identity, view.ScrollRect.transform.GetChild(0));
+            var rectBoard = boardObject.GetComponent<RectTransform>();
             rectBoard.SetAnchor(AnchorPresets.MiddleCenter, 0, 0);
 
             var editorBoard = new EditorBoard();
             editorBoard.width = width;
             editorBoard.width = height;
-            editorBoard.gameObject = board;
+            editorBoard.gameObject = boardObject;
 
             data.boards.Add(editorBoard);
             data.currentBoard = editorBoard;
@@ -665,13 +665,13 @@ namespace EditorScene
 
         LevelInfo SaveWithDefaultTargets()
         {
-            var data = CreateLevelInfo();
+            var levelInfo = CreateLevelInfo();
 
             // All() is true for an empty list too. A level with no targets, or only zero targets,
             // gets a fixed target on its first board so it can be played.
-            if (data.boards.SelectMany(b => b.targets).All(t => t.amount == 0))
+            if (levelInfo.boards.SelectMany(b => b.targets).All(t => t.amount == 0))
             {
-                data.boards[0].targets.Add(new BoardTarget
+                levelInfo.boards[0].targets.Add(new BoardTarget
                 {
                     type = BoardObjectType.Cloud,
                     counter = 2,
@@ -679,7 +679,7 @@ namespace EditorScene
                 });
             }
 
-            return data;
+            return levelInfo;
         }
 
         void Load()
@@ -955,15 +955,15 @@ namespace EditorScene
         /// </summary>
         private void OpenSettings<T>(GameObject prefab, Action<T> init, Action<T> onClose)
         {
-            var wGO = UnityEngine.Object.Instantiate(prefab);
-            wGO.transform.SetParent(view.mainPanel.transform, false);
-            var ewp = wGO.GetComponent<T>();
-            init(ewp);
+            var popupObject = UnityEngine.Object.Instantiate(prefab);
+            popupObject.transform.SetParent(view.mainPanel.transform, false);
+            var popup = popupObject.GetComponent<T>();
+            init(popup);
 
             LockScreen(() =>
             {
-                onClose?.Invoke(ewp);
-                UnityEngine.Object.Destroy(wGO);
+                onClose?.Invoke(popup);
+                UnityEngine.Object.Destroy(popupObject);
             });
         }
 
@@ -999,8 +999,8 @@ namespace EditorScene
         public void FillCellData()
         {
             this.data.cellDataView.Clear();
-            var val = FindObjectsOfType<BoardEditorObject>();
-            foreach (var item in val)
+            var editorObjects = FindObjectsOfType<BoardEditorObject>();
+            foreach (var item in editorObjects)
             {
                 data.cellDataView.Add(item.data);
             }
