@@ -17,8 +17,8 @@ public class ErrorPopup : BasePopup
     [SerializeField] Image character = null;
     [SerializeField] TextMeshProUGUI description = null;
 
-    ErrorPopupButton buttonsInfo;
-    ErrorPopupType typeInfo;
+    ErrorPopupButton requestedButtons;
+    ErrorPopupType requestedType;
 
     public void Start()
     {
@@ -39,8 +39,8 @@ public class ErrorPopup : BasePopup
 
     public IEnumerator Open(ErrorPopupType type, ErrorPopupButton buttons = ErrorPopupButton.Cancel)
     {
-        typeInfo = type;
-        buttonsInfo = buttons;
+        requestedType = type;
+        requestedButtons = buttons;
         return base.Open(false);
     }
 
@@ -50,11 +50,11 @@ public class ErrorPopup : BasePopup
         {
             // Shown only when its flag bit is set in the requested mask, so several buttons can
             // show at once.
-            b.Button.gameObject.SetActive((buttonsInfo & b.Flag) != 0);
+            b.Button.gameObject.SetActive((requestedButtons & b.Flag) != 0);
         }
 
         // Throws when no entry is configured for the type.
-        var type = types.First(x => x.Type == typeInfo);
+        var type = types.First(x => x.Type == requestedType);
 
         character.sprite = type.Sprite;
         description.text = App.Translate(type.Locale, null);
@@ -66,8 +66,8 @@ public class ErrorPopup : BasePopup
     protected override IEnumerator Hide()
     {
         // Cleared on hide so a later Open must set both again.
-        typeInfo = ErrorPopupType.Unknown;
-        buttonsInfo = ErrorPopupButton.Cancel;
+        requestedType = ErrorPopupType.Unknown;
+        requestedButtons = ErrorPopupButton.Cancel;
 
         App.Audio.Play(Sound.clickfx, 0.07f);
         yield return PlayAndWaitForComplete("Hide");
