@@ -121,7 +121,7 @@ public class DeskPopupSectionMailSupportGiftItem : Toggleble, IInfinityScrollIte
 		else
 		{
 			var item = m_Items[0];
-			var popup = App.UI.Get<GiftPopup>().Open(m_Items);
+			App.UI.Get<GiftPopup>().Open(m_Items);
 		}
 
 		App.UI.Get<DeskPopup>().GetComponent<DeskPopupSectionMail>().Refresh();

@@ -498,8 +498,7 @@ public class DialogPanel : BasePanel
 
     private GameObject GetCharacter(string name)
     {
-        GameObject character = view.actors.Find(x => x.GetComponent<DialogPanelChar>().СharacterName.ToString() == name);
-        return character;
+        return view.actors.Find(x => x.GetComponent<DialogPanelChar>().СharacterName.ToString() == name);
     }
     #endregion Dialog Fields
 
@@ -552,8 +551,7 @@ public class DialogPanel : BasePanel
         {
             if (Input.GetMouseButtonDown(0))
             {
-                var result = UnityUtils.HitCheckMouseUI(this.SkipButton.gameObject);
-                this.SkipDialog = result;
+                this.SkipDialog = UnityUtils.HitCheckMouseUI(this.SkipButton.gameObject);
                 isClicked = true;
             }
             yield return null;

@@ -19,7 +19,6 @@ public class DialogPanelClip : PlayableAsset, ITimelineClipAsset {
 	}
 
 	public override Playable CreatePlayable(PlayableGraph graph, GameObject owner) {
-		var playable = ScriptPlayable<DialogPanelBehaviour>.Create(graph, template);
-		return playable;
+		return ScriptPlayable<DialogPanelBehaviour>.Create(graph, template);
 	}
 }

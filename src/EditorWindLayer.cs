@@ -38,7 +38,6 @@ public class EditorWindLayer : MonoBehaviour
         this.board = board;
         foreach (EditorScene.EditorCell editorCell in board.cells)
         {
-            Vector2 sizeDelta = editorCell.GetComponent<RectTransform>().sizeDelta;
             AddImage(editorCell);
         }
 

@@ -278,8 +278,7 @@ namespace EditorScene
 
         public void UpdateView()
         {
-            var data = editor.data.currentCellData;
-            UpdateView(data);
+            UpdateView(editor.data.currentCellData);
         }
 
         public void UpdateView(EditorController.CellData data)

@@ -1163,8 +1163,7 @@ namespace EditorScene
             /// </summary>
             public CellData Clone()
             {
-                var r = new CellData(this);
-                return r;
+                return new CellData(this);
             }
 
         }
