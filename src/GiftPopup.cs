@@ -130,12 +130,12 @@ public class GiftPopup : BasePopup
                 var gift = Instantiate(itemFromPool);
                 gift.transform.SetParent(center, false);
                 gift.transform.localPosition = Vector3.zero;
-                var new_itemScript = gift.GetComponent<GiftPopupItem>();
-                new_itemScript.Count = item.Amount;
+                var giftItem = gift.GetComponent<GiftPopupItem>();
+                giftItem.Count = item.Amount;
 
                 // Slot i lines up with m_Items[i] because both loops walk the same list.
-                new_itemScript.MoveTo(m_GridContainer.transform.GetChild(i).position);
-                m_GiftItems.Add(new_itemScript);
+                giftItem.MoveTo(m_GridContainer.transform.GetChild(i).position);
+                m_GiftItems.Add(giftItem);
             }
             else
             {
