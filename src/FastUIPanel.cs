@@ -77,11 +77,11 @@ public class FastUIPanel : BasePanel {
             // The hint sits halfway between the two swapped cells in board space and is converted
             // to world space.
             var pos = (cell.Position + match.Position) / 2;
-            var pos2 = Board.transform.TransformPoint(pos);
+            var worldPos = Board.transform.TransformPoint(pos);
 
             go.GetComponent<Image>().color = color;
             go.transform.SetParent(this.transform, false);
-            go.transform.position = pos2;
+            go.transform.position = worldPos;
 
             // From() makes the hint grow in from zero. SetUpdate(true) ignores time scale, so it
             // also animates while paused.
@@ -152,14 +152,14 @@ public class FastUIPanel : BasePanel {
                 foreach (var hint in hints.ToList()) {
                     if(hint.TryMatch(c)) {
                         var turn = hint.Turn;
-                        var r = turn.Cell;
-                        var m = turn.Match.Source;
+                        var cell = turn.Cell;
+                        var source = turn.Match.Source;
                         // A turn whose cell and source are the same activates that cell instead of
                         // swiping.
-                        if(r == m) {
-                            r.Solid.Activate();
+                        if(cell == source) {
+                            cell.Solid.Activate();
                         } else {
-                            Board.DoSwipe(r, m);
+                            Board.DoSwipe(cell, source);
                         }
                         hints.Remove(hint);
                         hint.GameObject.transform.DOPunchScale(Vector3.one * 3, 0.3f, 10).SetUpdate(true).OnComplete(() => {
