@@ -34,8 +34,8 @@ public class IntroPanel : BasePanel
 		{
 			this.m_FooterShowValue = value;
 			// Eased 0–1 maps the footer from y -50 (hidden) to 50; 0.5 gives y 0.
-			float a = DOVirtual.EasedValue(0f, 1f, value, Ease.InOutSine);
-			this.m_Footer.anchoredPosition = new Vector2(0f, Mathf.Lerp(-50f, 50f, a));
+			float eased = DOVirtual.EasedValue(0f, 1f, value, Ease.InOutSine);
+			this.m_Footer.anchoredPosition = new Vector2(0f, Mathf.Lerp(-50f, 50f, eased));
 		}
 	}
 
