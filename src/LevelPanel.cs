@@ -457,14 +457,14 @@ public class LevelPanel : BasePanel
         Vector3[] points;
         if (boardObject && boardObject.Type == BoardObjectType.Rune)
         {
-            float timeOffset = 0.45f, scaleTimes = 2;
+            float startOffset = 0.45f, scaleTimes = 2;
 
             Cell cell = boardObject.Cell;
             Vector3 runeOffsetToMove;
             // Runes first move toward the cell ahead: 0.45 cells of offset, then a control point 2
             // cells further on.
             runeOffsetToMove = new Vector3(cell.Ahead1.X - cell.X, cell.Ahead1.Y - cell.Y, 0);
-            fromPos += runeOffsetToMove * timeOffset;
+            fromPos += runeOffsetToMove * startOffset;
             pos1 = fromPos + (runeOffsetToMove * scaleTimes);
 
             // The third control point is Vector3.zero, which pulls the curve toward the world
@@ -497,29 +497,29 @@ public class LevelPanel : BasePanel
         var path = BezierCurveUtil.ResampleBezierCurve(bezierPath, 30);
 
         //workaround for z index
-        float offsetColor4 = fromPoint.z;
+        float z = fromPoint.z;
 
-        float offsetColor5 = 4.2f;
-        float offsetUnderColor6 = 2;
-        float offsetColor6 = 2.3f;
+        float zStep = 4.2f;
+        float zDivisor = 2;
+        float zEndStep = 2.3f;
 
         // Z grows along the path: 4.2 per point for the first 5, then by i / divisor with the
         // divisor growing by 1 from 2, then 2.3 per point.
         if (boardObject != null)
             for (int i = 0; i < path.Length; i++)
             {
-                if (i < 5) { offsetColor4 += offsetColor5; path[i].z = offsetColor4; }
-                else if (i < 25) { offsetColor4 += i / offsetUnderColor6; path[i].z = offsetColor4; offsetUnderColor6 += 1; }
-                else { offsetColor4 += offsetColor6; path[i].z = offsetColor4; }
+                if (i < 5) { z += zStep; path[i].z = z; }
+                else if (i < 25) { z += i / zDivisor; path[i].z = z; zDivisor += 1; }
+                else { z += zEndStep; path[i].z = z; }
             }
         else
             for (int i = 0; i < path.Length; i++)
             {
-                if (i < 5) { offsetColor4 += 2.5f; path[i].z = offsetColor4; }
-                else if (i < 10) { offsetColor4 += offsetColor5; path[i].z = offsetColor4; }
-                else if (i < 15) { offsetColor4 += 3.25f; path[i].z = offsetColor4; }
-                else if (i < 25) { offsetColor4 += 2.25f; path[i].z = offsetColor4; }
-                else { offsetColor4 += 1.5f; path[i].z = offsetColor4; }
+                if (i < 5) { z += 2.5f; path[i].z = z; }
+                else if (i < 10) { z += zStep; path[i].z = z; }
+                else if (i < 15) { z += 3.25f; path[i].z = z; }
+                else if (i < 25) { z += 2.25f; path[i].z = z; }
+                else { z += 1.5f; path[i].z = z; }
             }
 
         return path;
