@@ -97,36 +97,36 @@ public class LevelInfo
 		var allTargets = new List<BoardTarget>();
 		foreach (BoardInfo board in boards)
 			foreach (BoardTarget target in board.targets) {
-				BoardTarget temp = allTargets.FirstOrDefault(x => x.IsMatch(target));
-				if (temp == null) {
-					temp = new BoardTarget() {
+				BoardTarget merged = allTargets.FirstOrDefault(x => x.IsMatch(target));
+				if (merged == null) {
+					merged = new BoardTarget() {
 						type = target.type,
 						counter = target.counter,
 						amount = 0
 					};
-					allTargets.Add(temp);
+					allTargets.Add(merged);
 				}
 
 				// An amount of -1 means "derive from the board" instead of a fixed number.
 				if (target.amount == -1) {
-					if (temp.type == BoardObjectType.Cover) {
+					if (merged.type == BoardObjectType.Cover) {
 						int floors = board.objects.Count(x => x.type == BoardObjectType.Floor);
 						int covers = board.objects.Count(x => x.type == BoardObjectType.Cover);
 						// Cover goal is the floor cells still lacking a cover, e.g. 40 floors and
 						// 10 covers give 30.
-						temp.amount += floors - covers;
+						merged.amount += floors - covers;
 					}
-					else if (temp.type == BoardObjectType.Apples) {
+					else if (merged.type == BoardObjectType.Apples) {
 						// Each Apples object contributes its counter plus one, so a counter of 2
 						// adds 3.
-						temp.amount += board.objects.Where(x => x.type == BoardObjectType.Apples).Select(x => x.counter + 1).Sum();
+						merged.amount += board.objects.Where(x => x.type == BoardObjectType.Apples).Select(x => x.counter + 1).Sum();
 					}
 					else {
-						temp.amount += board.objects.Count(x => temp.IsMatch(x));
+						merged.amount += board.objects.Count(x => merged.IsMatch(x));
 					}
 				}
 				else
-					temp.amount += target.amount;
+					merged.amount += target.amount;
 			}
 		return allTargets;
 	}
@@ -221,21 +221,21 @@ public class BoardInfo
 	/// </summary>
 	public Rect GetRect()
 	{
-		var la = Vector2.positiveInfinity;
-		var ra = Vector2.negativeInfinity;
+		var min = Vector2.positiveInfinity;
+		var max = Vector2.negativeInfinity;
 		foreach (BoardObjectInfo obj in objects) {
 			if (obj.type == BoardObjectType.Floor) {
-				if (obj.x < la.x)
-					la.x = obj.x;
-				if (obj.x > ra.x)
-					ra.x = obj.x;
-				if (obj.y < la.y)
-					la.y = obj.y;
-				if (obj.y > ra.y)
-					ra.y = obj.y;
+				if (obj.x < min.x)
+					min.x = obj.x;
+				if (obj.x > max.x)
+					max.x = obj.x;
+				if (obj.y < min.y)
+					min.y = obj.y;
+				if (obj.y > max.y)
+					max.y = obj.y;
 			}
 		}
-		return new Rect(la.x, la.y, 1 + (ra.x - la.x), 1 + (ra.y - la.y));
+		return new Rect(min.x, min.y, 1 + (max.x - min.x), 1 + (max.y - min.y));
 	}
 
 	/// <summary>
