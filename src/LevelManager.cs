@@ -690,12 +690,12 @@ public class LevelManager : MonoBehaviour
             }
 
 			BoardObjectType type = startTarget.type;
-			string counter = type.ToString()+":"+ startTarget.counter;
+			string targetLabel = type.ToString()+":"+ startTarget.counter;
 			int startAmount = startTarget.amount;
 			int curAmount = curTarget.amount;
 			startAmountTotal += startAmount;
 			curAmountTotal += curAmount;
-			loseStats.AppendFormat("{0}: {1} / {2} ({3:0.0}%) ", counter, curAmount, startAmount, 100f - curAmount * 100f / startAmount);
+			loseStats.AppendFormat("{0}: {1} / {2} ({3:0.0}%) ", targetLabel, curAmount, startAmount, 100f - curAmount * 100f / startAmount);
 		}
 		loseStats.AppendFormat("Total: {0} / {1} ({2:0.0}%)", curAmountTotal, startAmountTotal, 100f - curAmountTotal * 100f / startAmountTotal);
 		Management.Log(this, loseStats.ToString());
