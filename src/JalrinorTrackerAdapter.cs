@@ -614,11 +614,11 @@ public class JalrinorTrackerAdapter : JalrinorTrackerAdapterBase, ITrackerAdapte
 	/// gives map.
 	/// </summary>
 	private string GetLifeLocation() {
-		UIBase.UIPopup uIPopup = App.UI.GetTopmostPopup();
-		if (uIPopup as DeskPopup != null) {
+		UIBase.UIPopup popup = App.UI.GetTopmostPopup();
+		if (popup as DeskPopup != null) {
 			return R.quest_popup;
 		}
-		if (uIPopup as LifePopup != null) {
+		if (popup as LifePopup != null) {
 			return R.live_popup;
 		}
 		return R.map;
@@ -774,8 +774,8 @@ public class JalrinorTrackerAdapter : JalrinorTrackerAdapterBase, ITrackerAdapte
 		if ((options & OpenLevelOptions.Booster.Booster_3) != 0) {
 			result.Add(OpenLevelOptions.Booster.Booster_3);
 		}
-		foreach (OpenLevelOptions.Booster itemByEnum in result) {
-			DoTrackItemOnLevel(itemByEnum.ToString(), -1, R.exploit, R.play_popup, null);
+		foreach (OpenLevelOptions.Booster booster in result) {
+			DoTrackItemOnLevel(booster.ToString(), -1, R.exploit, R.play_popup, null);
 		}
 	}
 
@@ -866,14 +866,14 @@ public class JalrinorTrackerAdapter : JalrinorTrackerAdapterBase, ITrackerAdapte
 	/// Each present has a fixed coin amount. An unknown present throws before anything is logged.
 	/// </summary>
 	private void OnPresentTransaction(UserPresent present) {
-		int max;
+		int coins;
 		string context;
 		switch (present) {
-			case UserPresent.Initial1000: max = 1000; context = R.initial_1000; break;
-			case UserPresent.DayComplete3000: max = 3000; context = R.day_complete_3000; break;
+			case UserPresent.Initial1000: coins = 1000; context = R.initial_1000; break;
+			case UserPresent.DayComplete3000: coins = 3000; context = R.day_complete_3000; break;
 			default: throw new InvalidOperationException("Unknown present: " + present);
 		}
-		DoTrackItemOnLevel("Coin", max, R.receive, null, context);
+		DoTrackItemOnLevel("Coin", coins, R.receive, null, context);
 	}
 
 	/// <summary>
