@@ -375,8 +375,8 @@ public class LevelPanelBooster : MonoBehaviour
       yield return new WaitForFixedUpdate();
     }
 
-    var explode = m_Rocket.GetComponent<LevelPaneBoosterRocket>();
-    explode.Explode();
+    var rocket = m_Rocket.GetComponent<LevelPaneBoosterRocket>();
+    rocket.Explode();
 
     m_CellTarget.Touch(TouchType.Hammer, m_CellTarget, null, null, false);
 
