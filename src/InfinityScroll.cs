@@ -107,12 +107,12 @@ public class InfinityScroll : MonoBehaviour
 
         GridLayout.enabled = true;
 
-        var row = (Source.Count + GridLayout.constraintCount - 1) / GridLayout.constraintCount;
+        var rows = (Source.Count + GridLayout.constraintCount - 1) / GridLayout.constraintCount;
 
         // Content height; for example, cell 100, spacing 10, 4 rows and top padding 20 give 400 +
         // 30 + 20 = 450.
-        float height = GridLayout.cellSize.y * row
-                       + GridLayout.spacing.y * (row - 1)
+        float height = GridLayout.cellSize.y * rows
+                       + GridLayout.spacing.y * (rows - 1)
                        + GridLayout.padding.top;
 
         GridRectTransform.sizeDelta = new Vector2(GridRectTransform.sizeDelta.x, height);
