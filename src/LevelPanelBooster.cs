@@ -247,7 +247,7 @@ public class LevelPanelBooster : MonoBehaviour
 
     // The rocket lives under the level panel so it can leave the booster's own hierarchy while
     // flying.
-    m_Rocket = (GameObject)Instantiate(m_RocketBoosterPrefab);
+    m_Rocket = Instantiate(m_RocketBoosterPrefab);
 
     m_Rocket.transform.SetParent(lp.transform, false);
 
