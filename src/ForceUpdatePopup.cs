@@ -25,8 +25,7 @@ public class ForceUpdatePopup : BasePopup
         }
 
 
-        var p = new Promise();
-        return p;
+        return new Promise();
     }
 
 

@@ -129,8 +129,6 @@ public class GiftPopupItem : MonoBehaviour
 		Vector3[] path = new Vector3[4] {origin, controlPoint, controlPoint_2, destination};
 		Vector3[] bezierCurve = BezierCurveUtil.GetBezierCurve(path, desiredResolutionPerCurve, false);
 		// 100 curve points are resampled down to 20 for the tween path.
-		Vector3[] curvePointsArray = BezierCurveUtil.ResampleBezierCurve(bezierCurve, desiredResolutionPerCurve / 5);
-		
-		return curvePointsArray;
+		return BezierCurveUtil.ResampleBezierCurve(bezierCurve, desiredResolutionPerCurve / 5);
 	}
 }

@@ -669,7 +669,7 @@ public class JalrinorTrackerAdapter : JalrinorTrackerAdapterBase, ITrackerAdapte
 			return;
 		}
 		// Closing is reported only when the rate button was clicked.
-		if (!x.GetComponent<RateGamePopup>().IsRateClick) {
+		if (!popup.IsRateClick) {
 			return;
 		}
 		DoTrackEvent(new JalrinorTrackerAdapterBase.TrackEvent {
@@ -732,9 +732,8 @@ public class JalrinorTrackerAdapter : JalrinorTrackerAdapterBase, ITrackerAdapte
 	/// </summary>
 	private string GetConditionKey(AdPlacement placement) {
 		string strPlacement = AdManager.PlacementToString(placement);
-		string key = (from x in App.Data.Advertices where x.Placement == strPlacement select x.ConditionKey)
+		return (from x in App.Data.Advertices where x.Placement == strPlacement select x.ConditionKey)
 				.FirstOrDefault();
-		return key;
 	}
 
 	private void OnDailyPopupOpened(BasePopup x) {

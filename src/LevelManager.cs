@@ -790,7 +790,7 @@ public class LevelManager : MonoBehaviour
 
         if(canShuffle)
         {
-            YieldInstruction panel = Management.UI.Get<ShufflePanel>().Show();
+            Management.UI.Get<ShufflePanel>().Show();
             // This wait lets the shuffle panel appear before the pieces move.
             yield return new WaitForSeconds(1.21f);
             this.Board.DoShuffle(null, true);

@@ -221,12 +221,9 @@ public class LevelPanel : BasePanel
         StartCoroutine(ShootBoostCoroutine(endWorldPosition, OnEndPosition));
     }
 
-    IEnumerator ShootBoostCoroutine(Vector2 endWorldPosition, Action OnEndPosition)
+    IEnumerator ShootBoostCoroutine(Vector2 endWorldPosition, Action endPosition)
     {
-        Action endPosition = OnEndPosition;
-
         var vfxTrail = _VFXTrailPool.GetFromPool();
-        var parentVFXTrail = VFXContainer.gameObject;
         // With no free trail effect, the callback still runs at once so the caller is never left
         // waiting.
         if (vfxTrail == null)

@@ -179,8 +179,7 @@ public class LifePopup : BasePopup
 		var friendsList = App.SocialManager.Friends.Where(f => CanSendTo(f, type));
 
 		var friendsPopup = App.UI.OpenPopup<FriendsPopup>();
-		var openCoroutine = friendsPopup.SetData(friendsList, actionType).Open();
-		yield return openCoroutine;
+		yield return friendsPopup.SetData(friendsList, actionType).Open();
 
 		var friends = friendsPopup.Friends;
 		if (friends != null)
