@@ -40,7 +40,7 @@ public class FastUIPanel : BasePanel {
 
     /// <summary>
     /// Generates prefix-free keys. Once the single letters run out, the earliest key is removed and
-    /// reused as a prefix, so that no key begins another one. For 10 keys: d f q w e r as as aa ad.
+    /// reused as a prefix, so that no key begins another one. For 10 keys: s d f q w e r aa as ad.
     /// </summary>
     private List<string> GenerateKeys(int amount) {
         List<string> result = new List<string>();
