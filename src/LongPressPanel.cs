@@ -35,10 +35,10 @@ public class LongPressPanel : BasePanel
 			
 			for (int i = 0; i < ProgressImages.Length; i++)
 			{
-				float abs = (i + 1) * segment;
-				float value_ = m_Progress / abs;
+				float threshold = (i + 1) * segment;
+				float alpha = m_Progress / threshold;
 
-				ProgressImages[i].color = new Color(1, 1, 1, value_);
+				ProgressImages[i].color = new Color(1, 1, 1, alpha);
 			}
 		}
   }

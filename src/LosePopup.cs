@@ -135,15 +135,15 @@ public class LosePopup : BasePopup
 			var rewardParent = m_Rewards[0].transform.parent;
 			// Shifts the row to keep the visible rewards centered, using half the gap between the
 			// first and last slot x positions.
-			float width = (Mathf.Abs(startPositionX) - Mathf.Abs(lastPositionX)) / 2;
+			float offsetX = (Mathf.Abs(startPositionX) - Mathf.Abs(lastPositionX)) / 2;
 
 			// With a single item, the offset is the full distance of the first slot from center.
 			if (startPositionX == lastPositionX)
 			{
-				width = Mathf.Abs(startPositionX);
+				offsetX = Mathf.Abs(startPositionX);
 			}
 
-			rewardParent.GetComponent<RectTransform>().anchoredPosition = new Vector2(width, rewardParent.GetComponent<RectTransform>().anchoredPosition.y);
+			rewardParent.GetComponent<RectTransform>().anchoredPosition = new Vector2(offsetX, rewardParent.GetComponent<RectTransform>().anchoredPosition.y);
 		}
 	}
 

@@ -66,10 +66,10 @@ public class MRGSManager : MonoBehaviour, IMRGSServerDataDelegate, IMRGSGDPRDele
 		var userId 	= App.ServerManager.Session.StatID.ToString();
 		// True when the id is not yet among the known users, meaning the user still needs
 		// registering.
-		var registered 	= mrgsUsers.getAllUsers().All(x => x.UserId != userId);
+		var isNewUser 	= mrgsUsers.getAllUsers().All(x => x.UserId != userId);
 		// Registration and the customInstall event run on Android only; authorization runs on
 		// every platform.
-		if (registered && Application.platform == RuntimePlatform.Android) {
+		if (isNewUser && Application.platform == RuntimePlatform.Android) {
 			App.Log(this, "Registering user with id {0}", userId);
 			mrgsUsers.registerUserWithId(userId);
 			App.Log(this, "Tracking customInstall event");
@@ -79,7 +79,7 @@ public class MRGSManager : MonoBehaviour, IMRGSServerDataDelegate, IMRGSGDPRDele
 		}
 
 		mrgsAuth	= mrgsUsers.authorizeUserWithId(userId);
-		App.Log(this, "Register ({0}) & Login ({1})", registered, mrgsAuth);
+		App.Log(this, "Register ({0}) & Login ({1})", isNewUser, mrgsAuth);
 	}
 
 	void OnPurchaseReal (AppProduct product, Product realProduct) {

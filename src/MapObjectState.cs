@@ -107,12 +107,12 @@ public class MapObjectState : MonoBehaviour
 
       if (value != null)
       {
-        PolygonCollider2D m_Temp = gameObject.AddComponent<PolygonCollider2D>();
-        PolygonCollider2D.points = m_Temp.points;
+        PolygonCollider2D tempCollider = gameObject.AddComponent<PolygonCollider2D>();
+        PolygonCollider2D.points = tempCollider.points;
         if (Application.isPlaying == false)
-          DestroyImmediate(m_Temp);
+          DestroyImmediate(tempCollider);
         else
-          Destroy(m_Temp);
+          Destroy(tempCollider);
 
       }
     }

@@ -32,8 +32,8 @@ public class MapObjectStatebleClip : PlayableAsset, ITimelineClipAsset {
 			clone.ParticleSystems = new ParticleSystem[ParticleSystems.Length];
 
 			for(int i = 0; i < ParticleSystems.Length; i++) {
-				ParticleSystemsExposed main = ParticleSystems[i];
-				ParticleSystem target = main.ParticleSystem.Resolve(graph.GetResolver());
+				ParticleSystemsExposed exposed = ParticleSystems[i];
+				ParticleSystem target = exposed.ParticleSystem.Resolve(graph.GetResolver());
 
 				clone.ParticleSystems[i] = target;
 			}

@@ -70,12 +70,12 @@ public class MapObjectStatebleMixerBehaviour : PlayableBehaviour {
 						if(clip != null) {
 							// The clip's normalized time can go past 1 when localTime is longer
 							// than the clip; infinity, from a zero length, is clamped to 1.
-							var cprocent = localTime / clip.length;
+							var normalizedTime = localTime / clip.length;
 
-							if(float.IsInfinity(cprocent))
-								cprocent = 1;
+							if(float.IsInfinity(normalizedTime))
+								normalizedTime = 1;
 
-							animator.Play(clip.name, 0, cprocent);
+							animator.Play(clip.name, 0, normalizedTime);
 							animator.Update(Time.deltaTime);
 						}
 					} else {
@@ -87,12 +87,12 @@ public class MapObjectStatebleMixerBehaviour : PlayableBehaviour {
 						var clip = state.Animator.GetAnimationClip("Appear");
 
 						if(clip != null) {
-							var cprocent = localTime / clip.length;
+							var normalizedTime = localTime / clip.length;
 
-							if(float.IsInfinity(cprocent))
-								cprocent = 1;
+							if(float.IsInfinity(normalizedTime))
+								normalizedTime = 1;
 
-							state.Animator.Play("Appear", 0, cprocent);
+							state.Animator.Play("Appear", 0, normalizedTime);
 							state.Animator.Update(Time.deltaTime);
 						}
 

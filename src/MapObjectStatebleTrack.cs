@@ -12,10 +12,10 @@ public class MapObjectStatebleTrack : TrackAsset {
 		// The mixer keeps the clip list itself, since ProcessFrame returns at once when the list
 		// is null.
 		var scriptPlayable = ScriptPlayable<MapObjectStatebleMixerBehaviour>.Create(graph, inputCount);
-		MapObjectStatebleMixerBehaviour clone = scriptPlayable.GetBehaviour();
+		MapObjectStatebleMixerBehaviour mixer = scriptPlayable.GetBehaviour();
 
-		if(clone != null) {
-			clone.clips = GetClips();
+		if(mixer != null) {
+			mixer.clips = GetClips();
 		}
 
 		foreach(var clip in GetClips().ToArray()) {

@@ -71,21 +71,21 @@ public class OfferManager : MonoBehaviour {
 				// Copy for the lambda; older C# compilers share the foreach variable across
 				// iterations.
 				var info1 = info;
-				var user	= App.User.Offers.FirstOrDefault(x => x.ID == info1.ID);
-				if (user != null && !user.IsReadyForActivate())
+				var userOffer	= App.User.Offers.FirstOrDefault(x => x.ID == info1.ID);
+				if (userOffer != null && !userOffer.IsReadyForActivate())
 					continue;
 
 				var condition	= App.ConditionManager.Check(info);
 				// A non-empty condition string means the offer qualifies, and the string is kept
 				// on the user offer.
 				if (!string.IsNullOrEmpty(condition)) {
-					if (user == null) {
-						App.User.Offers.Add(user = new UserOffer() {
+					if (userOffer == null) {
+						App.User.Offers.Add(userOffer = new UserOffer() {
 							ID	= info.ID,
 						});
 					}
-					user.Timestamp	= App.ServerManager.Timestamp;
-					user.Condition	= condition;
+					userOffer.Timestamp	= App.ServerManager.Timestamp;
+					userOffer.Condition	= condition;
 					App.Do(new SaveTask());
 					break;
 				}

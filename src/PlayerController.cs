@@ -34,9 +34,9 @@ public class PlayerController : Character {
         // Points failing any MPCondition are removed; i is stepped back so the next point is not
         // skipped.
         for (var i = 0; i < goList.Count; i++) {
-            var cond = goList[i].GetComponents<MPCondition>();
-            for (var index = 0; index < cond.Length; index++) {
-                var condition = cond[index];
+            var conditions = goList[i].GetComponents<MPCondition>();
+            for (var index = 0; index < conditions.Length; index++) {
+                var condition = conditions[index];
                 if (!condition.Check()) {
                     goList.RemoveAt(i);
                     i--;

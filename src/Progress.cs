@@ -21,8 +21,8 @@ public class Progress : MonoBehaviour
     [Button]
     public void RestoreMap()
     {
-        foreach (MapObjectStateble state in FindObjectsOfType<MapObjectStateble>())
-            state.SetStateIndex(0, false);
+        foreach (MapObjectStateble stateble in FindObjectsOfType<MapObjectStateble>())
+            stateble.SetStateIndex(0, false);
 
         foreach (var decor in App.User.Decors)
         {

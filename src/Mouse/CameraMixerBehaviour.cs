@@ -131,8 +131,8 @@ namespace Mouse
             if (clipA.Shot == null && clipB.Shot != null && clipB.Shot.IsValid)
             {
                 Vector3 cameraPreviewPosition;
-                var meshTransformPosition = clipB.Shot.FollowTarget.position;
-                cameraPreviewPosition = new Vector3(meshTransformPosition.x, clipB.Shot.FollowTarget.position.y, m_CameraStartPosition.z) + clipB.Shot.CameraOffset;
+                var targetPosition = clipB.Shot.FollowTarget.position;
+                cameraPreviewPosition = new Vector3(targetPosition.x, clipB.Shot.FollowTarget.position.y, m_CameraStartPosition.z) + clipB.Shot.CameraOffset;
 
                 if (clipB.Weight < 1)
                 {

@@ -10,9 +10,9 @@ namespace Mouse
     [TrackBindingType (typeof (Character))]
     public class CharacterTrack : TrackAsset {
         public override Playable CreateTrackMixer (PlayableGraph graph, GameObject go, int inputCount) {
-            var myPlayables = GetClips ().ToArray ();
-            for (int i = 0; i < myPlayables.Length; i++) {
-                TimelineClip item = myPlayables[i];
+            var timelineClips = GetClips ().ToArray ();
+            for (int i = 0; i < timelineClips.Length; i++) {
+                TimelineClip item = timelineClips[i];
                 CharacterClip clip = item.asset as CharacterClip;
                 if (clip) {
                     if (clip.Template.RecommendedDuration > 0) {

@@ -251,9 +251,9 @@ namespace Mouse
                                 m_DialogPanel.ShowPhraseInEditorMode(input.PhrasesInfo[input.PhrasesInfo.Length - 1]);
                                 // The loop stops one short of Count, so the last panel character's
                                 // emoji FX is not reset here.
-                                for (int i1 = 0; i1 < m_DialogPanel.Characters.Count - 1; i1++)
+                                for (int characterIndex = 0; characterIndex < m_DialogPanel.Characters.Count - 1; characterIndex++)
                                 {
-                                    m_DialogPanel.Characters[i1].DialogPanelCharacterFX.ResetFXEmoji();
+                                    m_DialogPanel.Characters[characterIndex].DialogPanelCharacterFX.ResetFXEmoji();
                                 }
 
                             }
@@ -263,13 +263,13 @@ namespace Mouse
 
                     // Reapplies emoji keys of all phrases up to the current one, so scrubbing
                     // shows each character's latest emoji.
-                    for (int i1 = 0; i1 < m_CurrentPhraseIndex + 1 && i1 < input.PhrasesInfo.Length; i1++)  
+                    for (int phraseIndex = 0; phraseIndex < m_CurrentPhraseIndex + 1 && phraseIndex < input.PhrasesInfo.Length; phraseIndex++)  
                     {
                         if (input.PhrasesInfo.Length == 0)
                         {
                             break;
                         }
-                        DialogPanel.CharacterPhraseInfo phraseInfo = input.PhrasesInfo[i1];
+                        DialogPanel.CharacterPhraseInfo phraseInfo = input.PhrasesInfo[phraseIndex];
                         if (phraseInfo == null) break;
                         DialogPanelChar ch = m_DialogPanel.Characters.Find(x => x.СharacterName == phraseInfo.CharacterName);
                         ch.EmojiKey = phraseInfo.EmojiKey;

@@ -92,8 +92,8 @@ namespace Modules.Core.Triggers
         void PlayStartTimeline()
         {
             Jiro.SetActive(true);
-            var winTimelinePlayable = FindTimelineByQuest("Event_Caterp_Start", false);
-            App.CutsceneManager.Play(winTimelinePlayable);
+            var startTimelinePlayable = FindTimelineByQuest("Event_Caterp_Start", false);
+            App.CutsceneManager.Play(startTimelinePlayable);
             App.OnMapOpened -= PlayStartTimeline;
             App.OnCutsceneComplete += ShowWormPopup;
         }
