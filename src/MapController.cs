@@ -131,7 +131,7 @@ public class MapController : MonoBehaviour
     var parent = m_LongPressTarget.Parent;
 
     // Lock Check
-    if (parent == null || parent.IsStateDefault == true || parent.IsDecorObject == false)
+    if (parent == null || parent.IsStateDefault || parent.IsDecorObject == false)
         return;
 
 

@@ -239,7 +239,7 @@ public class MapObjectState : MonoBehaviour
 
     SpriteRenderer.color = new Color(1f, 1f, 1f, 1f);
 
-    if (gameObject.activeInHierarchy == true)
+    if (gameObject.activeInHierarchy)
     {
       if (Animator != null)
       {

@@ -40,7 +40,7 @@ namespace Mouse {
 					}
 
 					// " :Q" marks clips where any phrase shows a quest.
-					if(pc.Template.PhrasesInfo.FirstOrDefault(x => x.ShowQuest == true) != null) {
+					if(pc.Template.PhrasesInfo.FirstOrDefault(x => x.ShowQuest) != null) {
 						clip.displayName += " :Q";
 					}
 
