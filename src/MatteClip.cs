@@ -15,7 +15,6 @@ public class MatteClip : PlayableAsset, ITimelineClipAsset {
 	}
 
 	public override Playable CreatePlayable(PlayableGraph graph, GameObject owner) {
-		var playable = ScriptPlayable<MatteBehaviour>.Create(graph, template);
-		return playable;
+		return ScriptPlayable<MatteBehaviour>.Create(graph, template);
 	}
 }

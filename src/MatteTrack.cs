@@ -9,9 +9,7 @@ public class MatteTrack : TrackAsset {
 
 	public override Playable CreateTrackMixer(PlayableGraph graph, GameObject go, int inputCount) {
 		// All blending is done by MatteMixerBehaviour; clip assets hold no settings.
-		var mixerPlayable = ScriptPlayable<MatteMixerBehaviour>.Create(graph, inputCount);
-
-		return mixerPlayable;
+		return ScriptPlayable<MatteMixerBehaviour>.Create(graph, inputCount);
 	}
 
 	public override void GatherProperties(PlayableDirector director, IPropertyCollector driver) {

@@ -68,10 +68,7 @@ public class OfferManager : MonoBehaviour {
 			}
 
 			foreach (var info in App.Data.Offers) {
-				// Copy for the lambda; older C# compilers share the foreach variable across
-				// iterations.
-				var info1 = info;
-				var userOffer	= App.User.Offers.FirstOrDefault(x => x.ID == info1.ID);
+				var userOffer	= App.User.Offers.FirstOrDefault(x => x.ID == info.ID);
 				if (userOffer != null && !userOffer.IsReadyForActivate())
 					continue;
 
@@ -108,13 +105,11 @@ public class OfferManager : MonoBehaviour {
 	bool CanShowPopup {
 		get {
 			var offer = GetActiveOffer();
-			var result = 
+			return 
 				(offer != null) && 
 				(offer.Shown == false) && 
 				App.MapManager.IsActive && 
 				!App.CutsceneManager.IsTimelinePlaying;
-	    
-		    	return result;
 		}
 	}
 

@@ -36,8 +36,7 @@ namespace Mouse
 		{
 			// Every playable is built from Template, so clip settings reach the behaviour only
 			// through it.
-			var playable = ScriptPlayable<BlackScreenWithTextBehaviour>.Create(graph, Template);
-			return playable;
+			return ScriptPlayable<BlackScreenWithTextBehaviour>.Create(graph, Template);
 		}
 		
 		/// <summary>
