@@ -171,9 +171,9 @@ public class ServerManager : MonoBehaviour {
 			
 			if (queue.Count > 0)
 			{
-				var e = queue.Peek();
+				var item = queue.Peek();
 				
-				yield return e.Routine();
+				yield return item.Routine();
 				
 				queue.Dequeue();
 			}

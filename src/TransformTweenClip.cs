@@ -26,9 +26,9 @@ public class TransformTweenClip :PlayableAsset , ITimelineClipAsset
     {
         var playable = ScriptPlayable<TransformTweenBehaviour>.Create(graph, template);
         
-        var cameraShotPlayable = playable.GetBehaviour();
-        cameraShotPlayable.startLocation = startLocation.Resolve(graph.GetResolver());
-        cameraShotPlayable.endLocation = endLocation.Resolve(graph.GetResolver());
+        var behaviour = playable.GetBehaviour();
+        behaviour.startLocation = startLocation.Resolve(graph.GetResolver());
+        behaviour.endLocation = endLocation.Resolve(graph.GetResolver());
         return playable;
     }
 }

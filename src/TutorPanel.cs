@@ -327,12 +327,12 @@ public class TutorPanel : BasePanel
     {
         Vector2 maskPosition = ShadeMask.GetComponent<RectTransform>().anchoredPosition;
 
-        Rect markRect = new Rect(maskPosition - ShadeMask.GetComponent<RectTransform>().sizeDelta / 2f, ShadeMask.GetComponent<RectTransform>().sizeDelta);
+        Rect maskRect = new Rect(maskPosition - ShadeMask.GetComponent<RectTransform>().sizeDelta / 2f, ShadeMask.GetComponent<RectTransform>().sizeDelta);
         Rect infoRect = new Rect(position - Info.rect.size / 2f, Info.rect.size);
 
         Rect parentRect = rectTransform.rect;
 
-        if (!infoRect.Overlaps(markRect))
+        if (!infoRect.Overlaps(maskRect))
             return Vector2.zero;
 
         // Slides the message sideways (for Top/Bottom) or vertically (for Left/Right) toward the
@@ -341,16 +341,16 @@ public class TutorPanel : BasePanel
         {
             case TriggerActionTutor.MessageData.MessageAnchor.Top:
             case TriggerActionTutor.MessageData.MessageAnchor.Bottom:
-                if (markRect.min.x - parentRect.min.x > parentRect.max.x - markRect.max.x)
-                    return new Vector2(markRect.min.x - infoRect.max.x, 0);
+                if (maskRect.min.x - parentRect.min.x > parentRect.max.x - maskRect.max.x)
+                    return new Vector2(maskRect.min.x - infoRect.max.x, 0);
                 else
-                    return new Vector2(markRect.max.x - infoRect.min.x, 0);
+                    return new Vector2(maskRect.max.x - infoRect.min.x, 0);
             case TriggerActionTutor.MessageData.MessageAnchor.Right:
             case TriggerActionTutor.MessageData.MessageAnchor.Left:
-                if (parentRect.max.y - markRect.max.y > markRect.min.y - parentRect.min.y)
-                    return new Vector2(0, markRect.min.y - infoRect.max.y);
+                if (parentRect.max.y - maskRect.max.y > maskRect.min.y - parentRect.min.y)
+                    return new Vector2(0, maskRect.min.y - infoRect.max.y);
                 else
-                    return new Vector2(0, markRect.max.y - infoRect.min.y);
+                    return new Vector2(0, maskRect.max.y - infoRect.min.y);
         }
 
         return Vector2.zero;

@@ -252,11 +252,11 @@ public class UIScaler : MonoBehaviour
 
             // Если сделать это, то не будет проблем с появлением размытия на краях экрана.
             // Связана с тем, что при росте разрешения, получаются нецелые значения.
-            var unitsPerPixel = camera.pixelHeight / (camera.orthographicSize * 2);
+            var pixelsPerUnit = camera.pixelHeight / (camera.orthographicSize * 2);
             // For example, pixelHeight 1080 and orthographicSize 5 give 108 pixels per unit, so
             // sizes snap to steps of 1/108.
-            size.x = Mathf.Round(size.x * unitsPerPixel) / unitsPerPixel;
-            size.y = Mathf.Round(size.y * unitsPerPixel) / unitsPerPixel;
+            size.x = Mathf.Round(size.x * pixelsPerUnit) / pixelsPerUnit;
+            size.y = Mathf.Round(size.y * pixelsPerUnit) / pixelsPerUnit;
         }
 
         Vector3 parentCanvasScale = canvas.transform.lossyScale;

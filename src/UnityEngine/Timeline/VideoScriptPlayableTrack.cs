@@ -13,12 +13,12 @@ namespace UnityEngine.Timeline
 		{
 			// The director is taken from the object that owns the graph; the scheduler compares
 			// clip times with its time.
-			var scriptCollection = go.GetComponent<PlayableDirector>();
+			var director = go.GetComponent<PlayableDirector>();
 			var scheduleMixer = ScriptPlayable<VideoSchedulerPlayableBehaviour>.Create(graph, inputCount);
 			var mixer = scheduleMixer.GetBehaviour();
 			if (mixer != null)
 			{
-				mixer.director = scriptCollection;
+				mixer.director = director;
 				// The scheduler pairs these clips with its inputs by position.
 				mixer.clips = GetClips();
 			}
