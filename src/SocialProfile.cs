@@ -41,19 +41,19 @@ public class SocialProfile
 
         // Two chained requests: the first returns JSON holding the picture URL, the second fetches
         // the texture from that URL.
-        UnityWebRequest.Get(url).SendWebRequest().completed += async1 =>
+        UnityWebRequest.Get(url).SendWebRequest().completed += infoOperation =>
         {
-            UnityWebRequest www = (async1 as UnityWebRequestAsyncOperation).webRequest;
-            var data = JsonUtility.FromJson<FacebookGraphPicture>(www.downloadHandler.text);
+            UnityWebRequest infoRequest = (infoOperation as UnityWebRequestAsyncOperation).webRequest;
+            var data = JsonUtility.FromJson<FacebookGraphPicture>(infoRequest.downloadHandler.text);
 
             // Silhouette placeholders are never downloaded, so Photo keeps falling back to the
             // default sprite.
             if (!data.data.is_silhouette)
             {
-                UnityWebRequestTexture.GetTexture(data.data.url).SendWebRequest().completed += async2 =>
+                UnityWebRequestTexture.GetTexture(data.data.url).SendWebRequest().completed += textureOperation =>
                 {
-                    UnityWebRequest www2 = (async2 as UnityWebRequestAsyncOperation).webRequest;
-                    Texture2D texture = DownloadHandlerTexture.GetContent(www2);
+                    UnityWebRequest textureRequest = (textureOperation as UnityWebRequestAsyncOperation).webRequest;
+                    Texture2D texture = DownloadHandlerTexture.GetContent(textureRequest);
                     // Pivot is centred, at 100 pixels per unit.
                     photo = Sprite.Create(
                         texture,

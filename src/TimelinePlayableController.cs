@@ -143,12 +143,12 @@ public class TimelinePlayableController : MonoBehaviour
             // Exact type comparison, so tracks derived from CutsceneActionTrack are skipped.
             if (item.sourceObject.GetType() == typeof(CutsceneActionTrack))
             {
-                CutsceneActionTrack obj = (CutsceneActionTrack)item.sourceObject;
-                foreach (TimelineClip clip in obj.GetClips())
+                CutsceneActionTrack track = (CutsceneActionTrack)item.sourceObject;
+                foreach (TimelineClip clip in track.GetClips())
                 {
-                    CutsceneActionClip cc = (CutsceneActionClip)clip.asset;
-                    if (cc.template.Command == CutsceneActionBehaviour.ComandType.Restore)
-                        return cc.template.RestoreID.Replace("Decor/", string.Empty);
+                    CutsceneActionClip actionClip = (CutsceneActionClip)clip.asset;
+                    if (actionClip.template.Command == CutsceneActionBehaviour.ComandType.Restore)
+                        return actionClip.template.RestoreID.Replace("Decor/", string.Empty);
                 }
             }
         }
@@ -179,13 +179,13 @@ public class TimelinePlayableController : MonoBehaviour
         {
             if (item.sourceObject.GetType() == typeof(DialogPanelTrack))
             {
-                DialogPanelTrack obj = (DialogPanelTrack)item.sourceObject;
-                foreach (TimelineClip clip in obj.GetClips())
+                DialogPanelTrack track = (DialogPanelTrack)item.sourceObject;
+                foreach (TimelineClip clip in track.GetClips())
                 {
-                    DialogPanelClip cc = (DialogPanelClip)clip.asset;
-                    if (cc != null)
+                    DialogPanelClip dialogClip = (DialogPanelClip)clip.asset;
+                    if (dialogClip != null)
                     {
-                        cc.template.LockedChangeDuration = value;
+                        dialogClip.template.LockedChangeDuration = value;
                     }
                 }
             }
@@ -203,13 +203,13 @@ public class TimelinePlayableController : MonoBehaviour
         {
             if (item.sourceObject.GetType() == typeof(CutsceneActionTrack))
             {
-                CutsceneActionTrack obj = (CutsceneActionTrack)item.sourceObject;
-                foreach (TimelineClip clip in obj.GetClips())
+                CutsceneActionTrack track = (CutsceneActionTrack)item.sourceObject;
+                foreach (TimelineClip clip in track.GetClips())
                 {
                     if (clip.asset == null) continue;
-                    CutsceneActionClip cc = (CutsceneActionClip)clip.asset;
-                    if (cc.template.Command == CutsceneActionBehaviour.ComandType.MapObjectSetState)
-                        return cc.template;
+                    CutsceneActionClip actionClip = (CutsceneActionClip)clip.asset;
+                    if (actionClip.template.Command == CutsceneActionBehaviour.ComandType.MapObjectSetState)
+                        return actionClip.template;
                 }
             }
         }
@@ -272,15 +272,15 @@ public class TimelinePlayableController : MonoBehaviour
         {
             if (item.sourceObject.GetType() == typeof(DialogPanelTrack))
             {
-                DialogPanelTrack obj = (DialogPanelTrack)item.sourceObject;
-                foreach (TimelineClip clip in obj.GetClips())
+                DialogPanelTrack track = (DialogPanelTrack)item.sourceObject;
+                foreach (TimelineClip clip in track.GetClips())
                 {
-                    DialogPanelClip cc = (DialogPanelClip)clip.asset;
+                    DialogPanelClip dialogClip = (DialogPanelClip)clip.asset;
                     // Quest IDs are matched against DialogText, so the first Dialog clip whose
                     // text equals the ID wins.
-                    if (cc.template.TypeDialog == DialogPanelBehaviour.Type.Dialog && cc.template.DialogText == questID)
+                    if (dialogClip.template.TypeDialog == DialogPanelBehaviour.Type.Dialog && dialogClip.template.DialogText == questID)
                     {
-                        return cc;
+                        return dialogClip;
                     }
                 }
             }
@@ -296,13 +296,13 @@ public class TimelinePlayableController : MonoBehaviour
         {
             if (item.sourceObject.GetType() == typeof(DialogPanelTrack))
             {
-                DialogPanelTrack obj = (DialogPanelTrack)item.sourceObject;
-                foreach (TimelineClip clip in obj.GetClips())
+                DialogPanelTrack track = (DialogPanelTrack)item.sourceObject;
+                foreach (TimelineClip clip in track.GetClips())
                 {
-                    DialogPanelClip cc = (DialogPanelClip)clip.asset;
-                    if (cc.template.TypeDialog == DialogPanelBehaviour.Type.Dialog && cc.template.ShowQuest)
+                    DialogPanelClip dialogClip = (DialogPanelClip)clip.asset;
+                    if (dialogClip.template.TypeDialog == DialogPanelBehaviour.Type.Dialog && dialogClip.template.ShowQuest)
                     {
-                        return cc;
+                        return dialogClip;
                     }
                 }
             }

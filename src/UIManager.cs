@@ -30,20 +30,20 @@ public class UIManager : UIBase {
 	protected void Update() {
 		// GetMouseButtonDown is true only on the press frame, so mouseDown flips back on the next
 		// frame and OnClick fires one frame after a press, not on release.
-		bool a = UnityEngine.Input.GetMouseButtonDown( 0 );
-		if( mouseDown != a ) {
-			mouseDown = a;
-			if( !a && !IsLocked && OnClick != null ) {
+		bool pressed = UnityEngine.Input.GetMouseButtonDown( 0 );
+		if( mouseDown != pressed ) {
+			mouseDown = pressed;
+			if( !pressed && !IsLocked && OnClick != null ) {
 				OnClick.Invoke();
 			}
 		}
 		BackButtonAndroid();
-		UIPopup b = GetTopmostPopup();
-		if( b != null && b.IsShow ) {
+		UIPopup topmost = GetTopmostPopup();
+		if( topmost != null && topmost.IsShow ) {
 			Get<ShadePanel>().Require( this, 1 );
 			// One sibling index below the popup draws the shade just behind it.
-			Get<ShadePanel>().transform.SetSiblingIndex( b.transform.GetSiblingIndex() - 1 );
-		} else if( b != null && !b.IsShow && queue.Count > 1 ) {
+			Get<ShadePanel>().transform.SetSiblingIndex( topmost.transform.GetSiblingIndex() - 1 );
+		} else if( topmost != null && !topmost.IsShow && queue.Count > 1 ) {
 			// While the top popup is hiding, the shade moves behind the next queued entry and
 			// stays required.
 			Get<ShadePanel>().transform.SetSiblingIndex( queue[1].transform.GetSiblingIndex() - 1 );

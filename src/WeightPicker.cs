@@ -57,13 +57,13 @@ public class WeightPicker
 		// makes Next fail or the walk run past the list.
 		int n = Board.Random.Next(totalWeight);
 
-		int idxAux = 0;
-		int numAux = 0;
-		while (numAux <= n)
+		int index = 0;
+		int sum = 0;
+		while (sum <= n)
 		{
-			numAux += getWeight(Weights[idxAux++]);
+			sum += getWeight(Weights[index++]);
 		}
-		return Weights[idxAux - 1];
+		return Weights[index - 1];
 	}
 
 	public int GetRandomChipCounter()
