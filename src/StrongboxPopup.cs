@@ -153,9 +153,8 @@ public class StrongboxPopup : BasePopup
                 .Then((int amount) => StartCoroutine(BuyAnimationCoroutine(wasFilled, amount)))
                 .Catch(_ =>
                 {
-                    bool interact = true;
-                    interactable = interact;
-                    return interact;
+                    interactable = true;
+                    return true;
                 });
         }
         else

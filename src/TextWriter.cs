@@ -121,8 +121,7 @@ public class TextWriter : MonoBehaviour
             {
                 // Any click completes the text, and it also skips the dialog only when it hits the
                 // skip button.
-                var result = UnityUtils.HitCheckMouseUI(dialogPanel.SkipButton.gameObject);
-                dialogPanel.SkipDialog = result;
+                dialogPanel.SkipDialog = UnityUtils.HitCheckMouseUI(dialogPanel.SkipButton.gameObject);
                 tweener.Kill();
                 Percent = 1;
                 timer = playTime;

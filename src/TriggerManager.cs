@@ -34,8 +34,7 @@ public class TriggerManager : MonoBehaviour
 				triggers[owner.name] = trigger;
 				foreach (var triggerEvent in trigger.Events)
 				{
-					var e = triggerEvent;
-					e.AddListner(() => Fire(owner, trigger, e));
+					triggerEvent.AddListner(() => Fire(owner, trigger, triggerEvent));
 				}
 			}
 		}

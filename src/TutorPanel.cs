@@ -241,8 +241,7 @@ public class TutorPanel : BasePanel
             // 224+56-11.2) = (156.8, 268.8).
             var cellPoint = new Vector2(shade.Corner.x, shade.Corner.y) * Cell.SIZE + new Vector2(shade.Shape.texture.width * scale, shade.Shape.texture.height * scale) / 2 - Vector2.one * offset;
             var worldPoint = App.LevelManager.Board.transform.TransformPoint(cellPoint);
-            var localPoint = transform.InverseTransformPoint(worldPoint);
-            return localPoint;
+            return transform.InverseTransformPoint(worldPoint);
         }
         else if (shade.Position == TriggerActionTutor.ShadeData.ShadePosition.UI)
         {

@@ -46,8 +46,7 @@ public class WeightPicker
 		// The first Preset.Count draws return preset entries in order before any random pick.
 		if (totalCalls <= Preset.Count)
 		{
-			var weight = Preset[totalCalls - 1];
-			return weight;
+			return Preset[totalCalls - 1];
 		}
 
 		var totalWeight = this.totalWeight == -1 ? Weights.Select(w => getWeight(w)).Sum() : this.totalWeight;
