@@ -23,7 +23,7 @@ public class TextWriter : MonoBehaviour
         get
         {
             // When not typing in Update the getter reports 1, whatever m_Percent holds.
-            return !IsActive ? 1 : (float)m_CurrentCharIndex / (float)CurrentText.Length;
+            return !IsActive ? 1 : (float)m_CurrentCharIndex / CurrentText.Length;
         }
         set
         {
@@ -31,7 +31,7 @@ public class TextWriter : MonoBehaviour
             if (Text == null || CurrentText == null)
                 return;
             // Percent maps to a character count, e.g. 0.5 of 20 characters reveals 10.
-            int currentCharIndex = (int)((float)CurrentText.Length * m_Percent);
+            int currentCharIndex = (int)(CurrentText.Length * m_Percent);
             Text.text = LabelText + TextWriterUtil.Colorize(CurrentText, currentCharIndex);
         }
     }

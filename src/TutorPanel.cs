@@ -28,7 +28,7 @@ public class TutorPanel : BasePanel
         }
         set
         {
-            this.alpha = value == false ? 0 : 1;
+            this.alpha = !value ? 0 : 1;
         }
     }
     private bool IsAnimating { get; set; }
@@ -201,10 +201,10 @@ public class TutorPanel : BasePanel
     private bool IsPossible(TriggerActionTutor.Info info)
     {
         // Target UI exists but is inactive in the hierarchy.
-        bool inactiveInHierarchy = IsShow && info != null && info.Shade != null && info.Shade.UI != null && info.Shade.UI.gameObject.activeInHierarchy == false;
+        bool inactiveInHierarchy = IsShow && info != null && info.Shade != null && info.Shade.UI != null && !info.Shade.UI.gameObject.activeInHierarchy;
         // A non-fullscreen shade is blocked when the topmost popup does not contain the target; a
         // missing UI target under a popup is blocked too.
-        bool anotherPopup = IsShow && info != null && info.Shade != null && info.Shade.Position != TriggerActionTutor.ShadeData.ShadePosition.Fullscreen && App.UI.GetTopmostPopup() != null && (info.Shade.UI == null || App.UI.GetTopmostPopup().Contains(info.Shade.UI.transform) == false);
+        bool anotherPopup = IsShow && info != null && info.Shade != null && info.Shade.Position != TriggerActionTutor.ShadeData.ShadePosition.Fullscreen && App.UI.GetTopmostPopup() != null && (info.Shade.UI == null || !App.UI.GetTopmostPopup().Contains(info.Shade.UI.transform));
 
         return !inactiveInHierarchy && !anotherPopup;
     }

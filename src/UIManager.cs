@@ -21,9 +21,9 @@ public class UIManager : UIBase {
 		}
 		if( !popup.IsTransit ) {
 			if( popup.IsShow ) {
-				App.OnPopupOpened.Invoke( (BasePopup)(object)popup );
+				App.OnPopupOpened.Invoke( (BasePopup)popup );
 			} else {
-				App.OnPopupClosed.Invoke( (BasePopup)(object)popup );
+				App.OnPopupClosed.Invoke( (BasePopup)popup );
 			}
 		}
 	}
