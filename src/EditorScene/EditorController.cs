@@ -618,12 +618,9 @@ namespace EditorScene
                     }
                     if (item.type == BoardObjectType.Apples)
                     {
-                        if (item.type == BoardObjectType.Apples)
-                        {
-                            SetFloor(cell.x + 1, cell.y);
-                            SetFloor(cell.x, cell.y + 1);
-                            SetFloor(cell.x + 1, cell.y + 1);
-                        }
+                        SetFloor(cell.x + 1, cell.y);
+                        SetFloor(cell.x, cell.y + 1);
+                        SetFloor(cell.x + 1, cell.y + 1);
                     }
                    
 
