@@ -79,8 +79,7 @@ public class FriendsPopup : BasePopup
         App.Audio.Play(Sound.clickfx, 0.07f);
         animator.Play("Hide", 0, 0);
         animator.Update(0f);
-        // Opens the load panel half again rather than closing it.
-        App.UI.Get<LoadPanel>().OpenHalf();
+        App.UI.Get<LoadPanel>().Close();
         yield return new UnityEngine.WaitForSeconds(animator.GetCurrentAnimatorStateInfo(0).length);
     }
 
