@@ -246,15 +246,15 @@ public class BoardFrame : MonoBehaviour
             case Neighbours.C13:
             // The diagonal bit only matters when neither side neighbour is set; once a side is set
             // the diagonal is ignored except for C13 versus C1 or C3.
-            case Neighbours.C23:
             case Neighbours.C123:
                 return 1;
             case Neighbours.C2:
-            case Neighbours.C12:
                 return 2;
             case Neighbours.C3:
+            case Neighbours.C23:
                 return 3;
             case Neighbours.C1:
+            case Neighbours.C12:
                 return 4;
         }
 
