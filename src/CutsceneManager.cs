@@ -30,6 +30,7 @@ public class CutsceneManager : MonoBehaviour
     /// </summary>
     public string LastQuestId = string.Empty;
     private Queue<TimelinePlayableController> timelineQueue = new Queue<TimelinePlayableController>();
+    bool isTimelineQueueRunning = false;
     public void Play(TimelinePlayableController timeline)
     {
         if (App.Config.NoCutscenes) { return; }
@@ -41,16 +42,18 @@ public class CutsceneManager : MonoBehaviour
         timelineQueue.Enqueue(timeline);
         // Timelines queued during playback join the running coroutine instead of starting a second
         // one.
-        if (IsTimelinePlaying == false)
+        if (isTimelineQueueRunning == false)
         {
+            isTimelineQueueRunning = true;
             StartCoroutine(PlayTimelineCoroutine());
         }
     }
 
     private IEnumerator PlayTimelineCoroutine()
     {
-        // Waits until no popup is open, so the cutscene never starts under a dialog.
-        while (App.UI.GetTopmostPopup() != null)
+        // Waits until no popup is open and no scripted cutscene runs, so the cutscene never starts
+        // under a dialog.
+        while (App.UI.GetTopmostPopup() != null || IsTimelinePlaying)
             yield return null;
         App.Log(this, "PlayTimelineCoroutine#Start");
         IsTimelinePlaying = true;
@@ -77,7 +80,7 @@ public class CutsceneManager : MonoBehaviour
             while (timeline.PlayableDirector.time != 0)
                 yield return null;
         }
-
+        isTimelineQueueRunning = false;
 
         // The gift popup is shown only when the quest has rewards; the description depends on the
         // reward size.
@@ -115,13 +118,14 @@ public class CutsceneManager : MonoBehaviour
         App.OnCutsceneComplete.Invoke();
     }
     private Queue<ICutscenePlayback> queue = new Queue<ICutscenePlayback>();
+    bool isActionQueueRunning = false;
     /// <summary>
     /// Turns database actions into playback steps; unknown action names are silently dropped.
     /// </summary>
     public void Play(List<Database.CutsceneAction> actions, bool enqueue = false)
     {
-        //Если это была первая экшена при пустой очереди надо запустить корутину
-        bool weHereFirst = (queue.Count == 0);
+        //Если корутина очереди ещё не идёт, её надо запустить
+        bool weHereFirst = !isActionQueueRunning;
         //конец
 
         foreach (var act in actions)
@@ -150,9 +154,9 @@ public class CutsceneManager : MonoBehaviour
                 break;
                 case "Matte":queue.Enqueue(new Matte(true));break;
                 case "Play":queue.Enqueue(new Playback() { ObjectID = act.Object, AnimationName = act.Arg1 });break;
-                // Arg2 must be a float string; a bad value makes float.Parse throw before any
-                // later action is queued.
-                case "Delay":queue.Enqueue(new Delay() {Timeout = float.Parse(act.Arg2)});break;
+                // Arg2 must be a float string with a dot; a bad value makes float.Parse throw before
+                // any later action is queued.
+                case "Delay":queue.Enqueue(new Delay() {Timeout = float.Parse(act.Arg2, System.Globalization.CultureInfo.InvariantCulture)});break;
                 case "GiftHalfDay": case "GiftDay": case "GiftStoryFinish": // the quest's reward, set on the popup by QuestCompleteTask
                 case "Gift":queue.Enqueue(new Gift());break;
             }
@@ -161,7 +165,10 @@ public class CutsceneManager : MonoBehaviour
         if (queue.Count == 0)
             return;
         if (weHereFirst)
+        {
+            isActionQueueRunning = true;
             StartCoroutine(PlayCoroutine());
+        }
         //конец
     }
     private IEnumerator PlayCoroutine()
@@ -175,6 +182,7 @@ public class CutsceneManager : MonoBehaviour
         {
             yield return queue.Dequeue().Play();
         }
+        isActionQueueRunning = false;
         // A Focus with no IDs stands for the reset between the last step and hiding the matte.
         yield return new Focus().Play(); //Reset focus and matte
         yield return new Matte(false).Play(); //Hide Matte

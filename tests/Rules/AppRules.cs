@@ -47,6 +47,32 @@ public class AppRules : JobTest
 		yield return Until(() => !panel.IsAnimating, "closed again");
 	}
 
+	/// <summary>Actions played while the last step of a scripted cutscene runs join it; a delay's dot reads the same on a comma locale.</summary>
+	[UnityTest]
+	public IEnumerator Cutscene_ActionsPlayedDuringItsLastStepJoinTheRunningOne()
+	{
+		yield return OnTheMap();
+		int begun = 0, completed = 0;
+		System.Action onBegin = () => begun++, onComplete = () => completed++;
+		App.OnCutsceneBegin += onBegin;
+		App.OnCutsceneComplete += onComplete;
+		var delay = new List<Database.CutsceneAction> { new Database.CutsceneAction { Action = "Delay", Arg2 = "0.5" } };
+		var culture = System.Globalization.CultureInfo.CurrentCulture;
+		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+		float start = Time.time;
+		App.CutsceneManager.Play(delay);
+		System.Globalization.CultureInfo.CurrentCulture = culture;
+		var matte = App.UI.Get<MattePanel>();
+		yield return Until(() => matte.IsShow && !matte.IsTransit, "the matte shown, the delay playing");
+		App.CutsceneManager.Play(delay);
+		yield return Until(() => !App.CutsceneManager.IsTimelinePlaying, "the cutscene over");
+		App.OnCutsceneBegin -= onBegin;
+		App.OnCutsceneComplete -= onComplete;
+		Assert.AreEqual(1, begun);
+		Assert.AreEqual(1, completed);
+		Assert.Less(Time.time - start, 3f, "two delays of 0.5 s");
+	}
+
 	[UnityTest]
 	public IEnumerator Conditions_FirstWhoseTermsAllHoldWins()
 	{
