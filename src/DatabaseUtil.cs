@@ -472,7 +472,7 @@ public static class DatabaseUtil
         }
         else if (field.FieldType == typeof(float))
         {
-            value = float.Parse(data);
+            value = float.Parse(data, System.Globalization.CultureInfo.InvariantCulture);
         }
         else if (field.FieldType == typeof(string))
         {

@@ -136,7 +136,7 @@ namespace Mouse
                     else if (item.Type == CharacterBehaviour.AnimatorParametrsType.Trigger && !item.Triggered)
                         m_TrackBinding.AnimatorCharacter.SetTrigger(item.Label);
                     else if (item.Type == CharacterBehaviour.AnimatorParametrsType.Float)
-                        m_TrackBinding.AnimatorCharacter.SetFloat(item.Label, float.Parse(item.Value));
+                        m_TrackBinding.AnimatorCharacter.SetFloat(item.Label, float.Parse(item.Value, System.Globalization.CultureInfo.InvariantCulture));
                     else if(item.Type == CharacterBehaviour.AnimatorParametrsType.Play)
                         m_TrackBinding.AnimatorCharacter.Play(item.Label, 0,0);
                     item.Triggered = true;
