@@ -378,9 +378,15 @@ public class LevelPanel : BasePanel
         var targetView = GetTargetView(boardObject);
 
         Sprite flyImage = boardObject.FlyImage;
-        // The pool result is used without a null check, so more than 64 pieces flying at once
-        // throws here.
         var fx = _VFXBoardTargetPool.GetFromPool();
+        // With more than 64 pieces flying at once no effect is free, so this one lands at once.
+        if (fx == null)
+        {
+            targetView.Change(-1);
+            App.OnLevelTargetChanged.Invoke(target, delta);
+            IsAnimatingCounter--;
+            yield break;
+        }
         fx.transform.position = boardObject.transform.TransformPoint(boardObject.FlyPosition);
 
         GameObject body = fx.transform.Find("Body").gameObject;

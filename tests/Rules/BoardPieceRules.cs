@@ -171,6 +171,19 @@ public class BoardPieceRules : JobTest
 	}
 
 	[UnityTest]
+	public IEnumerator Color_PairedWithAColorClearsTheBoard_AndEachPieceLandsWhenMoreFlyThanThePanelsEffects()
+	{
+		// 9 by 9 with ice on each chip: the 79 ice pieces fly to their target at once, more than the panel's 64 flight effects.
+		var rows = string.Join("/", Enumerable.Range(0, 9).Select(j => string.Concat(Enumerable.Range(0, 9).Select(x => j == 8 && x < 2 ? '.' : (char)('0' + (x + 2 * j) % 5)))));
+		var ice = Enumerable.Range(2, 79).Select(i => Put(i % 9, i / 9, BoardObjectType.Ice));
+		yield return Open(rows, (BoardObjectType.Ice, -1), ice.Concat(new[] { Put(0, 0, BoardObjectType.Color), Put(1, 0, BoardObjectType.Color) }).ToArray());
+		yield return Swipe(0, 0, 1, 0);
+		yield return Until(() => !App.UI.Get<LevelPanel>().IsAnimating, "every flight landed");
+		Assert.AreEqual(0, TargetAmount(BoardObjectType.Ice));
+		yield return ExitLevel();
+	}
+
+	[UnityTest]
 	public IEnumerator Berry_CollectedWhenTheCloudOverItGoes()
 	{
 		yield return Open("vvvvv/01234/23402/4.123/11340/34012", (BoardObjectType.Berry, -1), Put(1, 2, BoardObjectType.Berry), Put(1, 2, BoardObjectType.Cloud));
