@@ -64,9 +64,10 @@ public class DialogPanelCharacterFX : MonoBehaviour
     {
         foreach (FXEmoji fxEmoji in FXEmojiList)
         {
-            // Takes the part after the first 'X' in the object name; a name without 'X' throws,
-            // and FX is read before the null check below it.
-            string reactionName = fxEmoji.FX.name.Split('X')[1];
+            // Takes the part after the first 'X' in the object name; an unassigned object or a name
+            // without 'X' has none.
+            string[] nameParts = fxEmoji.FX != null ? fxEmoji.FX.name.Split('X') : new string[0];
+            string reactionName = nameParts.Length > 1 ? nameParts[1] : null;
             List<string> names = new List<string>{
                 "Woof",
                 "Meow",
@@ -109,8 +110,8 @@ public class DialogPanelCharacterFX : MonoBehaviour
         var emoji = FXEmojiList.Find(x => x.FXEmojiKey == m_FXEmojiKey);
         if (emoji == null)
             return;
-        // The outer scale follows the character's side and the first child gets the opposite flip,
-        // which cancels out the mirroring on the text.
+        // The outer scale cancels the mirroring of a right-hand character, and the first child is
+        // left unflipped, so the text reads the right way on either side.
         if (dialogPanelChar.IsLeft == false)
         {
             emoji.FX.GetComponent<RectTransform>().localScale = new Vector2(-1, 1);
@@ -119,7 +120,7 @@ public class DialogPanelCharacterFX : MonoBehaviour
         else
         {
             emoji.FX.GetComponent<RectTransform>().localScale = new Vector2(1, 1);
-            emoji.FX.transform.GetChild(0).GetComponent<RectTransform>().localScale = new Vector2(-1, 1);
+            emoji.FX.transform.GetChild(0).GetComponent<RectTransform>().localScale = new Vector2(1, 1);
         }
     }
 }
