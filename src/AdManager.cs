@@ -121,13 +121,6 @@ public class AdManager : MonoBehaviour
         if (keyHasChanged)
         {
             ad.ConditionKey = currentKey;
-            if (ad.Cooldownable)
-            {
-                // Cooldownable placements record a show here already, when the ad is offered, in
-                // addition to the record made when a show finishes.
-                AddAdShow(adString, App.ServerManager.Timestamp);
-            }
-
             App.OnAdReady.Invoke(placement);
         }
 

@@ -3,6 +3,7 @@ using System.Linq;
 using NUnit.Framework;
 using UnityEngine;
 using UnityEngine.Purchasing;
+using UnityEngine.StandIn;
 using UnityEngine.TestTools;
 
 /// <summary>What the player buys or earns: lives, the bank, an offer, a rewarded ad, the strongbox.</summary>
@@ -77,6 +78,26 @@ public class ShopJobs : JobTest
 		Tap<GiftPopup>("OnExitButtonClick");
 		yield return Until(() => App.User.NumCoins == coins + 10, "the ad's 10 coins");
 		Assert.AreEqual(App.Data.Setting.LifeLimit, App.User.NumLifes);
+	}
+
+	/// <summary>Offering the quests desk's ad is no show; watching it is one, whose cooldown then takes the offer away.</summary>
+	[UnityTest]
+	public IEnumerator RewardedAd_OfferedOnTheQuestsDeskCountsOneShowWhenWatched()
+	{
+		yield return Authorize();
+		PlayerPrefs.DeleteKey("ad_history");
+		App.User.Progress = 5;
+		yield return App.OpenMap();
+		yield return ClosePopups();
+		Tap<QuestsPanel>("m_Button");
+		yield return Shown<DeskPopup>();
+		var ad = Object.FindObjectOfType<DeskPopupSectionQuestsAdsItem>();
+		Assert.IsNotNull(ad, "the desk offers no ad");
+		Assert.IsTrue(Device.Tap(ad.transform.Find("Button").gameObject));
+		yield return Shown<GiftPopup>();
+		Tap<GiftPopup>("OnExitButtonClick");
+		yield return Until(() => !ad.gameObject.activeSelf, "the offer taken away");
+		Assert.AreEqual(1, System.Text.RegularExpressions.Regex.Matches(PlayerPrefs.GetString("ad_history"), "QUEST_PANEL").Count);
 	}
 
 	[UnityTest]
